@@ -1,0 +1,325 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+namespace Telerik.Windows.Diagrams.Core
+{
+	/// <summary>
+	/// Tracks one drag gesture: threshold check, moving items, enter/leave/drop notifications over
+	/// target shapes and an undoable move command.
+	/// </summary>
+	public class DraggingService : GraphServiceBase, IDraggingService
+	{
+		private IEnumerable<IDiagramItem> draggingModels;
+		private Point currentDragPoint;
+		private IDragDropAware lastDragOverShape;
+		private Point startDragPoint;
+		public event EventHandler<DragItemsEventArgs> DragEnter;
+		public event EventHandler<DragItemsEventArgs> DragLeave;
+		public event EventHandler<DragItemsEventArgs> Drop;
+		public event EventHandler<CancelingPositionChangedEventArgs> StartDragging;
+		public event EventHandler<PositionChangedEventArgs> CompleteDragging;
+		public event EventHandler<PositionChangedEventArgs> Dragging;
+		public bool IsDragging
+		{
+			get;
+			private set;
+		}
+		public IEnumerable<IDiagramItem> DraggingModels
+		{
+			get
+			{
+				return this.draggingModels;
+			}
+		}
+		public IDragDropAware DragOverShape
+		{
+			get
+			{
+				return this.lastDragOverShape;
+			}
+		}
+		public DraggingService(IGraphInternal graph) : base(graph)
+		{
+		}
+		public virtual void InitializeDrag(Point point)
+		{
+			// Both points start equal so the first Drag measures its offset from the press point.
+			this.startDragPoint = (this.currentDragPoint = point);
+		}
+		public virtual bool StartDrag(IEnumerable<IDiagramItem> models, Point currentPoint)
+		{
+			bool flag = this.OnStartDragging(currentPoint);
+			if (flag)
+			{
+				// Snapshots the models so changes to the caller's sequence during the drag have no
+				// effect.
+				this.draggingModels = models.ToList<IDiagramItem>();
+				this.Graph.IsMouseCaptured = true;
+			}
+			return flag;
+		}
+		/// <summary>
+		/// Once dragging has started, any movement counts; before that the pointer must move more
+		/// than StartDragDelta on either axis.
+		/// </summary>
+		public virtual bool CanDrag(Point newPoint)
+		{
+			if (this.IsDragging)
+			{
+				return true;
+			}
+			double num = System.Math.Abs(this.startDragPoint.X - newPoint.X);
+			double num2 = System.Math.Abs(this.startDragPoint.Y - newPoint.Y);
+			return num > DiagramConstants.StartDragDelta || num2 > DiagramConstants.StartDragDelta;
+		}
+		public virtual void Drag(Point newPoint)
+		{
+			bool flag = false;
+			if (!(newPoint == this.currentDragPoint) && this.draggingModels != null)
+			{
+				Vector vector = new Vector(newPoint.X - this.currentDragPoint.X, newPoint.Y - this.currentDragPoint.Y);
+				// Shapes are moved before connections, so attached connection ends follow shapes
+				// already at their new place.
+				foreach (IDiagramItem current in from m in this.draggingModels
+				orderby (m is IShape) ? 0 : 1
+				select m)
+				{
+					IConnection connection = current as IConnection;
+					if (connection != null)
+					{
+						flag |= this.DragConnection(connection, vector);
+					}
+					else
+					{
+						current.Position = new Point(current.Position.X + vector.X, current.Position.Y + vector.Y);
+						flag = true;
+					}
+				}
+				// If nothing actually moved, the drag point is kept so the same offset is applied
+				// again next time.
+				Point point = flag ? new Point(this.currentDragPoint.X + vector.X, this.currentDragPoint.Y + vector.Y) : this.currentDragPoint;
+				this.OnDragging(this.currentDragPoint, point, this.draggingModels, this.GetTopShapeUnderCurrentPoint());
+				this.currentDragPoint = point;
+			}
+		}
+		public virtual void CompleteDrag()
+		{
+			// IsDragging is cleared before Drop and CompleteDragging fire, so handlers see the
+			// drag as over; state is reset only after both.
+			this.IsDragging = false;
+			this.OnDrop();
+			this.OnCompleteDragging();
+			this.lastDragOverShape = null;
+			this.draggingModels = null;
+		}
+		public CompositeAsyncStateCommand CreateAsyncDragCommand(IUndoRedoService undoRedoService, IEnumerable<IDiagramItem> items)
+		{
+			if (undoRedoService == null)
+			{
+				throw new System.ArgumentNullException("undoRedoService");
+			}
+			// Undo and redo both just apply a captured state: ShapeInfo for shapes, the full point
+			// list for connections.
+			CompositeAsyncStateCommand compositeCommand = new CompositeAsyncStateCommand("Move Items", null, null, null);
+			IDiagramItem[] array = items as IDiagramItem[] ?? items.ToArray<IDiagramItem>();
+			IEnumerable<IShape> enumerable = from o in array
+			where o is IShape
+			select o as IShape;
+			IEnumerable<AsyncStateCommand> shapeCommands = from shape in enumerable
+			select new AsyncStateCommand("Move Item", delegate(object state)
+			{
+				ShapeInfo shapeInfo = state as ShapeInfo;
+				if (shapeInfo == null)
+				{
+					return;
+				}
+				shape.Position = shapeInfo.Position;
+			}, delegate(object state)
+			{
+				ShapeInfo shapeInfo = state as ShapeInfo;
+				if (shapeInfo == null)
+				{
+					return;
+				}
+				shape.Position = shapeInfo.Position;
+			}, null);
+			shapeCommands.ForEach(delegate(AsyncStateCommand a)
+			{
+				compositeCommand.AddCommand(a);
+			});
+			IEnumerable<IConnection> enumerable2 = from o in array
+			where o is IConnection
+			select o as IConnection;
+			IEnumerable<AsyncStateCommand> connectionCommands = from connection in enumerable2
+			select new AsyncStateCommand("Move Item", delegate(object state)
+			{
+				DraggingService.UpdateConnection(connection, state);
+			}, delegate(object state)
+			{
+				DraggingService.UpdateConnection(connection, state);
+			}, null);
+			connectionCommands.ForEach(delegate(AsyncStateCommand a)
+			{
+				compositeCommand.AddCommand(a);
+			});
+			IEnumerable<object> shapeStates = from s in enumerable
+			select new ShapeInfo(s.Position, s.Bounds.ToSize(), s.RotationAngle);
+			IEnumerable<IList<Point>> connectionStates = from c in enumerable2
+			select c.AllPoints();
+			// Shape and connection states are passed as one sequence, shapes first, matching the
+			// order commands were added.
+			undoRedoService.ExecuteCommand(compositeCommand, shapeStates.Union(connectionStates));
+			return compositeCommand;
+		}
+		private static void UpdateConnection(IConnection connection, object state)
+		{
+			if (connection.ConnectionType == ConnectionType.Bezier)
+			{
+				return;
+			}
+			// The list holds start point, any intermediate points and end point; with only two
+			// entries the intermediate points are left unchanged.
+			List<Point> list = state as List<Point>;
+			if (list != null)
+			{
+				Tuple<Point, Point> points = new Tuple<Point, Point>(list.First<Point>(), list.Last<Point>());
+				connection.SetConnectionEndPoints(points);
+				if (list.Count > 2)
+				{
+					IList<Point> list2 = list.Clone<Point>();
+					list2.RemoveAt(0);
+					list2.RemoveLast<Point>();
+					connection.SetConnectionPoints(list2);
+				}
+				connection.Update(false);
+			}
+		}
+		private IDragDropAware GetTopShapeUnderCurrentPoint()
+		{
+			if (this.draggingModels != null)
+			{
+				// Dragged shapes are excluded so an item is never its own drop target; the highest
+				// ZIndex wins through LastOrDefault.
+				IEnumerable<IShape> shapesUnderPoint = from i in this.Graph.Shapes.Except(this.draggingModels.OfType<IShape>())
+				where i.IsEnabled && i.Visibility == Visibility.Visible && i.Bounds.Contains(this.currentDragPoint, i.RotationAngle)
+				orderby i.ZIndex
+				select i;
+				return shapesUnderPoint.OfType<IDragDropAware>().LastOrDefault<IDragDropAware>();
+			}
+			return null;
+		}
+		private void OnDragging(Point oldValue, Point newValue, IEnumerable<IDiagramItem> items, IDragDropAware shape)
+		{
+			DragItemsEventArgs dragItemsEventArgs = new DragItemsEventArgs(oldValue, newValue, items);
+			if (this.Dragging != null)
+			{
+				this.Dragging(this, dragItemsEventArgs);
+			}
+			if (shape != null)
+			{
+				// Entering a new shape raises DragEnter first, then DragLeave for the previous one
+				// with the same args, which then carry the old shape.
+				if (this.lastDragOverShape == null || this.lastDragOverShape != shape)
+				{
+					if (this.DragEnter != null)
+					{
+						dragItemsEventArgs.DragOverShape = shape;
+						this.DragEnter(this, dragItemsEventArgs);
+					}
+					if (this.lastDragOverShape != null)
+					{
+						this.OnDragLeave(dragItemsEventArgs);
+					}
+					this.lastDragOverShape = shape;
+					return;
+				}
+			}
+			// Fires DragLeave when the pointer leaves every target shape.
+			if (this.lastDragOverShape != null && (shape == null || this.lastDragOverShape != shape))
+			{
+				this.OnDragLeave(dragItemsEventArgs);
+			}
+		}
+		private void OnDragLeave(DragItemsEventArgs args)
+		{
+			if (this.DragLeave != null)
+			{
+				args.DragOverShape = this.lastDragOverShape;
+				this.DragLeave(this, args);
+				// The last shape is cleared only when a DragLeave handler exists; otherwise it is
+				// kept and still gets Drop.
+				this.lastDragOverShape = null;
+			}
+		}
+		private bool OnStartDragging(Point currentPoint)
+		{
+			this.IsDragging = true;
+			if (this.StartDragging != null)
+			{
+				CancelingPositionChangedEventArgs cancelingPositionChangedEventArgs = new CancelingPositionChangedEventArgs(this.startDragPoint, currentPoint);
+				this.StartDragging(this, cancelingPositionChangedEventArgs);
+				// A handler that sets Cancel stops the drag before any models are stored.
+				this.IsDragging = !cancelingPositionChangedEventArgs.Cancel;
+			}
+			return this.IsDragging;
+		}
+		private void OnCompleteDragging()
+		{
+			DragItemsEventArgs dragItemsEventArgs = new DragItemsEventArgs(this.startDragPoint, this.currentDragPoint, this.draggingModels);
+			dragItemsEventArgs.DragOverShape = this.lastDragOverShape;
+			if (this.CompleteDragging != null)
+			{
+				this.CompleteDragging(this, dragItemsEventArgs);
+			}
+		}
+		private bool OnDrop()
+		{
+			if (this.lastDragOverShape != null)
+			{
+				DragItemsEventArgs dragItemsEventArgs = new DragItemsEventArgs(this.startDragPoint, this.currentDragPoint, this.draggingModels);
+				dragItemsEventArgs.DragOverShape = this.lastDragOverShape;
+				if (this.Drop != null)
+				{
+					this.Drop(this, dragItemsEventArgs);
+				}
+				return true;
+			}
+			return false;
+		}
+		private bool DragConnection(IConnection connection, Vector offset)
+		{
+			Point startPoint = connection.StartPoint;
+			Point endPoint = connection.EndPoint;
+			// A connection dragged alone keeps ends that are attached; within a group, free ends
+			// move even if the other end is attached.
+			bool flag = this.draggingModels.Count<IDiagramItem>() == 1;
+			bool flag2 = false;
+			if (connection.Source == null && (connection.Target == null || !flag))
+			{
+				connection.StartPoint = new Point(startPoint.X + offset.X, startPoint.Y + offset.Y);
+				flag2 = true;
+			}
+			if (connection.Target == null && (connection.Source == null || !flag))
+			{
+				connection.EndPoint = new Point(endPoint.X + offset.X, endPoint.Y + offset.Y);
+				flag2 = true;
+			}
+			// Intermediate points move with a group, or when an end moved; Bezier control points
+			// are left as they are.
+			if (!flag || flag2)
+			{
+				IList<Point> connectionPoints = connection.ConnectionPoints;
+				if (connectionPoints.Any<Point>() && connection.ConnectionType != ConnectionType.Bezier)
+				{
+					for (int i = 0; i < connection.ConnectionPoints.Count; i++)
+					{
+						connectionPoints[i] = new Point(connectionPoints[i].X + offset.X, connectionPoints[i].Y + offset.Y);
+					}
+				}
+			}
+			connection.Update(false);
+			return flag2;
+		}
+	}
+}
