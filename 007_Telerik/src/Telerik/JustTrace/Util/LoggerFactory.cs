@@ -34,6 +34,7 @@ namespace Telerik.JustTrace.Util {
 
 		private static TextFileLogger CreateTextFileLogger() {
 			string logDir = GetLogFilesDirectory();
+			Directory.CreateDirectory(logDir);
 			// Each log file is named after its writer's process id; files whose process no longer
 			// runs are deleted.
 			foreach(var logFile in Directory.EnumerateFiles(logDir, "*.log")) {
