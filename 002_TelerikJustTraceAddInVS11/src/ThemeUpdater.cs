@@ -40,8 +40,6 @@ namespace Telerik.JustTrace.AddIn.VS11
             }
 
             // The setter always calls Activate or Deactivate, even when the value has not changed.
-            // Setting true twice therefore subscribes the handler twice, and every theme change is
-            // then raised twice.
             set
             {
                 this.isEnabled = value;
@@ -62,7 +60,8 @@ namespace Telerik.JustTrace.AddIn.VS11
         public void Activate()
         {
             // Raises the event once right away, so listeners get the current theme without waiting
-            // for the first theme change.
+            // for the first theme change. Unhooking first keeps one subscription when activated twice.
+            this.Deactivate();
             VSColorTheme.ThemeChanged += this.OnVSColorThemeChanged;
             this.RaiseThemeChanged();
         }

@@ -288,10 +288,14 @@ namespace Telerik.Windows.Controls
                 // Reset carries no items or index and is passed through unchanged.
                 this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(e.Action));
             }
+            else if (e.Action == NotifyCollectionChangedAction.Move)
+            {
+                this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(e.Action, e.NewItems[0], index + e.NewStartingIndex, index + e.OldStartingIndex));
+            }
             else
             {
-                // Any other action, Replace or Move, is forwarded as a Replace built from the
-                // first new and first old item at the new starting index.
+                // Replace is forwarded with the first new and first old item at the new starting
+                // index.
                 index += e.NewStartingIndex;
                 this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(e.Action, e.NewItems[0], e.OldItems[0], index));
             }

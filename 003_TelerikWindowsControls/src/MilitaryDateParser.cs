@@ -175,6 +175,11 @@ namespace Telerik.Windows.Controls
             var otherDatePart = string.Concat(dateParts.Where(x => x.ToString().Any(y => Char.IsDigit(y)))).ToString();
             // The result is used as zero-based, hence the + 1 below.
             var monthIndex = DateParser.FindMonthByName(monthPart, this.DateTimeFormat);
+            if (monthIndex < 0)
+            {
+                // Not a month name: a day name or a special name such as "Tomorrow".
+                return this.TryParseDate(string.Join(" ", dateParts), out result, current);
+            }
 
             if (!string.IsNullOrEmpty(otherDatePart))
             {

@@ -65,5 +65,13 @@ namespace Telerik.Windows.Automation.Peers
             : base(owner)
         {
         }
+
+        /// <summary>
+        /// Each time of the clock gets a clock item peer.
+        /// </summary>
+        protected override ItemAutomationPeer CreateItemAutomationPeer(object item)
+        {
+            return new Telerik.Windows.Controls.RadClockItemAutomationPeer(item, this);
+        }
     }
 }

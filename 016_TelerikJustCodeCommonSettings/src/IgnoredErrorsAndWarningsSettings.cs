@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Runtime.Serialization;
 using Telerik.JustCode.BaseClassLibraryExtensions;
 using Telerik.JustCode.Settings;
-using Telerik.JustCode.Settings.Json;
 using Telerik.JustCode.Settings.UI;
 
 namespace Telerik.JustCode.CommonSettings

@@ -75,17 +75,6 @@ namespace Telerik.Windows.Controls
         }
 
         /// <summary>
-        /// Occurs when the position or size of the rad diagram's viewport changes.
-        /// </summary>
-        public event EventHandler<PropertyEventArgs<Rect>> ViewportChanged
-        {
-            // This event is kept in a plain delegate field, not a routed event, so it does not
-            // bubble and is raised directly by the diagram.
-            add { bk += value; }
-            remove { bk -= value; }
-        }
-
-        /// <summary>
         /// Occurs when user completes manipulations with connections.
         /// </summary>
         public event EventHandler<ManipulationRoutedEventArgs> ConnectionManipulationCompleted
@@ -110,26 +99,6 @@ namespace Telerik.Windows.Controls
         {
             add { AddHandler(DiagramLayoutCompletedEvent, value); }
             remove { RemoveHandler(DiagramLayoutCompletedEvent, value); }            
-        }
-
-        /// <summary>
-        /// Occurs when the graph content of the RadDiagram control is changing.
-        /// </summary>
-        public event EventHandler GraphSourceChanging
-        {
-            // The graph source events are plain CLR events kept in fields, unlike the routed
-            // events above.
-            add { bl += value; }
-            remove { bl -= value; }
-        }
-
-        /// <summary>
-        /// Occurs when the graph content of the RadDiagram is changed.
-        /// </summary>
-        public event EventHandler GraphSourceChanged
-        {
-            add { bm += value; }
-            remove { bm -= value; }
         }
 
         /// <summary>

@@ -605,7 +605,7 @@ namespace Telerik.Windows.Controls
         /// An explicit style always wins. The selector is asked only when no style is set, and the
         /// result may still be null when neither gives one.
         /// </summary>
-        private static Style GetCorrectStyle(Style style, StyleSelector styleSelector, object item, DependencyObject view)
+        private Style GetCorrectStyle(Style style, StyleSelector styleSelector, object item, DependencyObject view)
         {
             var correctStyle = style;
             if (null == correctStyle && null != styleSelector)
@@ -620,7 +620,7 @@ namespace Telerik.Windows.Controls
         /// This reads the default registered for RadDiagram and casts it to bool. The property must
         /// have bool metadata on this type, or the cast throws.
         /// </summary>
-        private static bool GetDefaultValueAsBool(DependencyProperty property)
+        private bool GetDefaultValueAsBool(DependencyProperty property)
         {
             return (bool)property.GetMetadata(typeof(RadDiagram)).DefaultValue;
         }

@@ -23,7 +23,6 @@ namespace Telerik.Windows.Controls
         public event EventHandler<PropertyEventArgs<Rect>> ViewportChanged;
         public event EventHandler GraphSourceChanging;
         public event EventHandler GraphSourceChanged;
-        internal event EventHandler VisualChildrenChanged;
 
         /// <summary>
         /// Coerces SelectedItem. Before Loaded the value passes through untouched, because Items
@@ -86,7 +85,7 @@ namespace Telerik.Windows.Controls
             }
         }
 
-        private static void UpdateShapeConnectorStyle(FrameworkElement container, Style oldStyle, Style newStyle)
+        private void UpdateShapeConnectorStyle(FrameworkElement container, Style oldStyle, Style newStyle)
         {
             var shape = container as RadDiagramShapeBase;
             if (shape != null)
@@ -741,7 +740,7 @@ namespace Telerik.Windows.Controls
             this.AddShape(serviceLocator.DataTransferService.CreateImage(source), null, position, true);
         }
 
-        private static void AddShapeToContainer(IShape shape, IContainerShape container)
+        private void AddShapeToContainer(IShape shape, IContainerShape container)
         {
             if (container != null)
             {

@@ -923,7 +923,7 @@ namespace Telerik.Windows.Controls
             }
         }
 
-        private static double CalculateNewZoom(double oldZoom, double? factor, bool isZoomIn)
+        private double CalculateNewZoom(double oldZoom, double? factor, bool isZoomIn)
         {
             double result = double.NaN;
             // A factor is used only when it is present, greater than zero and finite. A null,

@@ -95,32 +95,32 @@ namespace Telerik.Windows.Controls
         /// <summary>
         /// Identifies the <see cref="ConnectionBridgeProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty ConnectionBridgeProperty = DependencyProperty.Register("ConnectionBridge", typeof(DataTemplate), typeof(RadDiagram), null);
+        public static readonly DependencyProperty ConnectionBridgeProperty = DependencyProperty.Register("ConnectionBridge", typeof(BridgeType), typeof(RadDiagram), new PropertyMetadata(BridgeType.None, OnBridgesPropertyChanged));
 
         /// <summary>
         /// Identifies the <see cref="RouteConnectionsProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty RouteConnectionsProperty = DependencyProperty.Register("RouteConnections", typeof(Boolean), typeof(RadDiagram), new PropertyMetadata(false, (sender, e) => ((RadDiagram)sender).OnRouteConnectionsPropertyChanged(e)));
+        public static readonly DependencyProperty RouteConnectionsProperty = DependencyProperty.Register("RouteConnections", typeof(Boolean), typeof(RadDiagram), new PropertyMetadata(false, OnRoutingPropertyChanged));
 
         /// <summary>
         /// Identifies the <see cref="ConnectionRoundedCornersProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty ConnectionRoundedCornersProperty = DependencyProperty.Register("ConnectionRoundedCorners", typeof(Boolean), typeof(RadDiagram), new PropertyMetadata(true, (sender, e) => ((RadDiagram)sender).OnConnectionRoundedCornersPropertyChanged(e)));
+        public static readonly DependencyProperty ConnectionRoundedCornersProperty = DependencyProperty.Register("ConnectionRoundedCorners", typeof(Boolean), typeof(RadDiagram), new PropertyMetadata(true, OnCornerRoundingPropertyChanged));
 
         /// <summary>
         /// Identifies the <see cref="PositionProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty PositionProperty = DependencyProperty.Register("Position", typeof(Point), typeof(RadDiagram), new PropertyMetadata(new Point(), (sender, e) => ((RadDiagram)sender).OnPositionChanged(e)));
+        public static readonly DependencyProperty PositionProperty = DependencyProperty.Register("Position", typeof(Point), typeof(RadDiagram), new PropertyMetadata(new Point(), OnPositionPropertyChanged, OnPositionPropertyCoerced));
 
         /// <summary>
         /// Identifies the <see cref="ZoomProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty ZoomProperty = DependencyProperty.Register("Zoom", typeof(double), typeof(RadDiagram), new PropertyMetadata(1.0, (sender, e) => ((RadDiagram)sender).OnZoomChanged(e)));
+        public static readonly DependencyProperty ZoomProperty = DependencyProperty.Register("Zoom", typeof(double), typeof(RadDiagram), new PropertyMetadata(1.0, OnZoomPropertyChanged, OnZoomPropertyCoerced));
 
         /// <summary>
         /// Identifies the <see cref="RectSelectionModeProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty RectSelectionModeProperty = DependencyProperty.Register("RectSelectionMode", typeof(SelectionMode), typeof(RadDiagram), new PropertyMetadata(SelectionMode.Extended));
+        public static readonly DependencyProperty RectSelectionModeProperty = DependencyProperty.Register("RectSelectionMode", typeof(RectSelectionMode), typeof(RadDiagram), new PropertyMetadata(RectSelectionMode.Intersects));
 
         /// <summary>
         /// Identifies the <see cref="SelectionRectangleStyleProperty"/> dependency property.
@@ -130,17 +130,17 @@ namespace Telerik.Windows.Controls
         /// <summary>
         /// Identifies the <see cref="GraphSourceProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty GraphSourceProperty = DependencyProperty.Register("GraphSource", typeof(IEnumerable), typeof(RadDiagram), new PropertyMetadata((object)null, (sender, e) => ((RadDiagram)sender).OnGraphSourcePropertyChanged(e)));
+        public static readonly DependencyProperty GraphSourceProperty = DependencyProperty.Register("GraphSource", typeof(IGraphSource), typeof(RadDiagram), new PropertyMetadata((object)null, (sender, e) => ((RadDiagram)sender).OnGraphSourcePropertyChanged(e)));
 
         /// <summary>
         /// Identifies the <see cref="DisplayMemberPathProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty DisplayMemberPathProperty = DependencyProperty.Register("DisplayMemberPath", typeof(String), typeof(RadDiagram), new PropertyMetadata(string.Empty));
+        public static readonly DependencyProperty DisplayMemberPathProperty = DependencyProperty.Register("DisplayMemberPath", typeof(String), typeof(RadDiagram), new PropertyMetadata(null));
 
         /// <summary>
         /// Identifies the <see cref="ShapeTemplateProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty ShapeTemplateProperty = DependencyProperty.Register("ShapeTemplate", typeof(DataTemplate), typeof(RadDiagram), new PropertyMetadata(ItemTemplateHelper.DefaultNodeTemplate, (sender, e) => ((RadDiagram)sender).OnTemplateChanged(e)));
+        public static readonly DependencyProperty ShapeTemplateProperty = DependencyProperty.Register("ShapeTemplate", typeof(DataTemplate), typeof(RadDiagram), new PropertyMetadata(null, (sender, e) => ((RadDiagram)sender).OnTemplateChanged(e)));
 
         /// <summary>
         /// Identifies the <see cref="ShapeTemplateSelectorProperty"/> dependency property.
@@ -170,7 +170,7 @@ namespace Telerik.Windows.Controls
         /// <summary>
         /// Identifies the <see cref="ConnectorStyleProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty ConnectorStyleProperty = DependencyProperty.Register("ConnectorStyle", typeof(Style), typeof(RadDiagram), new PropertyMetadata(null));
+        public static readonly DependencyProperty ConnectorStyleProperty = DependencyProperty.Register("ConnectorStyle", typeof(Style), typeof(RadDiagram), new PropertyMetadata(null, (sender, e) => ((RadDiagram)sender).UpdateShapesConnectorStyle((Style)e.NewValue, (Style)e.OldValue)));
 
         /// <summary>
         /// Identifies the <see cref="ShapeStyleSelectorProperty"/> dependency property.
@@ -180,7 +180,7 @@ namespace Telerik.Windows.Controls
         /// <summary>
         /// Identifies the <see cref="ConnectionTemplateProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty ConnectionTemplateProperty = DependencyProperty.Register("ConnectionTemplate", typeof(DataTemplate), typeof(RadDiagram), new PropertyMetadata(ItemTemplateHelper.DefaultConnectionTemplate, (sender, e) => ((RadDiagram)sender).OnTemplateChanged(e)));
+        public static readonly DependencyProperty ConnectionTemplateProperty = DependencyProperty.Register("ConnectionTemplate", typeof(DataTemplate), typeof(RadDiagram), new PropertyMetadata(null, (sender, e) => ((RadDiagram)sender).OnTemplateChanged(e)));
 
         /// <summary>
         /// Identifies the <see cref="ConnectionTemplateSelectorProperty"/> dependency property.
@@ -210,27 +210,27 @@ namespace Telerik.Windows.Controls
         /// <summary>
         /// Identifies the <see cref="ActiveToolProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty ActiveToolProperty = DependencyProperty.Register("ActiveTool", typeof(IDiagramTool), typeof(RadDiagram), new PropertyMetadata(null, (sender, e) => ((RadDiagram)sender).OnActiveToolPropertyChanged(e)));
+        public static readonly DependencyProperty ActiveToolProperty = DependencyProperty.Register("ActiveTool", typeof(MouseTool), typeof(RadDiagram), new PropertyMetadata(MouseTool.PointerTool, (sender, e) => ((RadDiagram)sender).OnActiveToolPropertyChanged(e)));
 
         /// <summary>
         /// Identifies the <see cref="SnapXProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty SnapXProperty = DependencyProperty.Register("SnapX", typeof(Double), typeof(RadDiagram), new PropertyMetadata(15.0, (sender, e) => ((RadDiagram)sender).OnSnapXPropertyChanged(e)));
+        public static readonly DependencyProperty SnapXProperty = DependencyProperty.Register("SnapX", typeof(int), typeof(RadDiagram), new PropertyMetadata(15));
 
         /// <summary>
         /// Identifies the <see cref="SnapYProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty SnapYProperty = DependencyProperty.Register("SnapY", typeof(Double), typeof(RadDiagram), new PropertyMetadata(15.0, (sender, e) => ((RadDiagram)sender).OnSnapYPropertyChanged(e)));
+        public static readonly DependencyProperty SnapYProperty = DependencyProperty.Register("SnapY", typeof(int), typeof(RadDiagram), new PropertyMetadata(15));
 
         /// <summary>
         /// Identifies the <see cref="IsSnapToGridEnabledProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty IsSnapToGridEnabledProperty = DependencyProperty.Register("IsSnapToGridEnabled", typeof(bool), typeof(RadDiagram), new PropertyMetadata((sender, e) => ((RadDiagram)sender).OnIsSnapToGridEnabledPropertyChanged(e)));
+        public static readonly DependencyProperty IsSnapToGridEnabledProperty = DependencyProperty.Register("IsSnapToGridEnabled", typeof(bool), typeof(RadDiagram), null);
 
         /// <summary>
         /// Identifies the <see cref="IsSnapToItemsEnabledProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty IsSnapToItemsEnabledProperty = DependencyProperty.Register("IsSnapToItemsEnabled", typeof(bool), typeof(RadDiagram), new PropertyMetadata((sender, e) => ((RadDiagram)sender).OnIsSnapToItemsEnabledPropertyChanged(e)));
+        public static readonly DependencyProperty IsSnapToItemsEnabledProperty = DependencyProperty.Register("IsSnapToItemsEnabled", typeof(bool), typeof(RadDiagram), null);
 
         /// <summary>
         /// Identifies the <see cref="IsResizingEnabledProperty"/> dependency property.
@@ -265,12 +265,12 @@ namespace Telerik.Windows.Controls
         /// <summary>
         /// Identifies the <see cref="IsPanEnabledProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty IsPanEnabledProperty = DependencyProperty.Register("IsPanEnabled", typeof(Boolean), typeof(RadDiagram), new PropertyMetadata(true, (sender, e) => ((RadDiagram)sender).OnPanEnabledPropertyChanged(e)));
+        public static readonly DependencyProperty IsPanEnabledProperty = DependencyProperty.Register("IsPanEnabled", typeof(Boolean), typeof(RadDiagram), new PropertyMetadata(true));
 
         /// <summary>
         /// Identifies the <see cref="IsZoomEnabledProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty IsZoomEnabledProperty = DependencyProperty.Register("IsZoomEnabled", typeof(Boolean), typeof(RadDiagram), new PropertyMetadata(true, (sender, e) => ((RadDiagram)sender).OnZoomEnabledPropertyChanged(e)));
+        public static readonly DependencyProperty IsZoomEnabledProperty = DependencyProperty.Register("IsZoomEnabled", typeof(Boolean), typeof(RadDiagram), new PropertyMetadata(true));
 
         /// <summary>
         /// Identifies the <see cref="IsConnectorsManipulationEnabledProperty"/> dependency property.
@@ -280,7 +280,7 @@ namespace Telerik.Windows.Controls
         /// <summary>
         /// Identifies the <see cref="IsManipulationAdornerVisibleProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty IsManipulationAdornerVisibleProperty = DependencyProperty.Register("IsManipulationAdornerVisible", typeof(Boolean), typeof(RadDiagram), new PropertyMetadata((sender, e) => ((RadDiagram)sender).OnIsManipulationAdornerVisiblePropertyChanged(e)));
+        public static readonly DependencyProperty IsManipulationAdornerVisibleProperty = DependencyProperty.Register("IsManipulationAdornerVisible", typeof(Boolean), typeof(RadDiagram), new PropertyMetadata(true, (sender, e) => ((RadDiagram)sender).OnIsManipulationAdornerVisiblePropertyChanged(e)));
 
         /// <summary>
         /// Identifies the <see cref="AllowDeleteProperty"/> dependency property.
@@ -315,12 +315,12 @@ namespace Telerik.Windows.Controls
         /// <summary>
         /// Identifies the <see cref="SelectedItemProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(RadDiagram), new PropertyMetadata(null, null, (dependencyObject, value) => OnCoerceSelectedItem((RadDiagram)dependencyObject, value)));
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(RadDiagram), new PropertyMetadata(null, null, CoerceSelectedItem));
 
         /// <summary>
         /// Identifies the <see cref="SelectionModeProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(SelectionMode), typeof(RadDiagram), new PropertyMetadata((sender, e) => ((RadDiagram)sender).OnSelectionModePropertyChanged(e)));
+        public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(Telerik.Windows.Diagrams.Core.SelectionMode), typeof(RadDiagram), new PropertyMetadata(Telerik.Windows.Diagrams.Core.SelectionMode.Extended, (sender, e) => ((RadDiagram)sender).OnSelectionModePropertyChanged(e)));
 
         /// <summary>
         ///Identifies the <see cref="SupportTouchGesturesProperty"/> dependency property.
@@ -330,22 +330,22 @@ namespace Telerik.Windows.Controls
         /// <summary>
         /// Identifies the AutoLayout dependency property.
         /// </summary>
-        public static readonly DependencyProperty AutoLayoutProperty = DependencyProperty.Register("AutoLayout", typeof(LayoutType), typeof(RadDiagram), new PropertyMetadata(LayoutType.None));
+        public static readonly DependencyProperty AutoLayoutProperty = DependencyProperty.Register("AutoLayout", typeof(bool), typeof(RadDiagram), new PropertyMetadata(false));
 
         /// <summary>
         /// Repository for items used as shapes or connections.
         /// </summary>
-        public static readonly DependencyProperty ItemsProperty = ItemsPropertyKey.DependencyProperty;
+        public static readonly DependencyProperty ItemsProperty;
 
         /// <summary>
         /// Identifies the Viewport dependency property.
         /// </summary>
-        public static readonly DependencyProperty ViewportProperty = ViewportPropertyKey.DependencyProperty;
+        public static readonly DependencyProperty ViewportProperty;
 
         /// <summary>
         /// Identifies the <see cref="IsAdditionalContentVisibleProperty"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty IsAdditionalContentVisibleProperty = IsAdditionalContentVisiblePropertyKey.DependencyProperty;
+        public static readonly DependencyProperty IsAdditionalContentVisibleProperty;
 
         private static readonly DependencyPropertyKey ItemsPropertyKey;
         private static readonly DependencyPropertyKey ViewportPropertyKey;
@@ -892,7 +892,7 @@ namespace Telerik.Windows.Controls
                     // that drag.
                     if (!this.isScrollbarValueChanging)
                     {
-                        this.UpdateScrollBarValues(RectExtensions.TopLeft(this.Viewport));
+                        this.UpdateScrollBarValues(this.Viewport.TopLeft);
                     }
                 }
                 else
@@ -1091,7 +1091,7 @@ namespace Telerik.Windows.Controls
                 {
                     var touchableDiagram = new TouchableDiagram(this, panelElement);
 
-                    var handler = Input.Touch.TouchHandlersController.CreateTouchHandlersController(touchableDiagram);
+                    var handler = Telerik.Windows.Input.Touch.TouchHandlersController.CreateTouchHandlersController(touchableDiagram);
                     // The controller's existing handlers are cleared first, so the diagram's touch
                     // handler is the only one registered on this panel.
                     handler.Handlers.Clear(); 

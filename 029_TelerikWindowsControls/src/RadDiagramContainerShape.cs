@@ -14,8 +14,6 @@ using Telerik.Windows.Diagrams.Core;
 using Telerik.Windows.DragDrop;
 using DragEventArgs = Telerik.Windows.DragDrop.DragEventArgs;
 using Point = System.Windows.Point;
-using ZoomChangedEventArgs = Telerik.Windows.Diagrams.Core.ZoomChangedEventArgs;
-using ZoomChangedEventHandler = Telerik.Windows.Diagrams.Core.ZoomChangedEventHandler;
 
 namespace Telerik.Windows.Controls
 {
@@ -1416,6 +1414,7 @@ namespace Telerik.Windows.Controls
 
         bool IDiagramItem.IsEnabled
         {
+            get { return this.IsEnabled; }
             set { this.IsEnabled = value; }
         }
 

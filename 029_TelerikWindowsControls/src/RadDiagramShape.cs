@@ -279,6 +279,7 @@ namespace Telerik.Windows.Controls
 
         bool IDiagramItem.IsEnabled
         {
+            get { return this.IsEnabled; }
             set
             {
                 this.IsEnabled = value;

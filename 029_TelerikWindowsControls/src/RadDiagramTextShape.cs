@@ -101,6 +101,7 @@ namespace Telerik.Windows.Controls
         /// </summary>
         bool IDiagramItem.IsEnabled
         {
+            get { return this.IsEnabled; }
             set
             {
                 this.IsEnabled = value;

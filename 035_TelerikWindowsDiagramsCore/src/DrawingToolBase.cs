@@ -98,7 +98,7 @@ namespace Telerik.Windows.Diagrams.Core
         protected IGeometryShape CreateShape()
         {
             ICommand addItemCommand = null;
-            IGeometryShape shape = this.ControllerService.CreateGeometryShape(out addItemCommand);
+            IGeometryShape shape = this.ControllerService.CreateGeometryShape(ref addItemCommand);
             this.AddShapeCommand = addItemCommand as CompositeCommand;
 
             // The execute action is empty. Undoing the add also ends any drawing still in

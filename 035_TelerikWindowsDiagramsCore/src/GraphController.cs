@@ -2027,8 +2027,8 @@ namespace Telerik.Windows.Diagrams.Core {
                 // to the right. Copy resets the count to 1, so the first paste after a copy is
                 // offset by one step. Cut resets it to 0, so the first paste after a cut lands in
                 // place.
-                left = sameGraph ? this.graph.SnapX * consequitivePasteCount : this.graph.SnapX - itemsBounds.TopLeft().X;
-                top = sameGraph ? this.graph.SnapY * consequitivePasteCount : this.graph.SnapY - itemsBounds.TopLeft().Y;
+                left = sameGraph ? this.graph.SnapX * consequitivePasteCount : this.graph.SnapX - itemsBounds.TopLeft.X;
+                top = sameGraph ? this.graph.SnapY * consequitivePasteCount : this.graph.SnapY - itemsBounds.TopLeft.Y;
             }
             else
             {

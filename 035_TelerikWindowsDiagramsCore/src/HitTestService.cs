@@ -131,7 +131,7 @@ namespace Telerik.Windows.Diagrams.Core
         {
             // In Contains mode a shape must lie wholly inside the rectangle, measured by its
             // actual (rotated) bounds. Otherwise any overlap with the rotated bounds is enough.
-            if (this.Graph.RectSelectionMode == RectSelectMode.Contains)
+            if (this.Graph.RectSelectionMode == RectSelectionMode.Contains)
             {
                 return this.Graph.Shapes.Where(x => x.IsEnabled && x.Visibility == Visibility.Visible && rect.Contains(x.GetActualBounds(true)));
             }

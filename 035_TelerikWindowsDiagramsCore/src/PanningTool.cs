@@ -41,7 +41,7 @@ namespace Telerik.Windows.Diagrams.Core
                     var newGraphY = this.currentGraphPosition.Y + currentViewportPoint.Y - this.currentPoint.Y;
                     this.updatedGraphPosition = new Point(newGraphX, newGraphY);
 
-                    var args = new PositionChangedEventArgs(this.currentGraphPosition, this.updatedGraphPosition);
+                    var args = new PositionChangedEventArgs(this.currentGraphPosition, this.updatedGraphPosition, new IDiagramItem[0]);
                     this.Graph.PublishDiagramEvent(DiagramEvent.PanDelta, args);
                     this.currentPoint = currentViewportPoint;
                     this.currentGraphPosition = this.updatedGraphPosition;
@@ -71,7 +71,7 @@ namespace Telerik.Windows.Diagrams.Core
                 {
                     // The Pan event spans the whole gesture, from the press point to the release
                     // point, unlike the per-move PanDelta.
-                    this.Graph.PublishDiagramEvent(DiagramEvent.Pan, new PositionChangedEventArgs(this.InitialPoint.Value, e.Point));
+                    this.Graph.PublishDiagramEvent(DiagramEvent.Pan, new PositionChangedEventArgs(this.InitialPoint.Value, e.Point, new IDiagramItem[0]));
                 }
 
                 this.isPanning = false;
@@ -112,7 +112,7 @@ namespace Telerik.Windows.Diagrams.Core
 
         private void RaisePositionChangedEvent()
         {
-            var args = new PositionChangedEventArgs(this.originalGraphPosition, this.updatedGraphPosition);
+            var args = new PositionChangedEventArgs(this.originalGraphPosition, this.updatedGraphPosition, new IDiagramItem[0]);
             this.Graph.PublishDiagramEvent(DiagramEvent.PositionChanged, args);
         }
 

@@ -376,7 +376,7 @@ namespace Telerik.Windows.Diagrams.Core
             }
 
             // The container service is notified once, after all children have moved.
-            this.ContainerService.OnChildrenBoundsChange(this.selectedItems);
+            ContainerService.OnChildrenBoundsChange(this.selectedItems);
 
             return adornerBounds;
         }

@@ -129,7 +129,7 @@ namespace Telerik.Windows.Diagrams.Core
                 }
             }
 
-            this.ContainerService.OnChildrenBoundsChange(this.selectedItems);
+            ContainerService.OnChildrenBoundsChange(this.selectedItems);
 
             this.OnRotating(this.selectedItems, this.currentAngle, newAngle, mousePosition);
 

@@ -171,8 +171,8 @@ namespace Telerik.Windows.Diagrams.Core
         /// </summary>
         private IEnumerable<DiagramShapeSegment> GetShapeSegments(Rect bounds)
         {
-            var topLeft = bounds.TopLeft();
-            var bottomRight = bounds.BottomRight();
+            var topLeft = bounds.TopLeft;
+            var bottomRight = bounds.BottomRight;
 
             // The int cast truncates toward zero, e.g. with step 25, X = 30 gives cell 1 and X =
             // -8 gives cell 0. The correction below handles the second case.

@@ -192,7 +192,7 @@ namespace Telerik.Windows.Diagrams.Core
             if (this.Graph != null)
             {
                 // Copy-paste metadata, unlike the full metadata written by Serialize.
-                serializationInfo["Metadata"] = this.Graph.Metadata.GetSerializationInfo(isCopyPaste: true);
+                serializationInfo["Metadata"] = this.Graph.Metadata.GetSerializationInfo(onlyBasicMetadata: true);
             }
 
             serializationInfo["Groups"] = this.SerializeGroups(items.OfType<IGroupable>(), new List<IGroup>(), null);

@@ -149,13 +149,12 @@ namespace Telerik.Windows.Diagrams.Core
 
 					if (linkPoints != null)
 					{
-						// This is the same list reference, so the Reverse call below changes the
-						// link's own list in place.
+						// A reversed link gets a reversed copy; the link's own list is left as it is.
 						IList<Point> linkPointsCopy = linkPoints;
 
 						if (link.IsReversed)
 						{
-							linkPointsCopy.Reverse();
+							linkPointsCopy = linkPointsCopy.Reverse().ToList();
 						}
 
 						link.SetPoints(linkPointsCopy);

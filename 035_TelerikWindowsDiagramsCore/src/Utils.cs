@@ -1610,7 +1610,7 @@ namespace Telerik.Windows.Diagrams.Core
         // <param name="point">The original point.</param>
         // <param name="center">The point that acts as a mirror point.</param>
         // <returns>The mirrored point.</returns>
-        public static WindowsPoint MirrorPoint(WindowsPoint point, WindowsPoint center)
+        public static WindowsPoint MirrorPoint(this WindowsPoint point, WindowsPoint center)
         {
             var vector = new WindowsPoint(center.X - point.X, center.Y - point.Y);
             return new WindowsPoint(vector.X + center.X, vector.Y + center.Y);
@@ -2056,8 +2056,8 @@ namespace Telerik.Windows.Diagrams.Core
                 case GlidingStyle.Rectangle:
                     // The corners are listed in pairs, one pair per edge, because
                     // NearestIntersectionPoint needs an even count.
-                    points = new List<WindowsPoint> { rec.TopLeft(), rec.TopRight(), rec.TopRight(), rec.BottomRight(), 
-                                                      rec.BottomRight(), rec.BottomLeft(), rec.BottomLeft(), rec.TopLeft()};
+                    points = new List<WindowsPoint> { rec.TopLeft, rec.TopRight, rec.TopRight, rec.BottomRight, 
+                                                      rec.BottomRight, rec.BottomLeft, rec.BottomLeft, rec.TopLeft};
 
                     if (Math.Abs(angle) > Utils.Epsilon)
                     {
@@ -2087,8 +2087,8 @@ namespace Telerik.Windows.Diagrams.Core
                     Utils.NearestIntersectionPoint(segmentStart, segmentEnd, points, ref result);
                     break;
                 case GlidingStyle.Triangle:
-                    points = new List<WindowsPoint> { rec.CenterTop(), rec.BottomRight(), rec.BottomRight(), rec.BottomLeft(), 
-                                                      rec.BottomLeft(), rec.CenterTop()};
+                    points = new List<WindowsPoint> { rec.CenterTop(), rec.BottomRight, rec.BottomRight, rec.BottomLeft, 
+                                                      rec.BottomLeft, rec.CenterTop()};
 
                     if (Math.Abs(angle) > Utils.Epsilon)
                     {
@@ -2098,8 +2098,8 @@ namespace Telerik.Windows.Diagrams.Core
                     Utils.NearestIntersectionPoint(segmentStart, segmentEnd, points, ref result);
                     break;
                 case GlidingStyle.RightTriangle:
-                    points = new List<WindowsPoint> { rec.TopLeft(), rec.BottomRight(), rec.BottomRight(), rec.BottomLeft(), 
-                                                      rec.BottomLeft(), rec.TopLeft()};
+                    points = new List<WindowsPoint> { rec.TopLeft, rec.BottomRight, rec.BottomRight, rec.BottomLeft, 
+                                                      rec.BottomLeft, rec.TopLeft};
 
                     if (Math.Abs(angle) > Utils.Epsilon)
                     {
@@ -2334,7 +2334,7 @@ namespace Telerik.Windows.Diagrams.Core
         // </summary>
         // <param name="point">The string in question.</param>
         // <returns>The resulting point.</returns>
-        public static WindowsPoint? ToPoint(string point)
+        public static WindowsPoint? ToPoint(this string point)
         {
             if (string.IsNullOrEmpty(point))
             {
@@ -2399,7 +2399,7 @@ namespace Telerik.Windows.Diagrams.Core
         // </summary>
         // <param name="size">The string in question.</param>
         // <returns>The resulting size.</returns>
-        public static WindowsSize? ToSize(string size)
+        public static WindowsSize? ToSize(this string size)
         {
             if (string.IsNullOrEmpty(size))
             {
@@ -2440,7 +2440,7 @@ namespace Telerik.Windows.Diagrams.Core
         // </summary>
         // <param name="value">The string in question.</param>
         // <returns>The resulting StrokeDashArray.</returns>
-        public static System.Windows.Media.DoubleCollection ToDoubleCollection(string value)
+        public static System.Windows.Media.DoubleCollection ToDoubleCollection(this string value)
         {
             if (string.IsNullOrEmpty(value))
             {
@@ -2519,7 +2519,7 @@ namespace Telerik.Windows.Diagrams.Core
         // <typeparam name="T">The type of the enum</typeparam>
         // <param name="value">The value to convert.</param>
         // <returns>The resulting enum.</returns>
-        public static T ToEnum<T>(object value)
+        public static T ToEnum<T>(this object value)
         {
             if (value == null)
             {

@@ -14,5 +14,10 @@ namespace Telerik.Windows.Controls.MaskedInput
         /// Typed characters are inserted.
         /// </summary>
         Insert,
+
+        /// <summary>
+        /// No behaviour chosen: typed characters replace existing ones.
+        /// </summary>
+        None,
     }
 }

@@ -374,15 +374,15 @@ namespace Telerik.Windows.Controls.Primitives
 
             switch (this.autoCompleteModeEnum)
             {
-                case AutoCompleteMode.Suggest:
+                case Primitives.AutoCompleteMode.Suggest:
                     mode = new SuggestMode();
                     break;
 
-                case AutoCompleteMode.SuggestAppend:
+                case Primitives.AutoCompleteMode.SuggestAppend:
                     mode = new SuggestAppendMode { TextSearchPath = this.textSearchPath };
                     break;
 
-                case AutoCompleteMode.Append:
+                case Primitives.AutoCompleteMode.Append:
                     mode = new AppendMode { TextSearchPath = this.textSearchPath };
                     break;
             }

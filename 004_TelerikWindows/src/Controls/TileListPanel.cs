@@ -882,9 +882,7 @@ namespace Telerik.Windows.Controls
                 }
                 else
                 {
-                    // The group's DisplayIndex is added to the spacing, not multiplied by it. So
-                    // every TileGroup after the first gets about one spacing of offset.
-                    return tileGroup.DisplayIndex + this.groupSpacing;
+                    return tileGroup.DisplayIndex * this.groupSpacing;
                 }
             }
             else

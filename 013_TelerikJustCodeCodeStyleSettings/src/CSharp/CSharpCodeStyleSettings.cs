@@ -14,7 +14,7 @@ namespace Telerik.JustCode.CodeStyleSettings.CSharp
     [DataContract(Namespace = "")]
     [Export(typeof(IUserSettingsObject))]
     [Export(typeof(ISharedSettingObject))]
-    public class CSharpCodeStyleSettings : CodeStyleSettingsBase
+    public class CSharpCodeStyleSettings : CodeStyleSettingsBase, ISharedSettingObject
     {
         protected override ResourceManager PreviewResourceManager => CSStrings.ResourceManager;
 

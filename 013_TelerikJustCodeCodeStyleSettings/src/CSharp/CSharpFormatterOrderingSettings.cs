@@ -100,9 +100,9 @@ namespace Telerik.JustCode.CodeStyleSettings.CSharp
             const StringComparison StringComparison = StringComparison.Ordinal;
             // Returns -1 when there is no "Methods" group.
             int lastMethodGroupIndex = this.TypeElementOrder.FindLastIndex(x => string.Equals(x.Name, "Methods", StringComparison));
-            // Example: "Methods" at index 3 puts the new group at index 4. Index 0 and -1 both
-            // fall through and append at the end.
-            if (lastMethodGroupIndex > 0)
+            // Example: "Methods" at index 3 puts the new group at index 4. Without a "Methods"
+            // group (-1) the new group is appended at the end.
+            if (lastMethodGroupIndex >= 0)
             {
                 this.TypeElementOrder.Insert(lastMethodGroupIndex + 1, ItemGroupFactory.CreateOverloadedOperatorsGroup());
             }

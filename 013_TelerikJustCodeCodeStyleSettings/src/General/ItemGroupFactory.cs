@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using Telerik.JustCode.Settings.Options;
 using Telerik.JustCode.CodeStyleSettings.General.Categories;
-using Telerik.JustCode.CodeStyleSettings.InternalUtilityExtensions;
 using Telerik.JustCode.Utils;
 
 namespace Telerik.JustCode.CodeStyleSettings.General

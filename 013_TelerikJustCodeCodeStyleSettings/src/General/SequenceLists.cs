@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Telerik.JustCode.CodeStyleSettings.General.Categories;
-using Telerik.JustCode.CodeStyleSettings.InternalUtilityExtensions;
 
 namespace Telerik.JustCode.CodeStyleSettings.General
 {

@@ -13,7 +13,7 @@ namespace Telerik.JustCode.CodeStyleSettings.JavaScript
     [DataContract(Namespace = "")]
 	[Export(typeof(ISharedSettingObject))]
     [Export(typeof(IUserSettingsObject))]
-    public class JavaScriptCodeStyleSettings : CodeStyleSettingsBase
+    public class JavaScriptCodeStyleSettings : CodeStyleSettingsBase, ISharedSettingObject
     {
         /// <summary>
         /// Supplies the resources for option previews on the settings screen.

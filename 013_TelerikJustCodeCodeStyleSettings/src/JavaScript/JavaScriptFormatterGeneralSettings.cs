@@ -1,16 +1,8 @@
 using System.Runtime.Serialization;
 using Telerik.JustCode.CodeStyleSettings.Common;
 using Telerik.JustCode.CodeStyleSettings.General;
-using Telerik.JustCode.MediumLanguageModel.Data;
-using Telerik.JustCode.MediumLanguageModel.Data.LocationData;
-using Telerik.JustCode.MediumLanguageModel.Feature;
-using Telerik.JustCode.MediumLanguageModel.JavaScript.LogicalFeatures;
-using Telerik.JustCode.JavaScript.LanguageModel.Data;
-using Telerik.JustCode.LanguageModel.Data;
 using Telerik.JustCode.Settings;
-using Telerik.JustCode.Settings.Info;
 using Telerik.JustCode.Settings.Options;
-using Telerik.JustCode.Settings.SettingsConverters;
 
 namespace Telerik.JustCode.CodeStyleSettings.JavaScript
 {

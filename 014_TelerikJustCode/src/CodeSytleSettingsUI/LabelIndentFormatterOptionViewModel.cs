@@ -1,6 +1,5 @@
 using System;
 using Telerik.JustCode.ComponentModel;
-using Telerik.JustCode.CodeStyleSettings.Formatter.Options.Api;
 using System.Windows;
 using System.Xml.Serialization;
 using Telerik.JustCode.CodeStyleSettings.General;
@@ -8,7 +7,6 @@ using Telerik.JustCode.Settings.Options;
 using Telerik.JustCode.UserInterface.Configuration;
 using Telerik.JustCode.Formatter.Configuration;
 using Telerik.JustCode.CodeStyleSettings.Roslyn.CSharp;
-using Telerik.JustCode.CodeStyleSettings.Formatter.Options.Api.LanguageSpecific.CSharp;
 
 #pragma warning disable 1591
 

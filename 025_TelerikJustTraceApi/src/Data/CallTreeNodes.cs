@@ -125,7 +125,7 @@ namespace Telerik.JustTrace.Api.Data
 
                 [EditorBrowsable(EditorBrowsableState.Never)]
                 [DurableMember(FieldKeys.FixedV1, Order=0)]
-                public Fixed data;
+                public unsafe fixed uint data[4];
 
                 [DurableMember]
                 public uint PathHash;
@@ -149,7 +149,7 @@ namespace Telerik.JustTrace.Api.Data
                     {
                         coercion.Override("data", (ctx) =>
                         {
-                            fixed (uint* self = &ctx.Object.data.FixedElementField)
+                            fixed (uint* self = ctx.Object.data)
                             {
                                 for (int i = 0; i < 4; i++)
                                     self[i] = ctx.Values.GetValue<uint>(i);
@@ -174,7 +174,7 @@ namespace Telerik.JustTrace.Api.Data
                 {
                     get
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             // Bits 0–26 of word 0. The top 5 bits belong to NextSiblingId and are
                             // kept when this is set.
@@ -183,7 +183,7 @@ namespace Telerik.JustTrace.Api.Data
                     }
                     set
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             fixedPart[0] = (value & CallTreeNode.MAX_NODE_ID) | (4160749568u & fixedPart[0]);
                         }
@@ -194,7 +194,7 @@ namespace Telerik.JustTrace.Api.Data
                 {
                     get
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             // A 27-bit id split across two words: its low 5 bits are the top 5
                             // bits of word 0, and its high 22 bits are the low 22 bits of word 1.
@@ -203,7 +203,7 @@ namespace Telerik.JustTrace.Api.Data
                     }
                     set
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             // Each write masks its own bits and ORs back the neighbouring field's
                             // bits, so setting one id never disturbs another.
@@ -217,7 +217,7 @@ namespace Telerik.JustTrace.Api.Data
                 {
                     get
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             // The low 10 bits come from the top of word 1 (0xFFC00000), and the
                             // high 17 bits come from the low 17 bits of word 2.
@@ -226,7 +226,7 @@ namespace Telerik.JustTrace.Api.Data
                     }
                     set
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             fixedPart[1] = ((value << 22) & 4290772992u) | (4194303u & fixedPart[1]);
                             fixedPart[2] = ((value >> 10) & 131071u) | (4294836224u & fixedPart[2]);
@@ -238,7 +238,7 @@ namespace Telerik.JustTrace.Api.Data
                 {
                     get
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             // The low 15 bits come from the top of word 2 (0xFFFE0000), and the
                             // high 12 bits come from the low 12 bits of word 3.
@@ -247,7 +247,7 @@ namespace Telerik.JustTrace.Api.Data
                     }
                     set
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             fixedPart[2] = ((value << 17) & 4294836224u) | (131071u & fixedPart[2]);
                             fixedPart[3] = ((value >> 15) & 4095u) | (4294963200u & fixedPart[3]);
@@ -259,7 +259,7 @@ namespace Telerik.JustTrace.Api.Data
                 {
                     get
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             // FunctionId has only 20 bits (the top of word 3), so function ids of
                             // 1,048,576 and above are truncated when stored.
@@ -268,7 +268,7 @@ namespace Telerik.JustTrace.Api.Data
                     }
                     set
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             fixedPart[3] = ((value << 12) & 4294963200u) | (4095u & fixedPart[3]);
                         }
@@ -356,7 +356,7 @@ namespace Telerik.JustTrace.Api.Data
 
                 [EditorBrowsable(EditorBrowsableState.Never)]
                 [DurableMember(FieldKeys.FixedV1, Order = 0)]
-                public Fixed data;
+                public unsafe fixed uint data[4];
 
                 [DurableMember]
                 public uint PathHash;
@@ -382,7 +382,7 @@ namespace Telerik.JustTrace.Api.Data
                     {
                         coercion.Override("data", (ctx) =>
                         {
-                            fixed (uint* self = &ctx.Object.data.FixedElementField)
+                            fixed (uint* self = ctx.Object.data)
                             {
                                 for (int i = 0; i < 4; i++)
                                     self[i] = ctx.Values.GetValue<uint>(i);
@@ -403,14 +403,14 @@ namespace Telerik.JustTrace.Api.Data
                 {
                     get
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             return fixedPart[0] & CallTreeNode.MAX_NODE_ID;
                         }
                     }
                     set
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             fixedPart[0] = (value & CallTreeNode.MAX_NODE_ID) | (4160749568u & fixedPart[0]);
                         }
@@ -421,14 +421,14 @@ namespace Telerik.JustTrace.Api.Data
                 {
                     get
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             return ((fixedPart[0] & 4160749568u) >> 27) | ((fixedPart[1] & 4194303u) << 5);
                         }
                     }
                     set
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             fixedPart[0] = ((value << 27) & 4160749568u) | (CallTreeNode.MAX_NODE_ID & fixedPart[0]);
                             fixedPart[1] = ((value >> 5) & 4194303u) | (4290772992u & fixedPart[1]);
@@ -440,14 +440,14 @@ namespace Telerik.JustTrace.Api.Data
                 {
                     get
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             return ((fixedPart[1] & 4290772992u) >> 22) | ((fixedPart[2] & 131071u) << 10);
                         }
                     }
                     set
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             fixedPart[1] = ((value << 22) & 4290772992u) | (4194303u & fixedPart[1]);
                             fixedPart[2] = ((value >> 10) & 131071u) | (4294836224u & fixedPart[2]);
@@ -459,14 +459,14 @@ namespace Telerik.JustTrace.Api.Data
                 {
                     get
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             return ((fixedPart[2] & 4294836224u) >> 17) | ((fixedPart[3] & 4095u) << 15);
                         }
                     }
                     set
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             fixedPart[2] = ((value << 17) & 4294836224u) | (131071u & fixedPart[2]);
                             fixedPart[3] = ((value >> 15) & 4095u) | (4294963200u & fixedPart[3]);
@@ -478,14 +478,14 @@ namespace Telerik.JustTrace.Api.Data
                 {
                     get
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             return (fixedPart[3] & 4294963200u) >> 12;
                         }
                     }
                     set
                     {
-                        fixed (uint* fixedPart = &this.data.FixedElementField)
+                        fixed (uint* fixedPart = this.data)
                         {
                             fixedPart[3] = ((value << 12) & 4294963200u) | (4095u & fixedPart[3]);
                         }

@@ -9,13 +9,9 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Telerik.JustTrace.Util;
 using ClrProfiler;
-using Telerik.JustTrace.Util.Extensions;
-using Telerik.JustTrace.Util.Messaging;
 using Telerik.JustTrace.Api.Data;
 using Telerik.JustTrace.Api.Data.Memory;
 using Telerik.JustTrace.Api.Session;
-using Telerik.JustTrace.Util.ProcessManip;
-using JustTraceApi;
 
 namespace Telerik.JustTrace.Api.Session
 {

@@ -413,6 +413,29 @@ namespace Telerik.JustTrace.Api.Session
       return result;
     }
 
+    /// <summary>
+    /// Data of every reported target collected between start and end, in one snapshot stamped
+    /// like the other snapshots of the session.
+    /// </summary>
+    public virtual ISnapshot GetSnapshot(DateTime start, DateTime end)
+    {
+      var sessionInfo = this.GetSessionInfo();
+      CompositeSnapshot result = new CompositeSnapshot(this.DefaultSnapshotType, Guid.NewGuid(), sessionInfo, DateTime.Now);
+
+      lock (sync)
+      {
+        foreach (ProfiledTarget target in this.TargetProcesses.Where(p => p.Reported))
+        {
+          var snapshot = target.DefaultProfiler.GetSnapshot(start, end);
+          snapshot.ProcessName = target.Target.ProcessName;
+          snapshot.Title = target.Target.TitleName;
+          result.Add(snapshot);
+        }
+      }
+
+      return result;
+    }
+
     public virtual int InduceGC()
     {
       return this.ProfilerControllerService.InduceGC();

@@ -2,7 +2,6 @@ using System;
 using System.ServiceModel;
 using System.Threading;
 using Telerik.JustTrace.Api.Session.Controller;
-using Telerik.JustTrace.Api.Session.Loader;
 
 namespace Telerik.JustTrace.Api.Utilities
 {

@@ -832,7 +832,7 @@ namespace Telerik.Windows.Controls.Diagrams
             if (Math.Abs(sweep - 360) < 0.000001)
             {
                 sweep = 180;
-                Utils.ArcConvert(rectangle, startAngle, sweep, ref pt1, ref pt2, ref isLargeArc, ref sweepDirection);
+                Utils.ArcConvert(rectangle, startAngle, sweep, out pt1, out pt2, out isLargeArc, out sweepDirection);
 
                 var arcnew = new ArcSegment
                 {
@@ -857,7 +857,7 @@ namespace Telerik.Windows.Controls.Diagrams
             }
             else
             {
-                Utils.ArcConvert(rectangle, startAngle, sweep, ref pt1, ref pt2, ref isLargeArc, ref sweepDirection);
+                Utils.ArcConvert(rectangle, startAngle, sweep, out pt1, out pt2, out isLargeArc, out sweepDirection);
 
                 var arcnew = new ArcSegment
                 {

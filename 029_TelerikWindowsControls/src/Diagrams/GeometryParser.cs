@@ -208,13 +208,13 @@ namespace Telerik.Windows.Controls.Diagrams
             {
                 // doubleFormat is null, so every number uses the default round-trip formatting of
                 // the en-us culture.
-                result.Append("M " + figure.StartPoint.ToString(doubleFormat, culture) + " ");
+                result.Append("M " + ((IFormattable)figure.StartPoint).ToString(doubleFormat, culture) + " ");
                 foreach (var segment in figure.Segments)
                 {
                     if (segment is LineSegment)
                     {
                         var segm = segment as LineSegment;
-                        result.Append("L " + segm.Point.ToString(doubleFormat, culture) + " ");
+                        result.Append("L " + ((IFormattable)segm.Point).ToString(doubleFormat, culture) + " ");
                     }
                     else if (segment is PolyLineSegment)
                     {
@@ -222,7 +222,7 @@ namespace Telerik.Windows.Controls.Diagrams
                         result.Append("L ");
                         foreach (Point point in segm.Points)
                         {
-                            result.Append(point.ToString(doubleFormat, culture) + " ");
+                            result.Append(((IFormattable)point).ToString(doubleFormat, culture) + " ");
                         }
                     }
                     else if (segment is BezierSegment)

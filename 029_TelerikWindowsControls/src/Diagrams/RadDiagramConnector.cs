@@ -129,7 +129,7 @@ namespace Telerik.Windows.Controls.Diagrams
 
                 var shapeBounds = this.Shape.Bounds;
 
-                var shapeTopLeft = shapeBounds.TopLeft();
+                var shapeTopLeft = shapeBounds.TopLeft;
                 // Called only to refresh relativePosition from the current size and Offset. The
                 // returned centered point is not needed here.
                 this.GetPosition(shapeBounds.ToSize());

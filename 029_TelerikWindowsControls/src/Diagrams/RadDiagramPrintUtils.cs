@@ -11,7 +11,7 @@ namespace Telerik.Windows.Controls.Diagrams
         /// Tiles the diagram's enclosing bounds into a grid of pages aligned to multiples of the
         /// page size.
         /// </summary>
-        internal static RadDiagramPagesInfo CalculatePages(this RadDiagram diagram, Size pageSize, Thickness pageMargin)
+        internal static RadDiagramPagesInfo CalculatePages(RadDiagram diagram, Size pageSize, Thickness pageMargin)
         {
             // Margins wider than the page clamp the content size to zero rather than going
             // negative.

@@ -1003,6 +1003,7 @@ namespace Telerik.Windows.Controls.Diagrams
 
         bool IDiagramItem.IsEnabled
         {
+            get { return this.IsEnabled; }
             set
             {
                 this.IsEnabled = value;

@@ -15,6 +15,7 @@ namespace Telerik.Windows.Controls.Diagrams
     internal enum ZoomType
     {
         Incremental,
-        Absolute
+        Absolute,
+        Relative
     }
 }

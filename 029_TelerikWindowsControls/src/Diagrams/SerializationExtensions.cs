@@ -47,7 +47,7 @@ namespace Telerik.Windows.Controls.Diagrams
         /// </summary>
         /// <param name="data">The data.</param>
         /// <param name="nodeName">Name of the element.</param>
-        public static Brush GetBrush(object data, string nodeName)
+        public static Brush GetBrush(this object data, string nodeName)
         {
             // Solid brushes serialize to a bare color string, so any string input is treated as a
             // solid color.

@@ -197,7 +197,7 @@ namespace Telerik.Windows.Controls.GridView
             }
             else
             {
-                row = this.gridViewDataControl.GetContainerForItemInternal(item);
+                row = (IVirtualizedContainer)this.gridViewDataControl.GetContainerForItemInternal(item);
             }
             // Add throws if the item already has a container, so this is only for items that
             // GetContainerForItem could not serve.

@@ -53,7 +53,7 @@ namespace Telerik.Windows.Controls.GridView
         private static void OnShowGroupPanelChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             GridViewDataControl gridView = (GridViewDataControl)sender;
-            gridView.OnShowColumnHeadersChanged((bool)e.OldValue, (bool)e.NewValue);
+            gridView.OnShowGroupPanelChanged((bool)e.OldValue, (bool)e.NewValue);
 
             GridViewDataControl.OnNotifyColumnHeaderPropertyChanged(sender, e);
 

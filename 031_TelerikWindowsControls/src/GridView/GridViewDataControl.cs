@@ -17,7 +17,7 @@ namespace Telerik.Windows.Controls.GridView
     /// Represents a Telerik WPF GridView control.
     /// </summary>
     public partial class GridViewDataControl : BaseItemsControl, IScrollingServiceCore, IScrollingInfo, IDataControl,
-        Telerik.Windows.Data.IWeakEventListener<PropertyChangedEventArgs>, Telerik.Windows.Data.IWeakEventListener<Telerik.Windows.Data.DataErrorsChangedEventArgs>
+        Telerik.Windows.Data.IWeakEventListener<PropertyChangedEventArgs>, Telerik.Windows.Data.IWeakEventListener<System.ComponentModel.DataErrorsChangedEventArgs>
     {
         #region Internal methods
 

@@ -98,9 +98,7 @@ namespace Telerik.Windows.Controls
             {
                 result = true;
                 var oldValue = this.SelectedItem;
-                // The removed item is passed as the new item, so handlers receive it in both the
-                // added and removed lists.
-                var newValue = item;
+                object newValue = null;
                 this.selectedItem = null;
                 if (this.SelectedItems != null)
                 {

@@ -7,7 +7,7 @@ namespace Telerik.Windows.Controls.Buttons
     /// <summary>
     /// Represents a peer class for <see cref="RadButton"/>.
     /// </summary>
-    public class RadButtonAutomationPeer : ButtonAutomationPeer
+    public class RadButtonAutomationPeer : ButtonAutomationPeer, System.Windows.Automation.Provider.IInvokeProvider
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="RadButtonAutomationPeer"/> class.

@@ -9,7 +9,7 @@ namespace Telerik.Windows.Controls.Buttons
     /// <summary>
     /// Represents a peer class for <see cref="RadToggleButton"/>.
     /// </summary>
-    public class RadToggleButtonAutomationPeer : ToggleButtonAutomationPeer
+    public class RadToggleButtonAutomationPeer : ToggleButtonAutomationPeer, System.Windows.Automation.Provider.IToggleProvider
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="RadToggleButtonAutomationPeer"/> class.

@@ -46,7 +46,7 @@ namespace Telerik.Windows.Controls.Internal
 
         Point IPanelKeyboardHelper.GetOffsets(int index)
         {
-            if (index < 0 && index >= this.PanelHelper.Children.Count)
+            if (index < 0 || index >= this.PanelHelper.Children.Count)
             {
                 return new Point(this.scrollingInfo.HorizontalOffset, this.scrollingInfo.VerticalOffset);
             }

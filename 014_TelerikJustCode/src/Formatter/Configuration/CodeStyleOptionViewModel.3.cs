@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using Telerik.JustCode.CodeStyleSettings.Formatter.Options.Api;
 using Telerik.JustCode.CodeStyleSettings.General;
 using Telerik.JustCode.ComponentModel;
 using Telerik.JustCode.Settings.Options;

@@ -1,7 +1,6 @@
 using Telerik.JustCode.CodeStyleSettings.General;
 using Telerik.JustCode.ComponentModel;
 using Telerik.JustCode.Settings.Options;
-using Telerik.JustCode.Telerik.UserInterface.Configuration;
 using Telerik.JustCode.UserInterface.Configuration;
 using System;
 

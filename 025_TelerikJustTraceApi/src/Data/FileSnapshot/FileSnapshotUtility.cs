@@ -107,7 +107,7 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
                 int version = sessionInfo.Version;
                 foreach (string file in files)
                 {
-                    string[] splits = file.Split('\\');
+                    string[] splits = file.Split(Path.DirectorySeparatorChar);
                     int pid;
                     if (splits.Length == 2 && int.TryParse(splits[0], out pid) && !pids.ContainsKey(pid))
                     {
@@ -157,7 +157,7 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
 
                 foreach (string file in files)
                 {
-                    string[] splits = file.Split('\\');
+                    string[] splits = file.Split(Path.DirectorySeparatorChar);
                     int pid;
                     int threadId;
                     if (splits.Length == 3 && int.TryParse(splits[0], out pid) && int.TryParse(splits[1], out threadId))

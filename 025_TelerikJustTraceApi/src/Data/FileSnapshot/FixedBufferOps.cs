@@ -101,6 +101,7 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
             // are computed from it.
             il.Emit(OpCodes.Ldarg_0); // struct pointer to the start of heap object
             il.Emit(OpCodes.Ldflda, fixedBufferField); // address of the field start within the struct
+            il.Emit(OpCodes.Ldflda, fixedBufferField.FieldType.GetField("FixedElementField")); // typed as its first element
             il.Emit(OpCodes.Stloc, ptr); // store the field start
             var fixedBufferSize = fixedBufferAttr.Length;
             // The loop runs at generation time, so the emitted method has no loop. A 16-element

@@ -136,7 +136,7 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
         {
             public override Type BindToType(string assemblyName, string typeName)
             {
-                return TypeRef.ResolveTypeAnyVersion(typeName, assemblyName, throwIfNotFound: true);
+                return TypeRef.ResolveTypeAnyVersion(typeName, assemblyName, processDcsShorthands: false);
             }
         }
     }

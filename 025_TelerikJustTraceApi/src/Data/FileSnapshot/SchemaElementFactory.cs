@@ -678,6 +678,31 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
                 ctx.Values.StoreValue(Id, collection);
             }
 
+            public override void AppendWriteExpressions(Expression writer, Expression member, ICollection<Expression> writes)
+            {
+                // Mirror of ReadValue: the Int32 count unless the count is fixed, then the raw bytes.
+                var field = member is MemberExpression ? ((MemberExpression)member).Member as FieldInfo : null;
+                if (field != null && Attribute.IsDefined(field, typeof(System.Runtime.CompilerServices.FixedBufferAttribute)))
+                {
+                    writes.Add(Expression.Call(FixedBufferOps.CreateWritingOp(field), ((MemberExpression)member).Expression, writer));
+                    return;
+                }
+                Action<BinaryWriter, T[], Int32, Boolean> method = WriteArray;
+                writes.Add(Expression.Call(method.Method, writer, member, Expression.Constant(typeSize), Expression.Constant(FixedCount == null)));
+            }
+
+            private static void WriteArray(BinaryWriter writer, T[] array, Int32 typeSize, Boolean writeCount)
+            {
+                var count = array == null ? 0 : array.Length;
+                if (writeCount)
+                    writer.Write(count);
+                if (count == 0)
+                    return;
+                var bytes = new byte[checked(count * typeSize)];
+                Buffer.BlockCopy(array, 0, bytes, 0, bytes.Length);
+                writer.Write(bytes);
+            }
+
             private static void EnsureAvailable(BinaryReader reader, Int64 byteCount)
             {
                 var stream = reader.BaseStream;

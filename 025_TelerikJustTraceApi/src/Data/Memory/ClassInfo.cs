@@ -51,7 +51,7 @@ namespace Telerik.JustTrace.Api.Data.Memory
 		{
 			get
 			{
-				if (this.FullTypeName[0].Usage == Profilers.TypeNameEntryUsage.NameSpaceComponent)
+				if (this.FullTypeName[0].Usage == Profilers.TypeNameContentType.NameSpace)
 				{
 					return this.FullTypeName[0].Content + "." + this.ClassName;
 				}
@@ -73,7 +73,7 @@ namespace Telerik.JustTrace.Api.Data.Memory
                 for (int i = 0; i < count; i++)
                 {
                     Profilers.TypeNameEntry typeName = typeNameEntry[i];
-                    if (typeName.Usage != Profilers.TypeNameEntryUsage.NameSpaceComponent)
+                    if (typeName.Usage != Profilers.TypeNameContentType.NameSpace)
                     {
                         sb.Append(typeName.Content);
                     }

@@ -107,7 +107,7 @@ namespace Telerik.JustTrace.Api.Data.Memory
 							this.ClassMap.AddClassInstance(vertexType, vertexSize, vertexRetainedSizeForTypeStats, current2.Generation);
 							GcStats[] array = this.gcGenObjectStats;
 							byte generation = current2.Generation;
-							array[(int)generation].GenObjectCounts = array[(int)generation].GenObjectCounts + 1L;
+							array[(int)generation].GenObjectCounts = array[(int)generation].GenObjectCounts + 1;
 							GcStats[] array2 = this.gcGenObjectStats;
 							byte generation2 = current2.Generation;
 							array2[(int)generation2].GenObjectsSizes = array2[(int)generation2].GenObjectsSizes + vertexSize;

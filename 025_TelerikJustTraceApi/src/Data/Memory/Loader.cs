@@ -380,7 +380,7 @@ namespace Telerik.JustTrace.Api.Data.Memory
             tempObjectArrayStarts = null;
             tempObjectArrayData = null;
 
-            Util.Util.ForEach(gcGenObjectStats, delegate(GcStats oc) { oc.Clear(); });
+            Util.ForEach(gcGenObjectStats, delegate(GcStats oc) { oc.Clear(); });
             // Dominators must be found before the loop below, because it reads retained sizes that
             // depend on them.
             objectGraph.FindDominators();

@@ -95,7 +95,7 @@ namespace Telerik.JustTrace.Api.Data.Performance
             // one.
             if (coercion.HasField(FieldKeys.CreationTimestamp_Long))
             {
-                coercion.Override(me => me.CreationTimestamp, ctx => ctx.Object.CreationTimestamp = DateTime.FromFileTimeUtc(ctx.Values.GetValue<long>(FieldKeys.CreationTimestamp_Long)));
+                coercion.Override(me => me.CreationTimestamp, ctx => ctx.Object.CreationTimestamp = DateTime.FromFileTimeUtc(ctx.Values.GetValue<long>((int)FieldKeys.CreationTimestamp_Long)));
             }
         }
 

@@ -62,6 +62,14 @@ namespace Telerik.JustTrace.Api.Session.Controller
             }
         }
 
+        /// <summary>
+        /// Sampling data is flushed to the data files on request, so a snapshot is a flush.
+        /// </summary>
+        public override int GetSnapshot(bool isTerminateProfilee)
+        {
+            return SendProfiledInformation();
+        }
+
         public override int InduceGC()
         {
             var logger = LoggerFactory.Get();

@@ -62,6 +62,14 @@ namespace Telerik.JustTrace.Api.Session.Controller
         }
 
         /// <summary>
+        /// Tracing data is written as it is collected; the server has no snapshot call.
+        /// </summary>
+        public override int GetSnapshot(bool isTerminateProfilee)
+        {
+            return 0;
+        }
+
+        /// <summary>
         /// Asks the profiled process to run a garbage collection through the tracing command
         /// server.
         /// </summary>

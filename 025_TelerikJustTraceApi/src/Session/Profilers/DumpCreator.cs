@@ -1,7 +1,6 @@
 using System;
 using Telerik.JustTrace.Util;
 using System.IO;
-using Telerik.JustTrace.Util.Extensions;
 
 namespace Telerik.JustTrace.Api.Session.Profilers
 {

@@ -106,7 +106,7 @@ namespace Telerik.JustTrace.Api.Session.Profilers
             var snapshots = new List<ProcessSnapshot>();
             foreach (var  dataLoader in collection)
             {
-                var processSnapshot = new ProcessSnapshot(processId, dataLoader.Timestamp, processMetadata, dataLoader);
+                var processSnapshot = new ProcessSnapshot(processId, dataLoader.Timestamp, processMetadata, dataLoader, null);
                 ProcessCallTreeFileLoaders(processSnapshot, right);
                 snapshots.Add(processSnapshot);
             }

@@ -9,6 +9,7 @@ namespace Telerik.JustTrace.Api.Session.Targets
     [Flags]
     public enum TargetEnumerationFlags
     {
+        None = 0,
         OnlyCurrentSession = 1,
         OmitNet2 = 2,
         OnlyNative = 4

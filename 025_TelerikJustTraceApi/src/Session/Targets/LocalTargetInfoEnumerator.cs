@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-using Telerik.JustTrace.Api.Errors;
 using Telerik.JustTrace.Api.Extensions;
-using Telerik.JustTrace.Api.Session.AppHost;
 using Telerik.JustTrace.Api.Targets.RuntimeProfiling;
-using Telerik.JustTrace.Api.WP7;
 
 namespace Telerik.JustTrace.Api.Session.Targets
 {
@@ -38,7 +35,7 @@ namespace Telerik.JustTrace.Api.Session.Targets
             // per instance talks to ClrHelper at a time.
             lock (this.syncObject)
             {               
-                managedProcesses = ClrHelper.GetManagedProcesses(flags.HasFlag(TargetEnumerationFlags.OnlyCurrentSession), includeNet2Apps: !flags.HasFlag(TargetEnumerationFlags.OmitNet2));
+                managedProcesses = ClrHelper.GetManagedProcesses(flags.HasFlag(TargetEnumerationFlags.OnlyCurrentSession), includeNet2: !flags.HasFlag(TargetEnumerationFlags.OmitNet2));
             }
 
             if (!flags.HasFlag(TargetEnumerationFlags.OnlyNative))

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Collections;
-using Telerik.JustTrace.Api.Exceptions;
-using Telerik.JustTrace.Api.Launcher.Compilation;
-using Telerik.JustTrace.Api.Session.Options;
 using Telerik.JustTrace.Api.Session.Targets;
 using Telerik.JustTrace.Util;
 using Microsoft.Win32.SafeHandles;
@@ -15,9 +12,7 @@ using System.Management;
 using Telerik.JustTrace.Api.Session.Profilers;
 using Telerik.JustTrace.Api.Interop.CLR;
 using Telerik.JustTrace.Api.Extensions;
-using Telerik.JustTrace.Api.Interop.WindowsVista;
 using System.Diagnostics;
-using Telerik.JustTrace.Api.Session.Report;
 using Telerik.JustTrace.Api.Session;
 
 

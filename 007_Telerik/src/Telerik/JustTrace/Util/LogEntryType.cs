@@ -5,6 +5,8 @@ namespace Telerik.JustTrace.Util {
 	public enum LogEntryType {
 		Information,
 		Warning,
-		Error
+		Error,
+		Info,
+		Critical
 	}
 }

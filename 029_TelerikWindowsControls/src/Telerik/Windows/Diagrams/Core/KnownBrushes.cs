@@ -1,4 +1,5 @@
 using System.Windows.Media;
+using Telerik.Windows.Controls;
 
 namespace Telerik.Windows.Diagrams.Core
 {

@@ -1,0 +1,76 @@
+using System;
+using System.ServiceModel;
+using System.Threading;
+using Telerik.JustTrace.Api.Session.Controller;
+
+namespace Telerik.JustTrace.CommandServer
+{
+    /// <summary>
+    /// Subscribes the command server's endpoint with the controller service: once at start, then
+    /// every few seconds until the controller answers non-zero (it no longer wants the subscriber).
+    /// </summary>
+    internal class PingHelper
+    {
+        private const int PingPeriodMilliseconds = 5000;
+
+        private readonly Guid sessionId;
+        private readonly int processId;
+        private readonly string controllerEndPoint;
+        private readonly string controllerSvcEndPoint;
+        private readonly Guid profilerGuid;
+        private Timer timer;
+
+        public PingHelper(Guid sessionId, int processId, string controllerEndPoint, string controllerSvcEndPoint, Guid profilerGuid)
+        {
+            this.sessionId = sessionId;
+            this.processId = processId;
+            this.controllerEndPoint = controllerEndPoint;
+            this.controllerSvcEndPoint = controllerSvcEndPoint;
+            this.profilerGuid = profilerGuid;
+        }
+
+        /// <summary>
+        /// One Subscribe call. Returns the controller's answer, or 1 when it cannot be reached.
+        /// </summary>
+        public int Ping(bool first)
+        {
+            try
+            {
+                var binding = BindingFactory.CreateBinding();
+                var factory = new ChannelFactory<IProfilerNotification>(binding, new EndpointAddress(this.controllerSvcEndPoint));
+                try
+                {
+                    var ret = factory.CreateChannel().Subscribe(this.controllerEndPoint, this.processId, this.sessionId, this.profilerGuid);
+                    factory.Close();
+                    return ret;
+                }
+                catch
+                {
+                    factory.Abort();
+                    throw;
+                }
+            }
+            catch (Exception ex)
+            {
+                if (first)
+                {
+                    DebugConsole.OutputDebugString("JTCS: PingHelper: " + ex.ToString());
+                }
+                return 1;
+            }
+        }
+
+        public void Start()
+        {
+            this.timer = new Timer(this.OnTimer, null, PingPeriodMilliseconds, PingPeriodMilliseconds);
+        }
+
+        private void OnTimer(object state)
+        {
+            if (this.Ping(false) != 0)
+            {
+                this.timer.Dispose();
+            }
+        }
+    }
+}

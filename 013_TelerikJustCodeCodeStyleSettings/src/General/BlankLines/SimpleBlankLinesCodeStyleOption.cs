@@ -1,0 +1,142 @@
+namespace Telerik.JustCode.CodeStyleSettings.General.BlankLines
+{
+    using System;
+    using System.Globalization;
+    using System.Runtime.Serialization;
+    using System.Xml;
+    using System.Xml.Schema;
+    using System.Xml.Serialization;
+    using Telerik.JustCode.Settings.Options;
+
+    /// <summary>
+    /// The least and the most blank lines kept after a construct, with the text that describes
+    /// when they apply.
+    /// </summary>
+    public class SimpleBlankLinesCodeStyleOption : IEquatable<SimpleBlankLinesCodeStyleOption>, IXmlSerializable
+    {
+        public SimpleBlankLinesCodeStyleOption()
+            : this(null, 0, 0)
+        {
+        }
+
+        public SimpleBlankLinesCodeStyleOption(string description, int minBlankLinesAfter, int maxBlankLinesAfter)
+        {
+            this.Description = description;
+            this.MinBlankLinesAfter = minBlankLinesAfter;
+            this.MaxBlankLinesAfter = maxBlankLinesAfter;
+        }
+
+        public string Description { get; set; }
+
+        public int MinBlankLinesAfter { get; set; }
+
+        public int MaxBlankLinesAfter { get; set; }
+
+        public void Update(int minBlankLinesAfter, int maxBlankLinesAfter)
+        {
+            this.MinBlankLinesAfter = minBlankLinesAfter;
+            this.MaxBlankLinesAfter = maxBlankLinesAfter;
+        }
+
+        public bool Equals(SimpleBlankLinesCodeStyleOption other)
+        {
+            return !ReferenceEquals(other, null)
+                && this.MinBlankLinesAfter == other.MinBlankLinesAfter
+                && this.MaxBlankLinesAfter == other.MaxBlankLinesAfter
+                && string.Equals(this.Description, other.Description);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return this.Equals(obj as SimpleBlankLinesCodeStyleOption);
+        }
+
+        public override int GetHashCode()
+        {
+            return ((17 * 23 + this.MinBlankLinesAfter) * 23 + this.MaxBlankLinesAfter) * 23 + (this.Description != null ? this.Description.GetHashCode() : 0);
+        }
+
+        public XmlSchema GetSchema()
+        {
+            return null;
+        }
+
+        /// <summary>Reads the elements WriteXml writes; missing ones keep their values.</summary>
+        public void ReadXml(XmlReader reader)
+        {
+            int depth = -1;
+            while (reader.Read())
+            {
+                if (reader.NodeType == XmlNodeType.Element && depth < 0)
+                {
+                    depth = reader.Depth;
+                    if (reader.IsEmptyElement)
+                    {
+                        break;
+                    }
+
+                    continue;
+                }
+
+                if (reader.NodeType == XmlNodeType.EndElement && reader.Depth <= depth)
+                {
+                    break;
+                }
+
+                if (reader.NodeType != XmlNodeType.Element)
+                {
+                    continue;
+                }
+
+                switch (reader.Name)
+                {
+                    case "Description":
+                        this.Description = reader.ReadElementContentAsString();
+                        break;
+                    case "MinBlankLinesAfter":
+                        this.MinBlankLinesAfter = int.Parse(reader.ReadElementContentAsString(), CultureInfo.InvariantCulture);
+                        break;
+                    case "MaxBlankLinesAfter":
+                        this.MaxBlankLinesAfter = int.Parse(reader.ReadElementContentAsString(), CultureInfo.InvariantCulture);
+                        break;
+                }
+            }
+        }
+
+        public void WriteXml(XmlWriter writer)
+        {
+            writer.WriteElementString("Description", this.Description ?? string.Empty);
+            writer.WriteElementString("MinBlankLinesAfter", this.MinBlankLinesAfter.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("MaxBlankLinesAfter", this.MaxBlankLinesAfter.ToString(CultureInfo.InvariantCulture));
+        }
+    }
+
+    /// <summary>A blank-lines option: a simple or a complex blank-lines value.</summary>
+    [DataContract(Namespace = "")]
+    public class BlankLinesCodeStyleOption<T> : ISettingsOption<T>
+    {
+        public BlankLinesCodeStyleOption()
+        {
+        }
+
+        public BlankLinesCodeStyleOption(T value)
+        {
+            this.Value = value;
+        }
+
+        [DataMember]
+        public T Value { get; set; }
+
+        object ISettingsOption.Value
+        {
+            get { return this.Value; }
+        }
+
+        public bool IsModified { get; set; }
+
+        public static implicit operator BlankLinesCodeStyleOption<T>(T value)
+        {
+            return new BlankLinesCodeStyleOption<T>(value);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Telerik.Windows.Diagrams.Core
+{
+    /// <summary>
+    /// Specifies the layout algorithm applied to a diagram.
+    /// </summary>
+    public enum LayoutType
+    {
+        None,
+        Sugiyama,
+        Tree
+    }
+}
