@@ -4,6 +4,7 @@ namespace Telerik.Windows.Controls
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
+    using System.ComponentModel;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;

@@ -36,19 +36,7 @@ namespace Telerik.JustTrace.CommandServer
         {
             try
             {
-                var binding = BindingFactory.CreateBinding();
-                var factory = new ChannelFactory<IProfilerNotification>(binding, new EndpointAddress(this.controllerSvcEndPoint));
-                try
-                {
-                    var ret = factory.CreateChannel().Subscribe(this.controllerEndPoint, this.processId, this.sessionId, this.profilerGuid);
-                    factory.Close();
-                    return ret;
-                }
-                catch
-                {
-                    factory.Abort();
-                    throw;
-                }
+                return this.Subscribe();
             }
             catch (Exception ex)
             {
@@ -60,16 +48,42 @@ namespace Telerik.JustTrace.CommandServer
             }
         }
 
+        private int Subscribe()
+        {
+            var binding = BindingFactory.CreateBinding();
+            var factory = new ChannelFactory<IProfilerNotification>(binding, new EndpointAddress(this.controllerSvcEndPoint));
+            try
+            {
+                var ret = factory.CreateChannel().Subscribe(this.controllerEndPoint, this.processId, this.sessionId, this.profilerGuid);
+                factory.Close();
+                return ret;
+            }
+            catch
+            {
+                factory.Abort();
+                throw;
+            }
+        }
+
         public void Start()
         {
             this.timer = new Timer(this.OnTimer, null, PingPeriodMilliseconds, PingPeriodMilliseconds);
         }
 
+        /// <summary>
+        /// An unreachable controller is tried again on the next tick.
+        /// </summary>
         private void OnTimer(object state)
         {
-            if (this.Ping(false) != 0)
+            try
             {
-                this.timer.Dispose();
+                if (this.Subscribe() != 0)
+                {
+                    this.timer.Dispose();
+                }
+            }
+            catch (Exception)
+            {
             }
         }
     }

@@ -136,7 +136,7 @@ namespace Telerik.JustCode.ModuleFactory
         /// the result holds the prerequisite assemblies, one folder scan, and every extension entry
         /// that loaded.
         /// </summary>
-        private ComposablePartCatalog GetModulesCatalog()
+        internal ComposablePartCatalog GetModulesCatalog()
         {
             List<Assembly> enginePrerequisiteAssemblies = new List<Assembly>
             {

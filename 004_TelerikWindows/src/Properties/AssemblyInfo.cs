@@ -7,4 +7,5 @@ using System.Windows;
 [assembly: InternalsVisibleTo("Telerik.Windows.Controls.Diagrams")]
 [assembly: InternalsVisibleTo("Telerik.Windows.Controls.RibbonView.2013.2.0812.1140")]
 [assembly: InternalsVisibleTo("Telerik.Windows.Controls.GridView")]
+[assembly: InternalsVisibleTo("Telerik.Windows.Controls.DataVisualization")]
 [assembly: InternalsVisibleTo("Controls.Tests")]

@@ -23,22 +23,6 @@ namespace Telerik.JustCode.LanguageFrontend
 
         public IEnumerable<string> Extensions { get; private set; }
     }
-
-    /// <summary>The engine's languages; none of the front ends defines code markers of its own.</summary>
-    public class CLMEngineLanguageSupport : IEngineLanguageSupport
-    {
-        public CLMEngineLanguageSupport(IFileLanguage[] fileLanguages)
-        {
-            this.FileLanguages = fileLanguages;
-        }
-
-        public IFileLanguage[] FileLanguages { get; private set; }
-
-        public IEnumerable<CodeMarkerGroup> FrontendCodeMarkerGroups
-        {
-            get { return Enumerable.Empty<CodeMarkerGroup>(); }
-        }
-    }
 }
 
 namespace Telerik.JustCode.LanguageFrontend.Roslyn.CSharp
@@ -147,12 +131,32 @@ namespace Telerik.JustCode.LanguageFrontend.Resx
 
 namespace Telerik.JustCode.LanguageFrontend.Dotnet
 {
+    using System.Collections.Generic;
+    using System.Linq;
+    using Telerik.JustCode.CommonLanguageModel;
+    using Telerik.JustCode.CommonLanguageModel.Data;
     using Telerik.JustCode.CommonLanguageModel.Engine;
 
     /// <summary>The signature files made from referenced assemblies.</summary>
     public class MetadataFileLanguage : FileLanguageBase
     {
         public MetadataFileLanguage(Model model) : base(model, "Metadata", ".metadata") { }
+    }
+
+    /// <summary>The engine's languages; none of the front ends defines code markers of its own.</summary>
+    public class CLMEngineLanguageSupport : IEngineLanguageSupport
+    {
+        public CLMEngineLanguageSupport(IFileLanguage[] fileLanguages)
+        {
+            this.FileLanguages = fileLanguages;
+        }
+
+        public IFileLanguage[] FileLanguages { get; private set; }
+
+        public IEnumerable<CodeMarkerGroup> FrontendCodeMarkerGroups
+        {
+            get { return Enumerable.Empty<CodeMarkerGroup>(); }
+        }
     }
 
     public class DotnetEngineConfigurationStrategy : IEngineConfigurationStrategy

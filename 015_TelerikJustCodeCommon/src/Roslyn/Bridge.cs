@@ -154,7 +154,7 @@ namespace Telerik.JustCode.Common.Roslyn
                 return false;
             }
 
-            return span.IntersectsWith(new TextSpan(offset, length)) || span.Contains(offset) || span.End == offset;
+            return span.IntersectsWith(new TextSpan(offset, length));
         }
     }
 

@@ -126,8 +126,7 @@ namespace Telerik.JustCode.Services
     /// <summary>When a part is composed: at the start, or when a solution opens.</summary>
     public enum JustCodeCreationTime
     {
-        OnInitialization = 1,
-        OnSolutionOpen = 2
+        OnInitialization = 1
     }
 
     public static class JustCodeConfig
@@ -141,7 +140,18 @@ namespace Telerik.JustCode.Services
 
     public static class JCEnvironment
     {
-        public static Version VisualStudioVersion { get; set; }
+        public static VisualStudioVersion VisualStudioVersion { get; set; }
+    }
+
+    /// <summary>The version of the IDE the extension runs in.</summary>
+    public class VisualStudioVersion
+    {
+        public VisualStudioVersion(int majorVersion)
+        {
+            this.MajorVersion = majorVersion;
+        }
+
+        public int MajorVersion { get; private set; }
     }
 }
 

@@ -741,6 +741,22 @@ namespace Telerik.Windows.Controls
         {
             return new RadTimeBarAutomationPeer(this);
         }
+
+        /// <summary>
+        /// Content that draws only a part of the period (a sparkline) is joined to the time bar,
+        /// which then hands it the period and the visible period.
+        /// </summary>
+        protected override void OnContentChanged(object oldContent, object newContent)
+        {
+            base.OnContentChanged(oldContent, newContent);
+            var supportsVirt = newContent as ISupportsDateTimeVirtualization;
+            if (supportsVirt != null)
+            {
+                supportsVirt.Owner = this;
+            }
+
+            this.VirtualizedChild = supportsVirt;
+        }
         #endregion
 
         #region  Protected members

@@ -105,7 +105,7 @@ namespace ProfileeStandIn
                         data.Write((byte)MemoryProfilerMessageType.MT_ClassInfo);
                         data.Write(this.TypeId(type.Key));
                         data.Write(this.AssemblyId(type.Key.Assembly));
-                        WriteString(data, type.Key.FullName);
+                        WriteString(data, NativeName(type.Key));
                         data.Write((byte)0);
                         data.Write((uint)type.Key.MetadataToken);
                     }
@@ -177,6 +177,26 @@ namespace ProfileeStandIn
         {
             writer.Write((value ?? string.Empty).ToCharArray());
             writer.Write('\0');
+        }
+
+        /// <summary>
+        /// A type's name as the profiler writes it: names between bars, "::" before a nested type,
+        /// type arguments between "&lt;" and "&gt;", "[]" for arrays. E.g. "|A.B|&lt;|C|&gt;[]".
+        /// </summary>
+        private static string NativeName(Type type)
+        {
+            if (type.IsArray)
+            {
+                return NativeName(type.GetElementType()) + "[" + new string(',', type.GetArrayRank() - 1) + "]";
+            }
+
+            var name = type.IsNested ? NativeName(type.DeclaringType) + "::|" + type.Name + "|" : "|" + type.Namespace + "." + type.Name + "|";
+            if (type.IsGenericType)
+            {
+                name = name.Substring(0, name.IndexOf('`')) + "|<" + string.Join(",", type.GetGenericArguments().Select(NativeName)) + ">";
+            }
+
+            return name;
         }
 
         private ulong TypeId(Type type)

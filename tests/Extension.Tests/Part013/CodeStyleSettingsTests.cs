@@ -108,6 +108,28 @@ namespace Extension.Tests.Part013
         }
 
         [Fact]
+        public void SettingsKeepTheirValuesThroughTheStoredForm()
+        {
+            var settings = new CSharpCodeStyleSettings();
+            settings.SpacesSettings2015.AfterComma.Value = false;
+            settings.BlankLines.BlankLinesAfterField.Value.BlankLinesAfterIfNextConstructIsDifferent.Update(2, 3);
+            settings.NamingConventionsSettings.TypesNamingOption.Value[0].Prefix = "T";
+
+            var serializer = new DataContractSerializer(typeof(CSharpCodeStyleSettings));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, settings);
+            stream.Position = 0;
+            var read = (CSharpCodeStyleSettings)serializer.ReadObject(stream);
+
+            Assert.False(read.SpacesSettings2015.AfterComma.Value);
+            Assert.Equal(2, read.BlankLines.BlankLinesAfterField.Value.BlankLinesAfterIfNextConstructIsDifferent.MinBlankLinesAfter);
+            Assert.Equal(3, read.BlankLines.BlankLinesAfterField.Value.BlankLinesAfterIfNextConstructIsDifferent.MaxBlankLinesAfter);
+            Assert.Equal("If next construct is a field", read.BlankLines.BlankLinesAfterField.Value.BlankLinesAfterIfNextConstructIsSimilar.Description);
+            Assert.Equal("T", read.NamingConventionsSettings.TypesNamingOption.Value[0].Prefix);
+            Assert.Equal(settings.Ordering.TypeElementOrder.Select(g => g.Name), read.Ordering.TypeElementOrder.Select(g => g.Name));
+        }
+
+        [Fact]
         public void PreviewIsFormattedWithTheUsersCSharpStyle()
         {
             var formatter = ComposePreviewFormatter();

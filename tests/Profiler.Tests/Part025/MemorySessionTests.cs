@@ -157,6 +157,8 @@ namespace Profiler.Tests.Part025
 
         private static string EnvironmentOf(int pid, string name)
         {
+            // Right after the start the child may not have run the program yet.
+            SpinWait.SpinUntil(() => File.ReadAllText("/proc/" + pid + "/cmdline").StartsWith("sleep"), TimeSpan.FromSeconds(10));
             var entries = File.ReadAllText("/proc/" + pid + "/environ").Split('\0');
             return entries.Where(e => e.StartsWith(name + "=")).Select(e => e.Substring(name.Length + 1)).SingleOrDefault();
         }

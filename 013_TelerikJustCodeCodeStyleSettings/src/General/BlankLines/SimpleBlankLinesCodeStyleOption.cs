@@ -61,30 +61,31 @@ namespace Telerik.JustCode.CodeStyleSettings.General.BlankLines
             return null;
         }
 
-        /// <summary>Reads the elements WriteXml writes; missing ones keep their values.</summary>
+        /// <summary>
+        /// Reads the element the reader starts on, or the first one when it has not started, with
+        /// the children WriteXml writes; missing ones keep their values. Stops on the element's end
+        /// tag.
+        /// </summary>
         public void ReadXml(XmlReader reader)
         {
-            int depth = -1;
-            while (reader.Read())
+            if (reader.ReadState == ReadState.Initial)
             {
-                if (reader.NodeType == XmlNodeType.Element && depth < 0)
-                {
-                    depth = reader.Depth;
-                    if (reader.IsEmptyElement)
-                    {
-                        break;
-                    }
+                reader.Read();
+            }
 
-                    continue;
-                }
+            reader.MoveToContent();
+            if (reader.IsEmptyElement)
+            {
+                return;
+            }
 
-                if (reader.NodeType == XmlNodeType.EndElement && reader.Depth <= depth)
-                {
-                    break;
-                }
-
+            int depth = reader.Depth;
+            reader.Read();
+            while (!reader.EOF && !(reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth))
+            {
                 if (reader.NodeType != XmlNodeType.Element)
                 {
+                    reader.Read();
                     continue;
                 }
 
@@ -99,6 +100,9 @@ namespace Telerik.JustCode.CodeStyleSettings.General.BlankLines
                     case "MaxBlankLinesAfter":
                         this.MaxBlankLinesAfter = int.Parse(reader.ReadElementContentAsString(), CultureInfo.InvariantCulture);
                         break;
+                    default:
+                        reader.Skip();
+                        break;
                 }
             }
         }
@@ -111,9 +115,11 @@ namespace Telerik.JustCode.CodeStyleSettings.General.BlankLines
         }
     }
 
-    /// <summary>A blank-lines option: a simple or a complex blank-lines value.</summary>
-    [DataContract(Namespace = "")]
-    public class BlankLinesCodeStyleOption<T> : ISettingsOption<T>
+    /// <summary>
+    /// A blank-lines option: a simple or a complex blank-lines value, stored as the value's own
+    /// XML inside the option's element.
+    /// </summary>
+    public class BlankLinesCodeStyleOption<T> : ISettingsOption<T>, IXmlSerializable
     {
         public BlankLinesCodeStyleOption()
         {
@@ -124,7 +130,6 @@ namespace Telerik.JustCode.CodeStyleSettings.General.BlankLines
             this.Value = value;
         }
 
-        [DataMember]
         public T Value { get; set; }
 
         object ISettingsOption.Value
@@ -137,6 +142,40 @@ namespace Telerik.JustCode.CodeStyleSettings.General.BlankLines
         public static implicit operator BlankLinesCodeStyleOption<T>(T value)
         {
             return new BlankLinesCodeStyleOption<T>(value);
+        }
+
+        public XmlSchema GetSchema()
+        {
+            return null;
+        }
+
+        public void ReadXml(XmlReader reader)
+        {
+            var value = Activator.CreateInstance<T>();
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+            }
+            else
+            {
+                using (var subtree = reader.ReadSubtree())
+                {
+                    ((IXmlSerializable)value).ReadXml(subtree);
+                }
+
+                reader.Read();
+            }
+
+            this.Value = value;
+        }
+
+        public void WriteXml(XmlWriter writer)
+        {
+            var value = this.Value as IXmlSerializable;
+            if (value != null)
+            {
+                value.WriteXml(writer);
+            }
         }
     }
 }

@@ -104,11 +104,11 @@ namespace Telerik.Windows.Controls.DataBars
         /// <summary>
         /// Gets or sets the style of the bars.
         /// </summary>
-        public double BarStyle
+        public Style BarStyle
         {
             get
             {
-                return (double)this.GetValue(StackedBarItemsControl.BarStyleProperty);
+                return (Style)this.GetValue(StackedBarItemsControl.BarStyleProperty);
             }
             set
             {
@@ -119,11 +119,11 @@ namespace Telerik.Windows.Controls.DataBars
         /// <summary>
         /// Gets or sets whether tooltips should be shown.
         /// </summary>
-        public double ShowToolTips
+        public bool ShowToolTips
         {
             get
             {
-                return (double)this.GetValue(StackedBarItemsControl.ShowToolTipsProperty);
+                return (bool)this.GetValue(StackedBarItemsControl.ShowToolTipsProperty);
             }
             set
             {

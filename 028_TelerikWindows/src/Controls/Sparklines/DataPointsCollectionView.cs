@@ -1,4 +1,5 @@
 using System.Collections;
+using Telerik.Windows.Data;
 
 namespace Telerik.Windows.Controls.Sparklines
 {

@@ -1,0 +1,242 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using System.Threading;
+using Telerik.JustTrace.Api.Data;
+using Telerik.JustTrace.Api.Data.Memory;
+using Telerik.JustTrace.Api.Session;
+using Telerik.JustTrace.Api.Session.Controller;
+using Telerik.JustTrace.Api.Session.Profilers;
+using Telerik.JustTrace.Api.Session.Targets;
+using Telerik.JustTrace.Api.WCFCommandService;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Profiler.Tests.Part009
+{
+    /// <summary>
+    /// Profiling runs here: the session starts the profilee stand-in (stubs/profiler), whose
+    /// command server relays the session's commands to its profiler.
+    /// </summary>
+    public class ProfilingRunTests : IDisposable
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+        private readonly string work = Path.Combine(Path.GetTempPath(), "jt-009-" + Guid.NewGuid().ToString("N"));
+        private readonly ITestOutputHelper output;
+
+        public ProfilingRunTests(ITestOutputHelper output)
+        {
+            this.output = output;
+        }
+
+        private readonly System.Collections.Generic.List<int> profilees = new System.Collections.Generic.List<int>();
+
+        public void Dispose()
+        {
+            foreach (var pid in profilees)
+            {
+                try { var p = Process.GetProcessById(pid); if (p.ProcessName.StartsWith("mono")) p.Kill(); } catch (Exception) { }
+            }
+
+            try { Directory.Delete(work, true); } catch (DirectoryNotFoundException) { }
+        }
+
+        /// <summary>
+        /// A target is reported before its subscription is stored: commands can go once it is.
+        /// </summary>
+        private static void WaitForSubscriber(ProfilerControllerService controller)
+        {
+            var watch = Stopwatch.StartNew();
+            while (controller.SubscriberCount == 0)
+            {
+                Assert.True(watch.Elapsed < Wait, "no subscriber");
+                Thread.Sleep(50);
+            }
+        }
+
+        private SessionConfiguration Config(Guid profilerGuid)
+        {
+            return new SessionConfiguration
+            {
+                ProfilerGuid = profilerGuid,
+                SessionId = Guid.NewGuid(),
+                ControllerSvcEndPoint = NetworkHelper.GetAvailableEndPoint(),
+                WorkingDirectory = work,
+            };
+        }
+
+        private static NewTargetInfo Profilee(string options)
+        {
+            return new NewTargetInfo
+            {
+                Filename = "mono",
+                Arguments = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProfileeStandIn.exe") + " " + options,
+                Machine = MachineInfo.LocalMachine,
+            };
+        }
+
+        private static string ProfilerLog(SessionConfiguration config, int pid)
+        {
+            var file = Path.Combine(config.WorkingDirectory, pid + "_" + config.SessionId.ToString("B"), "profiler.log");
+            return File.Exists(file) ? File.ReadAllText(file) : string.Empty;
+        }
+
+        private void Print(ISnapshot snapshot)
+        {
+            foreach (ProcessSnapshot process in ((CompositeSnapshot)snapshot).Snapshots)
+            {
+                var memory = process.MemoryState;
+                output.WriteLine("Memory snapshot of process {0} at {1}: {2} bytes", process.ProcessId, process.Timestamp, memory.TotalSize);
+                foreach (var classId in memory.ClassMap.ClassIds)
+                {
+                    ClassSummary summary;
+                    memory.ClassMap.GetClassSummary(classId, out summary);
+                    output.WriteLine("  {0,-30} {1,6} objects {2,8} bytes {3,8} retained", memory.ClassMap.GetClassName(classId),
+                        summary.InstancesCount, summary.TotalSize, summary.RetainedSize);
+                }
+            }
+        }
+
+        private static ClassSummary Summary(ISnapshot snapshot, string className)
+        {
+            var memory = ((ProcessSnapshot)((CompositeSnapshot)snapshot).Snapshots.Single()).MemoryState;
+            ClassSummary summary;
+            memory.ClassMap.GetClassSummary(memory.ClassMap.ClassIds.Single(id => memory.ClassMap.GetClassName(id) == className), out summary);
+            return summary;
+        }
+
+        [Fact]
+        public void MemoryRun_ReportsEnablesDisablesAndSnapshotsTheProfilee()
+        {
+            var config = Config(ProfilerFactory.MemoryProfilerGuid);
+            using (var session = new MemoryProfilerSession(Profilee("--objects 40"), config))
+            using (var reported = new ManualResetEvent(false))
+            {
+                session.TargetReported += (s, e) => reported.Set();
+                Assert.True(session.Open());
+                Assert.True(reported.WaitOne(Wait));
+                WaitForSubscriber(session.ProfilerControllerService);
+                int pid = session.TargetProcesses.Single().Target.ProcessId;
+                profilees.Add(pid);
+                output.WriteLine("Profiling process {0}; enable: {1}, disable: {2}", pid, session.Enable(), session.Disable());
+
+                var snapshot = session.GetSnapshot(GetSnapshotOptions.None, -1);
+
+                Print(snapshot);
+                var items = Summary(snapshot, "ProfileeStandIn.Item");
+                Assert.Equal(40u, items.InstancesCount);
+                Assert.Equal(40u * 32, items.TotalSize);
+                Assert.Contains("GetSnapshot(False): 121 objects", ProfilerLog(config, pid));
+                session.Close();
+            }
+        }
+
+        [Fact]
+        public void ProfileeMadeSnapshot_ReachesTheSession_AndTerminateEndsTheRun()
+        {
+            var config = Config(ProfilerFactory.MemoryProfilerGuid);
+            using (var session = new MemoryProfilerSession(Profilee("--objects 7 --self-snapshot 1000"), config))
+            using (var created = new ManualResetEvent(false))
+            using (var closed = new ManualResetEvent(false))
+            {
+                SnapshotCreatedEventArgs first = null;
+                session.SnapshotCreated += (s, e) => { if (first == null) { first = e; created.Set(); } };
+                session.Closed += (s, e) => closed.Set();
+                Assert.True(session.Open());
+
+                Assert.True(created.WaitOne(Wait));
+                profilees.Add(first.ProcessId);
+                Assert.Null(first.Error);
+
+                var last = session.GetSnapshot(GetSnapshotOptions.Terminate, -1);
+                Assert.Equal(7u, Summary(last, "ProfileeStandIn.Item").InstancesCount);
+                Assert.True(closed.WaitOne(Wait));
+            }
+        }
+
+        [Theory]
+        [InlineData("sampling", "EnableSampling", "DisableSampling")]
+        [InlineData("tracing", "EnableTrace", "DisableTrace")]
+        [InlineData("workstation", "Enable", "Disable")]
+        public void ProfilerRelays_CarryTheControllersCommandsToTheProfilee(string kind, string enable, string disable)
+        {
+            var guid = kind == "sampling" ? ProfilerFactory.SamplingProfilerGuid
+                : kind == "tracing" ? ProfilerFactory.TracingProfilerGuid : ProfilerFactory.WorkstationProfilerGuid;
+            var config = Config(guid);
+            Directory.CreateDirectory(work);
+            using (var controller = new ProfilerControllerService(config, new Uri(config.ControllerSvcEndPoint), DefaultProfilerControllerFactory.Instance))
+            using (var reported = new ManualResetEvent(false))
+            {
+                int pid = 0;
+                controller.TargetReported += (s, e) => { pid = e.ProcessId; reported.Set(); };
+                var target = new LocalNewApplicationTarget(null, Profilee(string.Empty), config);
+                Assert.True(target.Start());
+                Assert.True(reported.WaitOne(Wait));
+                profilees.Add(pid);
+                WaitForSubscriber(controller);
+
+                Assert.Equal(0, controller.EnableProfiler());
+                Assert.Equal(0, controller.DisableProfiler());
+                int errors, successes;
+                if (kind == "sampling")
+                {
+                    controller.GetSnapshot(false, out errors, out successes);
+                    Assert.Equal(1, successes);
+                }
+
+                Assert.Equal(0, controller.InduceGC());
+
+                var log = ProfilerLog(config, pid);
+                output.WriteLine(log);
+                Assert.Contains(enable + " #1 -> 0 (profiling on)", log);
+                Assert.Contains(disable + " #1 -> 0 (profiling off)", log);
+                Assert.Contains("InduceGC #1", log);
+                Assert.Equal(kind == "sampling", log.Contains("SendProfiledInformation #1"));
+                target.Stop();
+            }
+        }
+
+        /// <summary>
+        /// The default factory, keeping the command server address each subscriber gave.
+        /// </summary>
+        private class RecordingFactory : IProfilerControllerFactory
+        {
+            public Uri Address;
+
+            public IController CreateController(SessionConfiguration config, Uri serverAddress)
+            {
+                Address = serverAddress;
+                return DefaultProfilerControllerFactory.Instance.CreateController(config, serverAddress);
+            }
+        }
+
+        [Fact]
+        public void Close_OverWcf_EndsTheProfilee()
+        {
+            var config = Config(ProfilerFactory.MemoryProfilerGuid);
+            Directory.CreateDirectory(work);
+            var factory = new RecordingFactory();
+            using (var controller = new ProfilerControllerService(config, new Uri(config.ControllerSvcEndPoint), factory))
+            using (var reported = new ManualResetEvent(false))
+            {
+                int pid = 0;
+                controller.TargetReported += (s, e) => { pid = e.ProcessId; reported.Set(); };
+                Assert.True(new LocalNewApplicationTarget(null, Profilee(string.Empty), config).Start());
+                Assert.True(reported.WaitOne(Wait));
+                profilees.Add(pid);
+                WaitForSubscriber(controller);
+
+                using (var client = new MemoryCommandServerClient(BindingFactory.CreateBinding(), new EndpointAddress(factory.Address)))
+                {
+                    Assert.Equal(0, client.CloseMemoryCommandServer());
+                }
+
+                Assert.True(Process.GetProcessById(pid).WaitForExit((int)Wait.TotalMilliseconds));
+                Assert.Equal(0, controller.SubscriberCount);
+                Assert.Contains("command server closed, exiting", ProfilerLog(config, pid));
+            }
+        }
+    }
+}
