@@ -8,6 +8,7 @@ using Telerik.JustCode.CommonLanguageModel.Data;
 using Telerik.JustCode.CommonLanguageModel.KeyBindings;
 using Telerik.JustCode.LanguageFrontend.Roslyn;
 using System.ComponentModel.Composition;
+using Telerik.JustCode.CodeNavigation.NavigateApi;
 
 namespace Telerik.JustCode.CodeNavigations.Roslyn
 {
@@ -136,6 +137,68 @@ namespace Telerik.JustCode.CodeNavigations.Roslyn
             // Always shown, whatever the editor location; this command adds no applicability check
             // of its own.
             return true;
+        }
+
+        /// <summary>
+        /// Repeats the first checks of Execute: an identifier at the caret that declares a type
+        /// which is not sealed.
+        /// </summary>
+        public override bool CanExecute(SolutionModel solutionModel, SelectionContext context)
+        {
+            SyntaxToken token;
+            FileModel fileModel;
+            CodeSpan selection;
+            return this.GetDeclaredType(solutionModel, context, out token, out fileModel, out selection) != null;
+        }
+
+        public override void Execute(SolutionModel solutionModel, SelectionContext context)
+        {
+            SyntaxToken token;
+            FileModel fileModel;
+            CodeSpan selection;
+            var typeSymbol = this.GetDeclaredType(solutionModel, context, out token, out fileModel, out selection);
+            if (typeSymbol == null)
+            {
+                return;
+            }
+
+            var root = (RoslynClassType)this.RoslynService.EntityService().CreateClassType(fileModel.File(), token.Parent, typeSymbol);
+            var items = this.GetInheritorTree(root).Children;
+            fileModel.UIProcess.Get<SearchApiPopup>().Show("Inheritors of '{0}'", fileModel, selection.StartLocation,
+                SourceEntityFactory.CreateSourceEntity(root.Symbol, fileModel.FilePath), items);
+        }
+
+        private INamedTypeSymbol GetDeclaredType(SolutionModel solutionModel, SelectionContext context, out SyntaxToken token, out FileModel fileModel, out CodeSpan selection)
+        {
+            int position;
+            int length;
+            token = default(SyntaxToken);
+            if (!solutionModel.IsEditorSelection(context, out fileModel, out selection, out position, out length))
+            {
+                return null;
+            }
+
+            var syntaxTree = this.RoslynService.GetSyntaxTree<Microsoft.CodeAnalysis.SyntaxTree>(fileModel.File());
+            var semanticModel = this.RoslynService.GetSemanticModel(fileModel.File());
+            if (syntaxTree == null || semanticModel == null)
+            {
+                return null;
+            }
+
+            var syntaxService = this.RoslynService.GetService<IRoslynSyntaxService>(semanticModel.Language);
+            if (syntaxService == null)
+            {
+                return null;
+            }
+
+            token = syntaxTree.GetTouchingToken(position, syntaxService.IsIdentifier);
+            if (token == default(SyntaxToken))
+            {
+                return null;
+            }
+
+            var typeSymbol = semanticModel.GetDeclaredSymbol(token.Parent) as INamedTypeSymbol;
+            return typeSymbol == null || typeSymbol.IsSealed ? null : typeSymbol;
         }
 
         /// <summary>

@@ -114,8 +114,9 @@ namespace Telerik.JustCode.CodeNavigations.Roslyn
                 var progress = fileModel.UIProcess.Get<FindReferencesProgress>();
                 progress.RegisterRoslynService(RoslynService);
                 // OriginalDefinition makes a constructed generic, such as List<int>.Add, search
-                // for usages of its declaration. The onlyInFile argument plays no part here.
-                SymbolFinder.FindReferencesAsync(symbol.OriginalDefinition, roslynDocument.Project.Solution, progress, null);
+                // for usages of its declaration. With onlyInFile the search covers this document only.
+                var documents = onlyInFile ? System.Collections.Immutable.ImmutableHashSet.Create(roslynDocument) : null;
+                SymbolFinder.FindReferencesAsync(symbol.OriginalDefinition, roslynDocument.Project.Solution, progress, documents);
             }
         }
 

@@ -22,9 +22,9 @@ namespace Telerik.JustCode.CodeNavigations.Roslyn
                         ?? model.GetEnclosingSymbol(location.Location.SourceSpan.Start);
 
             lineContentSourceEntity.Filepath = location.Document.GetFilePath();
-            // For a member, both the member and its containing type get entities. A member with a
-            // null ContainingType reaches CreateSourceEntity with null.
-            if (symbol.MemberSourceEntityKind() != SourceEntityKind.None)
+            // For a member, both the member and its containing type get entities; other symbols map
+            // to Empty, and a type gets only the type entity.
+            if (symbol.MemberSourceEntityKind() != SourceEntityKind.Empty)
             {
                 lineContentSourceEntity.MemberEntity = SourceEntityFactory.CreateSourceEntity(symbol, lineContentSourceEntity.Filepath);
                 lineContentSourceEntity.ClassTypeEntity = SourceEntityFactory.CreateSourceEntity(symbol.ContainingType, lineContentSourceEntity.Filepath);

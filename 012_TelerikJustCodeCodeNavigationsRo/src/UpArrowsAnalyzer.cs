@@ -9,10 +9,10 @@ using Telerik.JustCode.CodeNavigation.NavigateApi;
 namespace Telerik.JustCode.CodeNavigations.Roslyn
 {
     /// <summary>
-    /// Exported as a marker provider instead of a group definition, unlike the down-arrow analyzer.
+    /// Exported both as an engine module and as a marker group definition, like the down-arrow analyzer.
     /// </summary>
     [Export(typeof(IEngineModule))]
-    [Export(typeof(ICodeMarkerProvider))]
+    [Export(typeof(ICodeMarkerGroupDefinition))]
     public class UpArrowsAnalyzer : CodeMarkerProviderModuleBase
     {
         /// <summary>

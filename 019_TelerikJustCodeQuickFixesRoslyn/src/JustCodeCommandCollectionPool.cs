@@ -12,7 +12,6 @@ using Microsoft.VisualStudio.Language.Intellisense;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Text.Operations;
 using Telerik.JustCode.Common.Roslyn;
-using Telerik.JustCode.Common.Roslyn.Contracts;
 using Telerik.JustCode.Services;
 using Telerik.JustCode.UserInterface;
 using Microsoft.VisualStudio.Shell;

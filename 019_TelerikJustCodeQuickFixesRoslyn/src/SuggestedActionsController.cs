@@ -193,7 +193,8 @@ namespace Telerik.JustCode.QuickFixes.Roslyn
 
         private ISuggestedActionsSession GetCurrentSession()
         {
-            return this.suggestedActionsSessionService.GetSession(this.currentTextView);
+            // No view is connected before the first caret move or after the stop.
+            return this.currentTextView == null ? null : this.suggestedActionsSessionService.GetSession(this.currentTextView);
         }
 
         private IEnumerable<ISuggestedActionsSource> GetSources(ITextView textView, ITextBuffer buffer)

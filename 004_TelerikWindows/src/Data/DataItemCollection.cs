@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.ComponentModel;
 using System.Linq;
 
@@ -15,12 +17,14 @@ namespace Telerik.Windows.Data
     {
         private readonly GroupDescriptorCollection groupDescriptors = new GroupDescriptorCollection();
         private readonly SortDescriptorCollection sortDescriptors = new SortDescriptorCollection();
+        private readonly ObservableCollection<GroupDescription> groupDescriptions = new ObservableCollection<GroupDescription>();
         private IEnumerable source;
 
         public DataItemCollection()
         {
             this.groupDescriptors.CollectionChanged += (s, e) => this.RefreshView();
             this.sortDescriptors.CollectionChanged += (s, e) => this.RefreshView();
+            this.groupDescriptions.CollectionChanged += (s, e) => this.SyncGroupDescriptions(e);
             this.NewItemPlaceholderPosition = NewItemPlaceholderPosition.None;
         }
 
@@ -52,11 +56,27 @@ namespace Telerik.Windows.Data
         }
 
         /// <summary>
-        /// Gets the top-level groups (empty when not grouped).
+        /// Shows no source any more: the collection is empty.
         /// </summary>
-        public IEnumerable Groups
+        public void ClearItemsSource()
         {
-            get { return this.CollectionView != null ? this.CollectionView.Groups : (IEnumerable)new IGroup[0]; }
+            this.SetItemsSource(null);
+        }
+
+        /// <summary>
+        /// Gets the WPF group descriptions; each groups like a descriptor, after the <see cref="GroupDescriptors"/>.
+        /// </summary>
+        public ObservableCollection<GroupDescription> GroupDescriptions
+        {
+            get { return this.groupDescriptions; }
+        }
+
+        /// <summary>
+        /// Gets the top-level groups (null when not grouped).
+        /// </summary>
+        public ReadOnlyCollection<object> Groups
+        {
+            get { return this.IsGrouped ? this.CollectionView.Groups.Cast<object>().ToList().AsReadOnly() : null; }
         }
 
         public int Count
@@ -431,9 +451,51 @@ namespace Telerik.Windows.Data
             }
         }
 
+        /// <summary>
+        /// Mirrors the group descriptions into <see cref="GroupDescriptors"/>, after the descriptors already there.
+        /// </summary>
+        private void SyncGroupDescriptions(NotifyCollectionChangedEventArgs e)
+        {
+            this.groupDescriptors.SuspendNotifications();
+            try
+            {
+                foreach (var adapter in this.groupDescriptors.OfType<GroupDescriptionDescriptor>().ToList())
+                {
+                    this.groupDescriptors.Remove(adapter);
+                }
+
+                foreach (GroupDescription description in this.groupDescriptions)
+                {
+                    this.groupDescriptors.Add(new GroupDescriptionDescriptor(description));
+                }
+            }
+            finally
+            {
+                this.groupDescriptors.ResumeNotifications();
+            }
+        }
+
         private void OnViewCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             this.OnCollectionChanged(e);
+        }
+    }
+
+    /// <summary>
+    /// Groups by a WPF <see cref="GroupDescription"/>'s group name of each item.
+    /// </summary>
+    internal sealed class GroupDescriptionDescriptor : IGroupDescriptor
+    {
+        private readonly GroupDescription description;
+
+        public GroupDescriptionDescriptor(GroupDescription description)
+        {
+            this.description = description;
+        }
+
+        public object GetGroupKey(object item)
+        {
+            return this.description.GroupNameFromItem(item, 0, CultureInfo.CurrentCulture);
         }
     }
 }

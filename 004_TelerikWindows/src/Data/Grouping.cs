@@ -328,6 +328,11 @@ namespace Telerik.Windows.Data
             get { return this.items; }
         }
 
+        /// <summary>
+        /// Gets the root group (Level 0, no key): all items, with the top groups as its subgroups.
+        /// </summary>
+        public QueryableCollectionViewGroup RootQCVGGroup { get; private set; }
+
         public IEnumerator GetEnumerator()
         {
             return this.items.GetEnumerator();
@@ -360,6 +365,8 @@ namespace Telerik.Windows.Data
             this.groups = this.groupDescriptors.Count == 0
                 ? new List<IGroup>()
                 : BuildGroups(this.items, this.groupDescriptors.ToList(), 0, null);
+            this.RootQCVGGroup = new QueryableCollectionViewGroup(null, null, 0, this.items);
+            this.RootQCVGGroup.SubgroupList.AddRange(this.groups);
 
             var handler = this.CollectionChanged;
             if (handler != null)

@@ -294,19 +294,12 @@ namespace Telerik.JustCode.LanguageFrontend.Roslyn
             return dot >= 0 ? name.Substring(dot + 1) : name;
         }
 
-        /// <summary>True when the other member is in this member's chain of overridden members.</summary>
+        /// <summary>True when this member directly overrides the other one.</summary>
         public bool IsOverriding(RoslynMemberBase other)
         {
             var target = RoslynSymbolBinder.Rebind(this.service, this.Symbol, other.Symbol);
-            for (var overridden = Overridden(this.Symbol); overridden != null; overridden = Overridden(overridden))
-            {
-                if (target != null && overridden.OriginalDefinition.Equals(target.OriginalDefinition))
-                {
-                    return true;
-                }
-            }
-
-            return false;
+            var overridden = Overridden(this.Symbol);
+            return target != null && overridden != null && overridden.OriginalDefinition.Equals(target.OriginalDefinition);
         }
 
         public Entity TryGetOverriddenMember()

@@ -44,6 +44,11 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.FieldCanBeMadeReadonly
             get { return ImmutableArray.Create(FieldCanBeMadeReadonlyAnalyzer.Rule); }
         }
 
+        protected override ImmutableArray<SyntaxKind> SyntaxKindsOfInterest
+        {
+            get { return ImmutableArray.Create(SyntaxKind.FieldDeclaration); }
+        }
+
         private const string Message = "Field declaration can be made readonly";
 
         private IRoslynService roslynService;

@@ -77,6 +77,11 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.ImplicitExplicitVariableDeclarat
             get { return ImmutableArray.Create(ImplicitExplicitVariableDeclarationMisusedAnalyzer.ImplicitVariableDeclarationMisused, ImplicitExplicitVariableDeclarationMisusedAnalyzer.ExplicitVariableDeclarationMisused); }
         }
 
+        protected override ImmutableArray<SyntaxKind> SyntaxKindsOfInterest
+        {
+            get { return ImmutableArray.Create(SyntaxKind.LocalDeclarationStatement); }
+        }
+
         /// <summary>
         /// The node is cast as a local declaration statement, so the base class must dispatch only
         /// that kind here.

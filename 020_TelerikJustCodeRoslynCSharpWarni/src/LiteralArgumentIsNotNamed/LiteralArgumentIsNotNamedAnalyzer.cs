@@ -43,6 +43,11 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.LiteralArgumentIsNotNamed
             }
         }
 
+        protected override ImmutableArray<SyntaxKind> SyntaxKindsOfInterest
+        {
+            get { return ImmutableArray.Create(SyntaxKind.Argument); }
+        }
+
         /// <summary>
         /// The cast assumes this analyzer is registered for argument nodes only.
         /// </summary>

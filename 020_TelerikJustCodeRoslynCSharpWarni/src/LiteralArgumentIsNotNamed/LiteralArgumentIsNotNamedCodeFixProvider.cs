@@ -66,7 +66,7 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.LiteralArgumentIsNotNamed
                     {
                         case SyntaxKind.InvocationExpression:
                         case SyntaxKind.ObjectCreationExpression:
-                        case SyntaxKind.ConstructorInitializer:
+                        case SyntaxKind.ThisConstructorInitializer:
                         case SyntaxKind.BaseConstructorInitializer:
                             newArguments = await GetArgumentList(document, invocation, arg, cancellationToken).ConfigureAwait(false);
                             break;
@@ -116,7 +116,7 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.LiteralArgumentIsNotNamed
                 case SyntaxKind.ObjectCreationExpression:
                     var objectCreation = (ObjectCreationExpressionSyntax)invocation;
                     return objectCreation.WithArgumentList(newArguments);
-                case SyntaxKind.ConstructorInitializer:
+                case SyntaxKind.ThisConstructorInitializer:
                 case SyntaxKind.BaseConstructorInitializer:
                     var ctorInitializer = (ConstructorInitializerSyntax)invocation;
                     return ctorInitializer.WithArgumentList(newArguments);                

@@ -55,6 +55,17 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.NamingConventionsInconsitency
             }
         }
 
+        protected override System.Collections.Immutable.ImmutableArray<SyntaxKind> SyntaxKindsOfInterest
+        {
+            get
+            {
+                return System.Collections.Immutable.ImmutableArray.Create(
+                    SyntaxKind.ClassDeclaration, SyntaxKind.StructDeclaration, SyntaxKind.InterfaceDeclaration, SyntaxKind.EnumDeclaration, SyntaxKind.DelegateDeclaration,
+                    SyntaxKind.NamespaceDeclaration, SyntaxKind.MethodDeclaration, SyntaxKind.PropertyDeclaration, SyntaxKind.EventDeclaration,
+                    SyntaxKind.VariableDeclarator, SyntaxKind.EnumMemberDeclaration, SyntaxKind.Parameter);
+            }
+        }
+
         protected override void AnalyzeNodeCore(SyntaxNode node, SemanticModel semanticModel, Action<DiagnosticDescriptor, Location, string[]> addDiagnostic, CancellationToken cancellationToken)
         {
             List<NamingPolicy> namingPolicies = CSharpNamingConventionsHelper.NamingPolicies(node, semanticModel);

@@ -51,6 +51,11 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.ThisQualifierUsage
             }
         }
 
+        protected override System.Collections.Immutable.ImmutableArray<SyntaxKind> SyntaxKindsOfInterest
+        {
+            get { return System.Collections.Immutable.ImmutableArray.Create(SyntaxKind.SimpleMemberAccessExpression); }
+        }
+
         protected override void OnSettingsChanged()
         {
             base.OnSettingsChanged();
@@ -62,7 +67,7 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.ThisQualifierUsage
             // Runs on every analyzed node. It changes the IDE's own qualify-with-this option once,
             // whichever behavior is configured.
             EnsureVsQualifyThisAccessDisabled();
-            if (ArrangeThisQualifierBehavior == ArrangeThisQualifierBehavior.Remove)
+            if (ArrangeThisQualifierBehavior == ArrangeThisQualifierBehavior.RemoveAllThis)
             {
                 // The cast assumes the base class only passes member access nodes to this
                 // analyzer.

@@ -82,6 +82,11 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.TypeFileNameMismatch
             }
         }
 
+        protected override ImmutableArray<SyntaxKind> SyntaxKindsOfInterest
+        {
+            get { return ImmutableArray.Create(SyntaxKind.ClassDeclaration, SyntaxKind.StructDeclaration, SyntaxKind.InterfaceDeclaration, SyntaxKind.DelegateDeclaration); }
+        }
+
         protected override void AnalyzeNodeCore(SyntaxNode node, SemanticModel semanticModel, Action<DiagnosticDescriptor, Location, string[]> addDiagnostic, CancellationToken cancellationToken)
         {
             // Other node kinds, enums among them, fall through with no check.

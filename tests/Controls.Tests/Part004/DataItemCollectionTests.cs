@@ -17,6 +17,7 @@ namespace Controls.Tests.Part004
             var items = new DataItemCollection();
             items.SetItemsSource(rows);
             Assert.False(items.IsGrouped);
+            Assert.Null(items.Groups);
 
             items.GroupDescriptors.Add(new GroupDescriptor { Member = "City" });
 
@@ -28,6 +29,28 @@ namespace Controls.Tests.Part004
             Assert.Null(groups[0].ParentGroup);
             Assert.Equal(1, items.GroupIndexOf(rows[3]));
             Assert.Equal(4, items.Count);
+
+            QueryableCollectionViewGroup root = items.CollectionView.RootQCVGGroup;
+            Assert.Equal(0, root.Level);
+            Assert.Equal(groups, root.Subgroups);
+            Assert.Equal(4, root.ItemCount);
+        }
+
+        [Fact]
+        public void GroupDescriptionsGroupAfterTheDescriptorsAndClearing()
+        {
+            var items = new DataItemCollection();
+            items.SetItemsSource(Rows());
+            items.GroupDescriptions.Add(new FirstLetter());
+
+            Assert.Equal(new object[] { "A", "B", "C", "D" }, items.Groups.Cast<IGroup>().Select(g => g.Key));
+
+            items.GroupDescriptions.Clear();
+            Assert.False(items.IsGrouped);
+
+            items.ClearItemsSource();
+            Assert.Equal(0, items.Count);
+            Assert.Null(items.CollectionView);
         }
 
         [Fact]
@@ -147,6 +170,14 @@ namespace Controls.Tests.Part004
             public string City { get; set; }
 
             public int Age { get; set; }
+        }
+
+        private sealed class FirstLetter : GroupDescription
+        {
+            public override object GroupNameFromItem(object item, int level, System.Globalization.CultureInfo culture)
+            {
+                return ((Row)item).Name.Substring(0, 1);
+            }
         }
 
         private sealed class SortByAge : ISortDescriptor

@@ -22,7 +22,7 @@ namespace Extension.Tests.Part015
         {
             var model = CreateModel(
                 new[] { BaseFile, "namespace N { public abstract class Shape { public abstract double Area(); public virtual string Name() { return null; } } public interface IDrawable { void Draw(); } }" },
-                new[] { DerivedFile, "namespace N { public class Circle : Shape, IDrawable { public override double Area() { return 1; } public void Draw() { } } }" },
+                new[] { DerivedFile, "namespace N { public class Circle : Shape, IDrawable { public override double Area() { return 1; } public void Draw() { } } public class Ring : Circle { public override double Area() { return 2; } } }" },
                 new[] { OtherFile, "namespace N { public class Shapes { public double Area() { return 0; } } }" });
 
             var inheritorFiles = model.Index.FilterFilesByClassification(model.Index.GetFilesContaining("Shape", "baseType"), "inheritor").ToList();
@@ -36,13 +36,16 @@ namespace Extension.Tests.Part015
             var area = baseEntities.OfType<RoslynMemberBase>().Single(m => m.GetIdentifier() == "Area");
             var draw = baseEntities.OfType<RoslynMemberBase>().Single(m => m.GetIdentifier() == "Draw");
             var derivedEntities = model.space.GetDeclaredEntitiesOfFile(inheritorFiles[0]).ToList();
-            var circle = derivedEntities.OfType<RoslynClassType>().Single();
-            var circleArea = derivedEntities.OfType<RoslynMemberBase>().Single(m => m.GetIdentifier() == "Area");
+            var circle = derivedEntities.OfType<RoslynClassType>().Single(t => t.GetIdentifier() == "Circle");
+            var circleArea = derivedEntities.OfType<RoslynMemberBase>().First(m => m.GetIdentifier() == "Area");
+            var ringArea = derivedEntities.OfType<RoslynMemberBase>().Last(m => m.GetIdentifier() == "Area");
             var other = model.space.GetDeclaredEntitiesOfFile(new FileEntry(new FilePath(OtherFile))).OfType<RoslynClassType>().Single();
 
             Assert.True(circle.Inherits(shape));
             Assert.False(other.Inherits(shape));
             Assert.True(circleArea.IsOverriding(area));
+            Assert.True(ringArea.IsOverriding(circleArea));
+            Assert.False(ringArea.IsOverriding(area));
             Assert.Equal("Area", ((RoslynMemberBase)circleArea.TryGetOverriddenMember()).GetIdentifier());
             Assert.Equal("Draw", circle.FindImplementationsForInterfaceMember(draw).Single().GetIdentifier());
             Assert.Equal(new[] { "Shape", "IDrawable" }, circle.GetSuperTypes().Select(t => t.GetIdentifier()).ToArray());

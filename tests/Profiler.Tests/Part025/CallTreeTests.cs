@@ -6,6 +6,7 @@ using Telerik.JustTrace.Api.Data.FileSnapshot;
 using Telerik.JustTrace.Api.Session.Profilers;
 using Telerik.JustTrace.Api.Session;
 using Telerik.JustTrace.Api.Session.Targets;
+using Telerik.JustTrace.Api.Data.Performance;
 using Xunit;
 using Node = Telerik.JustTrace.Api.Data.CallTreeNode.PerformanceCallTreeNode._PerformanceCallTreeNode;
 
@@ -132,6 +133,35 @@ namespace Profiler.Tests.Part025
             var second = profiler.GetSnapshot(T0.AddSeconds(90).ToLocalTime(), T0.AddSeconds(100).ToLocalTime()).Threads.Single();
             Assert.Equal(2u, second.MethodList.Single().HitCount);
             Assert.Throws<ArgumentException>(() => profiler.GetSnapshot(T0.AddMinutes(1), T0));
+        }
+
+        private static PerformanceCallTreeNodeFileHandle Handle(uint nodeId, uint parentId, uint function, long total)
+        {
+            var header = new HeaderInfo(new HeaderInfo._HeaderInfo { SnapshotId = 1 });
+            return new PerformanceCallTreeNodeFileHandle { HeaderInfo = header, Node = new CallTreeNode.PerformanceCallTreeNode(function) { NodeId = nodeId, ParentId = parentId, Total = total } };
+        }
+
+        [Fact]
+        public void CallerTreesCollectOnlyRegisteredFunctionsPerNode()
+        {
+            var aggregator = new CallerTreeDataAggregator();
+            aggregator.AddFunction(10);
+            aggregator.AddCallTree(Handle(4, 1, 99, 50), 5, 50, false); // not registered
+            aggregator.AddCallTree(Handle(4, 1, 10, 50), 5, 50, false);
+            aggregator.AddCallTree(Handle(4, 1, 10, 50), 7, 60, false); // same node again: own time adds up
+            var top = Handle(2, 1, 10, 300);
+            var inner = Handle(6, 4, 10, 40);
+            inner.Node.RecursiveParent = top;
+            aggregator.AddCallTree(inner, 3, 40, true);              // recursion: credited to the outermost call
+
+            var groups = aggregator.FunctionGroups;
+            Assert.False(groups.ContainsKey(99));
+            var byNode = groups[10].ToDictionary(p => p.Key.Node.NodeId, p => p.Value);
+            Assert.Equal(new uint[] { 2, 4 }, byNode.Keys.OrderBy(k => k).ToArray());
+            Assert.Equal(12L, byNode[4].OwnTime);
+            Assert.Equal(60L, byNode[4].TotalTime);
+            Assert.Equal(3L, byNode[2].OwnTime);
+            Assert.Equal(300L, byNode[2].TotalTime);
         }
     }
 }

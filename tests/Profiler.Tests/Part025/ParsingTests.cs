@@ -80,5 +80,14 @@ namespace Profiler.Tests.Part025
             Assert.Equal(ulong.MaxValue, reader.ReadUInt64());
             Assert.Throws<ArgumentException>(() => new BufferedWriter(stream, 0));
         }
+
+        [Fact]
+        public void OsVersionsCompareByMajorAndMinorOnly()
+        {
+            Assert.Equal(0, OSVersionHelper.Compare(new Version(6, 1, 7601, 1), OSVersionHelper.Windows7Version));
+            Assert.True(OSVersionHelper.Compare(new Version(6, 3), OSVersionHelper.Windows8Version) > 0);
+            Assert.True(OSVersionHelper.Compare(new Version(5, 2, 9999), OSVersionHelper.WindowsVistaVersion) < 0);
+            Assert.True(OSVersionHelper.Compare(new Version(10, 0), OSVersionHelper.Windows81Version) > 0);
+        }
     }
 }

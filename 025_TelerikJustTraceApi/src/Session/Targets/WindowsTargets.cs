@@ -66,8 +66,6 @@ namespace Telerik.JustTrace.Api.Session.Targets
     {
         public string Url { get; set; }
 
-        public bool FullRestart { get; set; }
-
         public override int ProcessId { get; set; }
 
         public override bool IsExisting
@@ -245,7 +243,8 @@ namespace Telerik.JustTrace.Api.Session.Targets
             try
             {
                 var uri = new Uri(this.info.Url);
-                helper.RestartIIS(WorkerTimeoutMs, this.info.FullRestart, null);
+                // The services read the new environment only when they start again: a full restart.
+                helper.RestartIIS(WorkerTimeoutMs, true, null);
                 int processId = helper.WaitForWorkerProcessId(uri, WorkerTimeoutMs);
                 if (processId == 0)
                 {

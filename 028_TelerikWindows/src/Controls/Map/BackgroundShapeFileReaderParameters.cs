@@ -15,8 +15,8 @@ namespace Telerik.Windows.Controls.Map
         /// </summary>
         public Uri DataSource
         {
-            get;
-            set;
+            get { return this.Source; }
+            set { this.Source = value; }
         }
 
         /// <summary>
@@ -24,8 +24,8 @@ namespace Telerik.Windows.Controls.Map
         /// </summary>
         public Stream StreamDataSource
         {
-            get;
-            set;
+            get { return this.StreamSource; }
+            set { this.StreamSource = value; }
         }
 
         /// <summary>

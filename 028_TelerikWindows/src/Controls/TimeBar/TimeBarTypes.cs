@@ -257,7 +257,7 @@ namespace Telerik.Windows.Controls.TimeBar
     /// The draggable selection of <see cref="RadTimeBar"/>: dragging it moves the selection
     /// through the period, keeping its length.
     /// </summary>
-    public class SelectionThumb : Control
+    public class SelectionThumb : Control, IPeriodSpan
     {
         public static readonly RoutedEvent ScrollStartedEvent = EventManager.RegisterRoutedEvent("ScrollStarted", RoutingStrategy.Bubble, typeof(RadRoutedEventHandler), typeof(SelectionThumb));
         public static readonly RoutedEvent ScrollCompletedEvent = EventManager.RegisterRoutedEvent("ScrollCompleted", RoutingStrategy.Bubble, typeof(RadRoutedEventHandler), typeof(SelectionThumb));
@@ -282,9 +282,45 @@ namespace Telerik.Windows.Controls.TimeBar
             remove { this.RemoveHandler(ScrollCompletedEvent, value); }
         }
 
+        public SelectionThumb()
+        {
+            this.Loaded += (s, e) =>
+            {
+                RadTimeBar timeBar = this.TimeBar;
+                if (timeBar != null)
+                {
+                    timeBar.SelectionChanged -= this.OnTimeBarSelectionChanged;
+                    timeBar.SelectionChanged += this.OnTimeBarSelectionChanged;
+                }
+            };
+        }
+
+        /// <summary>
+        /// Gets the start of the selection; the thumb is laid out over it by a
+        /// <see cref="TimeBarPanel"/>.
+        /// </summary>
+        public DateTime Start
+        {
+            get { return this.TimeBar != null ? this.TimeBar.ActualSelectionStart : DateTime.MinValue; }
+        }
+
+        public DateTime End
+        {
+            get { return this.TimeBar != null ? this.TimeBar.ActualSelectionEnd : DateTime.MinValue; }
+        }
+
         private RadTimeBar TimeBar
         {
             get { return this.ParentOfType<RadTimeBar>(); }
+        }
+
+        private void OnTimeBarSelectionChanged(object sender, RadRoutedEventArgs e)
+        {
+            UIElement panel = VisualTreeHelper.GetParent(this) as UIElement;
+            if (panel != null)
+            {
+                panel.InvalidateArrange();
+            }
         }
 
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
@@ -444,7 +480,7 @@ namespace Telerik.Windows.Controls.TimeBar
         private static IPeriodSpan GetPeriod(UIElement child)
         {
             FrameworkElement element = child as FrameworkElement;
-            return element == null ? null : element.DataContext as IPeriodSpan;
+            return child as IPeriodSpan ?? (element == null ? null : element.DataContext as IPeriodSpan);
         }
 
         private static void OnSliderChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

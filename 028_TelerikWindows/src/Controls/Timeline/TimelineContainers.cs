@@ -153,16 +153,6 @@ namespace Telerik.Windows.Controls.Timeline
             set { this.SetValue(DataGroupsProperty, value); }
         }
 
-        protected override DependencyObject GetContainerForItemOverride()
-        {
-            return new TimelineItemControl();
-        }
-
-        protected override bool IsItemItsOwnContainerOverride(object item)
-        {
-            return item is TimelineItemControlBase;
-        }
-
         protected override System.Windows.Automation.Peers.AutomationPeer OnCreateAutomationPeer()
         {
             return new Telerik.Windows.Automation.Peers.TimelineItemGroupControlAutomationPeer(this);

@@ -17,6 +17,7 @@ namespace Telerik.Windows.Controls.Timeline
         private string groupPath;
         private string toolTipPath;
         private bool isSelected;
+        private object toolTipTemplate;
 
         public string StartPath
         {
@@ -44,7 +45,15 @@ namespace Telerik.Windows.Controls.Timeline
 
         public string ToolTipFormat { get; set; }
 
-        public DataTemplate ToolTipTemplate { get; set; }
+        /// <summary>
+        /// Gets or sets the tooltip template; it is held untyped so the item stays a plain class
+        /// that loads without the WPF framework.
+        /// </summary>
+        public DataTemplate ToolTipTemplate
+        {
+            get { return (DataTemplate)this.toolTipTemplate; }
+            set { this.toolTipTemplate = value; }
+        }
 
         /// <summary>
         /// Gets the start read through StartPath; DateTime.MinValue when there is none.

@@ -1,0 +1,2 @@
+// Namespaces that 028's files name in a using directive and that hold no type.
+namespace Telerik.Windows.Controls.Animation { }

@@ -1,0 +1,108 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Telerik.Windows.Controls.Timeline;
+using Xunit;
+
+namespace Controls.Tests.Part028
+{
+    public class RowPackingTests
+    {
+        private static readonly DateTime Day = new DateTime(2024, 3, 1);
+
+        [Fact]
+        public void AnEmptyRowTakesAnyItemAndSplitsIntoTwoFreeSlots()
+        {
+            var row = VisualizationInternals.New("Telerik.Windows.Controls.Timeline.RowDataCustomOrder", 0);
+
+            Assert.True(row.Call<bool>("FitItem", Item(10, 5)));
+
+            Assert.Equal(new[] { Slot(DateTime.MinValue, Day.AddHours(10)), Slot(Day.AddHours(15), DateTime.MaxValue) }, Slots(row));
+        }
+
+        [Fact]
+        public void AnItemInsideAFreeSlotFitsAndSplitsIt()
+        {
+            var row = VisualizationInternals.New("Telerik.Windows.Controls.Timeline.RowDataCustomOrder", 0);
+            row.Call<bool>("FitItem", Item(10, 5));
+
+            Assert.True(row.Call<bool>("FitItem", Item(2, 3)));
+
+            Assert.Equal(
+                new[] { Slot(DateTime.MinValue, Day.AddHours(2)), Slot(Day.AddHours(5), Day.AddHours(10)), Slot(Day.AddHours(15), DateTime.MaxValue) },
+                Slots(row));
+        }
+
+        [Fact]
+        public void AnItemThatOverlapsATakenRangeDoesNotFit()
+        {
+            var row = VisualizationInternals.New("Telerik.Windows.Controls.Timeline.RowDataCustomOrder", 0);
+            row.Call<bool>("FitItem", Item(10, 5));
+
+            Assert.False(row.Call<bool>("FitItem", Item(8, 4)));
+            Assert.False(row.Call<bool>("FitItem", Item(12, 1)));
+            Assert.Equal(2, Slots(row).Count);
+        }
+
+        [Fact]
+        public void AnItemStartingExactlyAtASlotStartDoesNotFit()
+        {
+            var row = VisualizationInternals.New("Telerik.Windows.Controls.Timeline.RowDataCustomOrder", 0);
+            row.Call<bool>("FitItem", Item(10, 5));
+
+            Assert.False(row.Call<bool>("FitItem", Item(15, 1)));
+        }
+
+        [Fact]
+        public void ASlotComparesZeroWithTheDatesItHolds()
+        {
+            var slot = (IComparable)Activator.CreateInstance(VisualizationInternals.Type("Telerik.Windows.Controls.Timeline.RowSlot"), Day.AddHours(1), Day.AddHours(3));
+
+            Assert.Equal(0, slot.CompareTo(Day.AddHours(1)));
+            Assert.Equal(0, slot.CompareTo(Day.AddHours(3)));
+            Assert.True(slot.CompareTo(Day.AddHours(4)) < 0);
+            Assert.True(slot.CompareTo(Day) > 0);
+        }
+
+        [Fact]
+        public void AnInstantRowOnlyTakesItemsBetweenItsBreakPoints()
+        {
+            var row = VisualizationInternals.New("Telerik.Windows.Controls.Timeline.RowData", 0);
+            row.Get<List<DateTime>>("BreakPoints").Add(Day.AddHours(10));
+            row.Call<object>("BreakRow");
+
+            Assert.True(row.Call<bool>("FitItem", Item(2, 3)));
+            Assert.False(row.Call<bool>("FitItem", Item(8, 4)));
+            Assert.True(row.Call<bool>("FitItem", Item(11, 2)));
+        }
+
+        [Fact]
+        public void AnItemEndsAfterItsDuration()
+        {
+            TimelineDataItem item = Item(10, 5);
+
+            Assert.Equal(Day.AddHours(15), item.End);
+            Assert.Equal(TimeSpan.FromHours(5).Ticks, item.Ticks);
+            Assert.Equal(TimeSpan.Zero, new TimelineDataItem { DataItem = new VisualizationInternals.Record { Start = Day }, StartPath = "Start" }.Duration);
+        }
+
+        private static TimelineDataItem Item(int startHour, int hours)
+        {
+            return VisualizationInternals.Item(Day.AddHours(startHour), TimeSpan.FromHours(hours));
+        }
+
+        private static Tuple<DateTime, DateTime> Slot(DateTime start, DateTime end)
+        {
+            return Tuple.Create(start, end);
+        }
+
+        private static List<Tuple<DateTime, DateTime>> Slots(VisualizationInternals row)
+        {
+            return ((IEnumerable)row.Get<object>("FreeSlots")).Cast<object>()
+                .Select(slot => VisualizationInternals.Wrap(slot))
+                .Select(slot => Tuple.Create(slot.Get<DateTime>("StartDate"), slot.Get<DateTime>("EndDate")))
+                .ToList();
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using System.Linq;
+using Microsoft.CodeAnalysis;
+using Telerik.JustCode.LanguageFrontend.Roslyn;
+using Xunit;
+
+namespace Extension.Tests.Part020
+{
+    public class TestMethodsTests
+    {
+        private const string Sample =
+@"using Xunit;
+
+public class MathTests
+{
+    [Fact]
+    public void Adds() { }
+
+    [Fact]
+    public void Subtracts() { }
+
+    public void Helper() { }
+}
+";
+
+        [Fact]
+        public void WithoutATestFrameworkNoAnalyzerIsActive()
+        {
+            using (var session = new ConsoleSession("MathTests.cs", Sample))
+            {
+                Assert.Equal(new[] { "test framework: none active" }, session.Run("tests"));
+            }
+        }
+
+        [Fact]
+        public void TheFilesTestMethodsAreListed()
+        {
+            using (var session = new ConsoleSession("MathTests.cs", Sample))
+            {
+                var workspace = JustCodeRoslynWorkspace.Instance;
+                var project = workspace.CurrentSolution.Projects.First();
+                Assert.True(workspace.TryApplyChanges(project.AddMetadataReference(MetadataReference.CreateFromFile(typeof(FactAttribute).Assembly.Location)).Solution));
+
+                Assert.Equal(new[] { "MathTests.Adds (6)", "MathTests.Subtracts (9)" }, session.Run("tests"));
+            }
+        }
+    }
+}
