@@ -98,7 +98,7 @@ namespace Telerik.Windows.Controls
             // Detach any logical children left from an earlier template before the base class
             // builds the new one. Otherwise re-templating would find elements that already have a
             // logical parent.
-            foreach (FrameworkElement item in this.LogicalChildren)
+            foreach (FrameworkElement item in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<object>(LogicalTreeHelper.GetChildren(this))))
             {
                 this.RemoveLogicalChild(item);
             }

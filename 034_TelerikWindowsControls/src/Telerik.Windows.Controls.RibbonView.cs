@@ -505,6 +505,12 @@ namespace Telerik.Windows.Controls
                 typeof(RadRibbonView),
                 new UIPropertyMetadata(Visibility.Visible, OnWindowIconVisibilityChanged));
 
+        /// <summary>
+        /// DependencyProperty for the PropagateItemDataContextToContent property
+        /// </summary>
+        public static readonly DependencyProperty PropagateItemDataContextToContentProperty =
+            DependencyProperty.Register("PropagateItemDataContextToContent", typeof(bool), typeof(RadRibbonView), new PropertyMetadata(true));
+
         private const double DefaultWidth = double.NaN;
         // Measured in DateTime ticks of 100 ns, so 5,000,000 ticks is 0.5 s between two presses of
         // the application button.
@@ -566,7 +572,7 @@ namespace Telerik.Windows.Controls
             this.isRibbonMinimizable = this.IsMinimizable;
             ContextualGroupCollection contextualGroups = new ContextualGroupCollection();
             this.SetValue(RadRibbonView.ContextualGroupsProperty, contextualGroups);
-            contextualGroups.CollectionChanged += this.ContextualGroups_CollectionChanged;
+            ((INotifyCollectionChanged)contextualGroups).CollectionChanged += this.ContextualGroups_CollectionChanged;
 
             this.contextualColors = new List<Brush>() 
             {
@@ -1621,6 +1627,15 @@ namespace Telerik.Windows.Controls
         {
             get { return (Visibility)this.GetValue(WindowIconVisibilityProperty); }
             set { this.SetValue(WindowIconVisibilityProperty, value); }
+        }
+
+        /// <summary>
+        /// Gets or sets whether the selected tab's content, when it has no DataContext of its own, takes the tab's.
+        /// </summary>
+        public bool PropagateItemDataContextToContent
+        {
+            get { return (bool)this.GetValue(PropagateItemDataContextToContentProperty); }
+            set { this.SetValue(PropagateItemDataContextToContentProperty, value); }
         }
 
         /// <summary>

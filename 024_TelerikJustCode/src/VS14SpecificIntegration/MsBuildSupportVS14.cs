@@ -17,7 +17,6 @@ using MsBuildProject = Microsoft.Build.Evaluation.Project;
 using MsBuildProjectInstance = Microsoft.Build.Execution.ProjectInstance;
 using MsBuildProjectItemInstance = Microsoft.Build.Execution.ProjectItemInstance;
 using Microsoft.Build.Exceptions;
-using Telerik.JustCode.Logging;
 
 namespace Telerik.JustCode.VS14SpecificIntegration
 {

@@ -184,7 +184,7 @@ DependencyProperty.RegisterAttached("AccessKey", typeof(KeyGesture), typeof(KeyT
                     return false;
                 }
 
-                var selectionProvicer = peer.GetPattern(PatternInterface.Selection) as ISelectionItemProvider;
+                var selectionProvicer = peer.GetPattern(PatternInterface.SelectionItem) as ISelectionItemProvider;
                 if (selectionProvicer != null)
                 {
                     selectionProvicer.Select();

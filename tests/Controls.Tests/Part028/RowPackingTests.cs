@@ -106,3 +106,42 @@ namespace Controls.Tests.Part028
         }
     }
 }
+
+namespace Controls.Tests.Part028
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Telerik.Windows.Controls.Timeline;
+    using Xunit;
+
+    public class EdgeOrderTests
+    {
+        private static readonly DateTime Day = new DateTime(2024, 3, 1);
+
+        [Fact]
+        public void EdgesSortByDateWithStartsBeforeEndsAtTheSameDate()
+        {
+            TimelineDataItem first = VisualizationInternals.Item(Day, TimeSpan.FromHours(5));
+            TimelineDataItem touching = VisualizationInternals.Item(Day.AddHours(5), TimeSpan.FromHours(1));
+            TimelineDataItem instant = VisualizationInternals.Item(Day.AddHours(5), TimeSpan.Zero);
+
+            var edges = new[] { Edge(first, false), Edge(touching, true), Edge(instant, false), Edge(instant, true), Edge(first, true) }.ToList();
+            edges.Sort((a, b) => VisualizationInternals.Wrap(a).Call<int>("CompareTo", b));
+
+            Assert.Equal("first", Name(edges[0], first, touching));
+            Assert.Equal(new[] { true, true, true, false, false }, edges.Select(e => VisualizationInternals.Wrap(e).Get<bool>("IsStart")));
+        }
+
+        private static object Edge(TimelineDataItem item, bool isStart)
+        {
+            return Activator.CreateInstance(VisualizationInternals.Type("Telerik.Windows.Controls.Timeline.EdgeData"), item, isStart);
+        }
+
+        private static string Name(object edge, TimelineDataItem first, TimelineDataItem touching)
+        {
+            var item = VisualizationInternals.Wrap(edge).Get<TimelineDataItem>("DataItem");
+            return item == first ? "first" : item == touching ? "touching" : "instant";
+        }
+    }
+}

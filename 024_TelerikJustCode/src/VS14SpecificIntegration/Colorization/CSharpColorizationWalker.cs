@@ -3,7 +3,6 @@ using System.Threading;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Telerik.JustCode.CommonLanguageModel.Data;
-using Telerik.JustCode.CommonLanguageModel.Data.Colorization;
 using System.Collections.Generic;
 using Microsoft.CodeAnalysis.CSharp;
 

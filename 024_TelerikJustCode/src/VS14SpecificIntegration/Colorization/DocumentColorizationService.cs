@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Microsoft.CodeAnalysis;
 using Telerik.JustCode.CommonLanguageModel.Abstraction;
 using Telerik.JustCode.CommonLanguageModel.Data;
-using Telerik.JustCode.CommonLanguageModel.Data.Colorization;
 using Telerik.JustCode.CommonLanguageModel.UI.Editor.Tagging.Colorization;
 using Telerik.JustCode.LanguageFrontend.Roslyn;
 

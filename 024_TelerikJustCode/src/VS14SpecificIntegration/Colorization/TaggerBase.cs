@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Telerik.JustCode.Settings.Options;
 using Telerik.JustCode.VS10Integration.Editor.Tagging;
 using Microsoft.VisualStudio.Shell;
-using Telerik.JustCode.Common.Roslyn.Logging;
 
 namespace Telerik.JustCode.VS14SpecificIntegration.Colorization
 {

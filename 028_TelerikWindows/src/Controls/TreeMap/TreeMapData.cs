@@ -21,6 +21,7 @@ namespace Telerik.Windows.Controls.TreeMap
         private double value;
         private string label;
         private object toolTip;
+        private object toolTipTemplate;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -44,7 +45,21 @@ namespace Telerik.Windows.Controls.TreeMap
             protected set { this.toolTip = value; this.OnPropertyChanged("ToolTip"); }
         }
 
-        public DataTemplate ToolTipTemplate { get; protected set; }
+        /// <summary>
+        /// Gets the tooltip template; it is held untyped so the node loads without the WPF
+        /// framework.
+        /// </summary>
+        public DataTemplate ToolTipTemplate
+        {
+            get { return (DataTemplate)this.toolTipTemplate; }
+            protected set { this.toolTipTemplate = value; }
+        }
+
+        internal object ToolTipTemplateValue
+        {
+            get { return this.toolTipTemplate; }
+            set { this.toolTipTemplate = value; }
+        }
 
         public abstract IEnumerable<TreeMapData> Children { get; }
 
@@ -163,17 +178,25 @@ namespace Telerik.Windows.Controls.TreeMap
         /// </summary>
         public void ConfigureItem(string labelPath, string labelFormat, string toolTipPath, string toolTipFormat, DataTemplate toolTipTemplate)
         {
+            this.ConfigureItemCore(labelPath, labelFormat, toolTipPath, toolTipFormat, toolTipTemplate);
+        }
+
+        /// <summary>
+        /// The template travels untyped here, so building the tree loads no WPF framework type.
+        /// </summary>
+        private void ConfigureItemCore(string labelPath, string labelFormat, string toolTipPath, string toolTipFormat, object toolTipTemplate)
+        {
             this.labelPath = labelPath;
             this.labelFormat = labelFormat;
             this.toolTipPath = toolTipPath;
             this.toolTipFormat = toolTipFormat;
-            this.ToolTipTemplate = toolTipTemplate;
+            this.ToolTipTemplateValue = toolTipTemplate;
             object source = this.group != null ? this.group.Key : this.DataItem;
             this.Label = this.group != null ? Format(this.group.Key, labelFormat) : Format(ReadPath(source, labelPath) ?? source, labelFormat);
             this.ToolTip = this.group != null ? Format(this.group.Key, toolTipFormat) : Format(ReadPath(source, toolTipPath), toolTipFormat);
             foreach (GroupData child in this.children.OfType<GroupData>())
             {
-                child.ConfigureItem(labelPath, labelFormat, toolTipPath, toolTipFormat, toolTipTemplate);
+                child.ConfigureItemCore(labelPath, labelFormat, toolTipPath, toolTipFormat, toolTipTemplate);
             }
         }
 
@@ -207,7 +230,7 @@ namespace Telerik.Windows.Controls.TreeMap
             {
                 IGroup subgroup = member as IGroup;
                 var child = new GroupData(member, this.valuePath, subgroup != null ? subgroup.Level : 0);
-                child.ConfigureItem(this.labelPath, this.labelFormat, this.toolTipPath, this.toolTipFormat, this.ToolTipTemplate);
+                child.ConfigureItemCore(this.labelPath, this.labelFormat, this.toolTipPath, this.toolTipFormat, this.ToolTipTemplateValue);
                 this.children.Add(child);
             }
 
