@@ -111,6 +111,8 @@ namespace Telerik.JustTrace.CommandServer
                         {
                             DebugConsole.OutputDebugString("JTCS: SubscribeLauncher " + ret);
                         }
+                        // Each attempt's channel holds a session on the controller until closed.
+                        ((IClientChannel)svc).Close();
                     }
                 }
                 catch (Exception e)

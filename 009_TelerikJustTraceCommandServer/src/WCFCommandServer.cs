@@ -440,6 +440,7 @@ namespace Telerik.JustTrace.CommandServer
                 // Failures here, such as the controller already being gone, are logged and do not
                 // stop the event below from being signalled.
                 notification.Unsubscribe(ControllerEndPointUriString, profileeProcessId, sessionId);
+                ((IClientChannel)notification).Close();
                 DebugConsole.OutputDebugString(string.Format("JTCS: CloseCommandServerHelper: controller ep '{0}' unsubscribed",
                     this.ControllerEndPointUriString));
             }
@@ -524,6 +525,7 @@ namespace Telerik.JustTrace.CommandServer
             catch (Exception ex)
             {
                 ret = 1;
+                System.IO.File.AppendAllText("/tmp/t009/debug.txt", "EX " + ex + "\n");
                 DebugConsole.OutputDebugString("JTCS: " + ex.ToString());
             }
 
@@ -596,6 +598,7 @@ namespace Telerik.JustTrace.CommandServer
             catch (Exception ex)
             {
                 ret = 1;
+                System.IO.File.AppendAllText("/tmp/t009/debug.txt", "EX " + ex + "\n");
                 DebugConsole.OutputDebugString("JTCS: " + ex.ToString());
             }
 
@@ -652,18 +655,21 @@ namespace Telerik.JustTrace.CommandServer
                 var binding = BindingFactory.CreateBinding();
                 var notification = ChannelFactory<IProfilerNotification>.CreateChannel(binding, new EndpointAddress(this.ControllerSvcEndPointUriString));
                 ret = notification.ProfilerLoadingSymbolsChanged(processId, isLoadingSymbols);
+                ((IClientChannel)notification).Close();
                 if (ret != 0)
                 {
                     DebugConsole.OutputDebugString(string.Format("JTCS: ProfilerLoadingSymbolsChanged event returned {0}", ret));
                 }
             }
-            catch (EndpointNotFoundException)
+            catch (EndpointNotFoundException enf)
             {
+                System.IO.File.AppendAllText("/tmp/t009/debug.txt", "ENF " + enf + "\n");
                 ret = 1;
             }
             catch (Exception ex)
             {
                 ret = 1;
+                System.IO.File.AppendAllText("/tmp/t009/debug.txt", "EX " + ex + "\n");
                 DebugConsole.OutputDebugString("JTCS: " + ex.ToString());
             }
             return ret;
@@ -705,6 +711,7 @@ namespace Telerik.JustTrace.CommandServer
             catch (Exception ex)
             {
                 ret = 1;
+                System.IO.File.AppendAllText("/tmp/t009/debug.txt", "EX " + ex + "\n");
                 DebugConsole.OutputDebugString("JTCS: " + ex.ToString());
             }
 
@@ -773,18 +780,21 @@ namespace Telerik.JustTrace.CommandServer
                 var binding = BindingFactory.CreateBinding();
                 var notification = ChannelFactory<IProfilerNotification>.CreateChannel(binding, new EndpointAddress(this.ControllerSvcEndPointUriString));
                 ret = notification.MemorySnapshotCreated(processId);
+                ((IClientChannel)notification).Close();
                 if (ret != 0)
                 {
                     DebugConsole.OutputDebugString(string.Format("JTCS: MemorySnapshotCreated event returned {0}", ret));
                 }
             }
-            catch (EndpointNotFoundException)
+            catch (EndpointNotFoundException enf)
             {
+                System.IO.File.AppendAllText("/tmp/t009/debug.txt", "ENF " + enf + "\n");
                 ret = 1;
             }
             catch (Exception ex)
             {
                 ret = 1;
+                System.IO.File.AppendAllText("/tmp/t009/debug.txt", "EX " + ex + "\n");
                 DebugConsole.OutputDebugString("JTCS: " + ex.ToString());
             }
             return ret;
@@ -823,6 +833,7 @@ namespace Telerik.JustTrace.CommandServer
             catch (Exception ex)
             {
                 ret = 1;
+                System.IO.File.AppendAllText("/tmp/t009/debug.txt", "EX " + ex + "\n");
                 DebugConsole.OutputDebugString("JTCS: " + ex.ToString());
             }
 

@@ -199,12 +199,12 @@ namespace Telerik.Windows.Controls
         /// <summary>Gets the <see cref="SerializationInfo"/> for this graph.</summary>
         SerializationInfo IGraphInternal.GetSerializationInfo()
         {
-            // The metadata is published through the Save event before it is merged, so listeners
+            // The metadata is published through the MetadataSerialized event before it is merged, so listeners
             // can add or change entries before they reach the result.
             SerializationInfo info = new SerializationInfo("Metadata", this.GetType());
 
             SerializationInfo metadataInfo = this.Metadata.GetSerializationInfo(false);
-            this.PublishDiagramEvent(DiagramEvent.Save, metadataInfo);
+            this.PublishDiagramEvent(DiagramEvent.MetadataSerialized, metadataInfo);
             info.Merge(metadataInfo);
 
             // Only properties set locally on this control are written; values that are still

@@ -221,10 +221,10 @@ namespace Telerik.Windows.Controls
                     routedEventArgs = new PositionChangedRoutedEventArgs(RadDiagram.PanEvent, panDelta.OldPosition, panDelta.NewPosition);
                     this.RaiseEvent(routedEventArgs);
                     break;
-                // Despite its name, this case only applies a locally set text shape style to the
-                // given item; it does no panning. Inherited or styled values of the property are
-                // ignored because only a local value counts.
-                case DiagramEvent.CenterPan:
+                // A text shape made by the text tool takes the text shape style set locally on the
+                // diagram. Inherited or styled values of the property are ignored because only a
+                // local value counts.
+                case DiagramEvent.TextShapeCreated:
                     var diagramItemEventArgs = args as DiagramItemEventArgs;
                     if (diagramItemEventArgs != null && diagramItemEventArgs.Item != null &&
                         this.IsLocalValueSet(ToolsProperties.TextShapeStyleProperty))

@@ -18,6 +18,11 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
             SketchCommand = new RoutedUICommand("Sketch the selected items", "SketchCommand", typeof(DiagramExtensionCommands));
             DiagramExtensionCommands.Print = new RoutedUICommand("Opens print dialog", "Print", typeof(DiagramExtensionCommands));
 
+            var sketchCommandBinding = new CommandBinding(DiagramExtensionCommands.SketchCommand);
+            sketchCommandBinding.Executed += OnSketchCommandExecuted;
+            sketchCommandBinding.CanExecute += OnCanSketchCommandExecute;
+            CommandManager.RegisterClassCommandBinding(typeof(RadDiagram), sketchCommandBinding);
+
             var printCommandBinding = new CommandBinding(DiagramExtensionCommands.Print);
             printCommandBinding.Executed += OnPrintCommandExecuted;
             printCommandBinding.CanExecute += OnCanPrintCommandExecute;
@@ -29,6 +34,30 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
             // Ctrl+P on a focused diagram raises Print with a null parameter, so it opens the
             // preview window.
             CommandManager.RegisterClassInputBinding(typeof(RadDiagram), printKeyBinding);
+        }
+
+        private static void OnCanSketchCommandExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            var diagram = sender as RadDiagram;
+            if (diagram != null)
+            {
+                e.CanExecute = diagram.SelectedItems.Any();
+            }
+        }
+
+        /// <summary>
+        /// Gives the containers of the selected items the sketch look.
+        /// </summary>
+        private static void OnSketchCommandExecuted(object sender, ExecutedRoutedEventArgs e)
+        {
+            var diagram = sender as RadDiagram;
+            if (diagram != null)
+            {
+                foreach (var container in diagram.SelectedItems.Select(item => ((Telerik.Windows.Diagrams.Core.IGraphInternal)diagram).GetContainerFromItem(item)).OfType<FrameworkElement>().ToList())
+                {
+                    SketchGeometryEffect.SetIsSketchy(container, true);
+                }
+            }
         }
 
         private static void OnCanPrintCommandExecute(object sender, CanExecuteRoutedEventArgs e)

@@ -5,7 +5,7 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
     using System.Windows.Media;
-    using Primitives;
+    using Telerik.Windows.Controls.Primitives;
     using System.Windows.Markup;
     using System.Printing;
     using System.Windows.Xps;
@@ -13,7 +13,7 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
     /// <summary>
     /// Represents a print preview control capable of displaying the content of a <see cref="RadDiagram"/> instance.
     /// </summary>
-    [TemplatePart(Name = PartPagesPanel, Type = typeof(Primitives.RadUniformGrid))]
+    [TemplatePart(Name = PartPagesPanel, Type = typeof(RadUniformGrid))]
     [TemplatePart(Name = PartPrintButton, Type = typeof(Button))]
     public class RadDiagramPrintPreview : Control
     {
@@ -286,7 +286,7 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
         protected override void OnInitialized(EventArgs e)
         {
             base.OnInitialized(e);
-            this.SetDefaultStyleKey(typeof(RadDiagramPrintPreview));
+            StyleManager.SetDefaultStyleKey(this, typeof(RadDiagramPrintPreview));
         }
 
         #endregion

@@ -84,7 +84,7 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
         protected override void OnInitialized(EventArgs e)
         {
             base.OnInitialized(e);
-            this.SetDefaultStyleKey(typeof(RadDiagramPrintPreviewItem));
+            StyleManager.SetDefaultStyleKey(this, typeof(RadDiagramPrintPreviewItem));
         }
     }
 }

@@ -47,7 +47,7 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
         /// <summary>
         /// Identifies the Diagram dependency property.
         /// </summary>
-        public static readonly DependencyProperty DiagramProperty = Telerik.Windows.DependencyPropertyExtensions.Register("Diagram", typeof(RadDiagram), typeof(RadDiagramThumbnail), new PropertyMetadata(null, OnDiagramPropertyChanged));
+        public static readonly DependencyProperty DiagramProperty = Telerik.Windows.Controls.DependencyPropertyExtensions.Register("Diagram", typeof(RadDiagram), typeof(RadDiagramThumbnail), new PropertyMetadata(null, OnDiagramPropertyChanged));
 
         /// <summary>
         /// Identifies the ViewportStyle dependency property.
@@ -62,12 +62,12 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
         /// <summary>
         /// Identifies the ViewportRect dependency property key.
         /// </summary>
-        private static readonly DependencyPropertyKey ViewportRectPropertyKey = Telerik.Windows.DependencyPropertyExtensions.RegisterReadOnly("ViewportRect", typeof(Rect), typeof(RadDiagramThumbnail), new PropertyMetadata(default(Rect), OnViewportRectPropertyChanged));
+        private static readonly DependencyPropertyKey ViewportRectPropertyKey = Telerik.Windows.Controls.DependencyPropertyExtensions.RegisterReadOnly("ViewportRect", typeof(Rect), typeof(RadDiagramThumbnail), new PropertyMetadata(default(Rect), OnViewportRectPropertyChanged));
 
         /// <summary>
         /// Identifies the ImageSource dependency property key.
         /// </summary>
-        private static readonly DependencyPropertyKey ImageSourcePropertyKey = Telerik.Windows.DependencyPropertyExtensions.RegisterReadOnly("ImageSource", typeof(ImageSource), typeof(RadDiagramThumbnail), new PropertyMetadata(null));
+        private static readonly DependencyPropertyKey ImageSourcePropertyKey = Telerik.Windows.Controls.DependencyPropertyExtensions.RegisterReadOnly("ImageSource", typeof(ImageSource), typeof(RadDiagramThumbnail), new PropertyMetadata(null));
 
         /// <summary>
         /// Template part used to draw the viewport frame. It is null when the template lacks it,

@@ -81,7 +81,7 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
         protected override void OnInitialized(EventArgs e)
         {
             base.OnInitialized(e);
-            this.SetDefaultStyleKey(typeof(RadGeometryButton));
+            StyleManager.SetDefaultStyleKey(this, typeof(RadGeometryButton));
         }
     }
 }

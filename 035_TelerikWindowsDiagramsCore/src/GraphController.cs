@@ -1023,7 +1023,7 @@ namespace Telerik.Windows.Diagrams.Core {
 
         private void OnRotationServiceStartRotating(object sender, CancelingManipulationEventArgs e)
         {
-            e.Cancel = this.graph.PublishDiagramEvent(DiagramEvent.Rotating, e);
+            e.Cancel = this.graph.PublishDiagramEvent(DiagramEvent.RotatePreview, e);
 
             // Shapes are remapped only when the start is not cancelled and no other manipulation
             // is already running. This keeps overlapping gestures from remapping more than once.
@@ -1041,7 +1041,7 @@ namespace Telerik.Windows.Diagrams.Core {
 
         private void OnResizingServiceStartResizing(object sender, CancelingManipulationEventArgs e)
         {
-            e.Cancel = this.graph.PublishDiagramEvent(DiagramEvent.Resizing, e);
+            e.Cancel = this.graph.PublishDiagramEvent(DiagramEvent.ResizePreview, e);
 
             if (e.Cancel == false && this.IsServiceManipulating == false)
             {
@@ -1079,7 +1079,7 @@ namespace Telerik.Windows.Diagrams.Core {
 
         private void OnDaggingServiceStartDragging(object sender, CancelingPositionChangedEventArgs e)
         {
-            e.Cancel = this.graph.PublishDiagramEvent(DiagramEvent.Dragging, e);
+            e.Cancel = this.graph.PublishDiagramEvent(DiagramEvent.DragPreview, e);
 
             if (e.Cancel == false && this.IsServiceManipulating == false)
             {
@@ -1101,7 +1101,7 @@ namespace Telerik.Windows.Diagrams.Core {
 
         private void OnManipulationPointServiceManipulating(object sender, EventArgs e)
         {
-            this.graph.PublishDiagramEvent(DiagramEvent.ConnectionManipulating, e);
+            this.graph.PublishDiagramEvent(DiagramEvent.ConnectionManipulationDelta, e);
         }
 
         private void OnSelectionServiceSelectionChanged(object sender, DiagramSelectionChangedEventArgs e)
@@ -1109,12 +1109,12 @@ namespace Telerik.Windows.Diagrams.Core {
             this.Services.AdornerService.UpdateSelectedItems(this.Services.SelectionService.SelectedItems.ToList());
             this.RefreshManipulationAdorner();
 
-            this.graph.PublishDiagramEvent(DiagramEvent.Select, new SelectionEventArgs(e.RemovedItems, e.AddedItems));
+            this.graph.PublishDiagramEvent(DiagramEvent.SelectionChanged, new SelectionEventArgs(e.RemovedItems, e.AddedItems));
         }
 
         private void OnSelectionServicePreviewSelectionChanged(object sender, DiagramSelectionChangedEventArgs e)
         {
-            e.Handled = this.graph.PublishDiagramEvent(DiagramEvent.Selecting, new SelectionEventArgs(e.RemovedItems, e.AddedItems));
+            e.Handled = this.graph.PublishDiagramEvent(DiagramEvent.PreviewSelectionChanged, new SelectionEventArgs(e.RemovedItems, e.AddedItems));
         }
         
         private void OnUndoRedoServiceActionExecuted(object sender, CommandEventArgs e)
@@ -1274,7 +1274,7 @@ namespace Telerik.Windows.Diagrams.Core {
 
         private void GroupService_GroupsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            this.graph.PublishDiagramEvent(DiagramEvent.GroupsChanged, e);
+            this.graph.PublishDiagramEvent(DiagramEvent.GroupedItemsChanged, e);
         }
 
         private void OnDraggingServiceDrop(object sender, DragItemsEventArgs e)
@@ -1534,6 +1534,7 @@ namespace Telerik.Windows.Diagrams.Core {
                 // no longer exist.
                 this.Services.UndoRedoService.Clear();
                 this.isItemsChangingRaised = false;
+                this.graph.PublishDiagramEvent(DiagramEvent.DiagramCleared, null);
             }
         }
 

@@ -295,7 +295,7 @@ namespace Telerik.Windows.Diagrams.Core
             // Commits the batch started in BeginLayout, then raises LayoutApplied with both
             // states.
             diagramControl.CommitBatchTransformation(beginState, finalState, animate, commit);
-            diagramControl.PublishDiagramEvent(DiagramEvent.LayoutApplied, new DiagramLayoutEventArgs(type, settings, beginState, finalState));
+            diagramControl.PublishDiagramEvent(DiagramEvent.Layout, new DiagramLayoutEventArgs(type, settings, beginState, finalState));
         }
     }
 }

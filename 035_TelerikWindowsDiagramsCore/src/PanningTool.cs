@@ -119,7 +119,7 @@ namespace Telerik.Windows.Diagrams.Core
         private bool StartPan(PointerArgs e)
         {
             var args = new CancelingPositionChangedEventArgs(this.currentPoint, e.Point);
-            this.isPanning = !this.Graph.PublishDiagramEvent(DiagramEvent.Panning, args);
+            this.isPanning = !this.Graph.PublishDiagramEvent(DiagramEvent.PanPreview, args);
             return this.isPanning;
         }
     }

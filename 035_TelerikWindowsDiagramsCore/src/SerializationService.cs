@@ -300,7 +300,7 @@ namespace Telerik.Windows.Diagrams.Core
 
                 if (this.Graph != null)
                 {
-                    this.Graph.PublishDiagramEvent(DiagramEvent.ShapeSerializing, new SerializationEventArgs<IShape>(shape, shapeInfo));
+                    this.Graph.PublishDiagramEvent(DiagramEvent.ShapeSerialized, new SerializationEventArgs<IShape>(shape, shapeInfo));
                 }
 
                 var shapeElement = shapeInfo.GetXml();
@@ -360,7 +360,7 @@ namespace Telerik.Windows.Diagrams.Core
 
                 if (this.Graph != null)
                 {
-                    this.Graph.PublishDiagramEvent(DiagramEvent.ConnectionSerializing, new SerializationEventArgs<IConnection>(connection, connectionInfo));
+                    this.Graph.PublishDiagramEvent(DiagramEvent.ConnectionSerialized, new SerializationEventArgs<IConnection>(connection, connectionInfo));
                 }
 
                 var connectionElement = connectionInfo.GetXml();
@@ -470,7 +470,7 @@ namespace Telerik.Windows.Diagrams.Core
 
                                 if (this.Graph != null)
                                 {
-                                    this.Graph.PublishDiagramEvent(DiagramEvent.ShapeDeserializing, new SerializationEventArgs<IShape>(shape, shapeInfo));
+                                    this.Graph.PublishDiagramEvent(DiagramEvent.ShapeDeserialized, new SerializationEventArgs<IShape>(shape, shapeInfo));
                                 }
                             }
                         }
@@ -552,7 +552,7 @@ namespace Telerik.Windows.Diagrams.Core
 
                                 if (this.Graph != null)
                                 {
-                                    this.Graph.PublishDiagramEvent(DiagramEvent.ConnectionDeserializing, new SerializationEventArgs<IConnection>(connection, connectionInfo));
+                                    this.Graph.PublishDiagramEvent(DiagramEvent.ConnectionDeserialized, new SerializationEventArgs<IConnection>(connection, connectionInfo));
                                 }
                             }
                         }

@@ -204,10 +204,13 @@ namespace Telerik.JustCode.Common.Roslyn
             }, cancellationToken);
         }
 
-        /// <summary>Runs the action on the UI thread after the input that is waiting.</summary>
-        public Task InvokeBelowInputPriority(Action action)
+        /// <summary>
+        /// Runs the action on the UI thread after the input that is waiting, unless the operation is
+        /// cancelled first; the task is then cancelled.
+        /// </summary>
+        public Task InvokeBelowInputPriority(Action action, CancellationToken cancellationToken)
         {
-            return Task.Factory.StartNew(action, CancellationToken.None, TaskCreationOptions.None, UIThreadScheduler.Instance);
+            return Task.Factory.StartNew(action, cancellationToken, TaskCreationOptions.None, UIThreadScheduler.Instance);
         }
     }
 

@@ -235,11 +235,6 @@ namespace Telerik.Windows.Controls.GridView
         public GridViewRowItem Row { get; private set; }
 
         public GridViewDataControl DataControl { get; private set; }
-
-        public object DataElement
-        {
-            get { return this.Row != null ? this.Row.Item : null; }
-        }
     }
 
     /// <summary>

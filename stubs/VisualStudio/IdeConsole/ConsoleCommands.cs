@@ -344,10 +344,23 @@ namespace IdeConsole
                     types = exception.Types.Where(t => t != null).ToArray();
                 }
 
-                foreach (var type in types)
+                foreach (var type in types.Where(Loads))
                 {
                     yield return type;
                 }
+            }
+        }
+
+        /// <summary>Under Mono a type whose base class needs WPF (023's format definitions) fails on first use: it is passed over.</summary>
+        private static bool Loads(Type type)
+        {
+            try
+            {
+                return typeof(object).IsAssignableFrom(type) && type.GetCustomAttributes(false) != null;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
             }
         }
 
@@ -508,7 +521,8 @@ namespace IdeConsole
                 }
             }
 
-            if (!handled)
+            // The editor's own backspace runs after the assistant's: the assistant only removes a closer it added.
+            if (!handled || key == '\b')
             {
                 var text = this.ide.CurrentText;
                 int start = this.ide.SelectionStart;

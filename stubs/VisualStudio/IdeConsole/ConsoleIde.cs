@@ -263,17 +263,24 @@ namespace IdeConsole
                 return text.ToString();
             }
 
-            int start = text.Lines.GetPosition(new LinePosition(span.StartLine, span.StartColumn));
-            int end = text.Lines.GetPosition(new LinePosition(span.EndLine, span.EndColumn));
-            return text.ToString(TextSpan.FromBounds(start, end));
+            return text.ToString(TextSpan.FromBounds(Position(text, span.StartLine, span.StartColumn), Position(text, span.EndLine, span.EndColumn)));
         }
 
         public void ReplaceTextRegion(FilePath filePath, CodeSpan span, string newText)
         {
             var text = SourceText.From(this.GetText(filePath) ?? string.Empty);
-            int start = text.Lines.GetPosition(new LinePosition(span.StartLine, span.StartColumn));
-            int end = text.Lines.GetPosition(new LinePosition(span.EndLine, span.EndColumn));
-            this.SetText(filePath, text.Replace(TextSpan.FromBounds(start, end), newText).ToString());
+            this.SetText(filePath, text.Replace(TextSpan.FromBounds(Position(text, span.StartLine, span.StartColumn), Position(text, span.EndLine, span.EndColumn)), newText).ToString());
+        }
+
+        /// <summary>Like the IDE's editor, a span reaching past either end of the text is cut at that end.</summary>
+        private static int Position(SourceText text, int line, int column)
+        {
+            if (line < 0)
+            {
+                return 0;
+            }
+
+            return line >= text.Lines.Count ? text.Length : Math.Max(0, Math.Min(text.Length, text.Lines[line].Start + column));
         }
 
         public ITextView GetOpenTextView(FilePath filePath)

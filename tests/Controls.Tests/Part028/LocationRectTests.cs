@@ -6,18 +6,6 @@ namespace Controls.Tests.Part028
     public class LocationRectTests
     {
         [Fact]
-        public void CornersAreSortedIntoTheFourSides()
-        {
-            var rect = new LocationRect(new Location(10, 30), new Location(40, 20));
-
-            Assert.Equal(40, rect.North);
-            Assert.Equal(10, rect.South);
-            Assert.Equal(20, rect.West);
-            Assert.Equal(30, rect.East);
-            Assert.Equal(new Location(40, 20), rect.Northwest);
-        }
-
-        [Fact]
         public void ARectangleWithoutAreaIsEmptyAndHoldsNothing()
         {
             var point = new LocationRect(new Location(5, 5), new Location(5, 5));

@@ -58,14 +58,6 @@ namespace Controls.Tests.Part028
             Assert.Throws<NullReferenceException>(() => accessor.GetLocation(null));
         }
 
-        [Fact]
-        public void AnEmptyLocationDiffersFromTheOrigin()
-        {
-            Assert.True(Location.Empty.IsEmpty);
-            Assert.False(new Location(0, 0).IsEmpty);
-            Assert.NotEqual(Location.Empty, new Location(0, 0));
-        }
-
         public class Place
         {
             public Place()

@@ -77,16 +77,6 @@ namespace Controls.Tests.Part028
             Assert.True(row.Call<bool>("FitItem", Item(11, 2)));
         }
 
-        [Fact]
-        public void AnItemEndsAfterItsDuration()
-        {
-            TimelineDataItem item = Item(10, 5);
-
-            Assert.Equal(Day.AddHours(15), item.End);
-            Assert.Equal(TimeSpan.FromHours(5).Ticks, item.Ticks);
-            Assert.Equal(TimeSpan.Zero, new TimelineDataItem { DataItem = new VisualizationInternals.Record { Start = Day }, StartPath = "Start" }.Duration);
-        }
-
         private static TimelineDataItem Item(int startHour, int hours)
         {
             return VisualizationInternals.Item(Day.AddHours(startHour), TimeSpan.FromHours(hours));

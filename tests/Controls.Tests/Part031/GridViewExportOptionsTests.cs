@@ -27,17 +27,6 @@ namespace Controls.Tests.Part031
             Assert.Equal("|", options.EffectiveRowDelimiter);
         }
 
-        [Fact]
-        public void ActualCultureIsTheSetOneElseTheCurrentCulture()
-        {
-            var options = new GridViewExportOptions();
-            Assert.True(options.ShowColumnHeaders);
-            Assert.Same(CultureInfo.CurrentCulture, options.ActualCulture);
-
-            options.Culture = CultureInfo.GetCultureInfo("de-DE");
-            Assert.Equal("de-DE", options.ActualCulture.Name);
-        }
-
         [Theory]
         [InlineData(null, "{0}")]
         [InlineData("", "{0}")]

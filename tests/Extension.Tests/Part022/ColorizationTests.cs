@@ -107,7 +107,7 @@ namespace Extension.Tests.Part022
             var view = this.ide.GetOpenTextView(file);
             var first = view.TextSnapshot;
             var tags = new TagSpanCollection<JcClassificationTag>();
-            tags.Add(new JcClassificationTag(new Classification(), new SnapshotSpan(first, 100, 5)));
+            tags.Add(new JcClassificationTag(new TestClassification(), new SnapshotSpan(first, 100, 5)));
 
             this.ide.SetText(file, "// new\n" + Shop);
             var second = view.TextSnapshot;
@@ -118,7 +118,7 @@ namespace Extension.Tests.Part022
             Assert.Empty(tags.IntersectWith(new NormalizedSnapshotSpanCollection(new SnapshotSpan(second, 100, 5))));
         }
 
-        private class Classification : IClassificationType
+        private class TestClassification : IClassificationType
         {
             public string Classification
             {

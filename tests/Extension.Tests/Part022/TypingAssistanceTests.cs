@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using IdeConsole;
+using Microsoft.VisualStudio.Text.Editor;
 using Telerik.JustCode;
 using Telerik.JustCode.CodeStyleSettings.Common;
 using Telerik.JustCode.CodeStyleSettings.JavaScript;
 using Telerik.JustCode.CommonLanguageModel;
+using Telerik.JustCode.Services;
+using Telerik.JustCode.TypingAssistance;
 using Telerik.JustCode.TypingAssistance.TokenManagers;
 using Xunit;
 
@@ -88,12 +92,26 @@ namespace Extension.Tests.Part022
             Assert.Equal("f(\"(|\")", this.Type("app.js", "f(\"|\")", "("));
         }
 
+        /// <summary>
+        /// Inside an empty pair the assistant removes the closing character and leaves the
+        /// opening one to the editor's own backspace, which follows it.
+        /// </summary>
         [Fact]
-        public void JavaScriptBackspaceInsideAnEmptyPairRemovesBoth()
+        public void JavaScriptBackspaceInsideAnEmptyPairRemovesTheClosingOne()
         {
-            Assert.Equal("x = |;", this.Type("app.js", "x = '|';", "\b"));
-            Assert.Equal("f|", this.Type("app.js", "f(|)", "\b"));
-            Assert.Equal("x = '|'';", this.Type("app.js", "x = ''|'';", "\b"));
+            var assistant = this.commands.GetExports("ITypingAssistant").Cast<ITypingAssistant>().Single(a => a.LanguageName == "JavaScript");
+
+            Assert.Equal("x = '|;", this.Backspace(assistant, "x = '|';", true));
+            Assert.Equal("f(|", this.Backspace(assistant, "f(|)", true));
+            Assert.Equal("x = ''|'';", this.Backspace(assistant, "x = ''|'';", false));
+            Assert.Equal("x = 'a|';", this.Backspace(assistant, "x = 'a|';", false));
+        }
+
+        private string Backspace(ITypingAssistant assistant, string text, bool handled)
+        {
+            this.Type("app.js", text);
+            Assert.Equal(handled, assistant.HandleBackspaceHit(this.ide.SelectionSpan));
+            return this.ide.GetText(this.ide.CurrentFile).Insert(this.ide.SelectionStart, "|");
         }
 
         [Fact]
@@ -139,6 +157,78 @@ namespace Extension.Tests.Part022
             Assert.Equal("x = 1;|", this.Type("Module.vb", "x = 1|", ";"));
             Assert.Equal("x = '|", this.Type("Module.vb", "x = |", "'"));
             Assert.Equal("x = \"a\"\"\"|", this.Type("Module.vb", "x = \"a\"\"|", "\""));
+        }
+
+        [Fact]
+        public void ClosingBraceAndSemicolonFormatAsTheSettingsSay()
+        {
+            var formats = new List<string>();
+            foreach (var assistant in this.commands.GetExports("ITypingAssistant").Cast<TypingAssistantBase>())
+            {
+                assistant.EditorService = new RecordingEditor(this.ide, formats);
+            }
+
+            Assert.Equal("f() {\n}|", this.Type("app.js", "f() {\n|", "}"));
+            Assert.Empty(formats);
+
+            this.commands.Execute("set TypingAssistanceSettings.JsFormatOnClosingBrace true");
+            this.commands.Execute("set TypingAssistanceSettings.JsFormatOnSemicolon true");
+            this.commands.Execute("set TypingAssistanceSettings.VbFormatOnClosingBrace true");
+            Assert.Equal("var g = 1;\nf() {\n  x = 1;\n}|", this.Type("app.js", "var g = 1;\nf() {\n  x = 1;\n|", "}"));
+            Assert.Equal("  x = 1;|", this.Type("app.js", "  x = 1|", ";"));
+            Assert.Equal("x = ';|'", this.Type("app.js", "x = '|'", ";"));
+            Assert.Equal("a = {1}|", this.Type("Module.vb", "a = {1|}", "}"));
+            Assert.Equal(new[] { "JavaScript (1,0)-(3,1)", "JavaScript (0,0)-(0,8)", "VB (0,0)-(0,7)" }, formats);
+        }
+
+        /// <summary>The console's editor, noting the format requests that it does not carry out for these languages.</summary>
+        private class RecordingEditor : IEditorService
+        {
+            private readonly ConsoleIde ide;
+            private readonly List<string> formats;
+
+            public RecordingEditor(ConsoleIde ide, List<string> formats)
+            {
+                this.ide = ide;
+                this.formats = formats;
+            }
+
+            public event EventHandler<FilePathEventArgs> FileActivated
+            {
+                add { this.ide.FileActivated += value; }
+                remove { this.ide.FileActivated -= value; }
+            }
+
+            public event EventHandler<FilePathEventArgs> FileClosed
+            {
+                add { this.ide.FileClosed += value; }
+                remove { this.ide.FileClosed -= value; }
+            }
+
+            public FilePath GetCurrentFile()
+            {
+                return this.ide.GetCurrentFile();
+            }
+
+            public string GetEditorFileContent(FilePath filePath, CodeSpan span)
+            {
+                return this.ide.GetEditorFileContent(filePath, span);
+            }
+
+            public void ReplaceTextRegion(FilePath filePath, CodeSpan span, string text)
+            {
+                this.ide.ReplaceTextRegion(filePath, span, text);
+            }
+
+            public ITextView GetOpenTextView(FilePath filePath)
+            {
+                return this.ide.GetOpenTextView(filePath);
+            }
+
+            public void FormatRegion(FilePath filePath, CodeSpan span, VsFormatterLanguage language)
+            {
+                this.formats.Add(language + " " + span);
+            }
         }
 
         [Fact]

@@ -509,11 +509,6 @@ namespace Telerik.Windows.Controls.Map
             this.SetCurrentFill(this.ShapeFill);
         }
 
-        public void UseHighlightFill()
-        {
-            this.SetCurrentFill(this.HighlightFill ?? this.ShapeFill);
-        }
-
         /// <summary>
         /// Rebuilds the geometry for the layer's map at its current zoom.
         /// </summary>

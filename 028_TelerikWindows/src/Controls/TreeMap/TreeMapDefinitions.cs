@@ -348,30 +348,6 @@ namespace Telerik.Windows.Controls.TreeMap
     }
 
     /// <summary>
-    /// Cuts the rectangle in strips along its longer side, one per child.
-    /// </summary>
-    public class SliceDiceStrategy : LayoutStrategyBase
-    {
-        public override IList<Rect> Layout(IList<double> values, Rect bounds)
-        {
-            var result = new List<Rect>();
-            double total = values.Sum(v => Math.Max(0, v));
-            bool horizontal = bounds.Width >= bounds.Height;
-            double offset = 0;
-            foreach (double value in values)
-            {
-                double part = total > 0 ? Math.Max(0, value) / total : 0;
-                result.Add(horizontal
-                    ? new Rect(bounds.X + offset * bounds.Width, bounds.Y, part * bounds.Width, bounds.Height)
-                    : new Rect(bounds.X, bounds.Y + offset * bounds.Height, bounds.Width, part * bounds.Height));
-                offset += part;
-            }
-
-            return result;
-        }
-    }
-
-    /// <summary>
     /// The squarified layout: children, largest first, are stacked in rows along the shorter side
     /// while that keeps the rectangles closer to squares.
     /// </summary>
