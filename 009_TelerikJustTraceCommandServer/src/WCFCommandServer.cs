@@ -525,7 +525,6 @@ namespace Telerik.JustTrace.CommandServer
             catch (Exception ex)
             {
                 ret = 1;
-                System.IO.File.AppendAllText("/tmp/t009/debug.txt", "EX " + ex + "\n");
                 DebugConsole.OutputDebugString("JTCS: " + ex.ToString());
             }
 
@@ -598,7 +597,6 @@ namespace Telerik.JustTrace.CommandServer
             catch (Exception ex)
             {
                 ret = 1;
-                System.IO.File.AppendAllText("/tmp/t009/debug.txt", "EX " + ex + "\n");
                 DebugConsole.OutputDebugString("JTCS: " + ex.ToString());
             }
 
@@ -661,15 +659,13 @@ namespace Telerik.JustTrace.CommandServer
                     DebugConsole.OutputDebugString(string.Format("JTCS: ProfilerLoadingSymbolsChanged event returned {0}", ret));
                 }
             }
-            catch (EndpointNotFoundException enf)
+            catch (EndpointNotFoundException)
             {
-                System.IO.File.AppendAllText("/tmp/t009/debug.txt", "ENF " + enf + "\n");
                 ret = 1;
             }
             catch (Exception ex)
             {
                 ret = 1;
-                System.IO.File.AppendAllText("/tmp/t009/debug.txt", "EX " + ex + "\n");
                 DebugConsole.OutputDebugString("JTCS: " + ex.ToString());
             }
             return ret;
@@ -711,7 +707,6 @@ namespace Telerik.JustTrace.CommandServer
             catch (Exception ex)
             {
                 ret = 1;
-                System.IO.File.AppendAllText("/tmp/t009/debug.txt", "EX " + ex + "\n");
                 DebugConsole.OutputDebugString("JTCS: " + ex.ToString());
             }
 
@@ -786,15 +781,13 @@ namespace Telerik.JustTrace.CommandServer
                     DebugConsole.OutputDebugString(string.Format("JTCS: MemorySnapshotCreated event returned {0}", ret));
                 }
             }
-            catch (EndpointNotFoundException enf)
+            catch (EndpointNotFoundException)
             {
-                System.IO.File.AppendAllText("/tmp/t009/debug.txt", "ENF " + enf + "\n");
                 ret = 1;
             }
             catch (Exception ex)
             {
                 ret = 1;
-                System.IO.File.AppendAllText("/tmp/t009/debug.txt", "EX " + ex + "\n");
                 DebugConsole.OutputDebugString("JTCS: " + ex.ToString());
             }
             return ret;
@@ -833,7 +826,6 @@ namespace Telerik.JustTrace.CommandServer
             catch (Exception ex)
             {
                 ret = 1;
-                System.IO.File.AppendAllText("/tmp/t009/debug.txt", "EX " + ex + "\n");
                 DebugConsole.OutputDebugString("JTCS: " + ex.ToString());
             }
 

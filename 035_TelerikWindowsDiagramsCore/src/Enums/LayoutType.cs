@@ -5,7 +5,6 @@ namespace Telerik.Windows.Diagrams.Core
     /// </summary>
     public enum LayoutType
     {
-        None,
         Sugiyama,
         Tree
     }
