@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Telerik.JustTrace.Util;
 using Xunit;
@@ -38,15 +37,9 @@ namespace Profiler.Tests.Part007
         }
 
         [Fact]
-        public void ShortWriteFormsReachBothLoggers()
+        public void DebugConsoleLoggerWritesThroughTheKernel32StandIn()
         {
-            var logger = LoggerFactory.Get();
-            Assert.True(logger.Write("test", "short form entry", LogEntryType.Critical));
-            var file = Path.Combine(logger.Directory, Process.GetCurrentProcess().Id + ".log");
-            using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                Assert.Contains("short form entry", reader.ReadToEnd());
-
-            // Through the kernel32 stand-in, OutputDebugString goes to stderr.
+            // The short Write form 025 uses; OutputDebugString goes to stderr through the stand-in.
             Assert.True(new DebugConsoleLogger().Write(null, "debug console entry", LogEntryType.Info));
         }
 

@@ -204,7 +204,7 @@ namespace Profiler.Tests.Part009
         public void Watchdog_WhenTheProfileeExits_UnsubscribesAndSetsTheEvent()
         {
             using (var controller = StartController())
-            using (var profilee = Process.Start(new ProcessStartInfo("sleep", "2") { UseShellExecute = false }))
+            using (var profilee = Process.Start(new ProcessStartInfo("sleep", "5") { UseShellExecute = false }))
             {
                 var closed = new AutoResetEvent(false);
                 AppDomain.CurrentDomain.SetData(AutoResetEventKey, closed);

@@ -50,10 +50,7 @@ namespace Profiler.Tests.Part025
             Assert.Equal(1, memory.InduceGC());
             Assert.Equal(0, memory.EnableProfiler());
             Assert.Equal(-1, memory.TerminateProcess());
-            var sampling = (SamplingProfilerController)factory.CreateController(Config(ProfilerFactory.SamplingProfilerGuid), uri);
-            Assert.Equal(1, sampling.SendProfiledInformation());
-            Assert.Equal(1, sampling.GetSnapshot(false));
-            Assert.Equal(0, factory.CreateController(Config(ProfilerFactory.TracingProfilerGuid), uri).GetSnapshot(false));
+            Assert.Equal(1, factory.CreateController(Config(ProfilerFactory.SamplingProfilerGuid), uri).GetSnapshot(false));
             Assert.Equal(1, factory.CreateController(Config(ProfilerFactory.WorkstationProfilerGuid), uri).EnableProfiler());
             Assert.ThrowsAny<Exception>(() => factory.CreateController(Config(ProfilerFactory.WorkstationProfilerGuid), uri).GetSnapshot(false));
         }

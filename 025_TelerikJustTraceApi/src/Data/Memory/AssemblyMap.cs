@@ -59,11 +59,6 @@ namespace Telerik.JustTrace.Api.Data.Memory
             return this.nativeToLocalId.TryGetValue(nativeAssemblyId, out localId) ? localId : ushort.MaxValue;
         }
 
-        public bool GetAssemblyInfo(ushort assemblyId, out AssemblyInfo assemblyInfo)
-        {
-            return this.assemblies.TryGetValue(assemblyId, out assemblyInfo);
-        }
-
         internal void SerializeHelper(BinaryWriter writer)
         {
             writer.Write(this.assemblies.Count);

@@ -92,11 +92,6 @@ namespace Telerik.JustTrace.Api.Data.Memory
             get { return this.threads; }
         }
 
-        public GcStats[] GcGenObjectStats
-        {
-            get { return this.gcGenObjectStats; }
-        }
-
         public virtual IObjectGraph ObjectGraph
         {
             get { return null; }
