@@ -53,7 +53,7 @@ namespace IdeConsole
                 { "run", this.RunCommand },
                 { "component", a => this.RunComponent(a[0], a.Length > 1 ? a[1] : null, a.Length > 2 ? a[2] : null, a.Skip(3).ToArray()) },
                 { "basetypes", a => this.RunComponent("IFindBaseTypesComponent", "CanFindBaseTypes", "FindBaseTypes", a) },
-                { "usages", a => this.RunComponent("IFindUsagesComponent", "CanFindUsages", "ShowUsages", a) },
+                { "usages", this.FindUsages },
                 { "gotoimpl", a => this.GoToImplementation() },
                 { "markers", a => this.Markers() },
                 { "diagnostics", a => this.Diagnostics() },
@@ -70,6 +70,7 @@ namespace IdeConsole
                 { "options", a => this.Options(a[0]) },
                 { "preview", a => this.Preview(a[0]) },
                 { "metadata", a => this.Metadata(a[0], a[1]) },
+                { "reference", a => this.Output.WriteLine("reference: {0}", Path.GetFileName(this.ide.AddReference(a[0]))) },
             };
         }
 
@@ -195,29 +196,43 @@ namespace IdeConsole
             }
         }
 
-        /// <summary>Asks the part that exports the contract whether it can run here, then runs it.</summary>
-        private void RunComponent(string contract, string canMethod, string runMethod, string[] args)
+        /// <summary>Asks the part that exports the contract whether it can run here, then runs it; false when it could not.</summary>
+        private bool RunComponent(string contract, string canMethod, string runMethod, string[] args)
         {
             var component = this.GetExports(contract).FirstOrDefault();
             if (component == null)
             {
                 this.Output.WriteLine("not available: no part exports {0}", contract);
-                return;
+                return false;
             }
 
             if (runMethod == null)
             {
                 this.PrintResult(canMethod, this.Call(component, canMethod, args));
-                return;
+                return true;
             }
 
             if (!true.Equals(this.Call(component, canMethod, args)))
             {
                 this.Output.WriteLine("not available");
-                return;
+                return false;
             }
 
             this.PrintResult(runMethod, this.Call(component, runMethod, args));
+            return true;
+        }
+
+        /// <summary>usages [true = only in the file]: the search runs in the background; like the IDE's user, the console waits until its progress popup closes.</summary>
+        private void FindUsages(string[] args)
+        {
+            while (this.ide.SearchEnded.Wait(0))
+            {
+            }
+
+            if (this.RunComponent("IFindUsagesComponent", "CanFindUsages", "ShowUsages", args) && !this.ide.SearchEnded.Wait(TimeSpan.FromMinutes(1)))
+            {
+                this.Output.WriteLine("error: the search did not end");
+            }
         }
 
         private void GoToImplementation()
@@ -329,10 +344,11 @@ namespace IdeConsole
                 .Select(t => (DiagnosticAnalyzer)Activator.CreateInstance(t, true)).ToList();
         }
 
+        /// <summary>The types of the extension's assemblies loaded from the home folder; a shadow copy counts by the file it copies (CodeBase).</summary>
         private IEnumerable<Type> ExtensionTypes()
         {
             var home = Path.GetFullPath(JustCodeConfig.JustCodeHomeDirectory);
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && a.GetName().Name.StartsWith("Telerik.JustCode", StringComparison.Ordinal) && a.Location.StartsWith(home, StringComparison.OrdinalIgnoreCase)))
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && a.GetName().Name.StartsWith("Telerik.JustCode", StringComparison.Ordinal) && new Uri(a.CodeBase).LocalPath.StartsWith(home, StringComparison.OrdinalIgnoreCase)))
             {
                 Type[] types;
                 try
@@ -375,7 +391,7 @@ namespace IdeConsole
             }
 
             return compilation.WithAnalyzers(analyzers.ToImmutableArrayOf()).GetAnalyzerDiagnosticsAsync().Result
-                .OrderBy(d => d.Location.SourceTree == null ? string.Empty : d.Location.SourceTree.FilePath, StringComparer.Ordinal).ThenBy(d => d.Location.SourceSpan.Start).ToList();
+                .OrderBy(d => d.Location.SourceTree == null ? string.Empty : d.Location.SourceTree.FilePath, StringComparer.Ordinal).ThenBy(d => d.Location.SourceSpan.Start).ThenBy(d => d.Id, StringComparer.Ordinal).ToList();
         }
 
         private void Diagnostics()
@@ -409,7 +425,9 @@ namespace IdeConsole
                 }
 
                 this.SatisfyImports(provider);
-                provider.RegisterCodeFixesAsync(new CodeFixContext(document, diagnostic, (action, d) => actions.Add(action), CancellationToken.None)).Wait();
+
+                // The IDE hands each light-bulb request a token of its own.
+                provider.RegisterCodeFixesAsync(new CodeFixContext(document, diagnostic, (action, d) => actions.Add(action), new CancellationTokenSource().Token)).Wait();
             }
 
             var fix = actions.FirstOrDefault();
@@ -427,6 +445,12 @@ namespace IdeConsole
 
             this.ide.SyncFromWorkspace();
             this.Output.WriteLine("fix: {0}", fix.Title);
+            this.PrintChangedLines(before);
+        }
+
+        /// <summary>The current file's lines that differ from the lines it had before.</summary>
+        private void PrintChangedLines(string[] before)
+        {
             var after = (this.ide.GetText(this.ide.CurrentFile) ?? string.Empty).Replace("\r\n", "\n").Split('\n');
             for (int i = 0; i < after.Length; i++)
             {
@@ -453,7 +477,7 @@ namespace IdeConsole
                 object value = this.GetExports(AttributedModelServices.GetContractName(property.PropertyType)).FirstOrDefault();
                 if (value == null)
                 {
-                    this.roslynParts = this.roslynParts ?? new System.Composition.Hosting.ContainerConfiguration().WithAssemblies(this.ExtensionTypes().Select(t => t.Assembly).Distinct()).CreateContainer();
+                    this.roslynParts = this.roslynParts ?? new System.Composition.Hosting.ContainerConfiguration().WithParts(this.ExtensionTypes()).CreateContainer();
                     this.roslynParts.TryGetExport(property.PropertyType, out value);
                 }
 
@@ -479,7 +503,7 @@ namespace IdeConsole
             this.ide.SyncFromWorkspace();
             if (this.ide.GetText(this.ide.CurrentFile) != before)
             {
-                this.Output.Write(this.ide.GetText(this.ide.CurrentFile));
+                this.PrintChangedLines((before ?? string.Empty).Replace("\r\n", "\n").Split('\n'));
                 this.ide.PrintSelection();
             }
         }

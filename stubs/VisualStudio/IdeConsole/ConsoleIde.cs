@@ -117,6 +117,23 @@ namespace IdeConsole
             }
         }
 
+        /// <summary>The IDE's Add Reference: a file (in the solution's folder or the framework's) or an assembly the runtime finds by name.</summary>
+        public string AddReference(string name)
+        {
+            var path = new[] { Path.Combine(this.Folder, name), Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), name) }.FirstOrDefault(File.Exists);
+#pragma warning disable 618 // a name without version, as the IDE's Add Reference dialog lists it
+            path = path ?? System.Reflection.Assembly.LoadWithPartialName(name)?.Location;
+#pragma warning restore 618
+            if (path == null)
+            {
+                throw new FileNotFoundException("no assembly " + name);
+            }
+
+            var project = JustCodeRoslynWorkspace.Instance.CurrentSolution.Projects.First();
+            JustCodeRoslynWorkspace.Instance.TryApplyChanges(project.AddMetadataReference(MetadataReference.CreateFromFile(path)).Solution);
+            return path;
+        }
+
         public void Stop()
         {
             this.Startup.Stop();
@@ -132,8 +149,7 @@ namespace IdeConsole
         public void Open(FilePath file)
         {
             this.CurrentFile = file;
-            this.SelectionStart = 0;
-            this.SelectionLength = 0;
+            this.SetSelection(0, 0);
             this.Output.WriteLine("file: {0} ({1})", Path.GetFileName(file.Path), FileModel.GetLanguageName(file));
             var handler = this.FileActivated;
             if (handler != null)
@@ -191,18 +207,13 @@ namespace IdeConsole
                 changes = new[] { EditorBuffer.Diff(old, text) };
             }
 
-            if (old != null && file == this.CurrentFile)
+            int start = this.SelectionStart;
+            int end = start + this.SelectionLength;
+            foreach (var change in old != null ? changes.Reverse() : Enumerable.Empty<TextChange>())
             {
-                int start = this.SelectionStart;
-                int end = start + this.SelectionLength;
-                foreach (var change in changes.Reverse())
-                {
-                    int delta = change.NewText.Length - change.Span.Length;
-                    end = change.Span.End <= end ? end + delta : Math.Min(end, change.Span.Start + change.NewText.Length);
-                    start = change.Span.End <= start ? start + delta : Math.Min(start, change.Span.Start + change.NewText.Length);
-                }
-
-                this.SetSelection(Math.Min(start, text.Length), Math.Max(0, Math.Min(end, text.Length) - Math.Min(start, text.Length)));
+                int delta = change.NewText.Length - change.Span.Length;
+                end = change.Span.End <= end ? end + delta : Math.Min(end, change.Span.Start + change.NewText.Length);
+                start = change.Span.End <= start ? start + delta : Math.Min(start, change.Span.Start + change.NewText.Length);
             }
 
             this.texts[file] = text;
@@ -210,6 +221,12 @@ namespace IdeConsole
             if (this.buffers.TryGetValue(file, out buffer))
             {
                 buffer.Update(text, changes);
+            }
+
+            // The buffer has the new text first: the caret's listeners read it.
+            if (old != null && file == this.CurrentFile)
+            {
+                this.SetSelection(Math.Min(start, text.Length), Math.Max(0, Math.Min(end, text.Length) - Math.Min(start, text.Length)));
             }
         }
 
@@ -222,6 +239,11 @@ namespace IdeConsole
         {
             this.SelectionStart = start;
             this.SelectionLength = length;
+            EditorBuffer buffer;
+            if (this.buffers.TryGetValue(this.CurrentFile, out buffer))
+            {
+                buffer.MoveCaret(start);
+            }
         }
 
         public CodeSpan SelectionSpan
@@ -365,7 +387,7 @@ namespace IdeConsole
 
         public void ShowFindResults(string title, IList<SourceEntity> entities)
         {
-            this.Output.WriteLine("find results: {0}:", title);
+            this.Output.WriteLine("find results: {0}:", title.TrimEnd(':'));
             foreach (var entity in entities)
             {
                 var line = entity as Telerik.JustCode.CommonLanguageModel.Abstraction.LineContentSourceEntity;
@@ -379,8 +401,15 @@ namespace IdeConsole
             this.Output.WriteLine("error: {0}", message);
         }
 
+        /// <summary>Released each time a background search's progress popup closes.</summary>
+        public System.Threading.SemaphoreSlim SearchEnded { get; } = new System.Threading.SemaphoreSlim(0);
+
         public void ShowProgress(bool visible)
         {
+            if (!visible)
+            {
+                this.SearchEnded.Release();
+            }
         }
 
         public void Select(FilePath file, CodeSpan span)

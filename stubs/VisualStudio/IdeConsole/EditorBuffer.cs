@@ -1,6 +1,6 @@
 // Stand-in for the IDE (Visual Studio): the editor of one open file. Its text buffer keeps every
 // version of the text with the changes between them, so spans made on an older snapshot translate
-// to the current one; its view's selection is the console IDE's selection.
+// to the current one; its view's selection is the console IDE's selection, its caret the selection's start.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,11 +20,14 @@ namespace IdeConsole
         private readonly ConsoleIde ide;
         private readonly FilePath file;
         private readonly List<Version> versions = new List<Version>();
+        private int caret;
+        private EventHandler<CaretPositionChangedEventArgs> caretMoved;
 
         public EditorBuffer(ConsoleIde ide, FilePath file)
         {
             this.ide = ide;
             this.file = file;
+            this.caret = ide.CurrentFile == file ? ide.SelectionStart : 0;
             this.Properties = new PropertyCollection();
             var document = JustCodeRoslynWorkspace.Instance.CurrentSolution.Projects.SelectMany(p => p.Documents).FirstOrDefault(d => new FilePath(d.FilePath) == file);
             if (document != null)
@@ -43,8 +46,15 @@ namespace IdeConsole
                 { "Select", a => { this.Select((SnapshotSpan)a[0]); return null; } },
                 { "get_IsEmpty", a => this.ide.SelectionLength == 0 },
             });
+            var textCaret = InterfaceStandIn.Create<ITextCaret>(new Dictionary<string, Func<object[], object>>
+            {
+                { "get_Position", a => this.CaretAt(this.CurrentSnapshot) },
+                { "add_PositionChanged", a => { this.caretMoved += (EventHandler<CaretPositionChangedEventArgs>)a[0]; return null; } },
+                { "remove_PositionChanged", a => { this.caretMoved -= (EventHandler<CaretPositionChangedEventArgs>)a[0]; return null; } },
+            });
             this.View = InterfaceStandIn.Create<ITextView>(new Dictionary<string, Func<object[], object>>
             {
+                { "get_Caret", a => textCaret },
                 { "get_TextBuffer", a => this.Buffer },
                 { "get_TextSnapshot", a => this.CurrentSnapshot },
                 { "get_Selection", a => selection },
@@ -68,6 +78,25 @@ namespace IdeConsole
                 this.ide.SyncFromWorkspace();
                 return this.versions.Last().Snapshot;
             }
+        }
+
+        /// <summary>The caret moved to the offset (the selection's start); the view's caret tells its listeners.</summary>
+        public void MoveCaret(int offset)
+        {
+            var snapshot = this.versions.Last().Snapshot;
+            var old = this.CaretAt(snapshot);
+            this.caret = offset;
+            var handler = this.caretMoved;
+            if (handler != null && old.BufferPosition.Position != Math.Min(offset, snapshot.Length))
+            {
+                handler(this.View, new CaretPositionChangedEventArgs(this.View, old, this.CaretAt(snapshot)));
+            }
+        }
+
+        private CaretPosition CaretAt(ITextSnapshot snapshot)
+        {
+            var mappingPoint = InterfaceStandIn.Create<IMappingPoint>(new Dictionary<string, Func<object[], object>> { { "get_AnchorBuffer", a => this.Buffer } });
+            return new CaretPosition(new VirtualSnapshotPoint(new SnapshotPoint(snapshot, Math.Min(this.caret, snapshot.Length))), mappingPoint, PositionAffinity.Successor);
         }
 
         /// <summary>A new version of the text, with the changes (ordered, in the old text) from the last one.</summary>

@@ -1,6 +1,4 @@
 using System.Linq;
-using Microsoft.CodeAnalysis;
-using Telerik.JustCode.LanguageFrontend.Roslyn;
 using Xunit;
 
 namespace Extension.Tests.Part020
@@ -36,11 +34,7 @@ public class MathTests
         {
             using (var session = new ConsoleSession("MathTests.cs", Sample))
             {
-                var workspace = JustCodeRoslynWorkspace.Instance;
-                var project = workspace.CurrentSolution.Projects.First();
-                Assert.True(workspace.TryApplyChanges(project.AddMetadataReference(MetadataReference.CreateFromFile(typeof(FactAttribute).Assembly.Location)).Solution));
-
-                Assert.Equal(new[] { "MathTests.Adds (6)", "MathTests.Subtracts (9)" }, session.Run("tests"));
+                Assert.Equal(new[] { "MathTests.Adds (6)", "MathTests.Subtracts (9)" }, session.Run("reference " + typeof(FactAttribute).Assembly.Location, "tests").Skip(1));
             }
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
 using Telerik.JustTrace.Api.Session;
@@ -43,9 +44,32 @@ namespace Profiler.Tests.Part009
             AppDomain.CurrentDomain.SetData(AutoResetEventKey, null);
         }
 
+        private readonly List<WCFCommandServer> servers = new List<WCFCommandServer>();
+
+        private WCFCommandServer NewServer()
+        {
+            var server = NewServer();
+            servers.Add(server);
+            return server;
+        }
+
+        /// <summary>
+        /// A command server lives as long as its process: stop the watchdog, the pings and the host
+        /// of those made here, so they do not load the tests that follow.
+        /// </summary>
         public void Dispose()
         {
             AppDomain.CurrentDomain.SetData(AutoResetEventKey, null);
+            const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+            foreach (var server in servers)
+            {
+                ((System.Timers.Timer)typeof(WCFCommandServer).GetField("timer", Private).GetValue(server)).Dispose();
+                var host = (ServiceHost)typeof(WCFCommandServer).GetField("host", Private).GetValue(server);
+                if (host != null) host.Abort();
+                var ping = typeof(WCFCommandServer).GetField("pingHelper", Private).GetValue(server);
+                var pingTimer = ping == null ? null : (Timer)typeof(PingHelper).GetField("timer", Private).GetValue(ping);
+                if (pingTimer != null) pingTimer.Dispose();
+            }
         }
 
         internal class TestProfiler : IMemoryProfiler, ISamplingProfiler
@@ -72,7 +96,7 @@ namespace Profiler.Tests.Part009
             {
                 TargetReportedEventArgs reported = null;
                 controller.TargetReported += (s, e) => reported = e;
-                var server = new WCFCommandServer();
+                var server = NewServer();
                 string endPoint = null;
 
                 Assert.Equal(0, ((IMemoryCommandServer)server).ConfigWCFMemoryProfilerRelay(profiler, pid, config.SessionId, config.ControllerSvcEndPoint, ref endPoint));
@@ -96,7 +120,7 @@ namespace Profiler.Tests.Part009
             var profiler = new TestProfiler();
             using (var controller = StartController())
             {
-                var server = new WCFCommandServer();
+                var server = NewServer();
                 string endPoint = null;
                 Assert.Equal(0, ((ISamplingCommandServer)server).ConfigWCFSamplingProfilerRelay(profiler, pid, config.SessionId, config.ControllerSvcEndPoint, ref endPoint));
 
@@ -115,7 +139,7 @@ namespace Profiler.Tests.Part009
             var service = new WCFCommandService();
             Assert.Equal(-1, service.GetMemoryProfilerSnapshot(false));
 
-            var server = new WCFCommandServer();
+            var server = NewServer();
             Assert.Equal(-1, service.GetMemoryProfilerSnapshot(false));
             Assert.Equal(-1, service.EnableTrace());
             Assert.Equal(-1, ((ISamplingCommandServer)service).InduceGC());
@@ -127,19 +151,16 @@ namespace Profiler.Tests.Part009
         {
             var process = Process.Start(new ProcessStartInfo("true") { UseShellExecute = false });
             process.WaitForExit();
-            var server = new WCFCommandServer();
+            var server = NewServer();
             string endPoint = null;
 
             Assert.Throws<ArgumentException>(() => ((IMemoryCommandServer)server).ConfigWCFMemoryProfilerRelay(new TestProfiler(), process.Id, config.SessionId, config.ControllerSvcEndPoint, ref endPoint));
-            // The pid was recorded before the throw: let the watchdog's one-second tick find it gone,
-            // so that it closes now and not during another test.
-            Thread.Sleep(1500);
         }
 
         [Fact]
         public void WithoutAController_ConfigAndCallbacksAnswerOne()
         {
-            var server = new WCFCommandServer();
+            var server = NewServer();
             string endPoint = null;
 
             Assert.Equal(1, ((IMemoryCommandServer)server).ConfigWCFMemoryProfilerRelay(new TestProfiler(), pid, config.SessionId, config.ControllerSvcEndPoint, ref endPoint));
@@ -156,7 +177,7 @@ namespace Profiler.Tests.Part009
                 bool? loadingSymbols = null;
                 controller.TargetMemorySnapshotCreated += (s, e) => snapshotPid = e.ProcessId;
                 controller.TargetProfilerLoadingSymbolsChanged += (s, e) => loadingSymbols = e.IsLoadingSymbols;
-                var server = new WCFCommandServer();
+                var server = NewServer();
                 string endPoint = null;
                 ((IMemoryCommandServer)server).ConfigWCFMemoryProfilerRelay(new TestProfiler(), pid, config.SessionId, config.ControllerSvcEndPoint, ref endPoint);
 
@@ -183,7 +204,7 @@ namespace Profiler.Tests.Part009
             {
                 var closed = new AutoResetEvent(false);
                 AppDomain.CurrentDomain.SetData(AutoResetEventKey, closed);
-                var server = new WCFCommandServer();
+                var server = NewServer();
                 string endPoint = null;
                 ((IMemoryCommandServer)server).ConfigWCFMemoryProfilerRelay(new TestProfiler(), pid, config.SessionId, config.ControllerSvcEndPoint, ref endPoint);
                 Assert.Equal(1, controller.SubscriberCount);
@@ -208,7 +229,7 @@ namespace Profiler.Tests.Part009
             {
                 var closed = new AutoResetEvent(false);
                 AppDomain.CurrentDomain.SetData(AutoResetEventKey, closed);
-                var server = new WCFCommandServer();
+                var server = NewServer();
                 string endPoint = null;
                 ((IMemoryCommandServer)server).ConfigWCFMemoryProfilerRelay(new TestProfiler(), profilee.Id, config.SessionId, config.ControllerSvcEndPoint, ref endPoint);
                 Assert.Equal(1, controller.SubscriberCount);

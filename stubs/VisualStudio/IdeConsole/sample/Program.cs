@@ -13,7 +13,7 @@ namespace Sample
 
         private static string Format(double value, bool rounded)
         {
-            return rounded ? Math.Round(value).ToString() : value.ToString();
+            return rounded?Math.Round(value).ToString():value.ToString();
         }
     }
 }
