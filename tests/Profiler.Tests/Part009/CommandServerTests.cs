@@ -54,8 +54,8 @@ namespace Profiler.Tests.Part009
         }
 
         /// <summary>
-        /// A command server lives as long as its process: stop the watchdog, the pings and the host
-        /// of those made here, so they do not load the tests that follow.
+        /// A command server lives as long as its process: stop the watchdog and the pings of those
+        /// made here, so they do not load the tests that follow.
         /// </summary>
         public void Dispose()
         {
@@ -64,8 +64,6 @@ namespace Profiler.Tests.Part009
             foreach (var server in servers)
             {
                 ((System.Timers.Timer)typeof(WCFCommandServer).GetField("timer", Private).GetValue(server)).Dispose();
-                var host = (ServiceHost)typeof(WCFCommandServer).GetField("host", Private).GetValue(server);
-                if (host != null) host.Abort();
                 var ping = typeof(WCFCommandServer).GetField("pingHelper", Private).GetValue(server);
                 var pingTimer = ping == null ? null : (Timer)typeof(PingHelper).GetField("timer", Private).GetValue(ping);
                 if (pingTimer != null) pingTimer.Dispose();
