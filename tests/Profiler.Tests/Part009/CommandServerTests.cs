@@ -17,6 +17,18 @@ using ITracingCommandServer = Telerik.JustTrace.CommandServer.Interop.ITracingCo
 
 namespace Profiler.Tests.Part009
 {
+    internal static class TestThread
+    {
+        /// <summary>
+        /// A WCF host opened under xunit's context runs its calls on that context's few threads,
+        /// which the test's own blocking calls may all hold (a hang on two cores): open them without.
+        /// </summary>
+        public static void LeaveSyncContext()
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+        }
+    }
+
     /// <summary>
     /// The command server in the test process, the way the profiler uses it: Config with a
     /// profiler of the test's, then the session's controllers send their commands over WCF.
@@ -89,6 +101,7 @@ namespace Profiler.Tests.Part009
         [Fact]
         public void MemoryRelay_SubscribesAndCarriesTheSessionsSnapshotRequestToTheProfiler()
         {
+            TestThread.LeaveSyncContext();
             var profiler = new TestProfiler();
             using (var controller = StartController())
             {
@@ -114,6 +127,7 @@ namespace Profiler.Tests.Part009
         [Fact]
         public void SamplingRelay_CarriesEnableDisableAndFlush()
         {
+            TestThread.LeaveSyncContext();
             config.ProfilerGuid = ProfilerFactory.SamplingProfilerGuid;
             var profiler = new TestProfiler();
             using (var controller = StartController())
@@ -134,6 +148,7 @@ namespace Profiler.Tests.Part009
         [Fact]
         public void Relays_AnswerMinusOne_WhileNoProfilerIsConfigured()
         {
+            TestThread.LeaveSyncContext();
             var service = new WCFCommandService();
             Assert.Equal(-1, service.GetMemoryProfilerSnapshot(false));
 
@@ -147,6 +162,7 @@ namespace Profiler.Tests.Part009
         [Fact]
         public void Config_WithAnEndedProcess_Throws()
         {
+            TestThread.LeaveSyncContext();
             var process = Process.Start(new ProcessStartInfo("true") { UseShellExecute = false });
             process.WaitForExit();
             var server = NewServer();
@@ -158,6 +174,7 @@ namespace Profiler.Tests.Part009
         [Fact]
         public void WithoutAController_ConfigAndCallbacksAnswerOne()
         {
+            TestThread.LeaveSyncContext();
             var server = NewServer();
             string endPoint = null;
 
@@ -169,6 +186,7 @@ namespace Profiler.Tests.Part009
         [Fact]
         public void Callbacks_ReachTheController()
         {
+            TestThread.LeaveSyncContext();
             using (var controller = StartController())
             {
                 int snapshotPid = 0;
@@ -198,6 +216,7 @@ namespace Profiler.Tests.Part009
         [Fact]
         public void Close_OverWcf_UnsubscribesAndSetsTheEvent_AndAnswersOneWithoutTheEvent()
         {
+            TestThread.LeaveSyncContext();
             using (var controller = StartController())
             {
                 var closed = new AutoResetEvent(false);
@@ -222,6 +241,7 @@ namespace Profiler.Tests.Part009
         [Fact]
         public void Watchdog_WhenTheProfileeExits_UnsubscribesAndSetsTheEvent()
         {
+            TestThread.LeaveSyncContext();
             using (var controller = StartController())
             using (var profilee = Process.Start(new ProcessStartInfo("sleep", "5") { UseShellExecute = false }))
             {
@@ -240,6 +260,7 @@ namespace Profiler.Tests.Part009
         [Fact]
         public void Ping_AnswersWhatSubscribeSays_AndOneWhenUnreachable()
         {
+            TestThread.LeaveSyncContext();
             using (var controller = StartController())
             {
                 bool refuse = false;

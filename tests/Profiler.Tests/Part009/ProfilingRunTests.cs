@@ -110,6 +110,7 @@ namespace Profiler.Tests.Part009
         [Fact]
         public void MemoryRun_ReportsEnablesDisablesAndSnapshotsTheProfilee()
         {
+            TestThread.LeaveSyncContext();
             var config = Config(ProfilerFactory.MemoryProfilerGuid);
             using (var session = new MemoryProfilerSession(Profilee("--objects 40"), config))
             using (var reported = new ManualResetEvent(false))
@@ -136,6 +137,7 @@ namespace Profiler.Tests.Part009
         [Fact]
         public void ProfileeMadeSnapshot_ReachesTheSession_AndTerminateEndsTheRun()
         {
+            TestThread.LeaveSyncContext();
             var config = Config(ProfilerFactory.MemoryProfilerGuid);
             using (var session = new MemoryProfilerSession(Profilee("--objects 7 --self-snapshot 1000"), config))
             using (var created = new ManualResetEvent(false))
@@ -162,6 +164,7 @@ namespace Profiler.Tests.Part009
         [InlineData("workstation", "Enable", "Disable")]
         public void ProfilerRelays_CarryTheControllersCommandsToTheProfilee(string kind, string enable, string disable)
         {
+            TestThread.LeaveSyncContext();
             var guid = kind == "sampling" ? ProfilerFactory.SamplingProfilerGuid
                 : kind == "tracing" ? ProfilerFactory.TracingProfilerGuid : ProfilerFactory.WorkstationProfilerGuid;
             var config = Config(guid);
@@ -215,6 +218,7 @@ namespace Profiler.Tests.Part009
         [Fact]
         public void Close_OverWcf_EndsTheProfilee()
         {
+            TestThread.LeaveSyncContext();
             var config = Config(ProfilerFactory.MemoryProfilerGuid);
             Directory.CreateDirectory(work);
             var factory = new RecordingFactory();

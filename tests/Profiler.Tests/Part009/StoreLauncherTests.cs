@@ -1,5 +1,6 @@
 using System;
 using System.ServiceModel;
+using System.Threading;
 using System.Windows.Forms;
 using Telerik.JustTrace.Api.Session;
 using Telerik.JustTrace.Api.Session.Controller;
@@ -33,6 +34,7 @@ namespace Profiler.Tests.Part009
         [Fact]
         public void Launcher_ActivatesTheAppAndReportsIt_ThenCloses()
         {
+            TestThread.LeaveSyncContext();
             using (var controller = new ProfilerControllerService(config, new Uri(config.ControllerSvcEndPoint), DefaultProfilerControllerFactory.Instance))
             {
                 WindowsStoreAppStartedEventArgs started = null;
@@ -53,6 +55,7 @@ namespace Profiler.Tests.Part009
         [Fact]
         public void Launcher_GivesUpAfterNineFailedActivations()
         {
+            TestThread.LeaveSyncContext();
             using (var controller = new ProfilerControllerService(config, new Uri(config.ControllerSvcEndPoint), DefaultProfilerControllerFactory.Instance))
             {
                 var activator = new ApplicationActivator { Fail = true };
@@ -80,6 +83,7 @@ namespace Profiler.Tests.Part009
         [Fact]
         public void Launcher_RetriesARefusedReport_WithoutActivatingAgain()
         {
+            TestThread.LeaveSyncContext();
             var controller = new RefusingOnceController();
             var host = new ServiceHost(controller, new Uri(config.ControllerSvcEndPoint));
             host.AddServiceEndpoint(typeof(IProfilerNotification), BindingFactory.CreateBinding(), string.Empty);
