@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
 using Telerik.JustTrace.Api.Session;
@@ -56,30 +55,9 @@ namespace Profiler.Tests.Part009
             AppDomain.CurrentDomain.SetData(AutoResetEventKey, null);
         }
 
-        private readonly List<WCFCommandServer> servers = new List<WCFCommandServer>();
-
-        private WCFCommandServer NewServer()
-        {
-            var server = NewServer();
-            servers.Add(server);
-            return server;
-        }
-
-        /// <summary>
-        /// A command server lives as long as its process: stop the watchdog and the pings of those
-        /// made here, so they do not load the tests that follow.
-        /// </summary>
         public void Dispose()
         {
             AppDomain.CurrentDomain.SetData(AutoResetEventKey, null);
-            const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
-            foreach (var server in servers)
-            {
-                ((System.Timers.Timer)typeof(WCFCommandServer).GetField("timer", Private).GetValue(server)).Dispose();
-                var ping = typeof(WCFCommandServer).GetField("pingHelper", Private).GetValue(server);
-                var pingTimer = ping == null ? null : (Timer)typeof(PingHelper).GetField("timer", Private).GetValue(ping);
-                if (pingTimer != null) pingTimer.Dispose();
-            }
         }
 
         internal class TestProfiler : IMemoryProfiler, ISamplingProfiler
@@ -107,7 +85,7 @@ namespace Profiler.Tests.Part009
             {
                 TargetReportedEventArgs reported = null;
                 controller.TargetReported += (s, e) => reported = e;
-                var server = NewServer();
+                var server = new WCFCommandServer();
                 string endPoint = null;
 
                 Assert.Equal(0, ((IMemoryCommandServer)server).ConfigWCFMemoryProfilerRelay(profiler, pid, config.SessionId, config.ControllerSvcEndPoint, ref endPoint));
@@ -132,7 +110,7 @@ namespace Profiler.Tests.Part009
             var profiler = new TestProfiler();
             using (var controller = StartController())
             {
-                var server = NewServer();
+                var server = new WCFCommandServer();
                 string endPoint = null;
                 Assert.Equal(0, ((ISamplingCommandServer)server).ConfigWCFSamplingProfilerRelay(profiler, pid, config.SessionId, config.ControllerSvcEndPoint, ref endPoint));
 
@@ -152,7 +130,7 @@ namespace Profiler.Tests.Part009
             var service = new WCFCommandService();
             Assert.Equal(-1, service.GetMemoryProfilerSnapshot(false));
 
-            var server = NewServer();
+            var server = new WCFCommandServer();
             Assert.Equal(-1, service.GetMemoryProfilerSnapshot(false));
             Assert.Equal(-1, service.EnableTrace());
             Assert.Equal(-1, ((ISamplingCommandServer)service).InduceGC());
@@ -165,17 +143,20 @@ namespace Profiler.Tests.Part009
             TestThread.LeaveSyncContext();
             var process = Process.Start(new ProcessStartInfo("true") { UseShellExecute = false });
             process.WaitForExit();
-            var server = NewServer();
+            var server = new WCFCommandServer();
             string endPoint = null;
 
             Assert.Throws<ArgumentException>(() => ((IMemoryCommandServer)server).ConfigWCFMemoryProfilerRelay(new TestProfiler(), process.Id, config.SessionId, config.ControllerSvcEndPoint, ref endPoint));
+            // The pid was recorded before the throw: let the watchdog's one-second tick find it gone,
+            // so that it closes now and not during another test.
+            Thread.Sleep(1500);
         }
 
         [Fact]
         public void WithoutAController_ConfigAndCallbacksAnswerOne()
         {
             TestThread.LeaveSyncContext();
-            var server = NewServer();
+            var server = new WCFCommandServer();
             string endPoint = null;
 
             Assert.Equal(1, ((IMemoryCommandServer)server).ConfigWCFMemoryProfilerRelay(new TestProfiler(), pid, config.SessionId, config.ControllerSvcEndPoint, ref endPoint));
@@ -193,7 +174,7 @@ namespace Profiler.Tests.Part009
                 bool? loadingSymbols = null;
                 controller.TargetMemorySnapshotCreated += (s, e) => snapshotPid = e.ProcessId;
                 controller.TargetProfilerLoadingSymbolsChanged += (s, e) => loadingSymbols = e.IsLoadingSymbols;
-                var server = NewServer();
+                var server = new WCFCommandServer();
                 string endPoint = null;
                 ((IMemoryCommandServer)server).ConfigWCFMemoryProfilerRelay(new TestProfiler(), pid, config.SessionId, config.ControllerSvcEndPoint, ref endPoint);
 
@@ -221,7 +202,7 @@ namespace Profiler.Tests.Part009
             {
                 var closed = new AutoResetEvent(false);
                 AppDomain.CurrentDomain.SetData(AutoResetEventKey, closed);
-                var server = NewServer();
+                var server = new WCFCommandServer();
                 string endPoint = null;
                 ((IMemoryCommandServer)server).ConfigWCFMemoryProfilerRelay(new TestProfiler(), pid, config.SessionId, config.ControllerSvcEndPoint, ref endPoint);
                 Assert.Equal(1, controller.SubscriberCount);
@@ -247,7 +228,7 @@ namespace Profiler.Tests.Part009
             {
                 var closed = new AutoResetEvent(false);
                 AppDomain.CurrentDomain.SetData(AutoResetEventKey, closed);
-                var server = NewServer();
+                var server = new WCFCommandServer();
                 string endPoint = null;
                 ((IMemoryCommandServer)server).ConfigWCFMemoryProfilerRelay(new TestProfiler(), profilee.Id, config.SessionId, config.ControllerSvcEndPoint, ref endPoint);
                 Assert.Equal(1, controller.SubscriberCount);
