@@ -25,6 +25,9 @@ namespace Profiler.Tests.Part009
         public static void LeaveSyncContext()
         {
             SynchronizationContext.SetSynchronizationContext(null);
+            // The command servers that earlier tests left keep timers that call dead endpoints;
+            // enough pool threads keep the listeners' handshakes from waiting behind them.
+            ThreadPool.SetMinThreads(64, 64);
         }
     }
 
