@@ -24,6 +24,9 @@ namespace Telerik.Windows.Controls
 
         void IGridViewEditor.FocusEditor()
         {
+            // The template is applied first, so the input box exists for the text and caret calls
+            // that follow, even before the picker's first layout.
+            this.dateTimePicker.ApplyTemplate();
             this.dateTimePicker.Focus();
         }
 

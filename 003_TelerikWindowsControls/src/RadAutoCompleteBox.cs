@@ -850,8 +850,8 @@ namespace Telerik.Windows.Controls
         /// <remarks>If AutoCompleteMode is AutoCompleteMode.Suggest, drop-down should stay open.</remarks>
         protected virtual void OnIsDropDownOpenChanged(bool isOpen)
         {
-            // Only SuggestAppend and Append drive the popup from this property. In any other mode
-            // a change to IsDropDownOpen leaves the popup as it is.
+            // SuggestAppend and Append also drive the popup from here; in every mode the
+            // template binds the popup's IsOpen to IsDropDownOpen.
             if (this.AutoCompleteMode == AutoCompleteMode.SuggestAppend || 
                 this.AutoCompleteMode == AutoCompleteMode.Append)
             {

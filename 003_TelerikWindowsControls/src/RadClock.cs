@@ -98,13 +98,16 @@ namespace Telerik.Windows.Controls
 
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
-            base.OnSelectionChanged(e);
+            // SelectedTime is updated before SelectionChanged is raised, so its handlers read the
+            // time just picked.
             if (!this.isSyncingSelection)
             {
                 this.isSyncingSelection = true;
                 this.SelectedTime = this.SelectedItem as TimeSpan?;
                 this.isSyncingSelection = false;
             }
+
+            base.OnSelectionChanged(e);
         }
 
         protected override AutomationPeer OnCreateAutomationPeer()

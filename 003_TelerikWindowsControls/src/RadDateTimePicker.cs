@@ -304,6 +304,19 @@ namespace Telerik.Windows.Controls
             return new Telerik.Windows.Automation.Peers.RadDateTimePickerAutomationPeer(this);
         }
 
+        /// <summary>
+        /// Keyboard focus that lands on the picker itself is moved to the input box, where typing
+        /// happens.
+        /// </summary>
+        protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
+        {
+            base.OnGotKeyboardFocus(e);
+            if (e.NewFocus == this && this.InputBox != null)
+            {
+                this.InputBox.Focus();
+            }
+        }
+
         private static void OnSetTodayExecuted(object sender, ExecutedRoutedEventArgs e)
         {
             var picker = (RadDateTimePicker)sender;

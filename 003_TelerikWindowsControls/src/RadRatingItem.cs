@@ -141,6 +141,15 @@ namespace Telerik.Windows.Controls
         }
 
         /// <summary>
+        /// Shows the state of the ratio set before the template was applied.
+        /// </summary>
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            this.OnRatioVisibleChanged(this.RatioVisible);
+        }
+
+        /// <summary>
         /// Creates the automation peer of the item.
         /// </summary>
         protected override AutomationPeer OnCreateAutomationPeer()

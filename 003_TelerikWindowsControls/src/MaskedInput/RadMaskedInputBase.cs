@@ -97,8 +97,6 @@ namespace Telerik.Windows.Controls
             remove { this.RemoveHandler(ValueChangingEvent, value); }
         }
 
-        internal event MaskChangedEventHandler MaskChanged;
-
         /// <summary>Gets or sets the mask: tokens 'd', 'l', 'a', counts such as "d5", modifiers '&gt;' '&lt;', '\' escapes.</summary>
         public string Mask
         {
@@ -544,7 +542,6 @@ namespace Telerik.Windows.Controls
         private static void OnMaskChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var input = (RadMaskedInputBase)d;
-            string oldMask = input.MaskedText;
             input.LiteralPositions.Clear();
             input.EscapedPositions.Clear();
             input.MaskedText = string.Empty;
@@ -567,11 +564,6 @@ namespace Telerik.Windows.Controls
             }
 
             input.CoerceText();
-            var handler = input.MaskChanged;
-            if (handler != null)
-            {
-                handler(input, new MaskChangedEventArgs(oldMask, input.MaskedText));
-            }
         }
 
         private static void OnDisplayChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -704,6 +696,42 @@ namespace Telerik.Windows.Controls
             this.SelectionStart = back || length > 1 ? start : start + 1;
         }
 
+        /// <summary>
+        /// Insert behaviour: Back deletes the character before the caret (the one before a literal
+        /// when the caret follows it), Delete the one at the next editable position; the
+        /// following characters move left.
+        /// </summary>
+        private void DeleteInInsertBehavior(bool back)
+        {
+            int position = back ? this.SelectionStart - 1 : this.FindNextAvailablePosition(true, this.SelectionStart);
+            if (position >= 0 && position < this.TextInternal.Length)
+            {
+                this.SelectionStart = position;
+                this.MoveCharactersInInsertBehavior(ref position, this.Placeholder, !back);
+            }
+        }
+
+        /// <summary>
+        /// A character valid for its token is spun by the derived editor; any other (such as the
+        /// placeholder) becomes the first or last character the token allows.
+        /// </summary>
+        private void Spin(int position, bool forward)
+        {
+            bool isValid;
+            char current = this.TextInternal[position];
+            string valid = this.GetValidCharOverride(current, ref position, forward, out isValid);
+            if (!isValid || string.IsNullOrEmpty(valid) || valid[0] == current)
+            {
+                this.HandleSpin(position, forward);
+                return;
+            }
+
+            this.Snapshot.TakeSnapshot();
+            var text = new StringBuilder(this.TextInternal);
+            text[position] = valid[0];
+            this.TextInternal = text.ToString();
+        }
+
         private void OnTextBoxPreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             e.Handled = true;
@@ -727,7 +755,11 @@ namespace Telerik.Windows.Controls
             {
                 case Key.Back:
                 case Key.Delete:
-                    if (this.HasMask)
+                    if (this.HasMask && this.InputBehaviorResolved == InputBehavior.Insert && this.SelectionLength == 0)
+                    {
+                        this.DeleteInInsertBehavior(e.Key == Key.Back);
+                    }
+                    else if (this.HasMask)
                     {
                         this.ClearMasked(e.Key == Key.Back);
                     }
@@ -751,7 +783,7 @@ namespace Telerik.Windows.Controls
                         int position = this.FindNextAvailablePosition(true, start);
                         if (position < this.TextInternal.Length)
                         {
-                            this.HandleSpin(position, e.Key == Key.Up);
+                            this.Spin(position, e.Key == Key.Up);
                             this.CommitTextChange();
                             this.SelectionStart = start;
                         }

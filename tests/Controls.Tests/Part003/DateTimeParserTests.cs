@@ -125,6 +125,21 @@ namespace Controls.Tests.Part003
         }
 
         [Fact]
+        public void DateParserReadsMonthNamesWithAnOptionalDay()
+        {
+            var parser = Internals.Parser("DateParser", Format("yyyy-MM-dd", "HH:mm"));
+            DateTime result;
+
+            Assert.True(Internals.TryParse(parser, "Septem 5", Current, out result));
+            Assert.Equal(new DateTime(2020, 9, 5, 8, 15, 30, 250), result);
+            Assert.True(Internals.TryParse(parser, "march", Current, out result));
+            Assert.Equal(new DateTime(2020, 3, 1, 8, 15, 30, 250), result);
+            Assert.False(Internals.TryParse(parser, "Febr 30", Current, out result));
+            Assert.False(Internals.TryParse(parser, "Smarch 3", Current, out result));
+            Assert.Equal(Current, result);
+        }
+
+        [Fact]
         public void MonthNamesAreFoundFullAbbreviatedOrByPrefix()
         {
             var format = CultureInfo.InvariantCulture.DateTimeFormat;
@@ -180,6 +195,12 @@ namespace Controls.Tests.Part003
             Assert.False(Internals.TryParse(composite, "9999", Current, out result));
             Assert.Equal(Current, result);
             Assert.False(Internals.TryParse(composite, string.Empty, Current, out result));
+
+            // Here the last parser fails leaving its own result: the composite still gives back the current value.
+            composite.Add(composite[0]);
+            composite.RemoveAt(0);
+            Assert.False(Internals.TryParse(composite, "2460", Current, out result));
+            Assert.Equal(Current, result);
         }
 
         [Fact]
