@@ -199,7 +199,7 @@ namespace Telerik.Windows.Diagrams.Core
         public IConnection AssociatedConnection { get; private set; }
 
         /// <summary>
-        /// Gets or sets the source node. A link already listed by its old source moves to the new one.
+        /// Gets or sets the source node. The link leaves its old source and is listed by the new one.
         /// </summary>
         public Node<TNodeData, TLinkData> Source
         {
@@ -210,7 +210,12 @@ namespace Telerik.Windows.Diagrams.Core
 
             set
             {
-                if (this.source != null && this.source.Outgoing.Remove(this) && value != null)
+                if (this.source != null)
+                {
+                    this.source.Outgoing.Remove(this);
+                }
+
+                if (value != null)
                 {
                     value.AddOutgoingEdge(this);
                 }
@@ -220,7 +225,7 @@ namespace Telerik.Windows.Diagrams.Core
         }
 
         /// <summary>
-        /// Gets or sets the sink node. A link already listed by its old sink moves to the new one.
+        /// Gets or sets the sink node. The link leaves its old sink and is listed by the new one.
         /// </summary>
         public Node<TNodeData, TLinkData> Sink
         {
@@ -231,7 +236,12 @@ namespace Telerik.Windows.Diagrams.Core
 
             set
             {
-                if (this.sink != null && this.sink.Incoming.Remove(this) && value != null)
+                if (this.sink != null)
+                {
+                    this.sink.Incoming.Remove(this);
+                }
+
+                if (value != null)
                 {
                     value.AddIncomingEdge(this);
                 }
@@ -306,8 +316,21 @@ namespace Telerik.Windows.Diagrams.Core
             }
         }
 
+        /// <summary>
+        /// Adds a link between two nodes, adding either node the graph lacks.
+        /// </summary>
         public TLink AddLink(TNode source, TNode sink)
         {
+            if (!this.Nodes.Contains(source))
+            {
+                this.AddNode(source);
+            }
+
+            if (!this.Nodes.Contains(sink))
+            {
+                this.AddNode(sink);
+            }
+
             var link = new TLink { Source = source, Sink = sink };
             this.AddLink(link);
             return link;

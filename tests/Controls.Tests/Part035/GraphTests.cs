@@ -76,6 +76,34 @@ namespace Controls.Tests.Part035
         }
 
         [Fact]
+        public void LinkListedOnlyInTheGraphKeepsItsComponent()
+        {
+            // The diagram adapters build edges with an initializer and add them to Links directly.
+            var graph = new Graph<SugiyamaData, object>();
+            var a = Add(graph);
+            var b = Add(graph);
+            graph.Links.Add(new Edge<SugiyamaData, object> { Source = a, Sink = b });
+
+            Assert.Single(graph.Split());
+        }
+
+        [Fact]
+        public void SpanningTreeFromAVirtualRootReachesEveryComponent()
+        {
+            var graph = new Graph<SugiyamaData, object>();
+            var a = Add(graph);
+            var b = Add(graph);
+            var root = new Node<SugiyamaData, object>(-101, true);
+            graph.AddLink(root, a);
+            graph.AddLink(root, b);
+
+            var tree = graph.PrimsSpanningTree(root, true);
+
+            Assert.Equal(new[] { a, b }, root.Children);
+            Assert.Equal(3, tree.Nodes.Count);
+        }
+
+        [Fact]
         public void RemoveNodeDropsItsLinks()
         {
             var graph = new Graph<SugiyamaData, object>();
