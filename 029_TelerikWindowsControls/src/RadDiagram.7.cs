@@ -247,6 +247,12 @@ namespace Telerik.Windows.Controls
 
                     (this as IGraphInternal).UpdateAdorners();
                     break;
+                case DiagramEvent.SelectionBoundsChanged:
+                    if (this.SelectionBoundsChanged != null)
+                    {
+                        this.SelectionBoundsChanged(this, EventArgs.Empty);
+                    }
+                    break;
                 case DiagramEvent.CommandExecuted:
                     var commandEventArgs = (CommandEventArgs)args;
                     // For any action other than a first Execute (such as undo or redo), the

@@ -76,6 +76,10 @@ namespace Telerik.Windows.Controls
             EventManager.RegisterClassHandler(typeof(RadDiagram), SelectedEvent, new RadRoutedEventHandler(OnSelected));
             EventManager.RegisterClassHandler(typeof(RadDiagram), UnselectedEvent, new RadRoutedEventHandler(OnUnselected));
 
+            // A connector raises ActivationChanged on itself, often outside the tree (its adorner is collapsed),
+            // so the diagram learns of it through the connector's shape.
+            EventManager.RegisterClassHandler(typeof(RadDiagramConnector), RadDiagramConnector.ActivationChangedEvent, new RadRoutedEventHandler(OnConnectorActivationChanged));
+
             RegisterCommands();
         }
 
@@ -382,6 +386,17 @@ namespace Telerik.Windows.Controls
         {
             var focused = Keyboard.FocusedElement as DependencyObject;
             return focused != null && (focused is RadDiagramItem || focused.ParentOfType<RadDiagramItem>() != null);
+        }
+
+        private static void OnConnectorActivationChanged(object sender, RadRoutedEventArgs e)
+        {
+            var connector = (IConnector)sender;
+            var shape = connector.Shape as FrameworkElement;
+            var diagram = shape != null ? shape.ParentOfType<RadDiagram>() : null;
+            if (diagram != null && (connector.IsActive || diagram.activeConnector == connector))
+            {
+                diagram.activeConnector = connector.IsActive ? connector : null;
+            }
         }
 
         private static void OnViewportPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -18,7 +18,7 @@ namespace Telerik.Windows.Controls
     public class RadDiagramConnection : RadDiagramItem, IConnection
     {
         /// <summary>Identifies the <see cref="ConnectionType"/> dependency property.</summary>
-        public static readonly DependencyProperty ConnectionTypeProperty = DependencyProperty.Register("ConnectionType", typeof(ConnectionType), typeof(RadDiagramConnection), new PropertyMetadata(ConnectionType.Polyline, OnGeometryAffectingPropertyChanged));
+        public static readonly DependencyProperty ConnectionTypeProperty = DependencyProperty.Register("ConnectionType", typeof(ConnectionType), typeof(RadDiagramConnection), new PropertyMetadata(ConnectionType.Polyline, OnConnectionTypeChanged));
 
         /// <summary>Identifies the <see cref="SourceCapType"/> dependency property.</summary>
         public static readonly DependencyProperty SourceCapTypeProperty = DependencyProperty.Register("SourceCapType", typeof(CapType), typeof(RadDiagramConnection), new PropertyMetadata(CapType.None, OnGeometryAffectingPropertyChanged));
@@ -248,6 +248,15 @@ namespace Telerik.Windows.Controls
                     this.TargetConnectorResult = this.ResolveEnd(this.Target, this.targetConnectorPosition, targetHint, ref this.endPoint);
                 }
 
+                // A Bezier takes its two control points from its ends unless the user placed them.
+                if (this.ConnectionType == ConnectionType.Bezier && (!this.IsModified || this.connectionPoints.Count != 2))
+                {
+                    double middle = (this.startPoint.X + this.endPoint.X) / 2;
+                    this.connectionPoints.Clear();
+                    this.connectionPoints.Add(new Point(middle, this.startPoint.Y));
+                    this.connectionPoints.Add(new Point(middle, this.endPoint.Y));
+                }
+
                 if (!isManipulating)
                 {
                     this.Route();
@@ -262,7 +271,7 @@ namespace Telerik.Windows.Controls
         }
 
         /// <summary>
-        /// Shows the connection moved by the given end offsets and with the given points while a manipulation is
+        /// Shows the connection moved by the given end offsets and with the given points (all relative to its position) while a manipulation is
         /// in progress, without committing them.
         /// </summary>
         public void UpdateDeferredGeometry(Point startPoint, Point endPoint, params Point[] connectionPoints)
@@ -273,7 +282,7 @@ namespace Telerik.Windows.Controls
             this.startPoint = start;
             this.endPoint = end;
             this.connectionPoints.Clear();
-            this.connectionPoints.AddRange(connectionPoints);
+            this.connectionPoints.AddRange(connectionPoints.Select(p => this.Position.Add(p)));
             this.UpdateGeometry();
             this.startPoint = previous.Start;
             this.endPoint = previous.End;
@@ -341,7 +350,7 @@ namespace Telerik.Windows.Controls
         {
             SerializationInfo info = base.Serialize();
             info.Merge(this.GetSerializationInfo());
-            info["ConnectionPoints"] = string.Join(";", this.connectionPoints.Select(p => p.ToInvariant()));
+            info["ConnectionPoints"] = this.connectionPoints.ToInvariant();
             info["BezierTension"] = this.BezierTension.ToString(CultureInfo.InvariantCulture);
             info["IsModified"] = this.IsModified.ToString();
             return info;
@@ -372,14 +381,7 @@ namespace Telerik.Windows.Controls
             this.connectionPoints.Clear();
             if (info["ConnectionPoints"] != null)
             {
-                foreach (var text in info["ConnectionPoints"].ToString().Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
-                {
-                    Point? point = text.ToPoint();
-                    if (point.HasValue)
-                    {
-                        this.connectionPoints.Add(point.Value);
-                    }
-                }
+                this.connectionPoints.AddRange(Utils.ToPoints(info["ConnectionPoints"].ToString()));
             }
 
             this.Update();
@@ -442,6 +444,18 @@ namespace Telerik.Windows.Controls
         {
             var connection = (RadDiagramConnection)d;
             connection.UpdateGeometry();
+            connection.OnPropertyChanged(e.Property.Name);
+        }
+
+        private static void OnConnectionTypeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var connection = (RadDiagramConnection)d;
+            if ((ConnectionType)e.OldValue == ConnectionType.Bezier && !connection.IsModified)
+            {
+                connection.connectionPoints.Clear();
+            }
+
+            connection.Update();
             connection.OnPropertyChanged(e.Property.Name);
         }
 

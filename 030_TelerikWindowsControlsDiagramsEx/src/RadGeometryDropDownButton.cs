@@ -199,8 +199,8 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
             }
         }
         /// <summary>
-        /// Template part named "DropDownPopup". It stays null until the template is applied, or if
-        /// the template has no such part or it is not a Popup.
+        /// Template part named "PART_DropDownPopup", the popup the base drop-down button opens and places. It stays null until
+        /// the template is applied, or if the template has no such part or it is not a Popup.
         /// </summary>
         private Popup popup;
         /// <summary>
@@ -211,7 +211,7 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
             base.OnApplyTemplate();
             // The as-cast keeps a template without this part from throwing. Centring in
             // OnDropDownOpened is then skipped.
-            this.popup = (base.GetTemplateChild("DropDownPopup") as Popup);
+            this.popup = (base.GetTemplateChild("PART_DropDownPopup") as Popup);
         }
 
         protected override void OnInitialized(System.EventArgs e)
