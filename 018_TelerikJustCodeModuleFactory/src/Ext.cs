@@ -6,7 +6,12 @@ using System.ComponentModel.Composition.Primitives;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.Formatting;
+using Telerik.JustCode.CodeStyleSettings.CSharp;
 using Telerik.JustCode.CodeStyleSettings.General;
+using Telerik.JustCode.CodeStyleSettings.Roslyn;
 using Telerik.JustCode.CommonLanguageModel;
 using Telerik.JustCode.CommonLanguageModel.Abstraction;
 using Telerik.JustCode.CommonLanguageModel.Core;
@@ -369,6 +374,29 @@ namespace Telerik.JustCode.ModuleFactory
         public string GetMetadataSignatureFileContent(string dllpath, string entrypath)
         {
             return MetadataToCSConverter.GetInstance().GetSignatureFileContent(dllpath, entrypath);
+        }
+    }
+
+    /// <summary>
+    /// Formats an options preview as the C# formatter formats a file: with the extension's C# code
+    /// style settings, then the given tab and indent data. Other languages keep their text.
+    /// </summary>
+    [Export(typeof(IFormattingService))]
+    public class EngineFormattingService : IFormattingService
+    {
+        public string PreviewFormat(string text, string languageName, FormatterSettingsData settings)
+        {
+            if (languageName != LanguageNames.CSharp)
+            {
+                return text;
+            }
+
+            var workspace = new AdhocWorkspace();
+            var options = workspace.Options.WithJustCodeSettings<CSharpCodeStyleSettings>(JustCodeApplication.Instance.ServiceContainer.SettingsService)
+                .WithChangedOption(FormattingOptions.UseTabs, LanguageNames.CSharp, settings.UseTabs)
+                .WithChangedOption(FormattingOptions.TabSize, LanguageNames.CSharp, settings.TabSize)
+                .WithChangedOption(FormattingOptions.IndentationSize, LanguageNames.CSharp, settings.IndentSize);
+            return Formatter.Format(CSharpSyntaxTree.ParseText(text).GetRoot(), workspace, options).ToFullString();
         }
     }
 

@@ -107,7 +107,7 @@ namespace Telerik.JustCode.CommonLanguageModel
         public void Select(CodeSpan span)
         {
             var host = this.UIProcess.Host;
-            if (host != null)
+            if (host != null && span.Exists)
             {
                 host.Select(this.file.Path, span);
             }

@@ -220,7 +220,7 @@ namespace Telerik.JustCode.LanguageFrontend.Roslyn
                 : new ClassTypeEntity(t.ToDisplayString()));
         }
 
-        /// <summary>True when the other type is in this type's base chain or among all its interfaces.</summary>
+        /// <summary>True when the other type is this type's direct base type or one of its own interfaces.</summary>
         public bool Inherits(RoslynClassType other)
         {
             var target = this.Rebind(other.Symbol);
@@ -230,15 +230,12 @@ namespace Telerik.JustCode.LanguageFrontend.Roslyn
             }
 
             var self = this.Rebind(this.Symbol);
-            for (var type = self.BaseType; type != null; type = type.BaseType)
+            if (self.BaseType != null && self.BaseType.OriginalDefinition.Equals(target.OriginalDefinition))
             {
-                if (type.OriginalDefinition.Equals(target.OriginalDefinition))
-                {
-                    return true;
-                }
+                return true;
             }
 
-            return self.AllInterfaces.Any(i => i.OriginalDefinition.Equals(target.OriginalDefinition));
+            return self.Interfaces.Any(i => i.OriginalDefinition.Equals(target.OriginalDefinition));
         }
 
         /// <summary>The members of this type that implement the given interface member.</summary>

@@ -221,11 +221,20 @@ namespace Telerik.JustCode.Common.Roslyn
             return argument.NameColon != null;
         }
 
-        /// <summary>True for an argument of a call or object creation with no __arglist before it.</summary>
-        public static bool CanBeNamedArgument(this ArgumentSyntax argument)
+        /// <summary>
+        /// True for an argument of a call or object creation with no __arglist before it, when the
+        /// call binds to a method with a parameter at the argument's position (or a params one).
+        /// </summary>
+        public static bool CanBeNamedArgument(this ArgumentSyntax argument, SemanticModel model)
         {
             var list = argument.Parent as ArgumentListSyntax;
             if (list == null || !(list.Parent is InvocationExpressionSyntax || list.Parent is ObjectCreationExpressionSyntax || list.Parent is ConstructorInitializerSyntax))
+            {
+                return false;
+            }
+
+            var method = model.GetSymbolInfo(list.Parent).Symbol as IMethodSymbol;
+            if (method == null || method.Parameters.Length == 0 || (list.Arguments.IndexOf(argument) >= method.Parameters.Length && !method.Parameters.Last().IsParams))
             {
                 return false;
             }

@@ -57,7 +57,7 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.LiteralArgumentIsNotNamed
             // Reports only a literal passed positionally at a position where a name is allowed; an
             // argument that already has a name, or a non-literal expression such as a variable, is
             // not reported.
-            if (argumentSyntax.Expression is LiteralExpressionSyntax && !argumentSyntax.IsNamedArgument() && argumentSyntax.CanBeNamedArgument())
+            if (argumentSyntax.Expression is LiteralExpressionSyntax && !argumentSyntax.IsNamedArgument() && argumentSyntax.CanBeNamedArgument(semanticModel))
             {
                 // The location spans the whole argument, and the message takes no format
                 // arguments.

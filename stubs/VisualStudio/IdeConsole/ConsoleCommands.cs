@@ -23,6 +23,7 @@ using Telerik.JustCode.CodeStyleSettings.PreviewFormatter;
 using Telerik.JustCode.Common.Roslyn.UIActions;
 using Telerik.JustCode.CommonLanguageModel;
 using Telerik.JustCode.CommonLanguageModel.Core;
+using Telerik.JustCode.CommonLanguageModel.Data;
 using Telerik.JustCode.CommonLanguageModel.Engine;
 using Telerik.JustCode.LanguageFrontend.Roslyn;
 using Telerik.JustCode.ModuleFactory;
@@ -68,7 +69,7 @@ namespace IdeConsole
                 { "settings", a => this.Settings() },
                 { "set", this.Set },
                 { "options", a => this.Options(a[0]) },
-                { "preview", a => this.Preview(a[0]) },
+                { "preview", a => this.Preview(a[0], a.Length > 1 && a[1] == "dialog") },
                 { "metadata", a => this.Metadata(a[0], a[1]) },
                 { "reference", a => this.Output.WriteLine("reference: {0}", Path.GetFileName(this.ide.AddReference(a[0]))) },
             };
@@ -580,6 +581,13 @@ namespace IdeConsole
                 return;
             }
 
+            // The IDE colours the documents of its compiler workspace only (the C# files here).
+            if (this.CurrentDocument() == null)
+            {
+                this.Output.WriteLine("not available: nothing to colour in {0}", this.ide.RelativeName(this.ide.CurrentFile));
+                return;
+            }
+
             var text = this.ide.CurrentText;
             var result = (Task)this.Call(service, "GetColorizedSpans", new string[0]);
             result.Wait();
@@ -610,7 +618,18 @@ namespace IdeConsole
         private void Set(string[] args)
         {
             int dot = args[0].LastIndexOf('.');
+            var service = this.ide.Startup.SettingsService;
             var type = this.FindSettingsType(args[0].Substring(0, dot));
+            var settings = type == null ? null : service.GetSettingObject(type);
+
+            // An option of a group that a settings object holds (CSharpFormatterSpacesSettings2015.AfterComma).
+            var group = type != null ? null : service.RegisteredTypes.SelectMany(t => t.GetFields().Where(f => f.FieldType.Name == args[0].Substring(0, dot)).Select(f => Tuple.Create(t, f))).FirstOrDefault();
+            if (group != null)
+            {
+                type = group.Item2.FieldType;
+                settings = group.Item2.GetValue(service.GetSettingObject(group.Item1));
+            }
+
             var member = args[0].Substring(dot + 1);
             var field = type == null ? null : type.GetField(member);
             if (field == null)
@@ -619,7 +638,6 @@ namespace IdeConsole
                 return;
             }
 
-            var settings = this.ide.Startup.SettingsService.GetSettingObject(type);
             var current = field.GetValue(settings);
             var option = current == null ? null : current.GetType().GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(Telerik.JustCode.Settings.Options.ISettingsOption<>));
             object shown;
@@ -656,9 +674,18 @@ namespace IdeConsole
             }
         }
 
-        private void Preview(string name)
+        /// <summary>The file's text as 013's preview formatter gives it, or (dialog) as the options dialog's preview pane shows it.</summary>
+        private void Preview(string name, bool dialog)
         {
             var file = this.ide.FindFile(name);
+            if (dialog)
+            {
+                var tabs = this.ide.GetFormatterOptions();
+                var service = Telerik.JustCode.JustCodeApplication.Instance.ServiceContainer.GetService<IFormattingService>();
+                this.Output.WriteLine(service.PreviewFormat(this.ide.GetText(file), "C#", new FormatterSettingsData { UseTabs = tabs.CSharpKeepTabs, TabSize = tabs.CSharpTabSize, IndentSize = tabs.CSharpIndentSize }));
+                return;
+            }
+
             var formatter = this.ide.Startup.Container.GetExportedValue<IRoslynPreviewFormatter>();
             this.Output.WriteLine(formatter.Format(this.ide.GetText(file), this.ide.Startup.SettingsService, Telerik.JustCode.Common.Language.CSharp));
         }

@@ -181,7 +181,9 @@ namespace IdeConsole
         /// <summary>Takes the workspace's text of each C# file after the extension changed the solution.</summary>
         public void SyncFromWorkspace()
         {
-            foreach (var document in JustCodeRoslynWorkspace.Instance.CurrentSolution.Projects.SelectMany(p => p.Documents))
+            var documents = JustCodeRoslynWorkspace.Instance.CurrentSolution.Projects.SelectMany(p => p.Documents).ToList();
+            this.FollowRename(documents);
+            foreach (var document in documents)
             {
                 // The workspace's text keeps the changes made from the text it had before, when it was made from it.
                 var file = new FilePath(document.FilePath);
@@ -191,6 +193,28 @@ namespace IdeConsole
                 this.workspaceTexts[file] = text;
                 this.TakeText(file, text.ToString(), changes);
             }
+        }
+
+        /// <summary>A C# file that left the workspace as a new one came in was renamed: like the IDE, the editor renames it and keeps it open.</summary>
+        private void FollowRename(IList<Document> documents)
+        {
+            var gone = this.texts.Keys.FirstOrDefault(f => f.Path.EndsWith(".cs", StringComparison.OrdinalIgnoreCase) && !documents.Any(d => new FilePath(d.FilePath) == f));
+            var added = documents.Select(d => new FilePath(d.FilePath)).FirstOrDefault(f => !this.texts.ContainsKey(f));
+            if (gone == null || added == null)
+            {
+                return;
+            }
+
+            this.texts[added] = this.texts[gone];
+            this.texts.Remove(gone);
+            this.workspaceTexts.Remove(gone);
+            this.buffers.Remove(gone);
+            if (this.CurrentFile == gone)
+            {
+                this.CurrentFile = added;
+            }
+
+            this.Output.WriteLine("renamed {0} -> {1}", this.RelativeName(gone), this.RelativeName(added));
         }
 
         /// <summary>The editor's new text of a file; its buffer gets a new version and the caret moves with the edits before it.</summary>

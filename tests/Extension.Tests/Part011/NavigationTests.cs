@@ -122,6 +122,12 @@ namespace Extension.Tests.Part011
         }
 
         [Fact]
+        public void ExpandSelectionInAVisualBasicFileKeepsTheCaret()
+        {
+            Assert.EndsWith("selection: 1:3-1:3 ''\n", this.Run("open Old.vb", "caret 1:3", "run ExpandSelection"));
+        }
+
+        [Fact]
         public void ExpandSelectionClimbsTheXmlTreeBelowTheRoot()
         {
             var printed = this.Run("open notes.xml", "caret 3:10", "run ExpandSelection", "run ExpandSelection", "run ExpandSelection");
@@ -165,7 +171,7 @@ namespace Extension.Tests.Part011
         {
             var printed = this.Run("open Shapes.cs", "caret 6:8", "run FindInheritors", "caret 18:15", "run FindInheritors");
 
-            Assert.Contains("popup: Inheritors of 'Base'\n  Base (Class) Shapes.cs:6:7\n    Mid (Class) Shapes.cs:10:7\n      Leaf (Class) Shapes.cs:14:7\n", printed);
+            Assert.Contains("popup: Inheritors of 'Base'\n  Base (Class) Shapes.cs:6:7\n    Mid (Class) Shapes.cs:10:7\n      Leaf (Class) Shapes.cs:14:7\nselection: 18:15", printed);
             Assert.EndsWith("not available\n", printed);
         }
 

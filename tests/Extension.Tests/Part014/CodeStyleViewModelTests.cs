@@ -1,9 +1,12 @@
 using System.Collections.Generic;
+using Telerik.JustCode;
+using Telerik.JustCode.CodeStyleSettings.CSharp;
 using Telerik.JustCode.CodeStyleSettings.General;
 using Telerik.JustCode.CodeStyleSettings.General.BlankLines;
 using Telerik.JustCode.CodeStyleSettings.Roslyn.CSharp;
 using Telerik.JustCode.CodeSytleSettingsUI;
 using Telerik.JustCode.CodeSytleSettingsUI.BlankLines;
+using Telerik.JustCode.CommonLanguageModel.Data;
 using Telerik.JustCode.Formatter.Configuration;
 using Telerik.JustCode.Settings.Options;
 using Telerik.JustCode.UserInterface.Configuration;
@@ -73,6 +76,22 @@ namespace Extension.Tests.Part014
             Assert.Equal("int a;\r\n  int b;".Replace("\r\n", System.Environment.NewLine), CodeStyleSettingsHelper.ExtractTextForPreview(text));
             Assert.Equal("no markers", CodeStyleSettingsHelper.ExtractTextForPreview("no markers"));
             Assert.Null(CodeStyleSettingsHelper.ExtractTextForPreview(null));
+        }
+
+        [Fact]
+        public void PreviewFollowsTheOptionsThroughTheEnginesFormattingService()
+        {
+            using (var session = new Part020.ConsoleSession("A.cs", "class A { }"))
+            {
+                var service = JustCodeApplication.Instance.ServiceContainer.GetService<IFormattingService>();
+                var data = new FormatterSettingsData { UseTabs = false, TabSize = 4, IndentSize = 4 };
+                const string Text = "// TO_FORMAT_PREVIEW\nclass A{\n// PREVIEW_START\nvoid M(int a,int b){}\n// PREVIEW_END\n}";
+                var withSpace = CodeStyleSettingsHelper.FormatPreviewText(service, data, Text, "C#");
+                session.Ide.Startup.SettingsService.Get<CSharpCodeStyleSettings>().SpacesSettings2015.AfterComma.Value = false;
+
+                Assert.Equal("void M(int a, int b) { }", withSpace);
+                Assert.Equal("void M(int a,int b) { }", CodeStyleSettingsHelper.FormatPreviewText(service, data, Text, "C#"));
+            }
         }
 
         private class Dialog : IConfigurationDialog

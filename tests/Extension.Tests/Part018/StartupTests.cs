@@ -297,9 +297,11 @@ namespace Extension.Tests.Part018
         {
             this.ide.Start(true, Home, this.Cache);
             new ConsoleCommands(this.ide).Execute("metadata System.dll System.Uri");
+            new ConsoleCommands(this.ide).Execute("metadata System.Core.dll System.Linq.Enumerable");
 
             Assert.Contains("public class Uri", this.output.ToString());
             Assert.Contains("public string AbsoluteUri { get; }", this.output.ToString());
+            Assert.Contains("public static bool Any<TSource>(this IEnumerable<TSource> source);", this.output.ToString());
         }
 
         [Fact]

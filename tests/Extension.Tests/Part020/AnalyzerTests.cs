@@ -56,12 +56,14 @@ namespace Extension.Tests.Part020
         Show(1, ""a"");
         Show(1, text: ""b"");
         Sum(1, 2, 3);
+        Nowhere.Call(5);
+        Show(1, ""c"", 2);
     }
 }
 ";
 
         [Fact]
-        public void EachPositionalLiteralIsReportedAndNamedOnesAreNot()
+        public void EachPositionalLiteralIsReportedAndNamedOnesAndUnboundCallsAreNot()
         {
             using (var session = new ConsoleSession("Calls.cs", Sample))
             {
@@ -195,9 +197,11 @@ namespace Extension.Tests.Part020
             using (var session = new ConsoleSession("Shape.cs", Sample))
             {
                 Assert.Equal(new[] { "no fix" }, session.Run("open Shape.cs", "caret 5:15", "fix JustCode_CSharp_InnerTypeFileNameMismatch"));
-                Assert.Equal("fix: Rename file to 'Square.cs'", session.Run("caret 3:11", "fix JustCode_CSharp_TypeFileNameMismatch")[0]);
+                Assert.Equal(new[] { "renamed Shape.cs -> Square.cs", "fix: Rename file to 'Square.cs'" }, session.Run("caret 3:11", "fix JustCode_CSharp_TypeFileNameMismatch"));
                 var names = Telerik.JustCode.LanguageFrontend.Roslyn.JustCodeRoslynWorkspace.Instance.CurrentSolution.Projects.SelectMany(p => p.Documents).Select(d => d.Name);
                 Assert.Equal(new[] { "Square.cs" }, names);
+                Assert.Equal(new[] { "Square.cs" }, session.Ide.Files.Select(f => System.IO.Path.GetFileName(f.Path)));
+                Assert.Equal("Square.cs", System.IO.Path.GetFileName(session.Ide.CurrentFile.Path));
             }
         }
     }

@@ -46,6 +46,7 @@ namespace Extension.Tests.Part022
         {
             Directory.CreateDirectory(this.folder);
             File.WriteAllText(Path.Combine(this.folder, "Shop.cs"), Shop);
+            File.WriteAllText(Path.Combine(this.folder, "notes.xml"), "<notes />\n");
             this.ide = new ConsoleIde(this.output);
             this.ide.Start(true, AppDomain.CurrentDomain.BaseDirectory, Path.Combine(this.folder, "cache"));
             this.ide.OpenSolution(this.folder);
@@ -60,6 +61,15 @@ namespace Extension.Tests.Part022
             }
 
             Directory.Delete(this.folder, true);
+        }
+
+        [Fact]
+        public void ColorizeSaysThereIsNothingToColourInAFileThatIsNotCSharp()
+        {
+            this.commands.Execute("open notes.xml");
+            this.commands.Execute("colorize");
+
+            Assert.EndsWith("file: notes.xml (XML)\nnot available: nothing to colour in notes.xml\n", this.output.ToString().Replace("\r", string.Empty));
         }
 
         [Fact]
