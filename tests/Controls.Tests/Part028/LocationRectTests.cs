@@ -17,6 +17,12 @@ namespace Controls.Tests.Part028
         }
 
         [Fact]
+        public void AClusterThatCalculatesItsBoundsStartsWithEmptyBounds()
+        {
+            Assert.True(new ClusterData { AutoCalculateBounds = true }.Bounds.IsEmpty);
+        }
+
+        [Fact]
         public void ContainsAndIntersectIncludeTheEdges()
         {
             var rect = new LocationRect(new Location(0, 0), new Location(10, 10));

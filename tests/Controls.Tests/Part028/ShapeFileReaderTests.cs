@@ -11,7 +11,7 @@ namespace Controls.Tests.Part028
     public class ShapeFileReaderTests
     {
         [Fact]
-        public void ReadsTheAttributesOfEachLiveRecord()
+        public void ReadsTheAttributesOfEachRecordAtItsRecordNumber()
         {
             byte[] dbf = Dbf(
                 new[] { Field("NAME", 'C', 10), Field("POP", 'N', 8), Field("FOUNDED", 'D', 8) },
@@ -21,12 +21,14 @@ namespace Controls.Tests.Part028
 
             var records = ((IEnumerable)Read(dbf)).Cast<ExtendedData>().ToList();
 
-            Assert.Equal(2, records.Count);
+            Assert.Equal(3, records.Count);
             Assert.Equal("Sofia", records[0].GetValue("name"));
             Assert.Equal(1236000.0, records[0].GetValue("POP"));
             Assert.Equal(new DateTime(1900, 1, 1), records[0].GetValue("FOUNDED"));
-            Assert.Null(records[1].GetValue("POP"));
-            Assert.Null(records[1].GetValue("FOUNDED"));
+            Assert.Null(records[1]);
+            Assert.Equal("Varna", records[2].GetValue("NAME"));
+            Assert.Null(records[2].GetValue("POP"));
+            Assert.Null(records[2].GetValue("FOUNDED"));
         }
 
         private static object Read(byte[] dbf)

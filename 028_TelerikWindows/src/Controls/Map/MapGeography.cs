@@ -127,15 +127,12 @@ namespace Telerik.Windows.Controls.Map
     /// <summary>
     /// A geographic rectangle between two corners; the default one is empty.
     /// </summary>
-    public class LocationRect
+    public struct LocationRect
     {
         private object mapControl;
 
-        public LocationRect()
-        {
-        }
-
         public LocationRect(Location first, Location second)
+            : this()
         {
             this.North = Math.Max(first.Latitude, second.Latitude);
             this.South = Math.Min(first.Latitude, second.Latitude);
@@ -219,7 +216,7 @@ namespace Telerik.Windows.Controls.Map
 
         public static bool operator ==(LocationRect left, LocationRect right)
         {
-            return object.ReferenceEquals(left, null) ? object.ReferenceEquals(right, null) : left.Equals(right);
+            return left.Equals(right);
         }
 
         public static bool operator !=(LocationRect left, LocationRect right)
@@ -239,16 +236,20 @@ namespace Telerik.Windows.Controls.Map
         /// </summary>
         public bool Intersect(LocationRect other)
         {
-            return !object.ReferenceEquals(other, null) && !this.IsEmpty && !other.IsEmpty
+            return !this.IsEmpty && !other.IsEmpty
                 && other.West <= this.East && other.East >= this.West
                 && other.South <= this.North && other.North >= this.South;
         }
 
         public override bool Equals(object obj)
         {
-            LocationRect other = obj as LocationRect;
-            return !object.ReferenceEquals(other, null)
-                && this.North == other.North && this.South == other.South && this.West == other.West && this.East == other.East;
+            if (!(obj is LocationRect))
+            {
+                return false;
+            }
+
+            LocationRect other = (LocationRect)obj;
+            return this.North == other.North && this.South == other.South && this.West == other.West && this.East == other.East;
         }
 
         public override int GetHashCode()

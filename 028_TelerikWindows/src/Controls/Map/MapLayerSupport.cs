@@ -465,7 +465,7 @@ namespace Telerik.Windows.Controls.Map
             set
             {
                 this.spatialReference = value;
-                this.BaseLogicalPoint = value == null || this.GeoBounds.IsEmpty ? new Point() : value.GeographicToLogical(this.GeoBounds.Northwest);
+                this.BaseLogicalPoint = value == null ? new Point() : value.GeographicToLogical(this.GeoBounds.Northwest);
                 this.UpdateGeometry();
             }
         }
@@ -799,7 +799,7 @@ namespace Telerik.Windows.Controls.Map
         internal void UpdateExtendedRegion(MapObjectInfo info)
         {
             var shapeData = info.Item as MapShapeData;
-            if (shapeData == null || shapeData.GeoBounds.IsEmpty || this.ExtendedRegion == null)
+            if (shapeData == null || shapeData.GeoBounds.IsEmpty || this.ExtendedRegion.IsEmpty)
             {
                 return;
             }

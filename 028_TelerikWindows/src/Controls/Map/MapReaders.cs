@@ -233,11 +233,6 @@ namespace Telerik.Windows.Controls.Map
             List<ExtendedData> records = null;
             if (fileParameters.Source != null)
             {
-                using (Stream shp = Open(fileParameters.Source, parameters.RequestCacheLevel))
-                {
-                    shapes = ReadShapes(shp);
-                }
-
                 Uri dbfUri = new Uri(Path.ChangeExtension(fileParameters.Source.OriginalString, ".dbf"), UriKind.RelativeOrAbsolute);
                 try
                 {
@@ -252,21 +247,24 @@ namespace Telerik.Windows.Controls.Map
                 catch (WebException)
                 {
                 }
+
+                using (Stream shp = Open(fileParameters.Source, parameters.RequestCacheLevel))
+                {
+                    shapes = ReadShapes(shp, records);
+                }
             }
             else
             {
-                shapes = ReadShapes(fileParameters.StreamSource);
-            }
-
-            for (int i = 0; records != null && i < shapes.Count && i < records.Count; i++)
-            {
-                shapes[i].ExtendedData = records[i];
+                shapes = ReadShapes(fileParameters.StreamSource, null);
             }
 
             return shapes.Cast<object>().ToList();
         }
 
-        internal static List<MapShapeData> ReadShapes(Stream stream)
+        /// <summary>
+        /// Reads the shapes, giving each the attributes of its record number (1-based) in records.
+        /// </summary>
+        internal static List<MapShapeData> ReadShapes(Stream stream, List<ExtendedData> records)
         {
             var reader = new BinaryReader(stream);
             if (ReadBigEndianInt32(reader) != FileCode)
@@ -281,7 +279,7 @@ namespace Telerik.Windows.Controls.Map
             var shapes = new List<MapShapeData>();
             while (position + 8 <= fileLength)
             {
-                ReadBigEndianInt32(reader);
+                int number = ReadBigEndianInt32(reader);
                 int contentLength = ReadBigEndianInt32(reader) * 2;
                 byte[] content = reader.ReadBytes(contentLength);
                 if (content.Length < contentLength)
@@ -292,6 +290,11 @@ namespace Telerik.Windows.Controls.Map
                 MapShapeData shape = ReadShape(new BinaryReader(new MemoryStream(content)));
                 if (shape != null)
                 {
+                    if (records != null && number > 0 && number <= records.Count)
+                    {
+                        shape.ExtendedData = records[number - 1];
+                    }
+
                     shapes.Add(shape);
                 }
 
@@ -301,6 +304,9 @@ namespace Telerik.Windows.Controls.Map
             return shapes;
         }
 
+        /// <summary>
+        /// Reads the attributes of each record, in record order; a deleted record gives null.
+        /// </summary>
         internal static List<ExtendedData> ReadRecords(Stream stream, Encoding encoding)
         {
             var reader = new BinaryReader(stream);
@@ -336,10 +342,7 @@ namespace Telerik.Windows.Controls.Map
                     data.SetValue(field.Item1, ParseField(text, field.Item2));
                 }
 
-                if (deleted != (byte)'*')
-                {
-                    records.Add(data);
-                }
+                records.Add(deleted != (byte)'*' ? data : null);
             }
 
             return records;

@@ -548,15 +548,21 @@ namespace Telerik.Windows.Controls.Map
             return host.GetElementsInHostCoordinates<T>(point);
         }
 
+        /// <summary>
+        /// Gets the location of an item: the Location of a cluster, the attached Location of an
+        /// element, the north-west corner of a shape's bounds or the Location of a placemark, else
+        /// the accessor's. A cluster is answered first, without loading the element and shape types.
+        /// </summary>
         public static Location GetLocationFromItem(object item, IMapPropertyAccessor propertyAccessor)
         {
-            DependencyObject element = item as DependencyObject;
-            if (element != null)
+            ClusterData cluster = item as ClusterData;
+            if (cluster != null)
             {
-                return MapLayer.GetLocation(element);
+                return cluster.Location;
             }
 
-            return propertyAccessor != null && item != null ? propertyAccessor.GetLocation(item) : Location.Empty;
+            Location location = GetLocationFromElementOrShape(item);
+            return location.IsEmpty && !(item is DependencyObject) && propertyAccessor != null && item != null ? propertyAccessor.GetLocation(item) : location;
         }
 
         public static Location GetLocationFromContentPresenter(DependencyObject container)
@@ -599,6 +605,24 @@ namespace Telerik.Windows.Controls.Map
                 default:
                     return double.NaN;
             }
+        }
+
+        private static Location GetLocationFromElementOrShape(object item)
+        {
+            DependencyObject element = item as DependencyObject;
+            if (element != null)
+            {
+                return MapLayer.GetLocation(element);
+            }
+
+            MapShapeData shape = item as MapShapeData;
+            if (shape != null)
+            {
+                return shape.GeoBounds.Northwest;
+            }
+
+            KmlPointData point = item as KmlPointData;
+            return point != null ? point.Location : Location.Empty;
         }
 
         /// <summary>

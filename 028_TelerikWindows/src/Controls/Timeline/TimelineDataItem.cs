@@ -211,9 +211,10 @@ namespace Telerik.Windows.Controls.Timeline
     }
 
     /// <summary>
-    /// A run of overlapping items laid out together, with the rows they take.
+    /// A run of overlapping items laid out together, with the rows they take. Compared with a
+    /// DateTime it gives 0 when the date lies inside, so Array.BinarySearch finds the visible groups.
     /// </summary>
-    public class GroupData
+    public class GroupData : IComparable
     {
         public int RowsCount { get; set; }
 
@@ -222,6 +223,12 @@ namespace Telerik.Windows.Controls.Timeline
         public long StartTicks { get; set; }
 
         public long EndTicks { get; set; }
+
+        public int CompareTo(object obj)
+        {
+            long ticks = ((DateTime)obj).Ticks;
+            return this.EndTicks < ticks ? -1 : this.StartTicks > ticks ? 1 : 0;
+        }
     }
 
     /// <summary>
