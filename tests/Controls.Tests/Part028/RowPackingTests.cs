@@ -77,6 +77,22 @@ namespace Controls.Tests.Part028
             Assert.True(row.Call<bool>("FitItem", Item(11, 2)));
         }
 
+        [Fact]
+        public void TheVisibleRangeSearchFindsTheGroupHoldingADate()
+        {
+            var groups = new[] { Group(0, 10), Group(12, 20) };
+
+            Assert.Equal(0, Array.BinarySearch(groups, Day.AddHours(10)));
+            Assert.Equal(~1, Array.BinarySearch(groups, Day.AddHours(11)));
+            Assert.Equal(1, Array.BinarySearch(groups, Day.AddHours(15)));
+            Assert.Equal(~2, Array.BinarySearch(groups, Day.AddHours(21)));
+        }
+
+        private static GroupData Group(int startHour, int endHour)
+        {
+            return new GroupData { StartTicks = Day.AddHours(startHour).Ticks, EndTicks = Day.AddHours(endHour).Ticks };
+        }
+
         private static TimelineDataItem Item(int startHour, int hours)
         {
             return VisualizationInternals.Item(Day.AddHours(startHour), TimeSpan.FromHours(hours));
@@ -132,34 +148,6 @@ namespace Controls.Tests.Part028
         {
             var item = VisualizationInternals.Wrap(edge).Get<TimelineDataItem>("DataItem");
             return item == first ? "first" : item == touching ? "touching" : "instant";
-        }
-    }
-}
-
-namespace Controls.Tests.Part028
-{
-    using System;
-    using Telerik.Windows.Controls.Timeline;
-    using Xunit;
-
-    public class GroupSearchTests
-    {
-        private static readonly DateTime Day = new DateTime(2024, 3, 1);
-
-        [Fact]
-        public void TheVisibleRangeSearchFindsTheGroupHoldingADate()
-        {
-            var groups = new[] { Group(0, 10), Group(12, 20) };
-
-            Assert.Equal(0, Array.BinarySearch(groups, Day.AddHours(10)));
-            Assert.Equal(~1, Array.BinarySearch(groups, Day.AddHours(11)));
-            Assert.Equal(1, Array.BinarySearch(groups, Day.AddHours(15)));
-            Assert.Equal(~2, Array.BinarySearch(groups, Day.AddHours(21)));
-        }
-
-        private static GroupData Group(int startHour, int endHour)
-        {
-            return new GroupData { StartTicks = Day.AddHours(startHour).Ticks, EndTicks = Day.AddHours(endHour).Ticks };
         }
     }
 }

@@ -136,10 +136,10 @@ namespace Telerik.Windows.Controls.DataBars
     /// </summary>
     public class StackedBarItem : Control
     {
-        public static readonly DependencyProperty BarHeightPercentProperty = DependencyProperty.Register("BarHeightPercent", typeof(double), typeof(StackedBarItem), new PropertyMetadata(1d));
-        public static readonly DependencyProperty BarBrushProperty = DependencyProperty.Register("BarBrush", typeof(Brush), typeof(StackedBarItem), new PropertyMetadata(null));
-        public static readonly DependencyProperty BarBorderBrushProperty = DependencyProperty.Register("BarBorderBrush", typeof(Brush), typeof(StackedBarItem), new PropertyMetadata(null));
-        public static readonly DependencyProperty BarBorderThicknessProperty = DependencyProperty.Register("BarBorderThickness", typeof(double), typeof(StackedBarItem), new PropertyMetadata(0d));
+        public static readonly DependencyProperty BarHeightPercentProperty = DependencyProperty.Register("BarHeightPercent", typeof(double), typeof(StackedBarItem), new FrameworkPropertyMetadata(1d, FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty BarBrushProperty = DependencyProperty.Register("BarBrush", typeof(Brush), typeof(StackedBarItem), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty BarBorderBrushProperty = DependencyProperty.Register("BarBorderBrush", typeof(Brush), typeof(StackedBarItem), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty BarBorderThicknessProperty = DependencyProperty.Register("BarBorderThickness", typeof(double), typeof(StackedBarItem), new FrameworkPropertyMetadata(0d, FrameworkPropertyMetadataOptions.AffectsRender));
         public static readonly DependencyProperty ShowToolTipProperty = DependencyProperty.Register("ShowToolTip", typeof(bool), typeof(StackedBarItem), new PropertyMetadata(false, OnShowToolTipChanged));
         public static readonly DependencyProperty BarStyleProperty = DependencyProperty.Register("BarStyle", typeof(Style), typeof(StackedBarItem), new PropertyMetadata(null, OnBarStyleChanged));
 

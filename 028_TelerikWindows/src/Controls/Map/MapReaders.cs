@@ -83,6 +83,8 @@ namespace Telerik.Windows.Controls.Map
 
         private static int lastReaderId;
 
+        private VisualizationLayer layer;
+
         public event EventHandler<PreviewReadShapeDataCompletedEventArgs> PreviewReadShapeDataCompleted;
 
         public event EventHandler<ReadShapeDataCompletedEventArgs> ReadShapeDataCompleted;
@@ -94,9 +96,26 @@ namespace Telerik.Windows.Controls.Map
         }
 
         /// <summary>
-        /// Gets or sets the layer the read shapes join.
+        /// Gets or sets the layer the read shapes join. A reader given a new layer reads its
+        /// source, which XAML may have set before the reader joined the layer.
         /// </summary>
-        public VisualizationLayer Layer { get; set; }
+        public VisualizationLayer Layer
+        {
+            get
+            {
+                return this.layer;
+            }
+
+            set
+            {
+                bool arrived = value != null && value != this.layer;
+                this.layer = value;
+                if (arrived)
+                {
+                    this.ReadAsync();
+                }
+            }
+        }
 
         public abstract int ReadAsync();
 
@@ -511,8 +530,9 @@ namespace Telerik.Windows.Controls.Map
     }
 
     /// <summary>
-    /// The items panel of an information layer: each child's attached Location is placed on the
-    /// layer's map, its hotspot (a fraction of its size) on the point.
+    /// The items panel of an information layer: each child's attached Location (or that of the
+    /// root of its template) is placed on the layer's map, its hotspot (a fraction of its size) on
+    /// the point.
     /// </summary>
     public class MapCanvas : System.Windows.Controls.Panel
     {
@@ -537,7 +557,7 @@ namespace Telerik.Windows.Controls.Map
             RadMap map = layer == null ? null : layer.MapControl;
             foreach (UIElement child in this.InternalChildren)
             {
-                Location location = MapLayer.GetLocation(child);
+                Location location = MapMathHelper.GetLocationFromContentPresenter(child);
                 if (map == null || location.IsEmpty)
                 {
                     child.Arrange(new Rect(new Point(-10000, -10000), child.DesiredSize));
@@ -545,7 +565,7 @@ namespace Telerik.Windows.Controls.Map
                 }
 
                 Point point = location.GetPoint(map);
-                HotSpot hotSpot = MapLayer.GetHotSpot(child);
+                HotSpot hotSpot = MapMathHelper.GetHotspotFromContentPresenter(child);
                 if (hotSpot != null)
                 {
                     point.X -= hotSpot.XUnits == HotSpotUnit.Fraction ? hotSpot.X * child.DesiredSize.Width : hotSpot.X;

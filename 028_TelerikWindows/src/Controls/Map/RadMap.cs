@@ -25,9 +25,14 @@ namespace Telerik.Windows.Controls.Map
     /// </summary>
     public abstract class MapProviderBase : DependencyObject
     {
+        private static readonly ISpatialReference DefaultSpatialReference = new MercatorProjection();
+
+        /// <summary>
+        /// Gets the projection of the map: spherical Mercator unless a provider gives its own.
+        /// </summary>
         public virtual ISpatialReference SpatialReference
         {
-            get { return null; }
+            get { return DefaultSpatialReference; }
         }
 
         /// <summary>
@@ -50,11 +55,6 @@ namespace Telerik.Windows.Controls.Map
         }
 
         public Dictionary<string, TiledMapSource> MapSources { get; private set; }
-
-        public override ISpatialReference SpatialReference
-        {
-            get { return null; }
-        }
 
         /// <summary>
         /// Copies the provider settings shared by all tiled providers onto a copy.
@@ -161,11 +161,15 @@ namespace Telerik.Windows.Controls.Map
             DefaultStyleKeyProperty.OverrideMetadata(typeof(RadMap), new FrameworkPropertyMetadata(typeof(RadMap)));
         }
 
+        private readonly object viewSynchronizer = new object();
         private MapTilesPresenter tilesPresenter;
+        private ISpatialReference spatialReference = DefaultSpatialReference;
+        private LocationRect locationRect;
 
         public RadMap()
         {
             this.ZoomingStarted = new MapZoomingState();
+            this.UpdateView();
         }
 
         public event EventHandler<PropertyChangingEventArgs> ZoomChanging;
@@ -233,14 +237,17 @@ namespace Telerik.Windows.Controls.Map
         public MapZoomingState ZoomingStarted { get; private set; }
 
         /// <summary>
-        /// Gets the projection of the provider, or spherical Mercator without one.
+        /// Gets the projection of the provider, or spherical Mercator without one. It is a copy
+        /// kept by UpdateView, so the layers' request thread may read it.
         /// </summary>
         public ISpatialReference SpatialReference
         {
             get
             {
-                var provider = this.Provider;
-                return provider != null && provider.SpatialReference != null ? provider.SpatialReference : DefaultSpatialReference;
+                lock (this.viewSynchronizer)
+                {
+                    return this.spatialReference;
+                }
             }
         }
 
@@ -278,16 +285,17 @@ namespace Telerik.Windows.Controls.Map
         }
 
         /// <summary>
-        /// Gets the geographic rectangle the view shows.
+        /// Gets the geographic rectangle the view shows: a copy kept by UpdateView, so the layers'
+        /// request thread may read it.
         /// </summary>
         public LocationRect LocationRect
         {
             get
             {
-                Point origin = this.LogicalOrigin;
-                Size size = this.MapViewLogicalSize;
-                var reference = this.SpatialReference;
-                return new LocationRect(reference.LogicalToGeographic(origin), reference.LogicalToGeographic(new Point(origin.X + size.Width, origin.Y + size.Height))) { MapControl = this };
+                lock (this.viewSynchronizer)
+                {
+                    return this.locationRect;
+                }
             }
         }
 
@@ -340,14 +348,8 @@ namespace Telerik.Windows.Controls.Map
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
             base.OnRenderSizeChanged(sizeInfo);
+            this.UpdateView();
             this.NotifyLayers(false);
-        }
-
-        protected override void OnMouseWheel(MouseWheelEventArgs e)
-        {
-            base.OnMouseWheel(e);
-            this.ZoomLevel += e.Delta > 0 ? 1 : -1;
-            e.Handled = true;
         }
 
         private static void SetMap(DependencyObject element, RadMap map)
@@ -402,6 +404,7 @@ namespace Telerik.Windows.Controls.Map
 
             map.ZoomingStarted.IsZoomingActive = true;
             map.ZoomingStarted.ZoomChangedCalled = true;
+            map.UpdateView();
             map.SetCurrentValue(InternalZoomLevelProperty, e.NewValue);
             var changed = map.ZoomChanged;
             if (changed != null)
@@ -417,7 +420,30 @@ namespace Telerik.Windows.Controls.Map
 
         private static void OnViewChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            ((RadMap)d).UpdateView();
             ((RadMap)d).NotifyLayers(false);
+        }
+
+        /// <summary>
+        /// Copies the projection and the viewed rectangle from the provider, centre, zoom and size,
+        /// on the UI thread.
+        /// </summary>
+        private void UpdateView()
+        {
+            var provider = this.Provider;
+            var reference = provider != null && provider.SpatialReference != null ? provider.SpatialReference : DefaultSpatialReference;
+            lock (this.viewSynchronizer)
+            {
+                this.spatialReference = reference;
+            }
+
+            Point origin = this.LogicalOrigin;
+            Size size = this.MapViewLogicalSize;
+            var rect = new LocationRect(reference.LogicalToGeographic(origin), reference.LogicalToGeographic(new Point(origin.X + size.Width, origin.Y + size.Height))) { MapControl = this };
+            lock (this.viewSynchronizer)
+            {
+                this.locationRect = rect;
+            }
         }
 
         private void NotifyLayers(bool motionFinished)
@@ -444,16 +470,32 @@ namespace Telerik.Windows.Controls.Map
 
     /// <summary>
     /// Base of the controls that work on a map (the zoom bar): they are told when their map is
-    /// set and initialized.
+    /// set and initialized and their own template is applied.
     /// </summary>
     public abstract class MapBaseControl : Control
     {
         public static readonly DependencyProperty MapControlProperty = DependencyProperty.Register("MapControl", typeof(RadMap), typeof(MapBaseControl), new PropertyMetadata(null, OnMapControlChanged));
 
+        private bool templateApplied;
+
         public RadMap MapControl
         {
             get { return (RadMap)this.GetValue(MapControlProperty); }
             set { this.SetValue(MapControlProperty, value); }
+        }
+
+        /// <summary>
+        /// Initializes with the map again once the template parts are there.
+        /// </summary>
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            this.templateApplied = true;
+            RadMap map = this.MapControl;
+            if (map != null && map.IsInitialized)
+            {
+                this.OnMapInitialize(null, map);
+            }
         }
 
         protected virtual void OnMapInitialize(RadMap oldMapControl, RadMap newMapControl)
@@ -467,7 +509,7 @@ namespace Telerik.Windows.Controls.Map
             RadMap newMap = e.NewValue as RadMap;
             if (newMap == null || newMap.IsInitialized)
             {
-                control.OnMapInitialize(oldMap, newMap);
+                control.InitializeMap(oldMap, newMap);
                 return;
             }
 
@@ -477,10 +519,21 @@ namespace Telerik.Windows.Controls.Map
                 newMap.Initialized -= handler;
                 if (control.MapControl == newMap)
                 {
-                    control.OnMapInitialize(oldMap, newMap);
+                    control.InitializeMap(oldMap, newMap);
                 }
             };
             newMap.Initialized += handler;
+        }
+
+        /// <summary>
+        /// A new map waits for the template; OnApplyTemplate then initializes with it.
+        /// </summary>
+        private void InitializeMap(RadMap oldMap, RadMap newMap)
+        {
+            if (newMap == null || this.templateApplied)
+            {
+                this.OnMapInitialize(oldMap, newMap);
+            }
         }
     }
 

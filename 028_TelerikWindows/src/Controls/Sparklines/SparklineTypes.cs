@@ -7,6 +7,7 @@ namespace Telerik.Windows.Controls.Sparklines
     using System.ComponentModel;
     using System.Windows;
     using System.Windows.Controls;
+    using System.Windows.Data;
     using System.Windows.Media;
     using Telerik.Windows.Data;
 
@@ -100,8 +101,8 @@ namespace Telerik.Windows.Controls.Sparklines
     }
 
     /// <summary>
-    /// Shows one <typeparamref name="TItem"/> per source item, with the item as its DataContext, on
-    /// a <typeparamref name="TPanel"/> that places it.
+    /// Shows one <typeparamref name="TItem"/> per source item, with the item as its DataContext and
+    /// the item's Style as its style, on a <typeparamref name="TPanel"/> that places it.
     /// </summary>
     public abstract class IndicatorsContainerBase<TItem, TPanel> : IndicatorsContainerBase
         where TItem : FrameworkElement, new()
@@ -158,7 +159,9 @@ namespace Telerik.Windows.Controls.Sparklines
 
             foreach (object item in source)
             {
-                this.hostPanel.Children.Add(new TItem { DataContext = item });
+                var element = new TItem { DataContext = item };
+                element.SetBinding(FrameworkElement.StyleProperty, new Binding(VisualDataPoint.StylePropertyName));
+                this.hostPanel.Children.Add(element);
             }
         }
     }

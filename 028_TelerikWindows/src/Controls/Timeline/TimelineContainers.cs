@@ -35,6 +35,11 @@ namespace Telerik.Windows.Controls.Timeline
             return new TimelineItemGroupControl();
         }
 
+        protected override System.Windows.Automation.Peers.AutomationPeer OnCreateAutomationPeer()
+        {
+            return new Telerik.Windows.Automation.Peers.TimelineItemContainerAutomationPeer(this);
+        }
+
         protected override bool IsItemItsOwnContainerOverride(object item)
         {
             return item is TimelineItemGroupControl;
@@ -170,7 +175,9 @@ namespace Telerik.Windows.Controls.Timeline
 
     /// <summary>
     /// Stacks the item groups vertically and shows a vertical <see cref="TimelineScrollBar"/> when
-    /// they do not fit; resizing of children can be held during group animations.
+    /// they do not fit; resizing of children can be held during group animations. The scroll bar
+    /// is the panel's own visual child, after its Children, which an items host hands to its
+    /// generator.
     /// </summary>
     public class TimelineItemGroupsPanel : Panel
     {
@@ -182,7 +189,7 @@ namespace Telerik.Windows.Controls.Timeline
             this.VerticalScrollBar = new TimelineScrollBar { Minimum = 0, Maximum = 1, Visibility = Visibility.Collapsed };
             this.VerticalScrollBar.Selection = new SelectionRange<double>(0, 1);
             this.VerticalScrollBar.SelectionChanged += (s, e) => this.InvalidateArrange();
-            this.Children.Add(this.VerticalScrollBar);
+            this.AddVisualChild(this.VerticalScrollBar);
         }
 
         public TimelineScrollBar VerticalScrollBar { get; private set; }
@@ -206,11 +213,6 @@ namespace Telerik.Windows.Controls.Timeline
             double width = 0;
             foreach (UIElement child in this.Children)
             {
-                if (child == this.VerticalScrollBar)
-                {
-                    continue;
-                }
-
                 child.Measure(new Size(availableSize.Width, double.PositiveInfinity));
                 height += child.DesiredSize.Height;
                 width = Math.Max(width, child.DesiredSize.Width);
@@ -235,11 +237,6 @@ namespace Telerik.Windows.Controls.Timeline
             double top = -offset;
             foreach (UIElement child in this.Children)
             {
-                if (child == this.VerticalScrollBar)
-                {
-                    continue;
-                }
-
                 child.Arrange(new Rect(0, top, Math.Max(0, finalSize.Width - scrollWidth), child.DesiredSize.Height));
                 top += child.DesiredSize.Height;
             }
@@ -261,6 +258,16 @@ namespace Telerik.Windows.Controls.Timeline
         }
 
         private double ExtentHeight { get; set; }
+
+        protected override int VisualChildrenCount
+        {
+            get { return base.VisualChildrenCount + 1; }
+        }
+
+        protected override System.Windows.Media.Visual GetVisualChild(int index)
+        {
+            return index == base.VisualChildrenCount ? this.VerticalScrollBar : base.GetVisualChild(index);
+        }
     }
 
     /// <summary>
