@@ -83,6 +83,8 @@ namespace Telerik.Windows.Controls.Map
 
         private static int lastReaderId;
 
+        private VisualizationLayer layer;
+
         public event EventHandler<PreviewReadShapeDataCompletedEventArgs> PreviewReadShapeDataCompleted;
 
         public event EventHandler<ReadShapeDataCompletedEventArgs> ReadShapeDataCompleted;
@@ -94,9 +96,26 @@ namespace Telerik.Windows.Controls.Map
         }
 
         /// <summary>
-        /// Gets or sets the layer the read shapes join.
+        /// Gets or sets the layer the read shapes join. A reader given a new layer reads its
+        /// source, which XAML may have set before the reader joined the layer.
         /// </summary>
-        public VisualizationLayer Layer { get; set; }
+        public VisualizationLayer Layer
+        {
+            get
+            {
+                return this.layer;
+            }
+
+            set
+            {
+                bool arrived = value != null && value != this.layer;
+                this.layer = value;
+                if (arrived)
+                {
+                    this.ReadAsync();
+                }
+            }
+        }
 
         public abstract int ReadAsync();
 
@@ -233,11 +252,6 @@ namespace Telerik.Windows.Controls.Map
             List<ExtendedData> records = null;
             if (fileParameters.Source != null)
             {
-                using (Stream shp = Open(fileParameters.Source, parameters.RequestCacheLevel))
-                {
-                    shapes = ReadShapes(shp);
-                }
-
                 Uri dbfUri = new Uri(Path.ChangeExtension(fileParameters.Source.OriginalString, ".dbf"), UriKind.RelativeOrAbsolute);
                 try
                 {
@@ -252,21 +266,24 @@ namespace Telerik.Windows.Controls.Map
                 catch (WebException)
                 {
                 }
+
+                using (Stream shp = Open(fileParameters.Source, parameters.RequestCacheLevel))
+                {
+                    shapes = ReadShapes(shp, records);
+                }
             }
             else
             {
-                shapes = ReadShapes(fileParameters.StreamSource);
-            }
-
-            for (int i = 0; records != null && i < shapes.Count && i < records.Count; i++)
-            {
-                shapes[i].ExtendedData = records[i];
+                shapes = ReadShapes(fileParameters.StreamSource, null);
             }
 
             return shapes.Cast<object>().ToList();
         }
 
-        internal static List<MapShapeData> ReadShapes(Stream stream)
+        /// <summary>
+        /// Reads the shapes, giving each the attributes of its record number (1-based) in records.
+        /// </summary>
+        internal static List<MapShapeData> ReadShapes(Stream stream, List<ExtendedData> records)
         {
             var reader = new BinaryReader(stream);
             if (ReadBigEndianInt32(reader) != FileCode)
@@ -281,7 +298,7 @@ namespace Telerik.Windows.Controls.Map
             var shapes = new List<MapShapeData>();
             while (position + 8 <= fileLength)
             {
-                ReadBigEndianInt32(reader);
+                int number = ReadBigEndianInt32(reader);
                 int contentLength = ReadBigEndianInt32(reader) * 2;
                 byte[] content = reader.ReadBytes(contentLength);
                 if (content.Length < contentLength)
@@ -292,6 +309,11 @@ namespace Telerik.Windows.Controls.Map
                 MapShapeData shape = ReadShape(new BinaryReader(new MemoryStream(content)));
                 if (shape != null)
                 {
+                    if (records != null && number > 0 && number <= records.Count)
+                    {
+                        shape.ExtendedData = records[number - 1];
+                    }
+
                     shapes.Add(shape);
                 }
 
@@ -301,6 +323,9 @@ namespace Telerik.Windows.Controls.Map
             return shapes;
         }
 
+        /// <summary>
+        /// Reads the attributes of each record, in record order; a deleted record gives null.
+        /// </summary>
         internal static List<ExtendedData> ReadRecords(Stream stream, Encoding encoding)
         {
             var reader = new BinaryReader(stream);
@@ -336,10 +361,7 @@ namespace Telerik.Windows.Controls.Map
                     data.SetValue(field.Item1, ParseField(text, field.Item2));
                 }
 
-                if (deleted != (byte)'*')
-                {
-                    records.Add(data);
-                }
+                records.Add(deleted != (byte)'*' ? data : null);
             }
 
             return records;
@@ -508,8 +530,9 @@ namespace Telerik.Windows.Controls.Map
     }
 
     /// <summary>
-    /// The items panel of an information layer: each child's attached Location is placed on the
-    /// layer's map, its hotspot (a fraction of its size) on the point.
+    /// The items panel of an information layer: each child's attached Location (or that of the
+    /// root of its template) is placed on the layer's map, its hotspot (a fraction of its size) on
+    /// the point.
     /// </summary>
     public class MapCanvas : System.Windows.Controls.Panel
     {
@@ -534,7 +557,7 @@ namespace Telerik.Windows.Controls.Map
             RadMap map = layer == null ? null : layer.MapControl;
             foreach (UIElement child in this.InternalChildren)
             {
-                Location location = MapLayer.GetLocation(child);
+                Location location = MapMathHelper.GetLocationFromContentPresenter(child);
                 if (map == null || location.IsEmpty)
                 {
                     child.Arrange(new Rect(new Point(-10000, -10000), child.DesiredSize));
@@ -542,7 +565,7 @@ namespace Telerik.Windows.Controls.Map
                 }
 
                 Point point = location.GetPoint(map);
-                HotSpot hotSpot = MapLayer.GetHotSpot(child);
+                HotSpot hotSpot = MapMathHelper.GetHotspotFromContentPresenter(child);
                 if (hotSpot != null)
                 {
                     point.X -= hotSpot.XUnits == HotSpotUnit.Fraction ? hotSpot.X * child.DesiredSize.Width : hotSpot.X;
