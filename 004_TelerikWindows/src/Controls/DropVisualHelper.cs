@@ -62,10 +62,9 @@ namespace Telerik.Windows.Controls
             this.dropVisualProvider.VisualizeDropPlaceholderStarted(this.currentContainer, panel, dataItem, this.dropVisual);
             this.dropVisualPlaceholder.DataContext = dataItem;
             this.dropVisualPlaceholder.Visibility = Visibility.Visible;
-            Point location = LinearDropVisualProvider.GetLocationForTheLastItem(radListBox, panel);
             // Placing the placeholder with a render transform moves it without triggering a new
             // layout pass.
-            this.dropVisualPlaceholder.RenderTransform = new TranslateTransform() { Y = location.Y, X = location.X };
+            this.PlacePlaceholder(panel, LinearDropVisualProvider.GetLocationForTheLastItem(radListBox, panel));
 
             if (this.currentContainer != null)
             {
@@ -81,8 +80,7 @@ namespace Telerik.Windows.Controls
             this.dropVisualProvider.VisualizeDropPlaceholderStarted(radListBoxItem, panel, dataItem, this.dropVisual);
             this.dropVisualPlaceholder.DataContext = dataItem;
             this.dropVisualPlaceholder.Visibility = Visibility.Visible;
-            Point location = this.dropVisualProvider.GetLocation(radListBoxItem, panel);
-            this.dropVisualPlaceholder.RenderTransform = new TranslateTransform() { Y = location.Y, X = location.X };
+            this.PlacePlaceholder(panel, this.dropVisualProvider.GetLocation(radListBoxItem, panel));
 
             // Remembered so the margin can be restored later and the target selector can be found
             // from this item.
@@ -95,6 +93,21 @@ namespace Telerik.Windows.Controls
             }
 
             this.dropVisualProvider.VisualizeDropPlaceholderEnded(radListBoxItem, panel, dataItem, this.dropVisual);
+        }
+
+        /// <summary>
+        /// The location is in the items panel's coordinates; the placeholder sits beside the scroll
+        /// viewer, so the location is taken into the placeholder's parent (scroll offset and padding).
+        /// </summary>
+        private void PlacePlaceholder(Panel panel, Point location)
+        {
+            var parent = VisualTreeHelper.GetParent(this.dropVisualPlaceholder) as UIElement;
+            if (panel != null && parent != null)
+            {
+                location = panel.TranslatePoint(location, parent);
+            }
+
+            this.dropVisualPlaceholder.RenderTransform = new TranslateTransform() { Y = location.Y, X = location.X };
         }
 
         private void ClearCurrentContainerMargin()

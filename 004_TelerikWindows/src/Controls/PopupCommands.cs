@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
 namespace Telerik.Windows.Controls
@@ -9,6 +10,11 @@ namespace Telerik.Windows.Controls
     /// </summary>
     public static class PopupCommands
     {
+        static PopupCommands()
+        {
+            EventManager.RegisterClassHandler(typeof(Popup), PopupCommands.CloseEvent, new EventHandler<RoutedEventCommandEventArgs>(PopupCommands.OnClose));
+        }
+
         /// <summary>
         /// Represents a routed event command which closes an open Popup.
         /// </summary>
@@ -43,5 +49,15 @@ namespace Telerik.Windows.Controls
 
         private static ICommand closeCommand = new RoutedEventCommand(PopupCommands.CloseEvent, false);
         private static ICommand closeAllCommand = new RoutedEventCommand(PopupCommands.CloseEvent, true);
+
+        /// <summary>
+        /// The event bubbles from the popup's content to the popup: it closes, and only CloseAll
+        /// goes on to the popups around it.
+        /// </summary>
+        private static void OnClose(object sender, RoutedEventCommandEventArgs e)
+        {
+            ((Popup)sender).SetCurrentValue(Popup.IsOpenProperty, false);
+            e.Handled = !e.CloseAll;
+        }
     }
 }

@@ -257,8 +257,27 @@ namespace Telerik.Windows.Controls
             // The tile was hidden when the drag started, because the drag visual stands in for it
             // while dragging.
             this.DraggedTile.Opacity = 1;
+
+            this.RemoveOrphanedGroups();
+
             this.InvalidateMeasure();
             this.InvalidateArrange();
+        }
+
+        private void RemoveOrphanedGroups()
+        {
+            // Only the first group left with no tiles is removed, so each drop removes at most one
+            // group header.
+            var orphanedGroup = this.realizedGroups.Where(g => !this.ChildrenOfType<Tile>().Any(t => t.Group == g)).FirstOrDefault();
+
+            if (orphanedGroup != null)
+            {
+                this.realizedGroups.Remove(orphanedGroup);
+                // The header is removed from the children by its index, before it is dropped from
+                // the dictionary that holds it.
+                this.RemoveInternalChildRange(this.InternalChildren.IndexOf(this.realizedGroupVisuals[orphanedGroup]), 1);
+                this.realizedGroupVisuals.Remove(orphanedGroup);
+            }
         }
 
         private void OnDragCompleted(object sender, DragDropCompletedEventArgs args)
@@ -551,9 +570,11 @@ namespace Telerik.Windows.Controls
 
         private ContentControl PrepareGroupOverlay(object groupContent)
         {
+            // A TileGroup key (also the default group of ungrouped tiles) shows its Header.
+            TileGroup tileGroup = groupContent as TileGroup;
             return new ContentControl()
             {
-                Content = groupContent,
+                Content = tileGroup != null ? tileGroup.Header : groupContent,
                 HorizontalContentAlignment = HorizontalAlignment.Stretch,
                 VerticalContentAlignment = VerticalAlignment.Stretch,
                 ContentTemplate = ((RadTileList)this.Owner).GroupTemplate

@@ -188,10 +188,5 @@ namespace Telerik.Windows.Controls
         {
             return DependencyProperty.RegisterReadOnly(name, propertyType, ownerType, metadata);
         }
-
-        public static DependencyPropertyKey RegisterAttachedReadOnly(string name, Type propertyType, Type ownerType, PropertyMetadata metadata = null)
-        {
-            return DependencyProperty.RegisterAttachedReadOnly(name, propertyType, ownerType, metadata);
-        }
     }
 }

@@ -186,6 +186,7 @@ namespace Telerik.Windows.Data
             if (this.CollectionView != null)
             {
                 this.CollectionView.CollectionChanged -= this.OnViewCollectionChanged;
+                this.CollectionView.Detach();
             }
 
             this.source = itemsSource;

@@ -285,7 +285,7 @@ namespace Telerik.Windows.Data
             var notifying = sourceCollection as System.Collections.Specialized.INotifyCollectionChanged;
             if (notifying != null)
             {
-                notifying.CollectionChanged += (s, e) => this.Refresh(e);
+                notifying.CollectionChanged += this.OnSourceCollectionChanged;
             }
 
             this.Refresh(null);
@@ -339,6 +339,18 @@ namespace Telerik.Windows.Data
         }
 
         /// <summary>
+        /// Stops following the source (the view is replaced).
+        /// </summary>
+        internal void Detach()
+        {
+            var notifying = this.SourceCollection as System.Collections.Specialized.INotifyCollectionChanged;
+            if (notifying != null)
+            {
+                notifying.CollectionChanged -= this.OnSourceCollectionChanged;
+            }
+        }
+
+        /// <summary>
         /// Sorts and groups the source again, and reports the change: the source's own change when
         /// the view neither sorts nor groups, else a Reset.
         /// </summary>
@@ -374,6 +386,11 @@ namespace Telerik.Windows.Data
                 bool plain = sourceChange != null && this.sortDescriptors.Count == 0 && this.groupDescriptors.Count == 0;
                 handler(this, plain ? sourceChange : new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
             }
+        }
+
+        private void OnSourceCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            this.Refresh(e);
         }
 
         /// <summary>

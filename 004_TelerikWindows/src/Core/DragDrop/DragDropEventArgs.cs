@@ -32,11 +32,6 @@ namespace Telerik.Windows.DragDrop
             set { this.inner.Effects = value; }
         }
 
-        public DragDropKeyStates KeyStates
-        {
-            get { return this.inner.KeyStates; }
-        }
-
         public Point GetPosition(IInputElement relativeTo)
         {
             return this.inner.GetPosition(relativeTo);
@@ -48,10 +43,9 @@ namespace Telerik.Windows.DragDrop
     /// </summary>
     public class DragInitializeEventArgs : RadRoutedEventArgs
     {
-        internal DragInitializeEventArgs(RoutedEvent routedEvent, object source, Point relativeStartPoint)
+        internal DragInitializeEventArgs(RoutedEvent routedEvent, object source)
             : base(routedEvent, source)
         {
-            this.RelativeStartPoint = relativeStartPoint;
             this.AllowedEffects = DragDropEffects.All;
         }
 
@@ -62,8 +56,6 @@ namespace Telerik.Windows.DragDrop
         public object DragVisual { get; set; }
 
         public Point DragVisualOffset { get; set; }
-
-        public Point RelativeStartPoint { get; private set; }
 
         public bool Cancel { get; set; }
     }

@@ -59,7 +59,7 @@ namespace Telerik.Windows.DragDrop
         public static bool IsInTouchDrag { get; set; }
 
         /// <summary>
-        /// Gets whether the drag visual may be shown in a top-level popup (always so on the desktop).
+        /// Gets whether the touch indicator may be shown in a top-level popup (always so on the desktop).
         /// </summary>
         public static bool IsFullTrust { get; private set; }
 

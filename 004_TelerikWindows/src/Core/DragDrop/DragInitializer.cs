@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -54,7 +53,7 @@ namespace Telerik.Windows.DragDrop
                 return;
             }
 
-            var args = new DragInitializeEventArgs(DragDropManager.DragInitializeEvent, this.Element, start);
+            var args = new DragInitializeEventArgs(DragDropManager.DragInitializeEvent, this.Element);
             this.Element.RaiseEvent(args);
             if (args.Cancel)
             {
@@ -122,27 +121,25 @@ namespace Telerik.Windows.DragDrop
     }
 
     /// <summary>
-    /// The drag in progress: shows its visual in a popup that follows the pointer.
+    /// The drag in progress: shows its visual in the window's adorner layer, following the pointer.
+    /// The layer takes no hit tests, so the drag-over and drop reach the element under the pointer.
     /// </summary>
     public class DragOperation
     {
-        private readonly UIElement source;
+        private readonly UIElement adorned;
         private readonly Point offset;
-        private readonly Popup popup;
+        private readonly DragHelper.UIElementAdorner adorner;
+        private AdornerLayer layer;
 
         internal DragOperation(UIElement source, object dragVisual, Point offset)
         {
-            this.source = source;
             this.offset = offset;
-            if (dragVisual != null)
+            if (dragVisual != null && source != null)
             {
-                this.popup = new Popup
-                {
-                    AllowsTransparency = true,
-                    Placement = PlacementMode.Absolute,
-                    IsHitTestVisible = false,
-                    Child = dragVisual as UIElement ?? new ContentControl { Content = dragVisual }
-                };
+                // Positions are taken in the window content's coordinates (no screen units).
+                var window = Window.GetWindow(source);
+                this.adorned = (window != null ? window.Content as UIElement : null) ?? source;
+                this.adorner = new DragHelper.UIElementAdorner(dragVisual as UIElement ?? new ContentControl { Content = dragVisual }, this.adorned);
             }
         }
 
@@ -175,9 +172,9 @@ namespace Telerik.Windows.DragDrop
 
         internal void DragSourceTapMove(Point position, UIElement owner)
         {
-            if (owner != null && PresentationSource.FromVisual(owner) != null)
+            if (owner != null && this.adorned != null && PresentationSource.FromVisual(owner) != null)
             {
-                this.MoveTo(owner.PointToScreen(position));
+                this.MoveTo(owner.TranslatePoint(position, this.adorned));
             }
         }
 
@@ -188,37 +185,39 @@ namespace Telerik.Windows.DragDrop
 
         internal void Show()
         {
-            if (this.popup != null)
+            this.layer = this.adorner != null ? AdornerLayer.GetAdornerLayer(this.adorned) : null;
+            if (this.layer != null)
             {
-                this.popup.IsOpen = true;
+                this.layer.Add(this.adorner);
             }
         }
 
         internal void Close()
         {
-            if (this.popup != null)
+            if (this.layer != null)
             {
-                this.popup.IsOpen = false;
+                this.layer.Remove(this.adorner);
+                this.layer = null;
             }
         }
 
         internal void MoveVisual(System.Windows.DragEventArgs e)
         {
-            if (this.source != null && PresentationSource.FromVisual(this.source) != null)
+            if (this.adorned != null && PresentationSource.FromVisual(this.adorned) != null)
             {
-                this.MoveTo(this.source.PointToScreen(e.GetPosition(this.source)));
+                this.MoveTo(e.GetPosition(this.adorned));
             }
         }
 
-        private void MoveTo(Point screenPoint)
+        private void MoveTo(Point point)
         {
-            if (this.popup == null)
+            if (this.adorner == null)
             {
                 return;
             }
 
-            this.popup.HorizontalOffset = screenPoint.X + this.offset.X;
-            this.popup.VerticalOffset = screenPoint.Y + this.offset.Y;
+            this.adorner.LeftOffset = point.X + this.offset.X;
+            this.adorner.TopOffset = point.Y + this.offset.Y;
         }
     }
 
@@ -288,7 +287,7 @@ namespace Telerik.Windows.DragDrop
 
             private void UpdatePosition()
             {
-                var layer = this.Parent as AdornerLayer;
+                var layer = VisualTreeHelper.GetParent(this) as AdornerLayer;
                 if (layer != null)
                 {
                     layer.Update(this.AdornedElement);

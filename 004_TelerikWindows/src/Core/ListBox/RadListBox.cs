@@ -91,6 +91,15 @@ namespace Telerik.Windows.Controls
         double IScrollingInfo.VerticalOffset { get { return this.ScrollViewer != null ? this.ScrollViewer.VerticalOffset : 0; } }
 
         /// <summary>
+        /// The list pages and moves by itself (<see cref="OnKeyDown"/>), so the template's scroll
+        /// viewer leaves the arrow and paging keys to it.
+        /// </summary>
+        protected override bool HandlesScrolling
+        {
+            get { return true; }
+        }
+
+        /// <summary>
         /// Gets the template's scroll viewer (by default the part <c>PART_ScrollViewer</c>).
         /// </summary>
         protected virtual ScrollViewer GetScrollViewerPart()
@@ -283,6 +292,12 @@ namespace Telerik.Windows.Controls
             var targetContainer = (e.OriginalSource as DependencyObject).ParentOfType<RadListBoxItem>();
             int oldIndex = source.IndexOf(item);
             int newIndex = targetContainer != null ? source.IndexOf(this.ItemContainerGenerator.ItemFromContainer(targetContainer)) : source.Count - 1;
+            if (targetContainer != null && newIndex > oldIndex)
+            {
+                // Before the target, counted once the item is out of the list.
+                newIndex--;
+            }
+
             if (newIndex < 0 || newIndex == oldIndex)
             {
                 return;

@@ -25,11 +25,6 @@ namespace Telerik.Windows.Documents.Utils
     {
         private readonly List<T> items = new List<T>();
 
-        public int Count
-        {
-            get { return this.items.Count; }
-        }
-
         public void Add(T element)
         {
             this.items.Insert(0, element);
@@ -38,11 +33,6 @@ namespace Telerik.Windows.Documents.Utils
         public void AddLast(T element)
         {
             this.items.Add(element);
-        }
-
-        public bool Remove(T element)
-        {
-            return this.items.Remove(element);
         }
 
         public void Clear()
