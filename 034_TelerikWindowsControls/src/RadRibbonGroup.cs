@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 using Telerik.Windows.Controls.RibbonView.Primitives;
 
@@ -21,6 +23,13 @@ namespace Telerik.Windows.Controls
     {
         public static readonly DependencyProperty VariantProperty = DependencyProperty.Register(
             "Variant", typeof(RibbonGroupVariant), typeof(RadRibbonGroup), new PropertyMetadata(RibbonGroupVariant.Large, OnVariantChanged));
+
+        // The dialog launcher's members, which the template hands on to the group's chrome.
+        public static readonly DependencyProperty DialogLauncherVisibilityProperty = GroupChrome.DialogLauncherVisibilityProperty.AddOwner(typeof(RadRibbonGroup));
+        public static readonly DependencyProperty DialogLauncherButtonStyleProperty = GroupChrome.DialogLauncherButtonStyleProperty.AddOwner(typeof(RadRibbonGroup));
+        public static readonly DependencyProperty DialogLauncherCommandProperty = GroupChrome.DialogLauncherCommandProperty.AddOwner(typeof(RadRibbonGroup));
+        public static readonly DependencyProperty DialogLauncherCommandParameterProperty = GroupChrome.DialogLauncherCommandParameterProperty.AddOwner(typeof(RadRibbonGroup));
+        public static readonly DependencyProperty DialogLauncherCommandTargetProperty = GroupChrome.DialogLauncherCommandTargetProperty.AddOwner(typeof(RadRibbonGroup));
 
         private readonly GroupVariantCollection variants;
         private readonly Dictionary<RibbonGroupVariant, double> groupSizePerVariant = new Dictionary<RibbonGroupVariant, double>();
@@ -41,12 +50,63 @@ namespace Telerik.Windows.Controls
         }
 
         /// <summary>
+        /// Occurs when the dialog launcher of the group's chrome is activated.
+        /// </summary>
+        public event EventHandler LaunchDialog;
+
+        /// <summary>
         /// Gets or sets the variant the group is shown in.
         /// </summary>
         public RibbonGroupVariant Variant
         {
             get { return (RibbonGroupVariant)this.GetValue(VariantProperty); }
             set { this.SetValue(VariantProperty, value); }
+        }
+
+        /// <summary>
+        /// Gets or sets the visibility of the dialog launcher.
+        /// </summary>
+        public Visibility DialogLauncherVisibility
+        {
+            get { return (Visibility)this.GetValue(DialogLauncherVisibilityProperty); }
+            set { this.SetValue(DialogLauncherVisibilityProperty, value); }
+        }
+
+        /// <summary>
+        /// Gets or sets the style of the dialog launcher button.
+        /// </summary>
+        public Style DialogLauncherButtonStyle
+        {
+            get { return (Style)this.GetValue(DialogLauncherButtonStyleProperty); }
+            set { this.SetValue(DialogLauncherButtonStyleProperty, value); }
+        }
+
+        /// <summary>
+        /// Gets or sets the command the dialog launcher runs.
+        /// </summary>
+        [System.ComponentModel.TypeConverter(typeof(CommandConverter))]
+        public ICommand DialogLauncherCommand
+        {
+            get { return (ICommand)this.GetValue(DialogLauncherCommandProperty); }
+            set { this.SetValue(DialogLauncherCommandProperty, value); }
+        }
+
+        /// <summary>
+        /// Gets or sets the parameter of the dialog launcher's command.
+        /// </summary>
+        public object DialogLauncherCommandParameter
+        {
+            get { return this.GetValue(DialogLauncherCommandParameterProperty); }
+            set { this.SetValue(DialogLauncherCommandParameterProperty, value); }
+        }
+
+        /// <summary>
+        /// Gets or sets the target of the dialog launcher's command.
+        /// </summary>
+        public UIElement DialogLauncherCommandTarget
+        {
+            get { return (UIElement)this.GetValue(DialogLauncherCommandTargetProperty); }
+            set { this.SetValue(DialogLauncherCommandTargetProperty, value); }
         }
 
         /// <summary>
@@ -91,8 +151,18 @@ namespace Telerik.Windows.Controls
                 this.CollapsedButton.DropDownContent = null;
             }
 
+            if (this.GroupChrome != null)
+            {
+                this.GroupChrome.LaunchDialog -= this.OnChromeLaunchDialog;
+            }
+
             base.OnApplyTemplate();
             this.GroupChrome = this.GetTemplateChild("GroupChrome") as GroupChrome;
+            if (this.GroupChrome != null)
+            {
+                this.GroupChrome.LaunchDialog += this.OnChromeLaunchDialog;
+            }
+
             this.CollapsedButton = this.GetTemplateChild("CollapsedButton") as RadRibbonDropDownButton;
             this.chromeHost = this.GroupChrome != null ? this.GroupChrome.Parent as Panel : null;
             this.ApplyVariant();
@@ -114,6 +184,15 @@ namespace Telerik.Windows.Controls
         protected override AutomationPeer OnCreateAutomationPeer()
         {
             return new Telerik.Windows.Automation.Peers.RibbonGroupAutomationPeer(this);
+        }
+
+        private void OnChromeLaunchDialog(object sender, EventArgs e)
+        {
+            EventHandler handler = this.LaunchDialog;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
         }
 
         private static void OnVariantChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
