@@ -258,7 +258,7 @@ namespace Telerik.Windows.Controls
             base.OnClick();
             if (!this.popupHelper.TakeClosedByPressOnOwner())
             {
-                this.IsOpen = !this.IsOpen;
+                this.SetCurrentValue(IsOpenProperty, !this.IsOpen);
             }
         }
 
@@ -278,7 +278,7 @@ namespace Telerik.Windows.Controls
             if (e.OriginalSource != this && this.IsOpen && !this.KeepOpen && this.DropDownPopup != null
                 && RadButton.HasChildOf(this.DropDownPopup.Child, e.OriginalSource as DependencyObject, true))
             {
-                this.IsOpen = false;
+                this.SetCurrentValue(IsOpenProperty, false);
             }
         }
     }
