@@ -26,6 +26,7 @@ namespace Telerik.Windows.Controls
     /// <summary>
     /// A column width: pixels, auto or a star share; <see cref="DisplayValue"/> is the laid-out width.
     /// </summary>
+    [TypeConverter(typeof(GridViewLengthConverter))]
     public struct GridViewLength
     {
         public GridViewLength(double value)
@@ -60,6 +61,45 @@ namespace Telerik.Windows.Controls
         public static implicit operator GridViewLength(double value)
         {
             return new GridViewLength(value);
+        }
+    }
+
+    /// <summary>
+    /// Reads a <see cref="GridViewLength"/> from XAML text: a number of pixels, "Auto", "*" or "2*".
+    /// </summary>
+    public class GridViewLengthConverter : TypeConverter
+    {
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || sourceType == typeof(double) || sourceType == typeof(int) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            if (value is double || value is int)
+            {
+                return new GridViewLength(Convert.ToDouble(value, CultureInfo.InvariantCulture));
+            }
+
+            string text = value as string;
+            if (text == null)
+            {
+                return base.ConvertFrom(context, culture, value);
+            }
+
+            text = text.Trim();
+            if (string.Equals(text, "Auto", StringComparison.OrdinalIgnoreCase))
+            {
+                return GridViewLength.Auto;
+            }
+
+            if (text.EndsWith("*", StringComparison.Ordinal))
+            {
+                string factor = text.Substring(0, text.Length - 1);
+                return new GridViewLength(factor.Length == 0 ? 1 : double.Parse(factor, NumberStyles.Float, CultureInfo.InvariantCulture), GridViewLengthUnitType.Star);
+            }
+
+            return new GridViewLength(double.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture));
         }
     }
 
@@ -191,6 +231,17 @@ namespace Telerik.Windows.Controls
         {
             get { return this.aggregateFunctions; }
         }
+
+        /// <summary>
+        /// The width the column's header and cells take: the laid-out width, or <see cref="AutoCellWidth"/> before an
+        /// Auto or star column has one.
+        /// </summary>
+        internal double CellWidth
+        {
+            get { return double.IsNaN(this.Width.DisplayValue) ? AutoCellWidth : this.Width.DisplayValue; }
+        }
+
+        internal const double AutoCellWidth = 80;
 
         public double ExportedElementWidth
         {
@@ -589,7 +640,8 @@ namespace Telerik.Windows.Controls.GridView
         }
 
         /// <summary>
-        /// Shares the width the pixel columns leave between the star columns by their factors.
+        /// Shares the width the other columns leave between the star columns by their factors; the rows and headers
+        /// then take the new widths.
         /// </summary>
         internal void InvalidateColumnWidthsCalculation()
         {
@@ -598,14 +650,22 @@ namespace Telerik.Windows.Controls.GridView
                 return;
             }
 
-            double fixedWidth = this.Where(c => c.IsVisible && !c.Width.IsStar && !double.IsNaN(c.Width.DisplayValue)).Sum(c => c.Width.DisplayValue);
+            double fixedWidth = this.Where(c => c.IsVisible && !c.Width.IsStar).Sum(c => c.CellWidth);
             double stars = this.Where(c => c.IsVisible && c.Width.IsStar).Sum(c => c.Width.Value);
-            double rest = Math.Max(0, this.Owner.ActualWidth - fixedWidth);
+            double rest = Math.Max(0, this.Owner.ColumnsViewportWidth - fixedWidth);
+            bool changed = false;
             foreach (var column in this.Where(c => c.IsVisible && c.Width.IsStar).ToList())
             {
                 var width = column.Width;
                 width.DisplayValue = stars > 0 ? rest * width.Value / stars : 0;
+                changed |= width.DisplayValue != column.Width.DisplayValue;
                 column.Width = width;
+            }
+
+            if (changed)
+            {
+                this.Owner.RefreshHeaderAndFooter();
+                this.Owner.RefreshVisualizedRows();
             }
         }
 

@@ -937,7 +937,7 @@ namespace Telerik.Windows.Controls
                 args.Styles.Add("height", args.Height.ToString());
             }
  
-            if (args.Width != null)
+            if (args.Width != null && !double.IsNaN(args.Width.Value))
             {
                 args.Styles.Add("width", args.Width.ToString());
             }

@@ -333,7 +333,7 @@ namespace Telerik.Windows.Data
                 editable.EndEdit();
             }
 
-            this.RefreshView();
+            this.RefreshIfArranged();
         }
 
         /// <summary>
@@ -395,18 +395,22 @@ namespace Telerik.Windows.Data
                 editable.EndEdit();
             }
 
-            this.RefreshView();
+            this.RefreshIfArranged();
         }
 
+        /// <summary>
+        /// Ends the edit; an item that is not an <see cref="IEditableObject"/> cannot restore itself, so this then throws
+        /// (after the edit has ended).
+        /// </summary>
         public void CancelEdit()
         {
             var editable = this.CurrentEditItem as IEditableObject;
+            this.CurrentEditItem = null;
             if (editable == null)
             {
                 throw new InvalidOperationException("The item being edited cannot cancel its edit.");
             }
 
-            this.CurrentEditItem = null;
             editable.CancelEdit();
         }
 
@@ -439,6 +443,15 @@ namespace Telerik.Windows.Data
             if (this.CollectionView != null)
             {
                 this.CollectionView.Refresh();
+            }
+        }
+
+        private void RefreshIfArranged()
+        {
+            // Only a sorted or grouped view can move a committed item; a plain view shows it where it is.
+            if (this.sortDescriptors.Count > 0 || this.groupDescriptors.Count > 0)
+            {
+                this.RefreshView();
             }
         }
 

@@ -256,6 +256,20 @@ namespace Telerik.Windows.Data
             return count;
         }
 
+        /// <summary>
+        /// Groups are equal when their keys, levels and parents are: a refresh builds new groups that stand for the same ones.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var other = obj as QueryableCollectionViewGroup;
+            return other != null && other.Level == this.Level && object.Equals(other.Key, this.Key) && object.Equals(other.ParentGroup, this.ParentGroup);
+        }
+
+        public override int GetHashCode()
+        {
+            return ((this.Key == null ? 0 : this.Key.GetHashCode()) * 31 + this.Level) ^ (this.ParentGroup == null ? 0 : this.ParentGroup.GetHashCode());
+        }
+
         public override string ToString()
         {
             return Convert.ToString(this.Key);

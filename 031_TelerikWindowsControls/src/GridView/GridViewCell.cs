@@ -88,6 +88,7 @@ namespace Telerik.Windows.Controls.GridView
             this.isInEditMode = false;
             this.EditorPresenter = null;
             this.originalToolTip = this.ToolTip;
+            this.Width = column.CellWidth;
             this.UpdateCellValue();
             this.UpdateIsValidState();
             this.UpdateGridLines();
@@ -240,6 +241,7 @@ namespace Telerik.Windows.Controls.GridView
             var grid = this.ParentDataControl;
             if (grid != null && this.DataColumn != null && !this.IsInEditMode)
             {
+                this.Focus();
                 bool wasCurrent = grid.CurrentCell == this;
                 grid.CurrentCell = this;
                 var triggers = this.DataColumn.EditTriggers;

@@ -329,6 +329,7 @@ namespace Telerik.Windows.Controls.GridView
         /// </summary>
         internal virtual void PrepareRow(object item, GridViewDataControl grid)
         {
+            this.ClearAlternation();
             this.GridViewDataControl = grid;
             this.Item = item;
             this.DataContext = item;
@@ -348,6 +349,7 @@ namespace Telerik.Windows.Controls.GridView
                 cell.DataContext = null;
             }
 
+            this.ClearAlternation();
             this.Item = null;
             this.DataContext = null;
             this.IsInEditMode = false;
@@ -356,6 +358,15 @@ namespace Telerik.Windows.Controls.GridView
             this.UpdateIsValid();
             this.DataErrors = null;
             this.UserErrors = null;
+        }
+
+        /// <summary>
+        /// The grid sets the alternation (and its background) again for the item the row is prepared for.
+        /// </summary>
+        private void ClearAlternation()
+        {
+            this.IsAlternating = false;
+            this.ClearValue(BackgroundProperty);
         }
 
         internal void ClearIsSelectedProperty(bool clear)
@@ -547,6 +558,11 @@ namespace Telerik.Windows.Controls.GridView
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
+            if (!this.IsKeyboardFocusWithin)
+            {
+                this.Focus();
+            }
+
             if (this.GridViewDataControl != null && this.Item != null)
             {
                 this.GridViewDataControl.OnRowClicked(this, e.GetPosition(this.GridViewDataControl));

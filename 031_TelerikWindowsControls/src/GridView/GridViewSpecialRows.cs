@@ -49,7 +49,7 @@ namespace Telerik.Windows.Controls.GridView
             base.OnMouseLeftButtonDown(e);
             if (this.GridViewDataControl != null && this.Group != null)
             {
-                if (this.IsExpanded)
+                if (this.GridViewDataControl.IsGroupExpanded(this.Group))
                 {
                     this.GridViewDataControl.CollapseGroup(this.Group);
                 }
@@ -108,6 +108,7 @@ namespace Telerik.Windows.Controls.GridView
             {
                 var cell = (GridViewFooterCell)this.Cells[i];
                 cell.Column = columns[i];
+                cell.Width = columns[i].CellWidth;
                 cell.Content = string.Join(", ", columns[i].GetAggregateResults(this.Group).Select(r => string.Format("{0}", r.FormattedValue)).ToArray());
             }
         }
@@ -154,6 +155,11 @@ namespace Telerik.Windows.Controls.GridView
             DefaultStyleKeyProperty.OverrideMetadata(typeof(GridViewHeaderRow), new FrameworkPropertyMetadata(typeof(GridViewHeaderRow)));
         }
 
+        public GridViewHeaderRow()
+        {
+            this.CommonHeaderPresenter = new CommonHeaderPresenter();
+        }
+
         public CommonHeaderPresenter CommonHeaderPresenter { get; private set; }
 
         /// <summary>
@@ -171,12 +177,7 @@ namespace Telerik.Windows.Controls.GridView
             this.Cells.Clear();
             foreach (var column in columns)
             {
-                this.Cells.Add(new GridViewHeaderCell { Column = column, Content = column.Header });
-            }
-
-            if (this.CommonHeaderPresenter == null)
-            {
-                this.CommonHeaderPresenter = new CommonHeaderPresenter();
+                this.Cells.Add(new GridViewHeaderCell { Column = column, Content = column.Header, Width = column.CellWidth });
             }
 
             this.CommonHeaderPresenter.Update(grid.ColumnGroups, columns);
@@ -206,6 +207,7 @@ namespace Telerik.Windows.Controls.GridView
             {
                 var cell = (GridViewFooterCell)this.Cells[i];
                 cell.Column = columns[i];
+                cell.Width = columns[i].CellWidth;
                 cell.Content = columns[i].Footer;
             }
         }
@@ -253,11 +255,13 @@ namespace Telerik.Windows.Controls.GridView
     }
 
     /// <summary>
-    /// The merged headers of the column groups, one row per group level.
+    /// The merged headers of the column groups, one row per group level; <see cref="HeaderRows"/> shows them, each
+    /// group's header as wide as the columns it spans.
     /// </summary>
     public class CommonHeaderPresenter : Control
     {
         private readonly List<List<HeaderSpan>> rows = new List<List<HeaderSpan>>();
+        private readonly ObservableCollection<FrameworkElement> headerRows = new ObservableCollection<FrameworkElement>();
 
         static CommonHeaderPresenter()
         {
@@ -272,6 +276,11 @@ namespace Telerik.Windows.Controls.GridView
             get { return this.rows.Count; }
         }
 
+        public ObservableCollection<FrameworkElement> HeaderRows
+        {
+            get { return this.headerRows; }
+        }
+
         public IEnumerable<IExportableElement> GetExportableCellsAtRow(int rowIndex)
         {
             return rowIndex >= 0 && rowIndex < this.rows.Count ? this.rows[rowIndex].Cast<IExportableElement>() : Enumerable.Empty<IExportableElement>();
@@ -284,15 +293,16 @@ namespace Telerik.Windows.Controls.GridView
         internal void Update(IEnumerable<GridViewColumnGroup> groups, IList<GridViewColumn> columns)
         {
             this.rows.Clear();
+            this.headerRows.Clear();
             var paths = columns.Select(c => FindPath(groups, c.ColumnGroupName) ?? new List<GridViewColumnGroup>()).ToList();
             int depth = paths.Count == 0 ? 0 : paths.Max(p => p.Count);
             for (int level = 0; level < depth; level++)
             {
                 var row = new List<HeaderSpan>();
                 HeaderSpan last = null;
-                foreach (var path in paths)
+                for (int i = 0; i < paths.Count; i++)
                 {
-                    GridViewColumnGroup group = level < path.Count ? path[level] : null;
+                    GridViewColumnGroup group = level < paths[i].Count ? paths[i][level] : null;
                     if (last != null && group != null && last.Group == group)
                     {
                         last.ExportedElementColumnSpan++;
@@ -302,9 +312,18 @@ namespace Telerik.Windows.Controls.GridView
                         last = new HeaderSpan(group);
                         row.Add(last);
                     }
+
+                    last.Width += columns[i].CellWidth;
                 }
 
                 this.rows.Add(row);
+                var panel = new StackPanel { Orientation = Orientation.Horizontal };
+                foreach (HeaderSpan span in row)
+                {
+                    panel.Children.Add(span.CreateHeader());
+                }
+
+                this.headerRows.Add(panel);
             }
         }
 
@@ -349,6 +368,23 @@ namespace Telerik.Windows.Controls.GridView
             }
 
             public int ExportedElementColumnSpan { get; set; }
+
+            public double Width { get; set; }
+
+            public FrameworkElement CreateHeader()
+            {
+                var header = new GridViewHeaderCell { Width = this.Width, Content = this.Content };
+                if (this.Group != null)
+                {
+                    header.ContentTemplate = this.Group.HeaderTemplate;
+                    if (this.Group.HeaderStyle != null)
+                    {
+                        header.Style = this.Group.HeaderStyle;
+                    }
+                }
+
+                return header;
+            }
         }
     }
 

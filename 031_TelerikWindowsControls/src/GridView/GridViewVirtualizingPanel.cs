@@ -155,7 +155,8 @@ namespace Telerik.Windows.Controls.GridView
                 }
             }
 
-            Size childConstraint = new Size(availableSize.Width, double.PositiveInfinity);
+            // Rows take their cells' full width: the widest row gives the horizontal extent.
+            Size childConstraint = new Size(double.PositiveInfinity, double.PositiveInfinity);
             foreach (var pair in visible)
             {
                 IVirtualizedContainer container = generator.GetContainerForItem(pair.Value) ?? generator.CreateContainerForItem(pair.Value);

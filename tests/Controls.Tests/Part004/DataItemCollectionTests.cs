@@ -118,6 +118,62 @@ namespace Controls.Tests.Part004
         }
 
         [Fact]
+        public void CommitsRefreshOnlyASortedOrGroupedView()
+        {
+            var rows = new ObservableCollection<Row>(Rows());
+            var items = new DataItemCollection();
+            items.SetItemsSource(rows);
+            int resets = 0;
+            items.CollectionChanged += (s, e) => resets += e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset ? 1 : 0;
+
+            items.EditItem(rows[0]);
+            rows[0].Age = 99;
+            items.CommitEdit();
+            items.AddNew();
+            items.CommitNew();
+            Assert.Equal(0, resets);
+
+            items.SortDescriptors.Add(new SortByAge(ListSortDirection.Descending));
+            items.EditItem(rows[1]);
+            rows[1].Age = 100;
+            items.CommitEdit();
+            Assert.Same(rows[1], items[0]);
+        }
+
+        [Fact]
+        public void CancellingAnEditOfAPlainItemEndsTheEdit()
+        {
+            var rows = Rows();
+            var items = new DataItemCollection();
+            items.SetItemsSource(rows);
+            items.EditItem(rows[0]);
+
+            Assert.Throws<InvalidOperationException>(() => items.CancelEdit());
+            Assert.False(items.IsEditingItem);
+            Assert.True(items.CanAddNew);
+        }
+
+        [Fact]
+        public void GroupsStayTheSameAcrossRefreshes()
+        {
+            var rows = new ObservableCollection<Row>(Rows());
+            var items = new DataItemCollection();
+            items.SetItemsSource(rows);
+            items.GroupDescriptors.AddRange(new IGroupDescriptor[] { new GroupDescriptor { Member = "City" }, new GroupDescriptor { Member = "Name" } });
+            IGroup oslo = items.Groups.Cast<IGroup>().Last();
+            IGroup anna = oslo.Subgroups.First();
+
+            rows.Add(new Row("Anna", "Bergen", 1));
+
+            IGroup newOslo = items.Groups.Cast<IGroup>().Last();
+            Assert.NotSame(oslo, newOslo);
+            Assert.Equal(oslo, newOslo);
+            Assert.Equal(oslo.GetHashCode(), newOslo.GetHashCode());
+            Assert.Equal(anna, newOslo.Subgroups.First());
+            Assert.NotEqual(anna, items.Groups.Cast<IGroup>().First().Subgroups.First());
+        }
+
+        [Fact]
         public void FixedSizeSourcesCannotChange()
         {
             var items = new DataItemCollection();
