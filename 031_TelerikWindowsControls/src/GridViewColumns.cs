@@ -243,6 +243,17 @@ namespace Telerik.Windows.Controls
 
         internal const double AutoCellWidth = 80;
 
+        /// <summary>
+        /// Sizes a header, footer or data cell of the column: a pixel or star column's width; an Auto column's cell takes
+        /// its content's width, at least the column's widest cell so far (the rows panel widens the column).
+        /// </summary>
+        internal void ApplyWidth(FrameworkElement cell)
+        {
+            bool auto = this.Width.UnitType == GridViewLengthUnitType.Auto;
+            cell.Width = auto ? double.NaN : this.CellWidth;
+            cell.MinWidth = auto && !double.IsNaN(this.Width.DisplayValue) ? this.Width.DisplayValue : 0;
+        }
+
         public double ExportedElementWidth
         {
             get { return double.IsNaN(this.Width.DisplayValue) ? 0 : this.Width.DisplayValue; }

@@ -88,7 +88,7 @@ namespace Telerik.Windows.Controls.GridView
             this.isInEditMode = false;
             this.EditorPresenter = null;
             this.originalToolTip = this.ToolTip;
-            this.Width = column.CellWidth;
+            column.ApplyWidth(this);
             this.UpdateCellValue();
             this.UpdateIsValidState();
             this.UpdateGridLines();

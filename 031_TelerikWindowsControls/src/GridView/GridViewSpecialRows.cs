@@ -108,7 +108,7 @@ namespace Telerik.Windows.Controls.GridView
             {
                 var cell = (GridViewFooterCell)this.Cells[i];
                 cell.Column = columns[i];
-                cell.Width = columns[i].CellWidth;
+                columns[i].ApplyWidth(cell);
                 cell.Content = string.Join(", ", columns[i].GetAggregateResults(this.Group).Select(r => string.Format("{0}", r.FormattedValue)).ToArray());
             }
         }
@@ -177,7 +177,9 @@ namespace Telerik.Windows.Controls.GridView
             this.Cells.Clear();
             foreach (var column in columns)
             {
-                this.Cells.Add(new GridViewHeaderCell { Column = column, Content = column.Header, Width = column.CellWidth });
+                var cell = new GridViewHeaderCell { Column = column, Content = column.Header };
+                column.ApplyWidth(cell);
+                this.Cells.Add(cell);
             }
 
             this.CommonHeaderPresenter.Update(grid.ColumnGroups, columns);
@@ -207,7 +209,7 @@ namespace Telerik.Windows.Controls.GridView
             {
                 var cell = (GridViewFooterCell)this.Cells[i];
                 cell.Column = columns[i];
-                cell.Width = columns[i].CellWidth;
+                columns[i].ApplyWidth(cell);
                 cell.Content = columns[i].Footer;
             }
         }

@@ -178,9 +178,46 @@ namespace Telerik.Windows.Controls.GridView
             }
 
             generator.RecycleAllReleasedContainers();
+            this.WidenAutoColumns(grid);
 
             this.UpdateScrollInfo(new Size(width, this.IndexStorage.TotalHeight), new Size(availableSize.Width, viewportHeight));
             return new Size(double.IsInfinity(availableSize.Width) ? width : availableSize.Width, Math.Min(viewportHeight, this.IndexStorage.TotalHeight));
+        }
+
+        /// <summary>
+        /// An Auto column takes the width of its widest cell measured so far (its header's too): the cells on screen and
+        /// the header row follow at once, other rows when they are prepared.
+        /// </summary>
+        private void WidenAutoColumns(GridViewDataControl grid)
+        {
+            var columns = grid.Columns.Where(c => c.IsVisible).OrderBy(c => c.DisplayIndex).ToList();
+            var rows = this.arranged.Select(p => p.Value.Container).OfType<GridViewRowItem>()
+                .Concat(new GridViewRowItem[] { grid.HeaderRow, grid.NewRow, grid.FooterRow })
+                .Where(r => r != null && r.Cells.Count == columns.Count).ToList();
+            bool widened = false;
+            for (int i = 0; i < columns.Count; i++)
+            {
+                GridViewLength width = columns[i].Width;
+                double widest = rows.Select(r => r.Cells[i].DesiredSize.Width).DefaultIfEmpty(0).Max();
+                if (width.UnitType == GridViewLengthUnitType.Auto && widest > 0 && !(widest <= width.DisplayValue))
+                {
+                    width.DisplayValue = widest;
+                    columns[i].Width = width;
+                    foreach (GridViewRowItem row in rows)
+                    {
+                        columns[i].ApplyWidth(row.Cells[i]);
+                    }
+
+                    widened = true;
+                }
+            }
+
+            if (widened)
+            {
+                grid.RefreshHeaderAndFooter();
+                // Star columns share what the wider Auto columns leave, once this layout pass is done.
+                grid.Dispatcher.BeginInvoke(new Action(grid.InternalColumns.InvalidateColumnWidthsCalculation));
+            }
         }
 
         private static void PrepareContainer(GridViewDataControl grid, FrameworkElement container, object item)
