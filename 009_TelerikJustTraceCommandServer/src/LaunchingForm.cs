@@ -104,6 +104,7 @@ namespace Telerik.JustTrace.CommandServer
                             this.Invoke(rep_start);
                             if (success)
                             {
+                                ((IClientChannel)svc).Close();
                                 break;
                             }
                         }

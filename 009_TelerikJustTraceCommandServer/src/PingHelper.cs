@@ -7,7 +7,7 @@ namespace Telerik.JustTrace.CommandServer
 {
     /// <summary>
     /// Subscribes the command server's endpoint with the controller service: once at start, then
-    /// every few seconds until the controller answers non-zero (it no longer wants the subscriber).
+    /// every few seconds until the controller has answered (whatever the answer).
     /// </summary>
     internal class PingHelper
     {
@@ -19,6 +19,7 @@ namespace Telerik.JustTrace.CommandServer
         private readonly string controllerSvcEndPoint;
         private readonly Guid profilerGuid;
         private Timer timer;
+        private volatile bool answered;
 
         public PingHelper(Guid sessionId, int processId, string controllerEndPoint, string controllerSvcEndPoint, Guid profilerGuid)
         {
@@ -36,7 +37,9 @@ namespace Telerik.JustTrace.CommandServer
         {
             try
             {
-                return this.Subscribe();
+                int ret = this.Subscribe();
+                this.answered = true;
+                return ret;
             }
             catch (Exception ex)
             {
@@ -65,9 +68,15 @@ namespace Telerik.JustTrace.CommandServer
             }
         }
 
+        /// <summary>
+        /// Pings on a timer unless the controller has answered already.
+        /// </summary>
         public void Start()
         {
-            this.timer = new Timer(this.OnTimer, null, PingPeriodMilliseconds, PingPeriodMilliseconds);
+            if (!this.answered)
+            {
+                this.timer = new Timer(this.OnTimer, null, PingPeriodMilliseconds, PingPeriodMilliseconds);
+            }
         }
 
         /// <summary>
@@ -75,15 +84,10 @@ namespace Telerik.JustTrace.CommandServer
         /// </summary>
         private void OnTimer(object state)
         {
-            try
+            this.Ping(false);
+            if (this.answered)
             {
-                if (this.Subscribe() != 0)
-                {
-                    this.timer.Dispose();
-                }
-            }
-            catch (Exception)
-            {
+                this.timer.Dispose();
             }
         }
     }

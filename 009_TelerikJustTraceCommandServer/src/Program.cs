@@ -15,6 +15,7 @@ namespace Telerik.JustTrace.CommandServer
 
         /// <summary>
         /// "-Embedding": started by COM for a profiler, serves WCFCommandServer until it closes.
+        /// "/RegServer", "/UnregServer": writes or removes the command server's COM registration.
         /// Store mode, "{appUserModelId} {sessionId} {controllerSvcEndPoint} {profilerGuid} {shouldWait}":
         /// launches the app, then relays its profiler's commands until it closes.
         /// </summary>
@@ -31,6 +32,14 @@ namespace Telerik.JustTrace.CommandServer
                     RegistrationConnectionType.MultipleUse);
                 closed.WaitOne();
                 registration.UnregisterTypeForComClients(cookie);
+            }
+            else if (args.Length == 1 && (args[0] == "-RegServer" || args[0] == "/RegServer"))
+            {
+                WCFCommandServer.RegisterFunction();
+            }
+            else if (args.Length == 1 && (args[0] == "-UnregServer" || args[0] == "/UnregServer"))
+            {
+                WCFCommandServer.UnregisterFunction();
             }
             else if (args.Length == 5)
             {

@@ -52,6 +52,9 @@ namespace Telerik.JustTrace.Api.Session
                 case ProfilerTypes.Tracing:
                     this.DefaultProfiler = new TracingProfiler(this, this.config);
                     break;
+                case ProfilerTypes.Sampling:
+                    this.DefaultProfiler = new SamplingProfiler(this, this.config);
+                    break;
                 default:
                     throw new NotSupportedException(string.Format("No profiler reads the data of profiler {0:B}.", this.config.ProfilerGuid));
             }

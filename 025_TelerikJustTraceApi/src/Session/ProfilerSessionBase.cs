@@ -700,7 +700,8 @@ namespace Telerik.JustTrace.Api.Session
     {
       e.Target.Stopped -= this.OnTargetStopped;
 
-      string crashDumpPath = Directory.EnumerateFiles(this.Config.WorkingDirectory, string.Format("{0}.{1}.crash.dmp", e.Target.ProcessId, "*")).FirstOrDefault();
+      // Dispose may have removed the working directory already: then there is no dump to find.
+      string crashDumpPath = !Directory.Exists(this.Config.WorkingDirectory) ? null : Directory.EnumerateFiles(this.Config.WorkingDirectory, string.Format("{0}.{1}.crash.dmp", e.Target.ProcessId, "*")).FirstOrDefault();
       if (crashDumpPath != null)
       {
         // First assumes the stopped target is tracked. Only AddTarget hooks this handler, and it

@@ -2,7 +2,9 @@
 // from its roots (reference fields and array elements, by reflection), lays them out at made-up
 // heap addresses, and appends one snapshot to the three files the memory profiler writes in the
 // process's working folder: data.dat (messages), typestat.dat (per-type counts), offset.dat (where
-// each snapshot starts in the other two).
+// each snapshot starts in the other two). livedata.dat holds the objects alive at the last snapshot
+// (count, then id, address, type id and size of each); the session reads nothing in it, saving a
+// snapshot copies it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -167,6 +169,19 @@ namespace ProfileeStandIn
                 {
                     offsets.Write(dataStart);
                     offsets.Write(typeStatStart);
+                }
+
+                using (var live = new BinaryWriter(File.Create(Path.Combine(this.folder, "livedata.dat"))))
+                {
+                    live.Write(objects.Count);
+                    foreach (var o in objects)
+                    {
+                        bool firstTime;
+                        live.Write(this.uniqueIds.GetId(o.Value, out firstTime));
+                        live.Write(o.Address);
+                        live.Write(this.TypeId(o.Value.GetType()));
+                        live.Write(o.Size);
+                    }
                 }
 
                 return objects.Count;

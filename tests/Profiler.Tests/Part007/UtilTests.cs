@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Telerik.JustTrace.Util;
 using Xunit;
@@ -37,10 +38,25 @@ namespace Profiler.Tests.Part007
         }
 
         [Fact]
-        public void DebugConsoleLoggerWritesThroughTheKernel32StandIn()
+        public void GetGivesTheSharedFileLoggerWritingIntoTheLogFolder()
         {
-            // The short Write form 025 uses; OutputDebugString goes to stderr through the stand-in.
-            Assert.True(new DebugConsoleLogger().Write(null, "debug console entry", LogEntryType.Info));
+            var logger = LoggerFactory.Get();
+            Assert.Same(logger, LoggerFactory.Get(0));
+            Assert.NotNull(logger.Directory);
+            Assert.True(logger.Write("test", "entry written by the test", LogEntryType.Information, 0, 0));
+            logger.Flush();
+            var file = Path.Combine(logger.Directory, Process.GetCurrentProcess().Id + ".log");
+            using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                Assert.Contains("entry written by the test", reader.ReadToEnd());
+        }
+
+        [Fact]
+        public void GetWithAnotherIdGivesANewDebugLogger()
+        {
+            var first = LoggerFactory.Get(1);
+            Assert.IsType<DebugConsoleLogger>(first);
+            Assert.NotSame(first, LoggerFactory.Get(1));
+            Assert.Null(first.Directory);
         }
 
         [Fact]

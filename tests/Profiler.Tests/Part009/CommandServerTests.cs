@@ -79,6 +79,16 @@ namespace Profiler.Tests.Part009
             return new ProfilerControllerService(config, new Uri(config.ControllerSvcEndPoint), DefaultProfilerControllerFactory.Instance);
         }
 
+        /// <summary>
+        /// The memory profilers subscribed to the controller, each asked for a snapshot.
+        /// </summary>
+        internal static int Subscribers(ProfilerControllerService controller)
+        {
+            int errors, successes;
+            controller.GetSnapshot(false, out errors, out successes);
+            return errors + successes;
+        }
+
         [Fact]
         public void MemoryRelay_SubscribesAndCarriesTheSessionsSnapshotRequestToTheProfiler()
         {
@@ -208,7 +218,7 @@ namespace Profiler.Tests.Part009
                 var server = new WCFCommandServer();
                 string endPoint = null;
                 ((IMemoryCommandServer)server).ConfigWCFMemoryProfilerRelay(new TestProfiler(), pid, config.SessionId, config.ControllerSvcEndPoint, ref endPoint);
-                Assert.Equal(1, controller.SubscriberCount);
+                Assert.Equal(1, Subscribers(controller));
 
                 using (var client = new MemoryCommandServerClient(BindingFactory.CreateBinding(), new EndpointAddress(endPoint)))
                 {
@@ -216,7 +226,7 @@ namespace Profiler.Tests.Part009
                 }
 
                 Assert.True(closed.WaitOne(0));
-                Assert.Equal(0, controller.SubscriberCount);
+                Assert.Equal(0, Subscribers(controller));
                 AppDomain.CurrentDomain.SetData(AutoResetEventKey, null);
                 Assert.Equal(1, ((ITracingCommandServer)server).ClosePerformaceCommandServer());
             }
@@ -234,10 +244,10 @@ namespace Profiler.Tests.Part009
                 var server = new WCFCommandServer();
                 string endPoint = null;
                 ((IMemoryCommandServer)server).ConfigWCFMemoryProfilerRelay(new TestProfiler(), profilee.Id, config.SessionId, config.ControllerSvcEndPoint, ref endPoint);
-                Assert.Equal(1, controller.SubscriberCount);
+                Assert.Equal(1, Subscribers(controller));
 
                 Assert.True(closed.WaitOne(TimeSpan.FromSeconds(20)));
-                Assert.Equal(0, controller.SubscriberCount);
+                Assert.Equal(0, Subscribers(controller));
             }
         }
 
@@ -251,9 +261,10 @@ namespace Profiler.Tests.Part009
                 controller.TargetReported += (s, e) => e.DisableSubscriber = refuse;
                 var ping = new PingHelper(config.SessionId, pid, NetworkHelper.GetAvailableEndPoint(), config.ControllerSvcEndPoint, config.ProfilerGuid);
 
-                Assert.Equal(0, ping.Ping(true));
                 refuse = true;
-                Assert.Equal(1, ping.Ping(false));
+                Assert.Equal(1, ping.Ping(true));
+                refuse = false;
+                Assert.Equal(0, ping.Ping(false));
             }
 
             Assert.Equal(1, new PingHelper(config.SessionId, pid, "net.pipe://localhost/JustTrace/x", config.ControllerSvcEndPoint, config.ProfilerGuid).Ping(true));

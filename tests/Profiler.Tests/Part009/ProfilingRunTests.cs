@@ -6,6 +6,7 @@ using System.ServiceModel;
 using System.Threading;
 using Telerik.JustTrace.Api.Data;
 using Telerik.JustTrace.Api.Data.Memory;
+using Telerik.JustTrace.Api.Data.SavedSession;
 using Telerik.JustTrace.Api.Session;
 using Telerik.JustTrace.Api.Session.Controller;
 using Telerik.JustTrace.Api.Session.Profilers;
@@ -24,6 +25,7 @@ namespace Profiler.Tests.Part009
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
         private readonly string work = Path.Combine(Path.GetTempPath(), "jt-009-" + Guid.NewGuid().ToString("N"));
+        private readonly string saved = Path.Combine(Path.GetTempPath(), "jt-009-saved-" + Guid.NewGuid().ToString("N"));
         private readonly ITestOutputHelper output;
 
         public ProfilingRunTests(ITestOutputHelper output)
@@ -40,20 +42,31 @@ namespace Profiler.Tests.Part009
                 try { var p = Process.GetProcessById(pid); if (p.ProcessName.StartsWith("mono")) p.Kill(); } catch (Exception) { }
             }
 
-            try { Directory.Delete(work, true); } catch (DirectoryNotFoundException) { }
+            foreach (var dir in new[] { work, saved })
+            {
+                try { Directory.Delete(dir, true); } catch (DirectoryNotFoundException) { }
+            }
         }
 
         /// <summary>
-        /// A target is reported before its subscription is stored: commands can go once it is.
+        /// A caller's session for the performance profilers: Enable and Disable go to them.
         /// </summary>
-        private static void WaitForSubscriber(ProfilerControllerService controller)
+        private class PerformanceSession : ProfilerSessionBase
         {
-            var watch = Stopwatch.StartNew();
-            while (controller.SubscriberCount == 0)
+            public PerformanceSession(TargetInfoBase target, SessionConfiguration config) : base(target, config)
             {
-                Assert.True(watch.Elapsed < Wait, "no subscriber");
-                Thread.Sleep(50);
+                this.TargetFactory = new TargetFactory(this);
             }
+
+            protected override SnapshotType DefaultSnapshotType
+            {
+                get { return this.Config.ProfilerGuid == ProfilerFactory.SamplingProfilerGuid ? SnapshotType.Sampling : SnapshotType.Tracing; }
+            }
+
+            public override int Enable() { return this.ProfilerControllerService.EnableProfiler(); }
+            public override int Enable(int processId) { return this.Enable(); }
+            public override int Disable() { return this.ProfilerControllerService.DisableProfiler(); }
+            protected override void CleanupProfiler() { }
         }
 
         private SessionConfiguration Config(Guid profilerGuid)
@@ -107,20 +120,31 @@ namespace Profiler.Tests.Part009
             return summary;
         }
 
+        /// <summary>
+        /// Opens the session and waits for its profilee's report; returns the profilee's id.
+        /// </summary>
+        private int OpenAndWaitForReport(ProfilerSessionBase session)
+        {
+            using (var reported = new ManualResetEvent(false))
+            {
+                session.TargetReported += (s, e) => reported.Set();
+                Assert.True(session.Open());
+                Assert.True(reported.WaitOne(Wait));
+            }
+
+            int pid = session.TargetProcesses.Single().Target.ProcessId;
+            profilees.Add(pid);
+            return pid;
+        }
+
         [Fact]
         public void MemoryRun_ReportsEnablesDisablesAndSnapshotsTheProfilee()
         {
             TestThread.LeaveSyncContext();
             var config = Config(ProfilerFactory.MemoryProfilerGuid);
             using (var session = new MemoryProfilerSession(Profilee("--objects 40"), config))
-            using (var reported = new ManualResetEvent(false))
             {
-                session.TargetReported += (s, e) => reported.Set();
-                Assert.True(session.Open());
-                Assert.True(reported.WaitOne(Wait));
-                WaitForSubscriber(session.ProfilerControllerService);
-                int pid = session.TargetProcesses.Single().Target.ProcessId;
-                profilees.Add(pid);
+                int pid = OpenAndWaitForReport(session);
                 output.WriteLine("Profiling process {0}; enable: {1}, disable: {2}", pid, session.Enable(), session.Disable());
 
                 var snapshot = session.GetSnapshot(GetSnapshotOptions.None, -1);
@@ -178,7 +202,6 @@ namespace Profiler.Tests.Part009
                 Assert.True(target.Start());
                 Assert.True(reported.WaitOne(Wait));
                 profilees.Add(pid);
-                WaitForSubscriber(controller);
 
                 Assert.Equal(0, controller.EnableProfiler());
                 Assert.Equal(0, controller.DisableProfiler());
@@ -230,7 +253,6 @@ namespace Profiler.Tests.Part009
                 Assert.True(new LocalNewApplicationTarget(null, Profilee(string.Empty), config).Start());
                 Assert.True(reported.WaitOne(Wait));
                 profilees.Add(pid);
-                WaitForSubscriber(controller);
 
                 using (var client = new MemoryCommandServerClient(BindingFactory.CreateBinding(), new EndpointAddress(factory.Address)))
                 {
@@ -238,9 +260,77 @@ namespace Profiler.Tests.Part009
                 }
 
                 Assert.True(Process.GetProcessById(pid).WaitForExit((int)Wait.TotalMilliseconds));
-                Assert.Equal(0, controller.SubscriberCount);
+                Assert.Equal(0, CommandServerTests.Subscribers(controller));
                 Assert.Contains("command server closed, exiting", ProfilerLog(config, pid));
             }
+        }
+
+        [Fact]
+        public void Close_AfterDispose_EndsTheProfileeBeforeReturning_AndTheHostLives()
+        {
+            TestThread.LeaveSyncContext();
+            var session = new MemoryProfilerSession(Profilee(string.Empty), Config(ProfilerFactory.MemoryProfilerGuid));
+            OpenAndWaitForReport(session);
+            var profilee = session.TargetProcesses.Single().Target.Process;
+
+            session.Dispose();
+            Assert.True(session.CleanupThread.Join(Wait));
+            // The profilee's end is reported while Close runs, to a session whose folder is gone.
+            session.Close();
+            Assert.True(profilee.HasExited);
+        }
+
+        [Fact]
+        public void AttachedTracingRun_IsEnabledOnReport_AndStaysDisabled()
+        {
+            TestThread.LeaveSyncContext();
+            var config = Config(ProfilerFactory.TracingProfilerGuid);
+            config.Flags = JustTraceStartFlags.IsProfilerAttached;
+            using (var session = new PerformanceSession(Profilee(string.Empty), config))
+            {
+                int pid = OpenAndWaitForReport(session);
+                Assert.Equal(0, session.Disable());
+                Thread.Sleep(6000); // longer than the command server's ping period
+
+                var log = ProfilerLog(config, pid);
+                output.WriteLine(log);
+                Assert.Equal(new[] { "EnableTrace #1 -> 0 (profiling on)", "DisableTrace #1 -> 0 (profiling off)" },
+                    log.Split('\n').Select(l => l.Trim()).Where(l => l.Contains("Trace #")));
+                session.Close();
+            }
+        }
+
+        [Fact]
+        public void SamplingRun_ReportsEnablesDisables_IsSavedAndLoadsBack()
+        {
+            TestThread.LeaveSyncContext();
+            var config = Config(ProfilerFactory.SamplingProfilerGuid);
+            SessionSavedEventArgs result = null;
+            using (var session = new PerformanceSession(Profilee(string.Empty), config))
+            using (var completed = new ManualResetEvent(false))
+            {
+                OpenAndWaitForReport(session);
+                Assert.Equal(0, session.Enable());
+                Assert.Equal(0, session.Disable());
+
+                Directory.CreateDirectory(saved);
+                var worker = SavedSessionUtility.SaveSession(saved, session);
+                worker.Completed += (s, e) => { result = e; completed.Set(); };
+                worker.Start();
+                Assert.True(completed.WaitOne(Wait));
+                Assert.Null(result.Exception);
+                session.Close();
+            }
+
+            var loaded = new PerformanceSession(new OfflineTargetInfo { Machine = MachineInfo.LocalMachine },
+                new SessionConfiguration { ProfilerGuid = ProfilerFactory.SamplingProfilerGuid, IsOffline = true });
+            SavedSessionUtility.LoadSession(loaded, Path.Combine(saved, "loaded"), result.Filenames.Single());
+            var target = loaded.TargetProcesses.Single();
+            Assert.Equal(config.SessionId, loaded.Id);
+            Assert.IsType<SamplingProfiler>(target.DefaultProfiler);
+            var log = File.ReadAllText(Path.Combine(target.ProcessWorkingDir, "profiler.log"));
+            Assert.Contains("EnableSampling #1 -> 0 (profiling on)", log);
+            Assert.Contains("DisableSampling #1 -> 0 (profiling off)", log);
         }
     }
 }

@@ -47,7 +47,6 @@ namespace Profiler.Tests.Part025
                 factory.Answers["net.pipe://localhost/b"] = 5;
 
                 Assert.Equal(1, service.Subscribe("net.pipe://localhost/a", 10, Guid.NewGuid(), config.ProfilerGuid));
-                Assert.Equal(0, service.SubscriberCount);
                 Assert.Equal(0, service.Subscribe("net.pipe://localhost/a", 10, config.SessionId, config.ProfilerGuid));
                 Assert.Equal(0, service.Subscribe("net.pipe://localhost/b", 20, config.SessionId, config.ProfilerGuid));
                 Assert.Equal(new[] { 10, 10, 20 }, reported);

@@ -34,22 +34,30 @@ namespace Telerik.JustTrace.Api.Session.Controller
 
         public event EventHandler<WindowsStoreAppStartedEventArgs> WindowsStoreAppStarted;
 
-        /// <summary>
-        /// Number of profilers currently subscribed.
-        /// </summary>
-        public int SubscriberCount
-        {
-            get { lock (this.subscribers) return this.subscribers.Count; }
-        }
-
         #region IProfilerNotification
 
         /// <summary>
-        /// Returns 1 when a TargetReported handler refused the subscriber (another session or
-        /// profiler), 0 when it is kept.
+        /// Stores the subscriber's controller, then raises TargetReported, so that its handlers can
+        /// already send commands to it. Returns 1 when a handler refused the subscriber (another
+        /// session or profiler), which is then dropped, 0 when it is kept. A subscriber already
+        /// kept is not reported again.
         /// </summary>
         public int Subscribe(string subscriberEndPointAddress, int processId, Guid sessionId, Guid profilerGuid)
         {
+            lock (this.subscribers)
+            {
+                if (this.subscribers.ContainsKey(subscriberEndPointAddress))
+                {
+                    return 0;
+                }
+            }
+
+            var controller = this.factory.CreateController(this.config, new Uri(subscriberEndPointAddress));
+            lock (this.subscribers)
+            {
+                this.subscribers[subscriberEndPointAddress] = new Subscriber(processId, controller);
+            }
+
             var args = new TargetReportedEventArgs(sessionId, processId, profilerGuid);
             var handler = this.TargetReported;
             if (handler != null)
@@ -59,14 +67,10 @@ namespace Telerik.JustTrace.Api.Session.Controller
 
             if (args.DisableSubscriber)
             {
+                this.Unsubscribe(subscriberEndPointAddress, processId, sessionId);
                 return 1;
             }
 
-            var controller = this.factory.CreateController(this.config, new Uri(subscriberEndPointAddress));
-            lock (this.subscribers)
-            {
-                this.subscribers[subscriberEndPointAddress] = new Subscriber(processId, controller);
-            }
             return 0;
         }
 

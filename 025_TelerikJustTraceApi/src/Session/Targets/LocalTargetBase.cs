@@ -88,6 +88,9 @@ namespace Telerik.JustTrace.Api.Session.Targets
 
         public abstract bool Start();
 
+        /// <summary>
+        /// Kills the process and waits for its end, so that Stopped is raised before this returns.
+        /// </summary>
         public virtual void Stop()
         {
             try
@@ -96,7 +99,9 @@ namespace Telerik.JustTrace.Api.Session.Targets
                 if (p != null && !p.HasExited)
                 {
                     p.Kill();
+                    p.WaitForExit();
                 }
+                this.RaiseStopped();
             }
             catch (InvalidOperationException)
             {

@@ -5,6 +5,7 @@ namespace Telerik.JustTrace.Api.Session.Targets
     using System.Diagnostics;
     using System.IO;
     using System.Linq;
+    using System.Runtime.InteropServices;
     using System.ServiceProcess;
     using System.Threading;
     using Microsoft.Win32;
@@ -136,12 +137,20 @@ namespace Telerik.JustTrace.Api.Session.Targets
     /// </summary>
     internal static class ServiceEnvironment
     {
-        public static void Set(string serviceName, SessionConfiguration config)
+        /// <summary>
+        /// The profiler's variables as "name=value" strings.
+        /// </summary>
+        public static string[] Values(SessionConfiguration config)
         {
             var startInfo = new ProcessStartInfo();
             startInfo.EnvironmentVariables.Clear();
             LocalNewApplicationTarget.SetProfilerEnvironment(startInfo, config);
-            var values = startInfo.EnvironmentVariables.Keys.Cast<string>().Select(k => k + "=" + startInfo.EnvironmentVariables[k]).ToArray();
+            return startInfo.EnvironmentVariables.Keys.Cast<string>().Select(k => k + "=" + startInfo.EnvironmentVariables[k]).ToArray();
+        }
+
+        public static void Set(string serviceName, SessionConfiguration config)
+        {
+            var values = Values(config);
             using (var key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\" + serviceName, true))
             {
                 key.SetValue("Environment", values, RegistryValueKind.MultiString);
@@ -316,9 +325,11 @@ namespace Telerik.JustTrace.Api.Session.Targets
                     }
                 };
                 this.targetProvider.WindowsStoreAppStarted += onStarted;
+                // The environment block: "name=value" strings, each ending in a null, then one more null.
+                IntPtr environment = Marshal.StringToHGlobalUni(string.Join("\0", ServiceEnvironment.Values(this.config)) + "\0");
                 try
                 {
-                    this.packageManager.EnableWindowsStoreAppDebugging(this.info.FullNamePackageId, null, IntPtr.Zero);
+                    this.packageManager.EnableWindowsStoreAppDebugging(this.info.FullNamePackageId, null, environment);
                     string commandServer = Path.Combine(Path.GetDirectoryName(typeof(WindowsStoreAppTarget).Assembly.Location), CommandServerName);
                     string arguments = string.Format("{0} {1:B} {2} {3:B} {4}", this.info.AppUserModelId, this.config.SessionId, this.config.ControllerSvcEndPoint, this.config.ProfilerGuid, true);
                     Process.Start(new ProcessStartInfo(commandServer, arguments) { UseShellExecute = false });
@@ -329,6 +340,7 @@ namespace Telerik.JustTrace.Api.Session.Targets
                 }
                 finally
                 {
+                    Marshal.FreeHGlobal(environment);
                     this.targetProvider.WindowsStoreAppStarted -= onStarted;
                 }
             }
