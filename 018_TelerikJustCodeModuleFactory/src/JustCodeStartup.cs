@@ -35,6 +35,11 @@ namespace Telerik.JustCode.ModuleFactory
         /// <summary>The IDE's own composition container.</summary>
         public IVisualStudioCompontentsService VisualStudioComponents { get; set; }
 
+        public IPreviewFileHelper PreviewFileHelper { get; set; }
+
+        /// <summary>The IDE's compiler-platform workspace of the open solution; none: the engine's own.</summary>
+        public Microsoft.CodeAnalysis.Workspace RoslynWorkspace { get; set; }
+
         public string HomeDirectory { get; set; }
 
         public string MefCacheDirectory { get; set; }
@@ -45,7 +50,7 @@ namespace Telerik.JustCode.ModuleFactory
 
         public IEnumerable<object> Services
         {
-            get { return new object[] { this.EditorService, this.SelectionContextService, this.CommandService, this.ApplicationService, this.FormatterOptionsHelper, this.UserInterfaceHost, this.VisualStudioComponents }.Where(s => s != null); }
+            get { return new object[] { this.EditorService, this.SelectionContextService, this.CommandService, this.ApplicationService, this.FormatterOptionsHelper, this.UserInterfaceHost, this.VisualStudioComponents, this.PreviewFileHelper }.Where(s => s != null); }
         }
     }
 
@@ -90,6 +95,7 @@ namespace Telerik.JustCode.ModuleFactory
             this.SettingsService = new SettingsService();
             factory.ConfigureSettingsService(this.SettingsService);
             factory.SetMetadataCachePath(System.IO.Path.Combine(host.MefCacheDirectory, "Metadata"));
+            CLMEngine.HostWorkspace = host.RoslynWorkspace;
             this.Engine = InProcessEngineServicesFactory.Instance.CreateEngine(EngineName, this.SettingsService);
             Model model = this.Engine.Engine.Model;
 
@@ -100,9 +106,13 @@ namespace Telerik.JustCode.ModuleFactory
             AddExport(batch, host.SelectionContextService);
             AddExport(batch, host.CommandService);
             AddExport(batch, host.ApplicationService);
+            AddExport<IApplicationObjectProvider>(batch, host.ApplicationService);
             AddExport(batch, host.FormatterOptionsHelper);
             AddExport(batch, host.UserInterfaceHost);
             AddExport(batch, host.VisualStudioComponents);
+            AddExport(batch, host.PreviewFileHelper);
+            AddExport(batch, this.Engine as Telerik.JustCode.Engine.IEngine);
+            AddExport<Telerik.JustCode.Engine.IEngineServicesFactory>(batch, InProcessEngineServicesFactory.Instance);
             AddExport<ISettingsService>(batch, this.SettingsService);
             AddExport(batch, model);
             AddExport(batch, model.RoslynService);

@@ -4,7 +4,7 @@ using System.Linq;
 using Microsoft.CodeAnalysis;
 using Telerik.JustCode.CommonLanguageModel;
 using Telerik.JustCode.CommonLanguageModel.Core;
-using Telerik.JustCode.LanguageFrontend.Roslyn;
+using Telerik.JustCode.CommonLanguageModel.Engine;
 using Telerik.JustCode.TestRunner.Core;
 
 namespace Telerik.JustCode.TestRunner.Analyzers.Core
@@ -33,7 +33,7 @@ namespace Telerik.JustCode.TestRunner.Analyzers.Core
         /// <summary>True when an assembly that a C# project of the solution references holds a test attribute.</summary>
         public bool IsActiveTestFramework()
         {
-            foreach (var project in JustCodeRoslynWorkspace.Instance.CurrentSolution.Projects.Where(p => p.Language == LanguageNames.CSharp))
+            foreach (var project in CLMEngine.Workspace.CurrentSolution.Projects.Where(p => p.Language == LanguageNames.CSharp))
             {
                 var compilation = project.GetCompilationAsync().Result;
                 foreach (var reference in compilation.References)

@@ -68,6 +68,15 @@ namespace Telerik.JustCode.CommonLanguageModel.Engine
             this.FileLanguages = factory.CreateFileLanguages(this.Model);
         }
 
+        /// <summary>The IDE's compiler-platform workspace, when the host hands one in at the start.</summary>
+        public static Microsoft.CodeAnalysis.Workspace HostWorkspace { get; set; }
+
+        /// <summary>The workspace of the open solution: the IDE's, else <see cref="JustCodeRoslynWorkspace"/>.</summary>
+        public static Microsoft.CodeAnalysis.Workspace Workspace
+        {
+            get { return HostWorkspace ?? JustCodeRoslynWorkspace.Instance; }
+        }
+
         public string Name { get; private set; }
 
         public Model Model { get; private set; }

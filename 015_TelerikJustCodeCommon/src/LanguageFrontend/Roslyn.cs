@@ -50,7 +50,7 @@ namespace Telerik.JustCode.LanguageFrontend.Roslyn
         }
     }
 
-    /// <summary>The compiler-platform service over the solution of <see cref="JustCodeRoslynWorkspace"/>.</summary>
+    /// <summary>The compiler-platform service over the solution of a workspace: by default the IDE's, else <see cref="JustCodeRoslynWorkspace"/>.</summary>
     [Export(typeof(IRoslynService))]
     public class RoslynService : IRoslynService
     {
@@ -58,7 +58,7 @@ namespace Telerik.JustCode.LanguageFrontend.Roslyn
         private readonly RoslynEntityService entityService;
 
         public RoslynService()
-            : this(JustCodeRoslynWorkspace.Instance)
+            : this(Telerik.JustCode.CommonLanguageModel.Engine.CLMEngine.Workspace)
         {
         }
 

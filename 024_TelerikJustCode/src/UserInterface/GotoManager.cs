@@ -10,8 +10,8 @@ using Telerik.JustCode.Settings;
 namespace Telerik.JustCode.UserInterface.Goto
 {
     /// <summary>
-    /// Navigates to a span of a file: the host editor opens the file and the span is selected.
-    /// Whether a preview tab is used by default is the navigation setting's.
+    /// Navigates to a span of a file: the span is selected in the file's open view; the IDE's
+    /// manager opens the file first. Whether a preview tab is used by default is the navigation setting's.
     /// </summary>
     public class GotoManager : IGotoManager
     {
@@ -53,7 +53,7 @@ namespace Telerik.JustCode.UserInterface.Goto
             this.Goto(filePath, codeSpan, this.OpenInPreviewTab);
         }
 
-        /// <summary>The base opens the file alike in both tabs; a host that has a preview tab chooses it around this call.</summary>
+        /// <summary>The base selects in a view already open; a host opens the file, in the preview tab when chosen, before this call.</summary>
         public virtual void Goto(FilePath filePath, CodeSpan codeSpan, bool usePreviewTabIfAvailable)
         {
             var view = this.editorService.GetOpenTextView(filePath);

@@ -32,7 +32,7 @@ namespace Telerik.JustCode.VS12SpecificIntegration
             IEngine engine, IEditorService editorService,
             Engine.IEngineServicesFactory engineServicesFactory,
             ISettingsService settingsService,
-            IDecompilationService decompilationService)
+            [Import(AllowDefault = true)] IDecompilationService decompilationService)
             : base(engine, editorService, engineServicesFactory, settingsService, decompilationService)
         {
             // The application object has to be the shell's OLE service provider; the cast throws
@@ -64,9 +64,14 @@ namespace Telerik.JustCode.VS12SpecificIntegration
             // permanent.
             if (usePreviewTabIfAvailable && previewFileHelper.CanOpenInPreviewTab(filePath.Path) && !isAlreadyOpen)
                 newDocState = __VSNEWDOCUMENTSTATE.NDS_Provisional;
-            // The state applies only to documents the base Goto opens inside this scope.
+            // The state applies only to documents opened inside this scope; the base then selects in the opened view.
             using (var scope = new NewDocumentStateScope(newDocState, VSConstants.NewDocumentStateReason.Navigation))
             {
+                if (!isAlreadyOpen)
+                {
+                    VsShellUtilities.OpenDocument(serviceProvider, filePath.Path);
+                }
+
                 base.Goto(filePath, codeSpan,usePreviewTabIfAvailable);
             }
         }

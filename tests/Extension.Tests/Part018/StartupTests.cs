@@ -219,6 +219,33 @@ namespace Extension.Tests.Part018
         }
 
         [Fact]
+        public void TheIdesWorkspaceAndObjectsReachThePartsUnderTheirContracts()
+        {
+            var path = Path.Combine(this.folder, "Shapes.cs");
+            var workspace = new Microsoft.CodeAnalysis.AdhocWorkspace();
+            var project = workspace.AddProject("Ide", Microsoft.CodeAnalysis.LanguageNames.CSharp);
+            workspace.AddDocument(project.Id, "Shapes.cs", Microsoft.CodeAnalysis.Text.SourceText.From(File.ReadAllText(path)));
+            var document = workspace.CurrentSolution.Projects.Single().Documents.Single();
+            workspace.TryApplyChanges(workspace.CurrentSolution.WithDocumentFilePath(document.Id, path));
+            try
+            {
+                var services = new IdeServices { EditorService = this.ide, SelectionContextService = this.ide, ApplicationService = this.ide, RoslynWorkspace = workspace, HomeDirectory = Home, MefCacheDirectory = this.Cache, VisualStudioMajorVersion = 14, IsEnabled = true };
+                this.ide.Startup.Start(services);
+                var engine = this.ide.Startup.Engine.Engine;
+                Assert.NotNull(engine.Model.RoslynService.GetDocument(engine.SolutionModel.GetFileModel(new FilePath(path)).File()));
+
+                var container = this.ide.Startup.Container;
+                Assert.Same(this.ide, container.GetExportedValue<IApplicationObjectProvider>());
+                Assert.Same(this.ide.Startup.Engine, container.GetExportedValue<Telerik.JustCode.Engine.IEngine>());
+                Assert.Same(InProcessEngineServicesFactory.Instance, container.GetExportedValue<Telerik.JustCode.Engine.IEngineServicesFactory>());
+            }
+            finally
+            {
+                Telerik.JustCode.CommonLanguageModel.Engine.CLMEngine.HostWorkspace = null;
+            }
+        }
+
+        [Fact]
         public void SettingsTakeTheFirstDefaultProviderOfAType()
         {
             var log = new StringWriter();
