@@ -285,7 +285,7 @@ namespace Telerik.JustCode.Common.Roslyn
 
         protected override async Task<Solution> GetChangedSolutionAsync(CancellationToken cancellationToken)
         {
-            var solution = Telerik.JustCode.LanguageFrontend.Roslyn.JustCodeRoslynWorkspace.Instance.CurrentSolution;
+            var solution = Telerik.JustCode.CommonLanguageModel.Engine.CLMEngine.Workspace.CurrentSolution;
             var document = solution.Projects.SelectMany(p => p.Documents)
                 .FirstOrDefault(d => new FilePath(d.FilePath) == new FilePath(this.filePath));
             if (document == null)
