@@ -25,7 +25,7 @@ namespace Telerik.Windows.Controls.Map
     /// </summary>
     public abstract class MapProviderBase : DependencyObject
     {
-        private static readonly ISpatialReference DefaultSpatialReference = new MercatorProjection();
+        internal static readonly ISpatialReference DefaultSpatialReference = new MercatorProjection();
 
         /// <summary>
         /// Gets the projection of the map: spherical Mercator unless a provider gives its own.
@@ -154,8 +154,6 @@ namespace Telerik.Windows.Controls.Map
 
         public static readonly RoutedEvent ZoomingFinishedEvent = EventManager.RegisterRoutedEvent("ZoomingFinished", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(RadMap));
 
-        private static readonly ISpatialReference DefaultSpatialReference = new MercatorProjection();
-
         static RadMap()
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(RadMap), new FrameworkPropertyMetadata(typeof(RadMap)));
@@ -163,7 +161,7 @@ namespace Telerik.Windows.Controls.Map
 
         private readonly object viewSynchronizer = new object();
         private MapTilesPresenter tilesPresenter;
-        private ISpatialReference spatialReference = DefaultSpatialReference;
+        private ISpatialReference spatialReference = MapProviderBase.DefaultSpatialReference;
         private LocationRect locationRect;
 
         public RadMap()
@@ -431,7 +429,7 @@ namespace Telerik.Windows.Controls.Map
         private void UpdateView()
         {
             var provider = this.Provider;
-            var reference = provider != null && provider.SpatialReference != null ? provider.SpatialReference : DefaultSpatialReference;
+            var reference = provider != null && provider.SpatialReference != null ? provider.SpatialReference : MapProviderBase.DefaultSpatialReference;
             lock (this.viewSynchronizer)
             {
                 this.spatialReference = reference;
@@ -564,8 +562,6 @@ namespace Telerik.Windows.Controls.Map
     /// </summary>
     internal static class MapMathHelper
     {
-        private static readonly ISpatialReference DefaultSpatialReference = new MercatorProjection();
-
         /// <summary>
         /// A point is valid when it is finite and not the off-screen marker (-10000, -10000).
         /// </summary>
@@ -588,7 +584,7 @@ namespace Telerik.Windows.Controls.Map
         /// </summary>
         public static Size GetGeoSizeAtZoomLevel(MapProviderBase provider, int zoomLevel, Location location, Size pixelSize)
         {
-            ISpatialReference reference = provider != null && provider.SpatialReference != null ? provider.SpatialReference : DefaultSpatialReference;
+            ISpatialReference reference = provider != null && provider.SpatialReference != null ? provider.SpatialReference : MapProviderBase.DefaultSpatialReference;
             Point logical = reference.GeographicToLogical(location);
             double width = PixelToLogicalSize(provider, pixelSize.Width, zoomLevel);
             double height = PixelToLogicalSize(provider, pixelSize.Height, zoomLevel);
