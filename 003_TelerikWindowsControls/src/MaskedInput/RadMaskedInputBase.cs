@@ -703,7 +703,7 @@ namespace Telerik.Windows.Controls
         /// </summary>
         private void DeleteInInsertBehavior(bool back)
         {
-            int position = back ? this.SelectionStart - 1 : this.FindNextAvailablePosition(true, this.SelectionStart);
+            int position = this.FindNextAvailablePosition(!back, back ? this.SelectionStart - 1 : this.SelectionStart);
             if (position >= 0 && position < this.TextInternal.Length)
             {
                 this.SelectionStart = position;
@@ -712,14 +712,14 @@ namespace Telerik.Windows.Controls
         }
 
         /// <summary>
-        /// A character valid for its token is spun by the derived editor; any other (such as the
-        /// placeholder) becomes the first or last character the token allows.
+        /// A character valid for its token, or an escaped one, is spun by the derived editor; any
+        /// other (such as the placeholder) becomes the first or last character the token allows.
         /// </summary>
         private void Spin(int position, bool forward)
         {
-            bool isValid;
+            bool isValid = false;
             char current = this.TextInternal[position];
-            string valid = this.GetValidCharOverride(current, ref position, forward, out isValid);
+            string valid = this.IsEscaped(position) ? null : this.GetValidCharOverride(current, ref position, forward, out isValid);
             if (!isValid || string.IsNullOrEmpty(valid) || valid[0] == current)
             {
                 this.HandleSpin(position, forward);
