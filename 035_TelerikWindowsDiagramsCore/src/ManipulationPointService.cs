@@ -74,9 +74,9 @@ namespace Telerik.Windows.Diagrams.Core
             // The index is found by matching the position value. It is -1 when the point is not an
             // intermediate connection point, and Manipulate then skips the Intermediate case.
             this.PointIndex = this.ManipulationPoint.Connection.ConnectionPoints.IndexOf(manipulationPoint.Position);
-            // This snapshot is stored relative to the connection position. Manipulate edits this
-            // same list in place, so each drag step builds on the previous one.
-            this.InitialPoints = manipulationPoint.Connection.ConnectionPoints.Select(p => p.Substract(this.Connection.Position)).ToList();
+            // This snapshot is stored in diagram coordinates, because each preview moves the connection
+            // position; Manipulate edits this same list in place, so each drag step builds on the previous one.
+            this.InitialPoints = manipulationPoint.Connection.ConnectionPoints.ToList();
         }
 
         /// <summary>
@@ -127,8 +127,8 @@ namespace Telerik.Windows.Diagrams.Core
             this.ManipulationPoint.Position = newPoint;
 
             IList<Point> points = this.InitialPoints;
-            // Both endpoints are read back as offsets from the connection position, matching the
-            // relative coordinates of InitialPoints.
+            // Both endpoints and the points are handed over as offsets from the connection position
+            // the last preview left.
             Point lastPointDifference = connection.ManipulationPoints.First(x => x.Type == ManipulationPointType.Last).Position.Substract(connection.Position);
             Point firstPointDifference = connection.ManipulationPoints.First(x => x.Type == ManipulationPointType.First).Position.Substract(connection.Position);
             switch (this.ManipulationPoint.Type)
@@ -137,13 +137,13 @@ namespace Telerik.Windows.Diagrams.Core
                     // For a Bezier, points[0] and points[1] are the start and end handles, and an
                     // empty list would throw here.
                     points[1] = points[1] + delta;
-                    connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, points.ToArray());
+                    connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, points.Select(p => p.Substract(connection.Position)).ToArray());
 
                     break;
                 case ManipulationPointType.BezierStartHandle:
                     points[0] = points[0] + delta;
 
-                    connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, points.ToArray());
+                    connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, points.Select(p => p.Substract(connection.Position)).ToArray());
 
                     break;
                 case ManipulationPointType.Last:
@@ -154,7 +154,7 @@ namespace Telerik.Windows.Diagrams.Core
                         points[1] = points[1] + delta;
                     }
                     
-                    connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, points.ToArray());
+                    connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, points.Select(p => p.Substract(connection.Position)).ToArray());
 
                     break;
                 case ManipulationPointType.First:
@@ -163,17 +163,16 @@ namespace Telerik.Windows.Diagrams.Core
                         points[0] = points[0] + delta;
                     }
 
-                    connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, points.ToArray());
+                    connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, points.Select(p => p.Substract(connection.Position)).ToArray());
 
                     break;
                 case ManipulationPointType.Intermediate:
                     if (this.PointIndex > -1)
                     {
-                        // The point is set absolutely rather than by adding the delta, and it is
-                        // converted to coordinates relative to the connection.
-                        points[this.PointIndex] = this.ManipulationPoint.Position.Substract(connection.Position);
+                        // The point is set absolutely rather than by adding the delta.
+                        points[this.PointIndex] = this.ManipulationPoint.Position;
 
-                        connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, points.ToArray());
+                        connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, points.Select(p => p.Substract(connection.Position)).ToArray());
                     }
 
                     break;
