@@ -64,14 +64,11 @@ namespace Telerik.JustCode.VS12SpecificIntegration
             // permanent.
             if (usePreviewTabIfAvailable && previewFileHelper.CanOpenInPreviewTab(filePath.Path) && !isAlreadyOpen)
                 newDocState = __VSNEWDOCUMENTSTATE.NDS_Provisional;
-            // The state applies only to documents opened inside this scope; the base then selects in the opened view.
+            // The state applies only to documents opened inside this scope. OpenDocument opens the
+            // document if it is not open and shows its frame either way; the base then selects in its view.
             using (var scope = new NewDocumentStateScope(newDocState, VSConstants.NewDocumentStateReason.Navigation))
             {
-                if (!isAlreadyOpen)
-                {
-                    VsShellUtilities.OpenDocument(serviceProvider, filePath.Path);
-                }
-
+                VsShellUtilities.OpenDocument(serviceProvider, filePath.Path);
                 base.Goto(filePath, codeSpan,usePreviewTabIfAvailable);
             }
         }

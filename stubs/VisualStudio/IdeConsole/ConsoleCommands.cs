@@ -25,6 +25,7 @@ using Telerik.JustCode.CommonLanguageModel;
 using Telerik.JustCode.CommonLanguageModel.Core;
 using Telerik.JustCode.CommonLanguageModel.Data;
 using Telerik.JustCode.CommonLanguageModel.Engine;
+using Telerik.JustCode.Formatter.Configuration;
 using Telerik.JustCode.LanguageFrontend.Roslyn;
 using Telerik.JustCode.ModuleFactory;
 using Telerik.JustCode.Services;
@@ -682,7 +683,7 @@ namespace IdeConsole
             {
                 var tabs = this.ide.GetFormatterOptions();
                 var service = Telerik.JustCode.JustCodeApplication.Instance.ServiceContainer.GetService<IFormattingService>();
-                this.Output.WriteLine(service.PreviewFormat(this.ide.GetText(file), "C#", new FormatterSettingsData { UseTabs = tabs.CSharpKeepTabs, TabSize = tabs.CSharpTabSize, IndentSize = tabs.CSharpIndentSize }));
+                this.Output.WriteLine(CodeStyleSettingsHelper.FormatPreviewText(service, new FormatterSettingsData { UseTabs = tabs.CSharpKeepTabs, TabSize = tabs.CSharpTabSize, IndentSize = tabs.CSharpIndentSize }, this.ide.GetText(file), "C#"));
                 return;
             }
 

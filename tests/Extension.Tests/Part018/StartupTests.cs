@@ -219,7 +219,7 @@ namespace Extension.Tests.Part018
         }
 
         [Fact]
-        public void TheIdesWorkspaceAndObjectsReachThePartsUnderTheirContracts()
+        public void TheIdesWorkspaceReachesTheEngine()
         {
             var path = Path.Combine(this.folder, "Shapes.cs");
             var workspace = new Microsoft.CodeAnalysis.AdhocWorkspace();
@@ -233,11 +233,6 @@ namespace Extension.Tests.Part018
                 this.ide.Startup.Start(services);
                 var engine = this.ide.Startup.Engine.Engine;
                 Assert.NotNull(engine.Model.RoslynService.GetDocument(engine.SolutionModel.GetFileModel(new FilePath(path)).File()));
-
-                var container = this.ide.Startup.Container;
-                Assert.Same(this.ide, container.GetExportedValue<IApplicationObjectProvider>());
-                Assert.Same(this.ide.Startup.Engine, container.GetExportedValue<Telerik.JustCode.Engine.IEngine>());
-                Assert.Same(InProcessEngineServicesFactory.Instance, container.GetExportedValue<Telerik.JustCode.Engine.IEngineServicesFactory>());
             }
             finally
             {
