@@ -266,18 +266,23 @@ namespace Profiler.Tests.Part009
         }
 
         [Fact]
-        public void Close_AfterDispose_EndsTheProfileeBeforeReturning_AndTheHostLives()
+        public void Close_ReportsTheProfileesEndBeforeReturning()
         {
             TestThread.LeaveSyncContext();
-            var session = new MemoryProfilerSession(Profilee(string.Empty), Config(ProfilerFactory.MemoryProfilerGuid));
-            OpenAndWaitForReport(session);
-            var profilee = session.TargetProcesses.Single().Target.Process;
-
-            session.Dispose();
-            Assert.True(session.CleanupThread.Join(Wait));
-            // The profilee's end is reported while Close runs, to a session whose folder is gone.
-            session.Close();
-            Assert.True(profilee.HasExited);
+            using (var session = new MemoryProfilerSession(Profilee(string.Empty), Config(ProfilerFactory.MemoryProfilerGuid)))
+            {
+                OpenAndWaitForReport(session);
+                var target = session.TargetProcesses.Single().Target;
+                bool stopped = false;
+                target.Stopped += (s, e) => stopped = true;
+                // Reported later, the end would reach a session whose folder Dispose has removed. The
+                // process's own exit callback locks it, so holding it leaves the report to Close alone.
+                lock (target.Process)
+                {
+                    session.Close();
+                    Assert.True(stopped);
+                }
+            }
         }
 
         [Fact]
