@@ -210,7 +210,16 @@ namespace Telerik.Windows.Controls.GridView
             GridVisualStates.GoToState(this, true, "Edited");
 
             this.DataColumn.PrepareCellForEdit(editor, editingEventArgs ?? new RoutedEventArgs());
-            this.FocusEditor(editor, editingEventArgs as TextCompositionEventArgs);
+
+            // WPF focuses only an element in the visual tree: the editor is focused once the cell shows it.
+            var textArgs = editingEventArgs as TextCompositionEventArgs;
+            RoutedEventHandler onLoaded = null;
+            onLoaded = (s, e) =>
+            {
+                editor.Loaded -= onLoaded;
+                this.FocusEditor(editor, textArgs);
+            };
+            editor.Loaded += onLoaded;
             return true;
         }
 
@@ -221,6 +230,14 @@ namespace Telerik.Windows.Controls.GridView
             if (gridViewEditor == null)
             {
                 editor.Focus();
+                var textBox = editor as TextBox;
+                if (textBox != null && textArgs != null && !string.IsNullOrEmpty(textArgs.Text))
+                {
+                    // The typed character was handled by the cell: it replaces the text.
+                    textBox.Text = textArgs.Text;
+                    textBox.CaretIndex = textBox.Text.Length;
+                }
+
                 return;
             }
 

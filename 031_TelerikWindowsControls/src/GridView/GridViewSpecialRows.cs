@@ -103,6 +103,7 @@ namespace Telerik.Windows.Controls.GridView
                 return;
             }
 
+            this.Padding = new Thickness(grid.ExpanderWidth, 0, 0, 0);
             var columns = this.EnsureCells(grid, column => new GridViewFooterCell());
             for (int i = 0; i < columns.Count; i++)
             {
@@ -173,6 +174,7 @@ namespace Telerik.Windows.Controls.GridView
                 return;
             }
 
+            this.Padding = new Thickness(grid.ExpanderWidth, 0, 0, 0);
             var columns = grid.Columns.Where(c => c.IsVisible).OrderBy(c => c.DisplayIndex).ToList();
             this.Cells.Clear();
             foreach (var column in columns)
@@ -204,6 +206,7 @@ namespace Telerik.Windows.Controls.GridView
                 return;
             }
 
+            this.Padding = new Thickness(grid.ExpanderWidth, 0, 0, 0);
             var columns = this.EnsureCells(grid, column => new GridViewFooterCell());
             for (int i = 0; i < columns.Count; i++)
             {

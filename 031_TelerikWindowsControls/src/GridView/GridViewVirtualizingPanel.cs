@@ -422,6 +422,15 @@ namespace Telerik.Windows.Controls.GridView
             {
                 this.BringIndexIntoView(pair.Key);
             }
+            else if (this.IsAncestorOf(visual))
+            {
+                // An element in a row (a cell the keys move to) comes into view horizontally.
+                Rect bounds = visual.TransformToAncestor(this).TransformBounds(rectangle);
+                if (bounds.Left < 0 || bounds.Right > this.viewport.Width)
+                {
+                    this.SetHorizontalOffset(this.offset.X + (bounds.Left < 0 || bounds.Width > this.viewport.Width ? bounds.Left : bounds.Right - this.viewport.Width));
+                }
+            }
 
             return rectangle;
         }

@@ -26,18 +26,6 @@ namespace Controls.Tests.Part031
             return new GridInternals(Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null));
         }
 
-        public static T CallStatic<T>(string typeName, string method, params object[] args)
-        {
-            try
-            {
-                return (T)GridAssembly.GetType("Telerik.Windows.Controls.GridView." + typeName, true).GetMethod(method).Invoke(null, args);
-            }
-            catch (TargetInvocationException e)
-            {
-                throw e.InnerException;
-            }
-        }
-
         public T Get<T>(string property)
         {
             return (T)this.target.GetType().GetProperty(property).GetValue(this.target);
