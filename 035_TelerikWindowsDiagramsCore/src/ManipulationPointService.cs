@@ -131,19 +131,20 @@ namespace Telerik.Windows.Diagrams.Core
             // the last preview left.
             Point lastPointDifference = connection.ManipulationPoints.First(x => x.Type == ManipulationPointType.Last).Position.Substract(connection.Position);
             Point firstPointDifference = connection.ManipulationPoints.First(x => x.Type == ManipulationPointType.First).Position.Substract(connection.Position);
+            Func<Point[]> relativePoints = () => points.Select(p => p.Substract(connection.Position)).ToArray();
             switch (this.ManipulationPoint.Type)
             {
                 case ManipulationPointType.BezierEndHandle:
                     // For a Bezier, points[0] and points[1] are the start and end handles, and an
                     // empty list would throw here.
                     points[1] = points[1] + delta;
-                    connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, points.Select(p => p.Substract(connection.Position)).ToArray());
+                    connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, relativePoints());
 
                     break;
                 case ManipulationPointType.BezierStartHandle:
                     points[0] = points[0] + delta;
 
-                    connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, points.Select(p => p.Substract(connection.Position)).ToArray());
+                    connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, relativePoints());
 
                     break;
                 case ManipulationPointType.Last:
@@ -154,7 +155,7 @@ namespace Telerik.Windows.Diagrams.Core
                         points[1] = points[1] + delta;
                     }
                     
-                    connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, points.Select(p => p.Substract(connection.Position)).ToArray());
+                    connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, relativePoints());
 
                     break;
                 case ManipulationPointType.First:
@@ -163,7 +164,7 @@ namespace Telerik.Windows.Diagrams.Core
                         points[0] = points[0] + delta;
                     }
 
-                    connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, points.Select(p => p.Substract(connection.Position)).ToArray());
+                    connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, relativePoints());
 
                     break;
                 case ManipulationPointType.Intermediate:
@@ -172,7 +173,7 @@ namespace Telerik.Windows.Diagrams.Core
                         // The point is set absolutely rather than by adding the delta.
                         points[this.PointIndex] = this.ManipulationPoint.Position;
 
-                        connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, points.Select(p => p.Substract(connection.Position)).ToArray());
+                        connection.UpdateDeferredGeometry(firstPointDifference, lastPointDifference, relativePoints());
                     }
 
                     break;
