@@ -13,6 +13,7 @@ namespace Telerik.JustTrace.Api.Session.Targets
         protected readonly SessionConfiguration config;
         private Process process;
         private bool stoppedRaised;
+        private volatile bool stopping;
 
         protected LocalTargetBase(ISession session, TargetInfoBase targetInfo, SessionConfiguration config)
         {
@@ -90,9 +91,12 @@ namespace Telerik.JustTrace.Api.Session.Targets
 
         /// <summary>
         /// Kills the process and waits for its end, so that Stopped is raised before this returns.
+        /// From here on the exit callback leaves the report to Stop: it runs holding the process's
+        /// lock, which WaitForExit needs, and the report may wait for the caller's session.
         /// </summary>
         public virtual void Stop()
         {
+            this.stopping = true;
             try
             {
                 var p = this.Process;
@@ -105,9 +109,13 @@ namespace Telerik.JustTrace.Api.Session.Targets
             }
             catch (InvalidOperationException)
             {
+                // The process had ended before it could be killed.
+                this.RaiseStopped();
             }
             catch (System.ComponentModel.Win32Exception)
             {
+                // Not killed: its exit is reported when it comes.
+                this.stopping = false;
             }
         }
 
@@ -138,7 +146,7 @@ namespace Telerik.JustTrace.Api.Session.Targets
         private void WatchExit(Process watched)
         {
             watched.EnableRaisingEvents = true;
-            watched.Exited += (s, e) => this.RaiseStopped();
+            watched.Exited += (s, e) => { if (!this.stopping) this.RaiseStopped(); };
             if (watched.HasExited)
             {
                 this.RaiseStopped();
