@@ -74,7 +74,11 @@ namespace Telerik.Windows.Controls
 
         void IGridViewEditor.SetText(string text)
         {
-            if (FocusManagerHelper.IsKeyboardFocusWithin(this.dateTimePicker.InputBox))
+            if (this.dateTimePicker.InputBox == null)
+            {
+                this.dateTimePicker.CurrentDateTimeText = text;
+            }
+            else if (FocusManagerHelper.IsKeyboardFocusWithin(this.dateTimePicker.InputBox))
             {
                 this.dateTimePicker.CurrentDateTimeText = text;
                 ((IGridViewEditor)this).MoveCaretToEnd();
