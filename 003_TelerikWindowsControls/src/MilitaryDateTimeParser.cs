@@ -66,6 +66,7 @@ namespace Telerik.Windows.Controls
             
             // Other patterns try the base parser first, then the military-date, day-name and
             // special-name parsers.
+            this.UpdateDateTimeFormat();
             return base.TryParse(value, out result, current) || this.TryParseDate(value, out result, current);
         }
 
