@@ -863,7 +863,7 @@ namespace Telerik.Windows.Controls
             RadColorSelector radColorSelector = d as RadColorSelector;
             if (radColorSelector != null && radColorSelector.RecentColorsPalettesView != null)
             {
-                radColorSelector.RecentColorsPalettesView.ItemsSource = (IEnumerable)e.NewValue;
+                radColorSelector.RecentColorsPalettesView.ItemsSource = e.NewValue == null ? new ObservableCollection<Color>() : (IEnumerable)e.NewValue;
                 radColorSelector.SyncSelectedItemOnSourceCollectionChanged();
             }
         }
