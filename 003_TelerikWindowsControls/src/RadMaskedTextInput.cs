@@ -134,6 +134,11 @@ namespace Telerik.Windows.Controls
             int decimalDigits = 0;
             needsDecimalSeparator = numericInfo.Length > 1 && int.Parse(numericInfo[1]) > 0;
             int tokenIndex = numericInfo[0].IndexOfAny(RadMaskedInputBase.AllowedNumericTokens.ToCharArray());
+            if (tokenIndex == -1)
+            {
+                return mask;
+            }
+
             var tokenChar = numericInfo[0][tokenIndex];
             var rule = TokenLocator.GetTokenRule(tokenChar, TokenTypes.AlphaNumeric);
             if (rule == null)
@@ -411,7 +416,7 @@ namespace Telerik.Windows.Controls
         {
             if (this.HasMask == false)
             {
-                return this.ValueInternal.ToString();
+                return this.ValueInternal == null ? string.Empty : this.ValueInternal.ToString();
             }
 
             string result = string.Empty;
@@ -548,7 +553,7 @@ namespace Telerik.Windows.Controls
         {
             if (this.GetCaretToEndOfTextOnFocus())
             {
-                return this.Value.Length;
+                return (this.TextInternal ?? string.Empty).Length;
             }
 
             return base.OnSelectionOnFocus(selectionOnFocus);
