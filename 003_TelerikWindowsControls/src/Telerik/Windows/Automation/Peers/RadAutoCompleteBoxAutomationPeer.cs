@@ -68,7 +68,7 @@ namespace Telerik.Windows.Automation.Peers {
 
         /// <summary>
         /// One provider per selected item, built from its box container; an item with no realized
-        /// box yields a null container.
+        /// box is skipped.
         /// </summary>
         public IRawElementProviderSimple[] GetSelection() {
             IEnumerable selectedItems = this.AutoCompleteOwner.SelectedItems;
@@ -76,6 +76,9 @@ namespace Telerik.Windows.Automation.Peers {
 
             foreach (object item in selectedItems) {
                 RadAutoCompleteBoxItem boxContainer = this.GetContainerFromItem(item);
+                if (boxContainer == null) {
+                    continue;
+                }
                 AutomationPeer peer = UIElementAutomationPeer.CreatePeerForElement(boxContainer);
                 IRawElementProviderSimple provider = this.ProviderFromPeer(peer);
                 providers.Add(provider);
