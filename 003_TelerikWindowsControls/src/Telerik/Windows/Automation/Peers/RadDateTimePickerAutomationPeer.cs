@@ -46,9 +46,9 @@ namespace Telerik.Windows.Automation.Peers
         {
             get
             {
-                // Reports SelectedTime whatever the input mode. A null value gives an empty
-                // string.
-                return RadDateTimePickerOwner.SelectedTime.ToString();
+                // Reports SelectedValue, date and time together, whatever the input mode. A null
+                // value gives an empty string.
+                return RadDateTimePickerOwner.SelectedValue.ToString();
             }
         }
 
