@@ -44,8 +44,13 @@ namespace Telerik.Windows.Controls.Buttons
                 return;
             }
 
-            element.TouchDown += OnTouchDown;
-            element.TouchUp += OnTouchUp;
+            element.TouchDown -= OnTouchDown;
+            element.TouchUp -= OnTouchUp;
+            if ((Boolean)e.NewValue)
+            {
+                element.TouchDown += OnTouchDown;
+                element.TouchUp += OnTouchUp;
+            }
         }
 
         private static void OnTouchDown(object sender, TouchEventArgs e)
