@@ -84,6 +84,7 @@ namespace Telerik.Windows.Controls
 
             // Remembered so the margin can be restored later and the target selector can be found
             // from this item.
+            ClearCurrentContainerMargin();
             this.currentContainer = radListBoxItem;
 
             if (this.currentContainer != null)
