@@ -153,7 +153,11 @@ namespace Telerik.Windows.Controls.Internal
                 // items or pixels.
                 bool canContentScroll = false;
                 ScrollViewer scrollViewer = stackPanel.ParentOfType<ScrollViewer>();
-                canContentScroll = ScrollViewer.GetCanContentScroll(scrollViewer);
+                if (scrollViewer != null)
+                {
+                    canContentScroll = ScrollViewer.GetCanContentScroll(scrollViewer);
+                }
+
                 return new StackPanelHelper(this, this.scrollingInfo, canContentScroll, stackPanel.Orientation);
             }
 
