@@ -171,9 +171,14 @@ namespace Telerik.Windows.Controls.Internal
                 }
 
                 // Reached only when every child fits; it then divides the panel length by the
-                // children's total size, so a panel that is larger than its content usually gives
-                // 1 or more.
-                return (int)(this.PanelHelper.Height / this.PanelHelper.Children.OfType<UIElement>().Sum(element => this.PanelHelper.DesiredSizeAt(this.PanelHelper.Children.IndexOf(element)).Height));
+                // children's average size, so a panel that is larger than its content usually gives
+                // more than the number of children.
+                if (height <= 0)
+                {
+                    return this.PanelHelper.Children.Count;
+                }
+
+                return (int)(this.PanelHelper.Height / (height / this.PanelHelper.Children.Count));
             }
             else
             {
@@ -189,7 +194,12 @@ namespace Telerik.Windows.Controls.Internal
                     width += this.PanelHelper.DesiredSizeAt(i).Width;
                 }
 
-                return (int)(this.PanelHelper.Width / this.PanelHelper.Children.OfType<UIElement>().Sum(element => this.PanelHelper.DesiredSizeAt(this.PanelHelper.Children.IndexOf(element)).Width));
+                if (width <= 0)
+                {
+                    return this.PanelHelper.Children.Count;
+                }
+
+                return (int)(this.PanelHelper.Width / (width / this.PanelHelper.Children.Count));
             }
         }
 
