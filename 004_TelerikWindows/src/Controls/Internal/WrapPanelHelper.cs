@@ -159,7 +159,7 @@ namespace Telerik.Windows.Controls.Internal
 
                 if (height > this.scrollingInfo.ViewportHeight)
                 {
-                    return i - 1;
+                    return i + 1;
                 }
             }
 
