@@ -129,8 +129,8 @@ namespace Telerik.Windows.Controls
         }
 
         /// <summary>
-        /// Marks the tiles for the newly selected items. Without ItemsSource, every added item must
-        /// be a Tile or the cast in the loop throws.
+        /// Marks the tiles for the newly selected items. Without ItemsSource, only added items that
+        /// are Tiles are marked.
         /// </summary>
         internal void UpdateTileState(IList addedItems)
         {
@@ -147,9 +147,13 @@ namespace Telerik.Windows.Controls
             }
             else
             {
-                foreach (Tile tile in addedItems)
+                foreach (object item in addedItems)
                 {
-                    tile.IsSelected = true;
+                    Tile tile = item as Tile;
+                    if (tile != null)
+                    {
+                        tile.IsSelected = true;
+                    }
                 }
             }
         }
@@ -468,8 +472,11 @@ namespace Telerik.Windows.Controls
                         }
 
                         break;
-                    // Replace and Move leave the panel's tiles as they are.
+                    // Replace rebuilds the panel from the items source, as Reset does.
+                    // Move leaves the panel's tiles as they are.
                     case NotifyCollectionChangedAction.Replace:
+                        tileListPanel.OnItemsSourceChanged();
+                        break;
                     case NotifyCollectionChangedAction.Move:
                         break;
                     case NotifyCollectionChangedAction.Remove:
