@@ -100,6 +100,7 @@ namespace Telerik.Windows.Controls
 
         internal void UpdateDropEvents(FrameworkElement target)
         {
+            this.UnhookDropEvents();
             this.dropTarget = target;
             if (this.scrollingSettings.IsEnabled)
             {
