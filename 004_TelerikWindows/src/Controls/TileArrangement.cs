@@ -251,7 +251,7 @@ namespace Telerik.Windows.Controls
                     this.takenSlots.Add(nextColumnPoint, tile);
 
                     // set the last column index
-                    this.LastColumnIndex = column + 1;
+                    this.LastColumnIndex = column + 2;
                 }
             }
 
