@@ -87,8 +87,9 @@ namespace Telerik.Windows.Input.Touch
                     return;
                 }
 
-                // The timers are not stopped here, so a storyboard restarts on each tick until
-                // HidePopup stops the timer.
+                // The timer is stopped here, so the storyboard fills once instead of restarting
+                // on each tick.
+                this.playTapAndMoveAnimationTimer.Stop();
                 this.innerArcStoryboard.Begin();
             };
 
