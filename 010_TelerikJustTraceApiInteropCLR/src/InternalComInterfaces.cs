@@ -22,7 +22,7 @@ namespace Telerik.JustTrace.Api.Interop.CLR
         void GetRuntimeDirectory([Out] [MarshalAs(UnmanagedType.LPWStr)] string pwzBuffer,
         [In] [Out] ulong pcchBuffer);
         void IsLoaded([In] System.IntPtr hndProcess,
-        [Out] [MarshalAs(UnmanagedType.Bool)] bool pbLoaded);
+        [Out] [MarshalAs(UnmanagedType.Bool)] out bool pbLoaded);
         void LoadErrorString([In] int iResourceID,
         [Out] [MarshalAs(UnmanagedType.LPWStr)] string pwzBuffer, [In] [Out] ulong pcchBuffer,
         [In] long iLocaleID);
