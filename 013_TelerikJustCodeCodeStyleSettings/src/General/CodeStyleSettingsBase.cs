@@ -154,6 +154,7 @@ namespace Telerik.JustCode.CodeStyleSettings.General
                 // Read before stepping further, so that o ends up as the parent of the final
                 // member and not the member's value.
                 o = current;
+                property = null;
                 field = o.GetType().GetField(part);
 
                 if (field != null)
