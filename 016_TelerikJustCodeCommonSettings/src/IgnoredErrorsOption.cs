@@ -151,7 +151,12 @@ namespace Telerik.JustCode.CommonSettings
             }
             if (this.GetType() == value.GetType())
             {
-                return this.Value.SequenceEqual(value.Value);
+                return this.Value.Count == value.Value.Count && this.Value.All(pair =>
+                {
+                    IgnoredProblemsSet other;
+                    return value.Value.TryGetValue(pair.Key, out other) &&
+                        (pair.Value == null ? other == null : other != null && pair.Value.SetEquals(other));
+                });
             }
 
             return object.Equals(this.Value, value.Value);

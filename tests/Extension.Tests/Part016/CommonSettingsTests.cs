@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
+using Telerik.JustCode.BaseClassLibraryExtensions;
 using Telerik.JustCode.CommonSettings;
 using Telerik.JustCode.Settings.Collections;
 using Telerik.JustCode.Settings.Options;
@@ -75,6 +77,18 @@ namespace Extension.Tests.Part016
             Assert.True(hints.Equals(hintsRead));
             Assert.False(hintsRead.Value["C#.b"].Value);
             Assert.True(markers.Equals(markersRead));
+        }
+
+        [Fact]
+        public void IgnoredErrorsEqualTheirReloadedCopyUntilASetChanges()
+        {
+            var ignored = new IgnoredErrorsOption { Value = new Dictionary<RelativeFilePath, IgnoredProblemsSet> { { new RelativeFilePath("a.cs", "p.csproj"), new IgnoredProblemsSet { 7, 9 } } } };
+
+            var read = RoundTrip(ignored);
+
+            Assert.True(ignored.Equals(read));
+            read.Value.Values.Single().Add(8);
+            Assert.False(ignored.Equals(read));
         }
 
         [Fact]
