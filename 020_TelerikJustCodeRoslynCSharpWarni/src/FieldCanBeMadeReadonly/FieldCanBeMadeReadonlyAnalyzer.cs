@@ -79,10 +79,9 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.FieldCanBeMadeReadonly
 
         /// <summary>
         /// The node is cast without a check, so the base class must dispatch only field
-        /// declarations here. Because the method is async void, an exception after an await would
-        /// not reach the caller.
+        /// declarations here. The method runs synchronously, so an exception reaches the caller.
         /// </summary>
-        protected override async void AnalyzeNodeCore(SyntaxNode node, SemanticModel semanticModel,
+        protected override void AnalyzeNodeCore(SyntaxNode node, SemanticModel semanticModel,
             Action<DiagnosticDescriptor, Location, string[]> addDiagnostic, System.Threading.CancellationToken cancellationToken)
         {
             var nodeForFix = (FieldDeclarationSyntax)node;
