@@ -81,7 +81,7 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.ImplicitExplicitVariableDeclarat
                     title,
                     async token =>
                     {
-                        var semanticModel = await document.GetSemanticModelAsync(cancellationToken).ConfigureAwait(false);
+                        var semanticModel = await document.GetSemanticModelAsync(token).ConfigureAwait(false);
                         Document result = this.GetNewDocument(document, semanticModel, diagnostic, root, kind, token);
 
                         return result;
