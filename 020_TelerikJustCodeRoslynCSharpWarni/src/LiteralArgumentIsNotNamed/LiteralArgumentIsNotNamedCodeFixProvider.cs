@@ -141,11 +141,19 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.LiteralArgumentIsNotNamed
                 // parameters with two params items gives arguments 0..3, so argument 3 clamps to
                 // index 2.
                 var firstNamedArgument = Math.Min(argument.GetOrdinal(), lastParameterIndex);
+                // A single array (or null) passed for the params parameter binds in normal form and
+                // is named as it stands.
+                var lastArgument = argumentList.Arguments.LastOrDefault();
+                var paramsInNormalForm = lastParameterIndex >= 0 && symbol.Parameters[lastParameterIndex].IsParams
+                    && argumentList.Arguments.Count == symbol.Parameters.Length && !lastArgument.IsNamedArgument()
+                    && symbol.Parameters[lastParameterIndex].Type.Equals(semanticModel.GetTypeInfo(lastArgument.Expression, cancellationToken).ConvertedType);
 
                 var newArguments = new List<ArgumentSyntax>();
                 // Arguments before the chosen one keep their positional form unchanged.
                 newArguments.AddRange(argumentList.Arguments.Take(firstNamedArgument));
-                newArguments.AddRange(this.GetNamedArguments(argumentList, symbol, firstNamedArgument, lastParameterIndex, cancellationToken));
+                newArguments.AddRange(paramsInNormalForm
+                    ? argumentList.Arguments.Skip(firstNamedArgument).Select((a, k) => a.IsNamedArgument() ? a : this.UseNamedArgument(argumentList, symbol.Parameters[firstNamedArgument + k]))
+                    : this.GetNamedArguments(argumentList, symbol, firstNamedArgument, lastParameterIndex, cancellationToken));
                 var newArgumentList = argumentList.WithArguments(SyntaxFactory.SeparatedList(newArguments));
                 
                 // Only the rebuilt argument list is formatted, not the surrounding call.

@@ -91,6 +91,15 @@ namespace Extension.Tests.Part020
                 Assert.Equal("11:         Sum(1, rest: new int[] { 2, 3 });", lines[1]);
             }
         }
+
+        [Fact]
+        public void FixNamesAnArrayPassedForParamsAsItStands()
+        {
+            using (var session = new ConsoleSession("Calls.cs", "class Calls\n{\n    void Sum(int first, params int[] rest) { }\n\n    void Run(int[] values) { Sum(1, values); }\n}\n"))
+            {
+                Assert.Equal(new[] { "fix: Use named argument", "5:     void Run(int[] values) { Sum(first: 1, rest: values); }" }, session.Run("open Calls.cs", "caret 5:34", "fix JustCode_LiteralArgumentIsNotNamedDiagnostic"));
+            }
+        }
     }
 
     public class RedundantThisQualifierTests
