@@ -18,7 +18,7 @@ using Telerik.JustCode.CommonLanguageModel.Data;
 namespace Telerik.JustCode.VS14SpecificIntegration.Colorization
 {
     /// <summary>
-    /// One tagger per text buffer. Colorized spans are built off the UI thread and published as a
+    /// One tagger per view and buffer. Colorized spans are built off the UI thread and published as a
     /// whole new collection, which GetTags reads.
     /// </summary>
     internal sealed class ColorizationTagger : TaggerBase, ITagger<ClassificationTag>

@@ -36,10 +36,11 @@ namespace Telerik.JustCode.VS14SpecificIntegration.Colorization
 
             try
             {
-                // The tagger is stored in the buffer's property bag, so all views of one buffer
-                // share the tagger created with the first view.
-                var singletonProperty = buffer.Properties
+                // The tagger is stored in the view's property bag, keyed by buffer, so each view
+                // of a buffer has its own tagger.
+                var singletonProperty = textView.Properties
                     .GetOrCreateSingletonProperty(
+                    Tuple.Create(typeof(ColorizationTagger), buffer),
                     () => new ColorizationTagger(
                         textView,
                         buffer,
