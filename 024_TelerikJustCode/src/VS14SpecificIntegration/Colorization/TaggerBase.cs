@@ -115,7 +115,7 @@ namespace Telerik.JustCode.VS14SpecificIntegration.Colorization
                     JustCodeApplication.Instance.ServiceContainer.SettingsService != null)
                 {
                     this.settingsService = JustCodeApplication.Instance.ServiceContainer.SettingsService;
-                    this.settingsService.SettingsChanged += (sender, e) => this.OnSettingsChanged();
+                    this.settingsService.SettingsChanged += this.OnSettingsServiceSettingsChanged;
 
                     this.OnSettingsServiceInitialized();
                 }
@@ -139,6 +139,11 @@ namespace Telerik.JustCode.VS14SpecificIntegration.Colorization
 
                 this.initialized = true;
             }
+        }
+
+        private void OnSettingsServiceSettingsChanged(object sender, EventArgs e)
+        {
+            this.OnSettingsChanged();
         }
 
         private void OnApplicationStoped(object sender, EventArgs e)
@@ -167,6 +172,10 @@ namespace Telerik.JustCode.VS14SpecificIntegration.Colorization
                     this.textView.Closed -= this.OnTextViewClosed;
                     JustCodeApplication.Instance.ApplicationStarted -= this.OnApplicationStarted;
                     JustCodeApplication.Instance.ApplicationStoped -= this.OnApplicationStoped;
+                    if (this.settingsService != null)
+                    {
+                        this.settingsService.SettingsChanged -= this.OnSettingsServiceSettingsChanged;
+                    }
                 }
 
                 // Nothing was set up, so there is nothing to cancel or release.
