@@ -80,7 +80,8 @@ namespace Telerik.JustTrace.Api.Data
                 }
 
                 // Then continue adding snapshots till the end or till the endTime is reached.
-                var length = reader.BaseStream.Length;
+                var streamLength = reader.BaseStream.Length;
+                var length = streamLength - (streamLength % reader.GetSize<THeader>());
                 while (reader.BaseStream.Position < length)
                 {
                     var header = this.readHeader(reader);
