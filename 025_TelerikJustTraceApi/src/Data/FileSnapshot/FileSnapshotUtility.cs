@@ -818,7 +818,7 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
                     threadStream.Close();
                 }
                 catch(Exception)
-                { }
+                { throw; }
             }
 
             private void CreateZipFile(string fullpath, string tempDir)
