@@ -53,11 +53,11 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot {
 			this.threadStream = threadStream;
 
 			if (write) {
-				dataLoaderWriter = new BinaryWriter(this.dataLoaderStream);
-				objectGraphWriter = new BinaryWriter(this.objectGraphStream);
-				assemblyMapWriter = new BinaryWriter(this.assemblyMapStream);
-				classMapWriter = new BinaryWriter(this.classMapStream);
-				threadWriter = new BinaryWriter(this.threadStream);
+				dataLoaderWriter = new BinaryWriter(this.dataLoaderStream, Encoding.Unicode);
+				objectGraphWriter = new BinaryWriter(this.objectGraphStream, Encoding.Unicode);
+				assemblyMapWriter = new BinaryWriter(this.assemblyMapStream, Encoding.Unicode);
+				classMapWriter = new BinaryWriter(this.classMapStream, Encoding.Unicode);
+				threadWriter = new BinaryWriter(this.threadStream, Encoding.Unicode);
 			} else {
 				dataLoaderReader = new VersionedBinaryReader(this.dataLoaderStream, Encoding.Unicode, version);
 				objectGraphReader = new VersionedBinaryReader(this.objectGraphStream, Encoding.Unicode, version);
