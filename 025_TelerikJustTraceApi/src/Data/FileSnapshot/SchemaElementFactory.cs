@@ -465,15 +465,21 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
 
             public override void AppendWriteExpressions(Expression writer, Expression member, ICollection<Expression> writes)
             {
-                if (NullIfEmpty == false)
+                Expression count = member.Type.IsArray ? (Expression)Expression.ArrayLength(member) : Expression.Property(member, "Count");
+                Expression isNull = NullIfEmpty ? Expression.Equal(member, Expression.Default(member.Type)) : null;
+                if (isNull != null)
+                    count = Expression.Condition(isNull, Expression.Constant(0), count);
+
                 {
-                    var countWriter = MakePrimitiveWriteExpression(typeof(Int32), writer, Expression.Property(member, "Count"));
+                    var countWriter = MakePrimitiveWriteExpression(typeof(Int32), writer, count);
                     writes.Add(countWriter);
 
                     var iterator = LoopExpression.CreateForEachIterationState(member, false);
                     var container = new List<Expression>();
                     ValueElement.AppendWriteExpressions(writer, iterator.ItemVariable, container);
                     Expression forEach = iterator.ForEach(Expression.Block(container));
+                    if (isNull != null)
+                        forEach = Expression.IfThen(Expression.Not(isNull), forEach);
                     writes.Add(forEach);
                 }
             }
@@ -593,8 +599,11 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
 
             public override void AppendWriteExpressions(Expression writer, Expression member, ICollection<Expression> writes)
             {
-                var countWriter = MakePrimitiveWriteExpression(typeof(Int32), writer, Expression.Property(member, "Count"));
-                writes.Add(countWriter);
+                if (FixedCount == null)
+                {
+                    var countWriter = MakePrimitiveWriteExpression(typeof(Int32), writer, Expression.Property(member, "Count"));
+                    writes.Add(countWriter);
+                }
 
                 var iterator = LoopExpression.CreateForEachIterationState(member, false);
                 var iterationVariable = iterator.ItemVariable;
