@@ -59,7 +59,7 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
                 name = "mscorlib";
             var assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(asm => asm.GetName().Name == name);
             typeName = versionRegex.Replace(typeName, m => "");
-            return assembly.GetType(typeName);
+            return assembly == null ? null : assembly.GetType(typeName);
         }
 
         /// <summary>
