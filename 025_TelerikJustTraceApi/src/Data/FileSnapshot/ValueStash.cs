@@ -100,17 +100,22 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
             }
             else
             {
-                // The typed array is used only when T is exactly its element type. Otherwise the
-                // value is written to objectData at the entry's index.
+                // The typed array is used only when T is exactly its element type. Slots that
+                // live in objectData take the value at the entry's index; other types are rejected.
                 var array = entry.Array as T[];
 
                 if (array != null)
                 {
                     array[entry.DataIndex] = value;
                 }
-                else
+                else if (entry.Array == null)
                 {
                     this.objectData[entry.DataIndex] = value;
+                }
+                else
+                {
+                    var arrayType = entry.Array.GetType().GetElementType();
+                    throw new ArgumentException(string.Format("Wrong type used to store durable member value. Should be '{0}'", arrayType));
                 }
             }
         }
