@@ -134,9 +134,9 @@ namespace Telerik.JustTrace.Api.Data.Memory
                         bool snapshotFinished = ProcessMessage(msgType, lastMsgType, dataFileEndOffset);
 
                         lastMsgType = msgType;
-                        // Progress is recorded after every message, so a partly written snapshot
-                        // can be retried from this position on the next call.
-                        this.FileOffsetActual = reader.BaseStream.Position;
+                        // Progress is recorded after every message; a partly written snapshot
+                        // records its own start, so it is retried whole on the next call.
+                        this.FileOffsetActual = snapshotFinished ? reader.BaseStream.Position : offset.GCStartedOffset;
                         this.FileReadComplete = snapshotFinished;
 
                         if (!snapshotFinished || msgType == MemoryProfilerMessageType.MT_GCFinished)
