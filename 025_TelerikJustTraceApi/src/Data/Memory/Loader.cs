@@ -176,9 +176,9 @@ namespace Telerik.JustTrace.Api.Data.Memory
                         // layouts go into a dictionary.
                         if (layoutBitSize <= 32) // Optimization to store inside the array
                         {
-                            // At least one byte is read here; a layout of zero bits reads no
-                            // bytes, and this index then throws.
-                            uint byte0 = layoutBytes[0];
+                            // A layout of zero bits reads no bytes, so each missing byte is
+                            // taken as zero.
+                            uint byte0 = layoutBytes.Length > 0 ? (uint)layoutBytes[0] : 0;
                             uint byte1 = layoutBytes.Length > 1 ? (uint)layoutBytes[1] : 0;
                             uint byte2 = layoutBytes.Length > 2 ? (uint)layoutBytes[2] : 0;
                             uint byte3 = layoutBytes.Length > 3 ? (uint)layoutBytes[3] : 0;
@@ -526,11 +526,10 @@ namespace Telerik.JustTrace.Api.Data.Memory
 
             int refCount = reader.ReadInt32();
 
-            // Each root is budgeted as two native integers plus two bytes, while
-            // ReadRootReferences reads one id and two bytes. The int multiply here is not widened
-            // to long.
-            curOffset = refCount * (2 * (Is32BitApp() ? 4 : 8) + 2);
-            if (reader.BaseStream.Position + curOffset > length)
+            // Each root is budgeted as one native integer plus two bytes, matching what
+            // ReadRootReferences reads. The multiply is widened to long.
+            long rootsSize = (long)refCount * ((Is32BitApp() ? 4 : 8) + 2);
+            if (reader.BaseStream.Position + rootsSize > length)
             {
                 return ret;
             }
