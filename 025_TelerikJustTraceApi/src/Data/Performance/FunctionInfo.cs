@@ -215,6 +215,10 @@ namespace Telerik.JustTrace.Api.Data.Performance
         public ModuleInfo GetContainingAssemblyModule(IProcessMetadata metadata)
         {
             var manifestModule = this.GetContainingModule(metadata);
+            if (manifestModule == null)
+            {
+                return null;
+            }
             var assemblyId = manifestModule.AssemblyId;
             var assembly = metadata.GetAssemblyById(assemblyId);
             return metadata.Modules[assembly.ManifestModuleId];
