@@ -30,14 +30,16 @@ namespace Telerik.JustTrace.Api.Data
             };
         }
 
-        public static MethodListFileLoader FromSnapshotPart()
+        public static MethodListFileLoader FromSnapshotPart(VersionedBinaryReader methodListReader)
         {
-            return new MethodListFileLoader();
+            var mergedLists = new Dictionary<uint, MethodListEntry>();
+            ReadMethodList(methodListReader, mergedLists);
+            return new MethodListFileLoader { methodList = new List<MethodListEntry>(mergedLists.Values) };
         }
 
         public IList<MethodListEntry> GetMethodList()
         {
-            // Read lazily once and cached. A snapshot-part instance has no path set.
+            // Read lazily once and cached. A snapshot-part instance is read when it is made.
             return methodList ?? (methodList = ReadMethodListFromLiveData());
         }
 

@@ -68,7 +68,7 @@ namespace Telerik.JustTrace.Api.Data
             this.CallTreeLoader = callTreeLoader;
             tree = callTreeLoader.DeserializeCallTreeRoot();
 
-            methodListLoader = MethodListFileLoader.FromSnapshotPart();
+            methodListLoader = MethodListFileLoader.FromSnapshotPart(snapshotStreamingContext.MethodListReader);
 
             threadContextState = ThreadContextState.Get(snapshotStreamingContext.ThreadContextStateReader);
         }
