@@ -164,7 +164,8 @@ namespace Telerik.JustTrace.Api.EventTrace
                 // array fields.
                 if (this.IsArray)
                 {
-                    this.LengthPropertyName = propData.Qualifiers["WmiSizeIs"].Value as string;
+                    var sizeIs = propData.Qualifiers.Cast<QualifierData>().FirstOrDefault(q => q.Name == "WmiSizeIs");
+                    this.LengthPropertyName = sizeIs != null ? sizeIs.Value as string : null;
                 }
             }
 
