@@ -273,6 +273,14 @@ namespace Telerik.JustTrace.Api.Session.Profilers
                         continue;
                     }
 
+                    cdbState = CdbState.None;
+                    stateOutput.Clear();
+                    cdbAssemblies.Clear();
+                    cdbModules.Clear();
+                    cdbMethodTableList.Clear();
+                    cdbMethodTables.Clear();
+                    cdbGcHandles.Clear();
+
                     cdbExitedAbnormally = false;
                     cdbExecutionFinished = new ManualResetEventSlim();
 
@@ -922,7 +930,7 @@ namespace Telerik.JustTrace.Api.Session.Profilers
                 ushort aid = 0;
                 RawAssemblyInfo rai;
                 AssemblyInfo ai;
-                if (cdbModules.TryGetValue(item.Value, out rai) && assemblyMap.TryGetValue(rai, out ai))
+                if (item.Value != null && cdbModules.TryGetValue(item.Value, out rai) && rai != null && assemblyMap.TryGetValue(rai, out ai))
                 {
                     aid = ai.AssemblyId;
                 }
