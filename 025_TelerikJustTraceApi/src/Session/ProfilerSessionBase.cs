@@ -535,7 +535,7 @@ namespace Telerik.JustTrace.Api.Session
     {
       {
         this.StartTime = this.StartTime == default(DateTime) ? startTime : new DateTime(Math.Min(this.StartTime.Ticks, startTime.Ticks));
-        this.EndTime = !this.EndTime.HasValue ? endTime : new DateTime(Math.Max((this.EndTime.Value).Ticks, endTime.Value.Ticks));
+        this.EndTime = !this.EndTime.HasValue ? endTime : !endTime.HasValue ? this.EndTime : new DateTime(Math.Max((this.EndTime.Value).Ticks, endTime.Value.Ticks));
       }
     }
 
