@@ -246,6 +246,7 @@ namespace Telerik.JustTrace.Api.Targets.RuntimeProfiling
                     if (this.IsRunning)
                     {
                         this.Id = this.Process.Id;
+                        this.ProcessName = this.GetProcessName();
                     }
                     break;
                 case "Process":
