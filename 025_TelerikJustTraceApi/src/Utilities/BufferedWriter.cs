@@ -58,6 +58,8 @@ namespace Telerik.JustTrace.Api.Utilities
 
 		public void Flush()
 		{
+			lock (syncObject)
+			{
             // An empty buffer skips the write and the stream flush.
             if (this.dataIndex == 0)
             {
@@ -68,6 +70,7 @@ namespace Telerik.JustTrace.Api.Utilities
 			this.stream.Flush();
 
 			this.dataIndex = 0;
+			}
 		}
 
 		public void Write(byte value)
@@ -157,6 +160,8 @@ namespace Telerik.JustTrace.Api.Utilities
 		/// </summary>
 		public void Write(string value)
 		{
+			lock (syncObject)
+			{
 			byte[] bytes = Encoding.Unicode.GetBytes(value ?? string.Empty);
 			uint length = (uint)bytes.Length;
 			for (; length >= 128; length >>= 7)
@@ -165,6 +170,7 @@ namespace Telerik.JustTrace.Api.Utilities
 			}
 			this.Write((byte)length);
 			this.Write(bytes, 0, bytes.Length);
+			}
 		}
 
 		/// <summary>
@@ -174,8 +180,11 @@ namespace Telerik.JustTrace.Api.Utilities
 		public void WriteNullTerminated(string value)
 		{
 			byte[] bytes = Encoding.Unicode.GetBytes(value ?? string.Empty);
+			lock (syncObject)
+			{
 			this.Write(bytes, 0, bytes.Length);
 			this.Write(BufferedWriter.szNull, 0, BufferedWriter.szNull.Length);
+			}
 		}
 
         public void Write(byte[] buffer, int index, int count)
