@@ -231,7 +231,8 @@ namespace Telerik.JustTrace.Api.Utilities
                         {
                             var programId = (string)userChoiseKey.GetValue("Progid");
                             var pathToHttpHandler = programId + @"\shell\open\command";
-                            key = Registry.ClassesRoot.OpenSubKey(pathToHttpHandler, false);
+                            key = Registry.ClassesRoot.OpenSubKey(pathToHttpHandler, false)
+                                  ?? Registry.ClassesRoot.OpenSubKey(@"http\shell\open\command", false);
                         }
                     }
                     catch
