@@ -140,9 +140,9 @@ namespace Telerik.Windows.Controls.Internal
 
         public bool IsInTheViewport(int index)
         {
-            // Vertical offset is compared even in horizontal orientation, so the horizontal case
-            // relies on the same item-based offsets.
-            return index >= this.scrollingInfo.VerticalOffset && index <= this.scrollingInfo.VerticalOffset + GetVisibleItemsCount() - 1d;
+            // The offset along the stacking orientation is compared, using the same item-based offsets.
+            double offset = this.orientation == Orientation.Vertical ? this.scrollingInfo.VerticalOffset : this.scrollingInfo.HorizontalOffset;
+            return index >= offset && index <= offset + GetVisibleItemsCount() - 1d;
         }
 
         /// <summary>
@@ -165,9 +165,8 @@ namespace Telerik.Windows.Controls.Internal
                     sum += this.PanelHelper.DesiredSizeAt(i).Height;
                 }
 
-                // Reached only when all children fit; the panel size is divided by the total size
-                // of all children, which gives 0 or 1 when they fit in one pass.
-                return (int)(this.PanelHelper.Height / this.PanelHelper.Children.OfType<UIElement>().Sum(element => this.PanelHelper.DesiredSizeAt(this.PanelHelper.Children.IndexOf(element)).Height));
+                // Reached only when all children fit, so every child is counted.
+                return i;
             }
             else
             {
@@ -183,7 +182,7 @@ namespace Telerik.Windows.Controls.Internal
                     sum += this.PanelHelper.DesiredSizeAt(i).Width;
                 }
 
-                return (int)(this.PanelHelper.Width / this.PanelHelper.Children.OfType<UIElement>().Sum(element => this.PanelHelper.DesiredSizeAt(this.PanelHelper.Children.IndexOf(element)).Width));
+                return i;
             }
         }
 
