@@ -145,7 +145,7 @@ namespace Telerik.Windows.Controls.Internal
 
                     if (sum > this.scrollingInfo.ViewportHeight)
                     {
-                        return i - 1;
+                        return i + 1;
                     }
                 }
 
