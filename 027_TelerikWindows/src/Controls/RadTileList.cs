@@ -292,8 +292,8 @@ namespace Telerik.Windows.Controls
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            // The background part must be resolved before offset changes arrive, since
-            // OnHorizontalOffsetChanged reads it without a null check.
+            // The background part is resolved here so that offset changes can shift it;
+            // OnHorizontalOffsetChanged ignores offsets while it is missing.
             this.InitializePanoramaBackground();
 
             this.RegisterTouch();
@@ -380,6 +380,11 @@ namespace Telerik.Windows.Controls
         {
             // Reuses an existing translate transform, or installs one, so the background can be
             // shifted.
+            if (this.panoramaBackgroundContentControl == null)
+            {
+                return;
+            }
+
             TranslateTransform transform = this.panoramaBackgroundContentControl.RenderTransform as TranslateTransform;
             if (transform == null)
             {
