@@ -122,12 +122,16 @@ namespace Telerik.Windows.Controls
 
         internal void OnDragOver(object sender, DragEventArgs args)
         {
+            if (this.DraggedTile == null)
+            {
+                return;
+            }
+
             Point mousePosition = args.GetPosition(this);
             int draggedTileTargetGroupIndex = this.tileArrangement.GetTargetGroupIndex(mousePosition, this.groupSpacing, this.PlaceHolderSide, this.HorizontalOffset);
-            // The group index is used as a position in realizedGroups' enumeration order, so it
-            // only matches the on-screen order while that set enumerates groups in the order they
-            // were added during measure.
-            this.dropTargetGroup = this.realizedGroups.ToList()[draggedTileTargetGroupIndex];
+            // The group index is used as a position in the realized groups sorted by key, which
+            // matches the on-screen order of the groups.
+            this.dropTargetGroup = this.realizedGroups.OrderBy(g => g).ToList()[draggedTileTargetGroupIndex];
 
             // Column is taken relative to the group's left edge: the spacing of every group before
             // it is removed and the scroll offset added back. With a side of 160, spacing of 50
@@ -159,7 +163,7 @@ namespace Telerik.Windows.Controls
             // gap left by the dragged tile.
             foreach (IGrouping<object, Tile> group in this.groups)
             {
-                if (group.Key == this.DraggedTile.Group)
+                if (object.Equals(group.Key, this.DraggedTile.Group))
                 {
                     foreach (var tile in @group.Where(t => t.DisplayIndex >= this.DraggedTile.DisplayIndex))
                     {
@@ -181,10 +185,11 @@ namespace Telerik.Windows.Controls
                 }
             }
 
-            // The dragged tile takes the freed slot, and the arrangement is recomputed with the
+            // The dragged tile takes the freed slot, or the place after the last tile when the
+            // target cell is empty, and the arrangement is recomputed with the
             // dragged flag set. This yields each tile's NewRow and NewColumn, which AnimateTiles
             // compares against its current Row and Column.
-            this.DraggedTile.DisplayIndex = oldDisplayIndex;
+            this.DraggedTile.DisplayIndex = oldDisplayIndex ?? this.ChildrenOfType<Tile>().Max(t => t.DisplayIndex) + 1;
             this.DraggedTile.Group = this.dropTargetGroup;
             this.tileArrangement.DistributeTiles(this.lastAvailableSize, this.ChildrenOfType<Tile>(), this.PlaceHolderSide, true);
             this.AnimateTiles(this.ChildrenOfType<Tile>());
@@ -197,6 +202,11 @@ namespace Telerik.Windows.Controls
 
         internal void FinalizeReordering()
         {
+            if (this.DraggedTile == null)
+            {
+                return;
+            }
+
             // Clearing the cached grouping makes the next measure regroup the tiles with their
             // updated groups and display indices.
             this.groups = null;
@@ -486,7 +496,7 @@ namespace Telerik.Windows.Controls
         private void AddTilesToVisualTree()
         {
             this.lastDisplayIndex = 0;
-            IEnumerable<Tile> tiles = this.Owner.Items.OfType<Tile>();
+            IEnumerable<Tile> tiles = this.Owner.Items.OfType<Tile>().Concat(this.Children.OfType<Tile>());
 
             // Max over a sequence of int? returns null when the sequence is empty or every value
             // is null, so an empty list starts numbering at 0.
@@ -610,7 +620,7 @@ namespace Telerik.Windows.Controls
         private void ArrangeGroupOverlays(Size finalSize)
         {
             double groupOffset = 0;
-            foreach (var groupKey in this.realizedGroups)
+            foreach (var groupKey in this.realizedGroups.OrderBy(g => g))
             {
                 Rect groupRectangle = this.tileArrangement.GetPlacementRectangle(groupKey);
 
@@ -901,9 +911,13 @@ namespace Telerik.Windows.Controls
         internal void OnItemsSourceChanged()
         {
             this.groups = null;
-            // Tiles are removed as a count starting at index 0, which assumes they come first
-            // among the children, ahead of the group headers.
-            this.RemoveInternalChildRange(0, this.Children.OfType<Tile>().Count());
+            // All children, tiles and group headers alike, are removed and the realized state is
+            // cleared, so the new items are realized from scratch.
+            this.RemoveInternalChildRange(0, this.InternalChildren.Count);
+            this.realizedItems.Clear();
+            this.realizedGroups.Clear();
+            this.realizedGroupVisuals.Clear();
+            this.DataItems.Clear();
             this.InvalidateMeasure();
             this.InvalidateArrange();
         }
