@@ -415,9 +415,8 @@ namespace Telerik.Windows.Controls.Map
                         }
                     }
 
-                    // An item in a DynamicLayer is moved rather than arranged; this assumes
-                    // NewValue is a Location, so a change of another property reaching this point
-                    // would fail the cast.
+                    // An item in a DynamicLayer is moved rather than arranged: to the new Location,
+                    // or, when another attached property changed, to where it stands now.
                     DynamicLayer dynamicLayer = element.GetParent<DynamicLayer>();
                     if (dynamicLayer != null)
                     {
@@ -426,11 +425,11 @@ namespace Telerik.Windows.Controls.Map
                         presenter = ParentOfType<ContentPresenter, DynamicLayer>(element);
                         if (presenter != null)
                         {
-                            dynamicLayer.MoveItem(presenter, (Location)eventArgs.NewValue);
+                            dynamicLayer.MoveItem(presenter, eventArgs.Property == LocationProperty ? GetLocation(element) : MapMathHelper.GetLocationFromContentPresenter(presenter));
                         }
                         else
                         {
-                            dynamicLayer.MoveItem(element, (Location)eventArgs.NewValue);
+                            dynamicLayer.MoveItem(element, GetLocation(element));
                         }
                     }
                 }
