@@ -108,6 +108,7 @@ namespace Telerik.Windows.Controls.Map
         /// </summary>
         public virtual void Dispose()
         {
+            this.DetachLayoutUpdated();
             this.Item = null;
             this.ParentCell = null;
         }
@@ -214,6 +215,18 @@ namespace Telerik.Windows.Controls.Map
                         element.RenderTransform = new MatrixTransform { Matrix = Matrix.Identity };
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Drops a pending position update; the layer calls this before it takes the container away.
+        /// </summary>
+        internal void DetachLayoutUpdated()
+        {
+            FrameworkElement element = this.Container as FrameworkElement;
+            if (element != null)
+            {
+                element.LayoutUpdated -= this.ItemLayoutUpdated;
             }
         }
 

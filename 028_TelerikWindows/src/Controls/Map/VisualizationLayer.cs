@@ -2650,6 +2650,7 @@ namespace Telerik.Windows.Controls.Map
 
             this.ClearItemContainer(info);
             VisualizationLayer.UnlinkContainerFromItem(info);
+            info.DetachLayoutUpdated();
             info.Container = null;
 
             if (shapeData != null)
