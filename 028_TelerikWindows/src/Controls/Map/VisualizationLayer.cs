@@ -2341,10 +2341,11 @@ namespace Telerik.Windows.Controls.Map
                 {
                     int zoomLevel = this.MapControl == null ? -1 : this.MapControl.ZoomLevel;
                     LocationRect region = e.Region;
-                    // The zoom band is half-open: [MinZoom, MaxZoom). With no map, zoomLevel is
-                    // -1, so the test fails for any non-negative MinZoom.
+                    // The zoom band is half-open: [MinZoom, MaxZoom), except that the map's
+                    // maximum zoom is included when it is the band's MaxZoom. With no map,
+                    // zoomLevel is -1, so the test fails for any non-negative MinZoom.
                     if (zoomLevel >= e.MinZoom
-                        && zoomLevel < e.MaxZoom
+                        && (zoomLevel < e.MaxZoom || (this.MapControl != null && zoomLevel == this.MapControl.MaxZoomLevel && zoomLevel == e.MaxZoom))
                         && rect.Intersect(region))
                     {
                         correctRegion = true;
@@ -3391,7 +3392,12 @@ namespace Telerik.Windows.Controls.Map
 
                 if (!changedState)
                 {
-                    Thread.Sleep(this.updateSleepTime);
+                    if (resetThread.WaitOne(this.updateSleepTime))
+                    {
+                        exitThread = true;
+                        break;
+                    }
+
                     continue;
                 }
 
