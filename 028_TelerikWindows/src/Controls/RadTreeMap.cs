@@ -248,7 +248,7 @@ namespace Telerik.Windows.Controls
             selectDescriptors.ProjectedType = typeof(HierarchicalData);
             // The query is lazy, so it is enumerated twice: once by AddRange and once by the loop
             // below. Both passes read the same definitions.
-            var descriptors = this.TypeDefinitions.SelectMany(typeDefinition => typeDefinition.SelectDescriptors);
+            var descriptors = (this.TypeDefinitions ?? new TypeDefinitionCollection()).SelectMany(typeDefinition => typeDefinition.SelectDescriptors);
             selectDescriptors.AddRange(descriptors);
 
             // Use the same collection instance as SelectDescriptors for all hierarchical select descriptors
