@@ -44,7 +44,7 @@ namespace Telerik.Windows.Controls.Sparklines
             Size measureResult = base.MeasureOverride(availableSize);
 
             var sparklines = this.GetVisualParent<RadColumnSparkline>();
-            if (sparklines == null)
+            if (sparklines == null || this.DataPointsCount == 0)
             {
                 return measureResult;
             }
@@ -54,8 +54,8 @@ namespace Telerik.Windows.Controls.Sparklines
             // the zoomed width; with ZoomFactor 2 and 10 points on 200 px, a slot is 40 px wide.
             double actualLayoutWidth = availableSize.Width * this.ZoomFactor;
             int pointsRange = this.DataPointsCount;
-            // Unlike the arrange pass, nothing here returns early on a zero count, so the division
-            // yields infinity or NaN widths when DataPointsCount is 0.
+            // As in the arrange pass, the early return on a zero count keeps the division from
+            // yielding infinity or NaN widths.
             double dataPointWidth = actualLayoutWidth / pointsRange;
 
             // ColumnWidthPercent is a fraction, not a percentage: 0.9 of a 40 px slot gives a 36
