@@ -194,9 +194,8 @@ namespace Telerik.Windows.Controls.Sparklines
             {
                 if (!this.yValueCached)
                 {
-                    // Reading YValue refills the cache and sets isEmpty itself; the result
-                    // assigned here comes from the value after any zero substitution.
-                    this.isEmpty = CheckIsEmpty(this.YValue);
+                    // Reading YValue refills the cache and sets isEmpty itself.
+                    var yValue = this.YValue;
                 }
 
                 return this.isEmpty;
