@@ -19,9 +19,9 @@ namespace Telerik.Windows.Controls.Sparklines
 
         private void ReScaleTopBottomPoints()
         {
-            double rangeCenter = 0;
+            double rangeCenter = 0.5;
             // A null YValue matches none of these branches and leaves the bar at the centre line,
-            // because rangeCenter stays 0 and is clamped to 0.5 below.
+            // because rangeCenter stays 0.5, the same as the centre line below.
             if (this.YValue > 0 && this.YValue.HasValue)
             {
                 // When all values are equal the scale cannot be used, so a positive bar is drawn
