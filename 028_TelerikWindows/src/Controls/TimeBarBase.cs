@@ -985,6 +985,15 @@ namespace Telerik.Windows.Controls
         /// <param name="e">The event data.</param>
         protected virtual void OnSliderSelectionChanged(object sender, RadRoutedEventArgs e)
         {
+            // Slider selection values are in ticks, matching how VisiblePeriod is written to
+            // the slider.
+            var selection = (sender as RadSlider).Selection;
+
+            var start = selection.Start.ToDateTime();
+            var end = selection.End.ToDateTime();
+
+            this.ActualVisiblePeriodRange = new SelectionRange<DateTime>(start, end);
+
             // This is the selection change that OnVisiblePeriodPropertyChanged just pushed into
             // the slider, so it is not fed back into VisiblePeriod.
             if (this.isCoercingVisiblePeriod)
@@ -997,13 +1006,6 @@ namespace Telerik.Windows.Controls
             // initialization ends.
             if (this.IsInitialized && !this.visibleRangeNotificationsSuspended)
             {
-                // Slider selection values are in ticks, matching how VisiblePeriod is written to
-                // the slider.
-                var selection = (sender as RadSlider).Selection;
-
-                var start = selection.Start.ToDateTime();
-                var end = selection.End.ToDateTime();
-
                 this.UpdateVisibleRange(new SelectionRange<DateTime>(start, end));
             }
             else
