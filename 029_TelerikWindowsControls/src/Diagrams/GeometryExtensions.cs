@@ -327,8 +327,8 @@ namespace Telerik.Windows.Controls.Diagrams
                     else
                     {
                         tagentGamma = Math.Abs(tagentGamma);
-                        double yf = targetPoint.Y + sng * rectGeometry.Rect.Width / 2,
-                               xf = targetPoint.X - sng * rectGeometry.Rect.Width / (tagentGamma * 2);
+                        double yf = targetPoint.Y + sng * rectGeometry.Rect.Height / 2,
+                               xf = targetPoint.X - sng * rectGeometry.Rect.Height / (tagentGamma * 2);
                         newEndPoint = new Point(xf, yf);
                     }
                 }
@@ -342,8 +342,8 @@ namespace Telerik.Windows.Controls.Diagrams
                     }
                     else
                     {
-                        double yf = targetPoint.Y - sng * rectGeometry.Rect.Width / 2,
-                               xf = targetPoint.X - sng * rectGeometry.Rect.Width / (tagentGamma * 2);
+                        double yf = targetPoint.Y - sng * rectGeometry.Rect.Height / 2,
+                               xf = targetPoint.X - sng * rectGeometry.Rect.Height / (tagentGamma * 2);
                         newEndPoint = new Point(xf, yf);
                     }
                 }
@@ -1462,8 +1462,13 @@ namespace Telerik.Windows.Controls.Diagrams
                         if (childGroup == null)
                         {
                             // A child that is already a PathGeometry comes back as the same
-                            // instance, so its figures are moved out of it, not copied.
+                            // instance, so it is copied first and the copy's figures are moved.
                             PathGeometry pathGeometry = value.AsPathGeometry();
+                            PathGeometry source = pathGeometry;
+                            if (pathGeometry != null && ReferenceEquals(pathGeometry, value))
+                            {
+                                pathGeometry = pathGeometry.CloneCustomGeometry();
+                            }
                             if (pathGeometry != null)
                             {
                                 // Removing from the back keeps the remaining indices valid. A
@@ -1471,6 +1476,7 @@ namespace Telerik.Windows.Controls.Diagrams
                                 for (int i = pathGeometry.Figures.Count - 1; i >= 0; i--)
                                 {
                                     PathFigure figure = pathGeometry.Figures[i];
+                                    figure.IsFilled = source.Figures[i].IsFilled;
                                     pathGeometry.Figures.RemoveAt(i);
                                     result.Figures.Add(figure);
                                 }
