@@ -50,9 +50,9 @@ namespace Telerik.Windows.Controls.Diagrams
                 return geometry.ToString(CultureInfo.InvariantCulture);
             }
             
-            // Anything that is not one of the four types above arrives as null from the cast, so
-            // ParseBack is only well defined for PathGeometry.
-            return ParseBack(geometry as PathGeometry);
+            // Anything that is not one of the four types above and not a PathGeometry is converted
+            // to a PathGeometry first, so ParseBack always receives a PathGeometry.
+            return ParseBack(geometry as PathGeometry ?? PathGeometry.CreateFromGeometry(geometry));
         }
 
         /// <summary>
@@ -120,14 +120,16 @@ namespace Telerik.Windows.Controls.Diagrams
             string[] parsedValues = path.Split(new char[] { '(', ')' }, StringSplitOptions.RemoveEmptyEntries);
             EllipseGeometry geometry = new EllipseGeometry
             {
-                RadiusX = System.Convert.ToDouble(parsedValues[1], CultureInfo.InvariantCulture), RadiusY = System.Convert.ToDouble(parsedValues[2], CultureInfo.InvariantCulture)
+                RadiusX = System.Convert.ToDouble(parsedValues[1], CultureInfo.CurrentCulture), RadiusY = System.Convert.ToDouble(parsedValues[2], CultureInfo.CurrentCulture)
             };
-            // A center that Utils.ToPoint cannot read leaves the default center in place and does
-            // not fail.
-            var center = Utils.ToPoint(parsedValues[3]);
-            if (center != null)
+            // The center was written by Point.ToString in the current culture, so it is read back
+            // with it. A center that cannot be read leaves the default center in place.
+            string[] center = parsedValues[3].Split(GetNumericListSeparator(CultureInfo.CurrentCulture));
+            double x, y;
+            if (center.Length >= 2 && double.TryParse(center[0], NumberStyles.Any, CultureInfo.CurrentCulture, out x) &&
+                double.TryParse(center[1], NumberStyles.Any, CultureInfo.CurrentCulture, out y))
             {
-                geometry.Center = center.Value;
+                geometry.Center = new Point(x, y);
             }
             return geometry;
         }
@@ -143,11 +145,11 @@ namespace Telerik.Windows.Controls.Diagrams
             // radius Y in that order.
             string values = path.Substring(2);
 
-            // The separator is picked from the current culture, as in ParseRectGeometryBack, while
-            // each number is read with the invariant culture.
+            // The separator is picked from the current culture, as in ParseRectGeometryBack, and
+            // each number is read with the current culture as well.
             string[] parsedValues = values.Split(new char[] { GetNumericListSeparator(CultureInfo.CurrentCulture) });
 
-            IFormatProvider culture = CultureInfo.InvariantCulture;
+            IFormatProvider culture = CultureInfo.CurrentCulture;
             RectangleGeometry geometry = new RectangleGeometry
             {
                 RadiusX = System.Convert.ToDouble(parsedValues[4], culture), RadiusY = Convert.ToDouble(parsedValues[5], culture)
@@ -276,8 +278,8 @@ namespace Telerik.Windows.Controls.Diagrams
 
         private static string ParseEllipseGeometryBack(EllipseGeometry ellipseGeometry)
         {
-            // The numbers use the current culture, while GetEllipseGeometry reads the radii with
-            // the invariant culture.
+            // The numbers use the current culture, which GetEllipseGeometry also uses to read them
+            // back.
             return string.Format("E:({0})({1})({2})",
                                  ellipseGeometry.RadiusX,
                                  ellipseGeometry.RadiusY,
