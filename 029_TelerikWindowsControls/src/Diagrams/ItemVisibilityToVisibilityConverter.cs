@@ -42,10 +42,10 @@ namespace Telerik.Windows.Controls.Diagrams
                         return Visibility.Visible;
                     case ItemVisibility.Hide:
                         return Visibility.Collapsed;
-                    // Collapsed also takes the element out of layout and hit testing, so this
-                    // value converts exactly like Hide.
+                    // The element stays in layout and hit testing; only Visible keeps it hit testable,
+                    // so this value does not convert like Hide.
                     case ItemVisibility.InvisibleButHitTestable:
-                        return Visibility.Collapsed;
+                        return Visibility.Visible;
                 }
             }
 
