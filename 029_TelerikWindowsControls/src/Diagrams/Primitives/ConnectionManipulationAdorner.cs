@@ -155,6 +155,7 @@ namespace Telerik.Windows.Controls.Diagrams.Primitives
 
             if (connection == null)
             {
+                this.IsConnectionAdornerActive = false;
                 this.Clear();
                 if (this.connectionManipulationPointsSurface != null)
                 {
@@ -225,7 +226,7 @@ namespace Telerik.Windows.Controls.Diagrams.Primitives
 
                 // Only curved connections take their Bezier handles from ConnectionPoints 0 and 1.
                 // Other types set the handles to the end points.
-                bool isConnectionBezier = this.ActiveConnection.ConnectionType == ConnectionType.Curved;
+                bool isConnectionBezier = this.ActiveConnection.ConnectionType == ConnectionType.Curved && this.ActiveConnection.ConnectionPoints.Count >= 2;
 
                 this.StartBezierPoint = isConnectionBezier ? this.ActiveConnection.ConnectionPoints[0] : this.StartPoint;
                 this.EndBezierPoint = isConnectionBezier ? this.ActiveConnection.ConnectionPoints[1] : this.EndPoint;
