@@ -270,7 +270,11 @@ namespace Telerik.Windows.Controls.Diagrams.Primitives
 
             // Styling is applied after either tool branch, including for other tools. The cast
             // result is null when the shape is not a RadDiagramShape.
-            SetDrawingAdornerPropertiesToShape(e.Shape as RadDiagramShape, drawingModification);
+            var diagramShape = e.Shape as RadDiagramShape;
+            if (diagramShape != null)
+            {
+                SetDrawingAdornerPropertiesToShape(diagramShape, drawingModification);
+            }
         }
 
         private void SetHandlesGeometries(System.Collections.Generic.IEnumerable<DrawingToolSegment> segments, bool isDrawingCompleted)
