@@ -91,6 +91,11 @@ namespace Telerik.Windows.Controls.Diagrams
                 // The loop ends at the top of the container chain, where the parent is null.
                 while (true)
                 {
+                    if (item1Parent.Contains(item2))
+                    {
+                        return item1Parent;
+                    }
+
                     var parent = getParentContainer(item1Parent);
                     
                     if (parent == null)
