@@ -281,6 +281,7 @@ namespace Telerik.Windows.Controls
             {
                 Point transformed = this.Diagram.transformationService.TransformToOriginal(position);
                 this.Diagram.controller.MouseDown(new PointerArgs(position, transformed));
+                this.lastMousePosition = position;
             }
 
             public override void TapMove(Point position)
@@ -293,8 +294,7 @@ namespace Telerik.Windows.Controls
 
             public override void TapUp()
             {
-                // If no move happened since the tap down, this uses the last point stored by an
-                // earlier gesture, or (0,0).
+                // If no move happened since the tap down, this uses the tap down point.
                 Point transformed = this.Diagram.transformationService.TransformToOriginal(this.lastMousePosition);
                 this.Diagram.controller.MouseUp(new PointerArgs(this.lastMousePosition, transformed));
             }
