@@ -769,6 +769,13 @@ namespace Telerik.Windows.Controls
                 oldValue.CollectionChanged -= container.OnItemsSourceCollectionChanged;
             }
 
+            if (e.OldValue != null)
+            {
+                container.isInnerChange = true;
+                container.Items.Clear();
+                container.isInnerChange = false;
+            }
+
             var newValue = e.NewValue as INotifyCollectionChanged;
             if (newValue != null)
             {
