@@ -49,7 +49,7 @@ namespace Telerik.Windows.Automation.Peers
         {
             get
             {
-                return double.PositiveInfinity;
+                return ScrollPatternIdentifiers.NoScroll;
             }
         }
 
@@ -79,7 +79,7 @@ namespace Telerik.Windows.Automation.Peers
         {
             get
             {
-                return double.PositiveInfinity;
+                return ScrollPatternIdentifiers.NoScroll;
             }
         }
 
