@@ -66,7 +66,13 @@ namespace Telerik.Windows.Automation.Peers
         {
             get
             {
-                return this.ProviderFromPeer(this);
+                if (this.Diagram == null)
+                {
+                    return null;
+                }
+
+                AutomationPeer diagramPeer = UIElementAutomationPeer.CreatePeerForElement(this.Diagram);
+                return diagramPeer != null ? this.ProviderFromPeer(diagramPeer) : null;
             }
         }
 
