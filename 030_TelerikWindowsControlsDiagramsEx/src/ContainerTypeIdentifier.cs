@@ -31,17 +31,16 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
         }
 
         /// <summary>
-        /// The left operand is dereferenced, so comparing with a null identifier on the left
-        /// throws.
+        /// Two null identifiers are equal; a null identifier never equals a non-null one.
         /// </summary>
         public static bool operator ==(ContainerTypeIdentifier left, ContainerTypeIdentifier right)
         {
-            return left.Equals(right);
+            return object.ReferenceEquals(left, null) ? object.ReferenceEquals(right, null) : left.Equals(right);
         }
 
         public static bool operator !=(ContainerTypeIdentifier left, ContainerTypeIdentifier right)
         {
-            return !left.Equals(right);
+            return !(left == right);
         }
 
         public UIElement Create()
