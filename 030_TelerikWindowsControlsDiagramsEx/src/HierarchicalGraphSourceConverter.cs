@@ -26,7 +26,6 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
             // A new graph source is built on every call. A null or non-enumerable value yields an
             // empty one.
             var graphSource = new GraphSourceBase<HierarchicalNodeViewModel, LinkViewModelBase<HierarchicalNodeViewModel>>();
-            using (graphSource)
             {
                 IEnumerable nodesCollection = value as IEnumerable;
                 if (nodesCollection != null)
@@ -54,12 +53,11 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
         /// </summary>
         private void PopulateGraphSource(HierarchicalNodeViewModel node, GraphSourceBase<HierarchicalNodeViewModel, LinkViewModelBase<HierarchicalNodeViewModel>> graphSource)
         {
-            using (graphSource)
             {
                 graphSource.AddNode(node);
                 foreach (HierarchicalNodeViewModel child in node.Children)
                 {
-                    using (LinkViewModelBase<HierarchicalNodeViewModel> link = new LinkViewModelBase<HierarchicalNodeViewModel>(node, child))
+                    LinkViewModelBase<HierarchicalNodeViewModel> link = new LinkViewModelBase<HierarchicalNodeViewModel>(node, child);
                     {
                         graphSource.AddLink(link);
                         this.PopulateGraphSource(child, graphSource);
