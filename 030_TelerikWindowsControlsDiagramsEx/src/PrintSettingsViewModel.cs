@@ -162,10 +162,10 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
                 // default printer or the printer's capabilities could not be read.
                 Size size = Size.Empty;
 
-                if (SelectedPageSize != null)
+                if (SelectedPageSize != null && SelectedPageSize.Width.HasValue && SelectedPageSize.Height.HasValue)
                 {
-                    // A dimension the printer does not report falls back to the matching
-                    // Size.Empty dimension instead of throwing.
+                    // A size with a dimension the printer does not report leaves the result as
+                    // Size.Empty instead of throwing.
                     double width = SelectedPageSize.Width ?? Size.Empty.Width;
                     double height = SelectedPageSize.Height ?? Size.Empty.Height;
 
