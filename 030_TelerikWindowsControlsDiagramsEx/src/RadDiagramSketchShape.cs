@@ -17,7 +17,7 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
         public override SerializationInfo Serialize()
         {
             var serializationInfo = base.Serialize();
-            // The IsSketchy key is written only when true, and Deserialize treats a missing key as
+            // The IsSketchy key is always written, and Deserialize treats a missing key as
             // "leave unchanged".
             var isSketchy = SketchGeometryEffect.GetIsSketchy(this);
             if (isSketchy)
@@ -29,6 +29,7 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
             }
             else
             {
+                serializationInfo["IsSketchy"] = false;
                 serializationInfo["Geometry"] = GeometryParser.GetString(this.Geometry);
             }
             return serializationInfo;
@@ -42,7 +43,7 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
         {
             base.Deserialize(info);
 
-            // Old or non-sketchy data has no IsSketchy key, so the attached property is not
+            // Old data has no IsSketchy key, so the attached property is not
             // touched.
             if (info["IsSketchy"] != null)
             {
