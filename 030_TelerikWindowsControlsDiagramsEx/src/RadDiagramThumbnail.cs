@@ -441,6 +441,10 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
         protected override void OnMouseWheel(MouseWheelEventArgs e)
         {
             base.OnMouseWheel(e);
+            if (this.Diagram == null)
+            {
+                return;
+            }
 
             Point currentPosition = e.GetPosition(this.viewportRectangle);
             // The pointer position inside the frame is scaled by the ratio of diagram size to
