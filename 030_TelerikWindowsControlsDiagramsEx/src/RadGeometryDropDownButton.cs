@@ -235,8 +235,8 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
             {
                 double dropDownWidth = base.DropDownWidth;
                 // A NaN or infinite DropDownWidth cannot be used in the arithmetic, so the popup's
-                // rendered ActualWidth is used instead.
-                double horizontalOffset = Utils.IsNanOrInfinity(dropDownWidth) ? this.popup.ActualWidth : dropDownWidth;
+                // child's rendered ActualWidth is used instead.
+                double horizontalOffset = Utils.IsNanOrInfinity(dropDownWidth) ? ((FrameworkElement)this.popup.Child).ActualWidth : dropDownWidth;
                 this.DropDownPopupHorizontalOffset = (base.ActualWidth - horizontalOffset) / 2.0;
             }
         }
