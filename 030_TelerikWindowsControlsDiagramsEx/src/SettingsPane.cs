@@ -54,8 +54,8 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
             null);
 
         /// <summary>
-        /// Selection items captured before the template supplies a view; they are handed to the
-        /// view in OnApplyTemplate and never updated afterwards from this field.
+        /// Selection items from the latest activation; they are handed to the view in
+        /// OnApplyTemplate and again whenever new items arrive.
         /// </summary>
         private IEnumerable<IDiagramItem> contextItems;
 
@@ -277,11 +277,11 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
         protected override void OnDiagramAdditionalContentActivated(object sender, AdditionalContentActivatedEventArgs e)
         {
             base.OnDiagramAdditionalContentActivated(sender, e);
-            // Items are stored only while no view exists; after that this handler leaves the
-            // stored items unchanged.
-            if (e != null && this.settingsPaneView == null)
+            // Items are stored and pushed to the view when one exists.
+            if (e != null)
             {
                 this.contextItems = e.ContextItems;
+                this.SetSettingsPaneViewContextItems(this.contextItems);
             }
         }
 
