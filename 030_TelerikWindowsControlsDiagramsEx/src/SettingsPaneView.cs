@@ -197,6 +197,7 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
                 {
                     this.contextItems = value;
                     this.ResolveCurrentItemType();
+                    this.UpdateEditorValues();
                 }
             }
         }
@@ -451,7 +452,7 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
 
             if (newValue)
             {
-                // Editors are refreshed only on activation, so they show the current selection
+                // Editors are refreshed on activation, so they show the current selection
                 // when the pane appears.
                 this.UpdateEditorValues();
             }
