@@ -86,7 +86,7 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
                 if (path != null)
                 {
                     sketchGeometry = GetSketchGeometry(path);
-                    originalGeometry = path.Data.Clone();
+                    originalGeometry = path.Data != null ? path.Data.Clone() : null;
                     setGeometry = g => path.Data = g;
                 }
             }
@@ -105,11 +105,13 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
 
                 // Freezing makes the sketched geometry read-only before it is assigned.
                 sketchGeometry.Freeze();
+                if (shape != null) shape.GeometryChanged -= ShapeGeometryChanged;
                 setGeometry(sketchGeometry);
 
                 // An element sketched twice overwrites its entry, so the stored original becomes
                 // the already sketched geometry.
                 originalGeometries[source] = originalGeometry;
+                if (shape != null) shape.GeometryChanged += ShapeGeometryChanged;
             }
         }
 
@@ -123,7 +125,7 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
             bool handled = false;
             if (shape != null)
             {
-                // Detached on every unsketch, although no handler in this class attaches it.
+                // Detached on every unsketch, so restoring the original does not sketch it again.
                 shape.GeometryChanged -= ShapeGeometryChanged;
                 if (originalGeometries.ContainsKey(shape))
                 {
@@ -173,9 +175,9 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
             bool isSketchy = SketchGeometryEffect.GetIsSketchy(shape);
             if (isSketchy)
             {
-                // Unsketching first drops the stale original so the new geometry is the one stored
+                // Dropping the stale original first means the new geometry is the one stored
                 // and sketched.
-                Unsketch(shape);
+                originalGeometries.Remove(shape);
                 Sketch(shape);
             }
         }
@@ -186,6 +188,7 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
             if (source != null)
             {
                 bool newValue = (bool)args.NewValue;
+                source.SizeChanged -= ElementSizeChanged;
                 if (newValue)
                 {
                     // A zero-sized element is not yet laid out, so sketching waits for its first
