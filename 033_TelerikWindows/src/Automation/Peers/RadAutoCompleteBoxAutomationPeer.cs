@@ -145,9 +145,14 @@ namespace Telerik.Windows.Automation.Peers
 
             foreach (var item in selectedItems)
             {
-                // The container is matched by DataContext, so an item with no realized container
-                // passes null to CreatePeerForElement.
+                // The container is matched by DataContext; an item with no realized container is
+                // skipped.
                 var container = this.GetContainerFromItem(item);
+                if (container == null)
+                {
+                    continue;
+                }
+
                 var containerPeer = UIElementAutomationPeer.CreatePeerForElement(container);
                 var providerSimple = this.ProviderFromPeer(containerPeer);
                 result.Add(providerSimple);
@@ -166,7 +171,8 @@ namespace Telerik.Windows.Automation.Peers
             // selected; with no match nothing changes.
             foreach (var item in this.AutoCompleteOwner.ItemsSource)
             {
-                var valueAsString = this.textRetriever.GetValue(item).ToString();
+                var itemValue = this.textRetriever.GetValue(item);
+                var valueAsString = itemValue != null ? itemValue.ToString() : null;
 
                 if (valueAsString == value)
                 {
