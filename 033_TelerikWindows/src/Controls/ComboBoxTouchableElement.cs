@@ -8,7 +8,6 @@ namespace Telerik.Windows.Controls
 {
     internal class ComboBoxTouchableElement : TouchableElementBase
     {
-        private double initialOffset;
         private double newOffset;
 
         /// <summary>
@@ -102,14 +101,9 @@ namespace Telerik.Windows.Controls
 
         public override void ScrollToVerticalOffset(double offset)
         {
-            // Zero marks the base as unset. A first call with 30 fixes the base at 30 and scrolls
-            // to 60, and a later call with 10 scrolls to 40.
-            if (this.initialOffset == 0)
-            {
-                this.initialOffset = offset;
-            }
-
-            this.newOffset = this.initialOffset + offset;
+            // The offset is the target itself: the swipe handler already adds the offset it read
+            // when the swipe started.
+            this.newOffset = offset;
             // Targets past the extent height are capped at the extent height.
             this.newOffset = this.newOffset > this.ScrollViewer.ExtentHeight ? this.ScrollViewer.ExtentHeight : this.newOffset;
 
