@@ -308,7 +308,7 @@ namespace Telerik.Windows.Controls
             {
                 // This writes the property's own new value back to itself and then refreshes the
                 // panel.
-                colorPalettePicker.PaletteColumnsCount = (int)e.NewValue;
+                colorPalettePicker.SetCurrentValue(PaletteColumnsCountProperty, (int)e.NewValue);
                 colorPalettePicker.SetItemsPanel();
             }
         }
@@ -318,7 +318,7 @@ namespace Telerik.Windows.Controls
             RadColorPaletteView palettePicker = d as RadColorPaletteView;
             if (palettePicker != null)
             {
-                palettePicker.PaletteOrientation = (Orientation)e.NewValue;
+                palettePicker.SetCurrentValue(PaletteOrientationProperty, (Orientation)e.NewValue);
                 palettePicker.SetItemsPanel();
             }
         }
