@@ -921,7 +921,10 @@ namespace Telerik.Windows.Controls
                     if (selectedColor == null || selectedColor.Value != this.SelectedColor)
                     {
                         this.SelectedItem = null;
-                        this.ClearSelectionFromOtherPallettes(this.RecentColorsPalettesView);
+                        if (this.MainPalettesView != null)
+                        {
+                            this.ClearSelectionFromOtherPallettes(this.RecentColorsPalettesView);
+                        }
                     }
                 }
 
@@ -1096,6 +1099,11 @@ namespace Telerik.Windows.Controls
                 if (rcs.HeaderPalettesView != null)
                 {
                     rcs.HeaderPalettesView.Visibility = (Visibility)e.NewValue;
+                    rcs.HeaderPalettesView.SelectionChanged -= rcs.PaletteViewSelectedItemChanged;
+                    if ((Visibility)e.NewValue == Visibility.Visible)
+                    {
+                        rcs.HeaderPalettesView.SelectionChanged += rcs.PaletteViewSelectedItemChanged;
+                    }
                 }
             }
         }
@@ -1111,6 +1119,11 @@ namespace Telerik.Windows.Controls
                     // This assumes the StandardPaletteBorder part exists whenever the standard
                     // palette view does.
                     rcs.standardPaletteBorder.Visibility = (Visibility)e.NewValue;
+                    rcs.StandartPalettesView.SelectionChanged -= rcs.PaletteViewSelectedItemChanged;
+                    if ((Visibility)e.NewValue == Visibility.Visible)
+                    {
+                        rcs.StandartPalettesView.SelectionChanged += rcs.PaletteViewSelectedItemChanged;
+                    }
                 }
             }
         }
@@ -1161,6 +1174,11 @@ namespace Telerik.Windows.Controls
                 {
                     recentColorsPalette.recentColorsBorder.Visibility = isRecentColorsActive ? Visibility.Visible : Visibility.Collapsed;
                     recentColorsPalette.RecentColorsPalettesView.Visibility = isRecentColorsActive ? Visibility.Visible : Visibility.Collapsed;
+                    recentColorsPalette.RecentColorsPalettesView.SelectionChanged -= recentColorsPalette.PaletteViewSelectedItemChanged;
+                    if (isRecentColorsActive)
+                    {
+                        recentColorsPalette.RecentColorsPalettesView.SelectionChanged += recentColorsPalette.PaletteViewSelectedItemChanged;
+                    }
                 }
             }
         }
@@ -1238,11 +1256,13 @@ namespace Telerik.Windows.Controls
                 return false;
             }
 
-            // Only the main source's first generic argument decides whether business objects are
-            // in use. A non-generic source has no such argument and throws, and so does a null
-            // main source when only the header or standard source is set.
-            Type genericParameterOfPaletteItemsSource = this.MainPaletteItemsSource.GetType().GetGenericArguments()[0];
-            if (genericParameterOfPaletteItemsSource != typeof(Color))
+            // The first source set (main, then header, then standard) decides whether business
+            // objects are in use, by its array element type or its first generic argument; a
+            // source with neither counts as plain colors.
+            IEnumerable paletteItemsSource = this.MainPaletteItemsSource ?? this.HeaderPaletteItemsSource ?? this.StandardPaletteItemsSource;
+            Type paletteItemsSourceType = paletteItemsSource.GetType();
+            Type genericParameterOfPaletteItemsSource = paletteItemsSourceType.IsArray ? paletteItemsSourceType.GetElementType() : paletteItemsSourceType.GetGenericArguments().FirstOrDefault();
+            if (genericParameterOfPaletteItemsSource != null && genericParameterOfPaletteItemsSource != typeof(Color))
             {
                 return true;
             }
@@ -1454,8 +1474,7 @@ namespace Telerik.Windows.Controls
 
         /// <summary>
         /// Palettes hidden when the template is applied get no selection handler. Showing them
-        /// later through visibility properties does not attach one, except for the obsolete
-        /// RecentColorsVisibility.
+        /// later through the visibility properties or IsRecentColorsActive attaches one.
         /// </summary>
         private void BindPaletteViewEvents()
         {
