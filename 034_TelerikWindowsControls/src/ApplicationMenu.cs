@@ -270,7 +270,7 @@ namespace Telerik.Windows.Controls
             // change tries again.
             if (this.Ribbon != null && this.Ribbon.ApplicationButtonElement != null)
             {
-                GeometryGroup group = new GeometryGroup();
+                GeometryGroup group = new GeometryGroup() { FillRule = FillRule.Nonzero };
                 group.Children.Add(new RectangleGeometry() { Rect = new Rect(0, 0, this.ActualWidth, this.ActualHeight) });
                 group.Children.Add(new RectangleGeometry() { Rect = new Rect(0, 0, this.Ribbon.ApplicationButtonElement.ActualWidth, this.Ribbon.ApplicationButtonElement.ActualHeight - 1) });
 
