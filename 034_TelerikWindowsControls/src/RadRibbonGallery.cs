@@ -133,6 +133,8 @@ namespace Telerik.Windows.Controls
         private ItemsPresenter itemsPresenterElement;
         private object popupContainer;
         private string currentDropDownValue = string.Empty;
+        private double currentScrollOffset;
+        private object heightBeforeOpen;
 
         /// <summary>
         /// This is true while the scroll storyboard plays. OnScrollButtonActivated ignores clicks
@@ -629,7 +631,7 @@ namespace Telerik.Windows.Controls
             
             int rowsCount = this.GetRowsCount();
             // This index is 1-based. With ItemHeight 20 and position 40, topItemIndex is 3.
-            int topItemIndex = ((int) (this.ScrollViewerPosition / this.ItemHeight)) + 1;
+            int topItemIndex = ((int) (this.currentScrollOffset / this.ItemHeight)) + 1;
 
             int bottomItemIndex = topItemIndex;
             string increment = bottomItemIndex.ToString(CultureInfo.InvariantCulture);
@@ -638,10 +640,10 @@ namespace Telerik.Windows.Controls
             var itemsPerVisbileArea = (int) (this.ActualHeight / this.ItemHeight);
             // When exactly one item height fits, only the single index is shown. Otherwise the
             // text is a range. Example: prefix "Row ", position 0, ItemHeight 20, ActualHeight 60,
-            // ViewportWidth 80, ItemWidth 20, 24 items gives "Row 1 - 4 of 7".
+            // ViewportWidth 80, ItemWidth 20, 24 items gives "Row 1 - 3 of 6".
             if (itemsPerVisbileArea != 1)
             {
-                for (int i = 0; i < itemsPerVisbileArea; i++)
+                for (int i = 1; i < itemsPerVisbileArea; i++)
                 {
                     bottomItemIndex++;
                 }
@@ -730,6 +732,10 @@ namespace Telerik.Windows.Controls
                     // The height is pinned to the current actual height before the items presenter
                     // is moved into the popup. This keeps the gallery from shrinking in the ribbon
                     // while the popup is open.
+                    if (this.heightBeforeOpen == null)
+                    {
+                        this.heightBeforeOpen = this.ReadLocalValue(HeightProperty);
+                    }
                     this.Height = ActualHeight;
                     // The items presenter is detached from the ribbon host before it is placed in
                     // the popup host, because it can have only one parent.
@@ -741,13 +747,18 @@ namespace Telerik.Windows.Controls
                 {
                     this.popupHostElement.Content = null;
                     this.hostElement.Content = this.itemsPresenterElement;
+                    if (this.heightBeforeOpen != null)
+                    {
+                        this.SetValue(HeightProperty, this.heightBeforeOpen is Expression ? DependencyProperty.UnsetValue : this.heightBeforeOpen);
+                        this.heightBeforeOpen = null;
+                    }
                 }
             }
         }
 
         /// <summary>
         /// Columns are the whole number of items that fit the viewport width. Rows are items
-        /// divided by columns, plus one. Example: 24 items in 4 columns gives 7 rows. When no whole
+        /// divided by columns, rounded up. Example: 24 items in 4 columns gives 6 rows. When no whole
         /// item fits, the result is 0.
         /// </summary>
         private int GetRowsCount()
@@ -756,7 +767,7 @@ namespace Telerik.Windows.Controls
             int rowCount = 0;
             if (columns != 0)
             {
-                rowCount = (this.Items.Count / columns) + 1;
+                rowCount = (this.Items.Count + columns - 1) / columns;
             }
             return rowCount;
         }
@@ -813,6 +824,7 @@ namespace Telerik.Windows.Controls
             if (this.scrollViewerElement != null)
             {
                 this.scrollViewerElement.ScrollToVerticalOffset(offset);
+                this.currentScrollOffset = offset;
                 // Every direct or animated scroll rebuilds the up/down title, so the shown range
                 // follows the offset.
                 this.ComposeTitleString();
