@@ -38,6 +38,10 @@ namespace Telerik.Windows.Controls
         private static ResourceDictionary dictionary;
        
         private static Style style;
+
+        private static bool isGlassOffFrameOffsetApplied;
+
+        private static int maximizedWindowCount;
       
         private WindowChrome aeroChrome;
         private WindowChrome nonAeroChrome;
@@ -98,6 +102,7 @@ namespace Telerik.Windows.Controls
         /// </summary>
         private WeakReference ribbon = new WeakReference(null);
         private WindowState? previousWindowState = null;
+        private bool hasMaximizedFrameOffset;
 
         public RadRibbonWindow()
         {
@@ -123,6 +128,7 @@ namespace Telerik.Windows.Controls
             this.AddHandler(RadRibbonView.CollapsedChangedEvent, new RoutedEventHandler(this.OnCollapsedChanged));
             this.Loaded += new RoutedEventHandler(this.OnLoaded);
             this.SizeChanged += new SizeChangedEventHandler(this.RadRibbonWindow_SizeChanged);
+            this.Closed += new EventHandler(this.RadRibbonWindow_Closed);
 
             if (!RadRibbonWindow.IsWindowsThemeEnabled)
             {
@@ -400,9 +406,13 @@ namespace Telerik.Windows.Controls
                                 Thickness windowNonClientFrameThickness = SystemParameters2.Current.WindowNonClientFrameThickness;
                                 double offset = MaximizedWindowHeightAddition;
                                 // With the aero theme and glass off, the top frame thickness grows
-                                // by the same 4 units. This happens only when the glass-on
+                                // by the same 4 units, once per process. This happens only when the glass-on
                                 // template is not the current one.
-                                SystemParameters2.Current.WindowNonClientFrameThickness = new Thickness(windowNonClientFrameThickness.Left, windowNonClientFrameThickness.Top + offset, windowNonClientFrameThickness.Right, windowNonClientFrameThickness.Bottom);
+                                if (!RadRibbonWindow.isGlassOffFrameOffsetApplied)
+                                {
+                                    RadRibbonWindow.isGlassOffFrameOffsetApplied = true;
+                                    SystemParameters2.Current.WindowNonClientFrameThickness = new Thickness(windowNonClientFrameThickness.Left, windowNonClientFrameThickness.Top + offset, windowNonClientFrameThickness.Right, windowNonClientFrameThickness.Bottom);
+                                }
 							}
 
 							if (ribWin.ReadLocalValue(Control.TemplateProperty) == System.Windows.DependencyProperty.UnsetValue)
@@ -536,25 +546,58 @@ namespace Telerik.Windows.Controls
             {
                 Thickness windowNonClientFrameThickness = SystemParameters2.Current.WindowNonClientFrameThickness;
                 // Entering the maximized state, including on the first size change when no earlier
-                // state is recorded, adds a 4-unit margin around the decorator and 4 units to the
-                // top of the shared frame thickness. For example, a top of 8 becomes 12.
+                // state is recorded, adds a 4-unit margin around the decorator and, for the first
+                // maximized window, 4 units to the top of the shared frame thickness. For example,
+                // a top of 8 becomes 12.
                 if (state == WindowState.Maximized && (this.previousWindowState != WindowState.Maximized || this.previousWindowState == null))
                 {
                     this.maximizedWindowBorder.Margin = new Thickness(MaximizedWindowHeightAddition, MaximizedWindowHeightAddition, MaximizedWindowHeightAddition, MaximizedWindowHeightAddition);
                     double offset = MaximizedWindowHeightAddition;
-                    SystemParameters2.Current.WindowNonClientFrameThickness = new Thickness(windowNonClientFrameThickness.Left, windowNonClientFrameThickness.Top + offset, windowNonClientFrameThickness.Right, windowNonClientFrameThickness.Bottom);
+                    if (!this.hasMaximizedFrameOffset)
+                    {
+                        this.hasMaximizedFrameOffset = true;
+                        maximizedWindowCount++;
+                        if (maximizedWindowCount == 1)
+                        {
+                            SystemParameters2.Current.WindowNonClientFrameThickness = new Thickness(windowNonClientFrameThickness.Left, windowNonClientFrameThickness.Top + offset, windowNonClientFrameThickness.Right, windowNonClientFrameThickness.Bottom);
+                        }
+                    }
                 }
                 else if (this.previousWindowState == WindowState.Maximized && state != WindowState.Maximized)
                 {
                     this.maximizedWindowBorder.Margin = new Thickness(0);
                     double offset = MaximizedWindowHeightAddition;
-                    SystemParameters2.Current.WindowNonClientFrameThickness = new Thickness(windowNonClientFrameThickness.Left, windowNonClientFrameThickness.Top - offset, windowNonClientFrameThickness.Right, windowNonClientFrameThickness.Bottom);
+                    if (this.ReleaseMaximizedFrameOffset())
+                    {
+                        SystemParameters2.Current.WindowNonClientFrameThickness = new Thickness(windowNonClientFrameThickness.Left, windowNonClientFrameThickness.Top - offset, windowNonClientFrameThickness.Right, windowNonClientFrameThickness.Bottom);
+                    }
                 }
             }
 
             // The state is recorded on every size change, so the frame is adjusted only when the
             // window moves into or out of the maximized state, not on each resize.
             this.previousWindowState = state;
+        }
+
+        private bool ReleaseMaximizedFrameOffset()
+        {
+            if (!this.hasMaximizedFrameOffset)
+            {
+                return false;
+            }
+
+            this.hasMaximizedFrameOffset = false;
+            maximizedWindowCount--;
+            return maximizedWindowCount == 0;
+        }
+
+        private void RadRibbonWindow_Closed(object sender, EventArgs e)
+        {
+            if (this.ReleaseMaximizedFrameOffset())
+            {
+                Thickness windowNonClientFrameThickness = SystemParameters2.Current.WindowNonClientFrameThickness;
+                SystemParameters2.Current.WindowNonClientFrameThickness = new Thickness(windowNonClientFrameThickness.Left, windowNonClientFrameThickness.Top - MaximizedWindowHeightAddition, windowNonClientFrameThickness.Right, windowNonClientFrameThickness.Bottom);
+            }
         }
 
         private void IconMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -587,7 +630,15 @@ namespace Telerik.Windows.Controls
 
         private void RadRibbonWindow_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-           this.FixRootContentPresenterMargins();
+           RadRibbonView ribbonView = sender as RadRibbonView;
+           if ((bool)e.NewValue && ribbonView != null && !ribbonView.IsCollapsed && this.rootContentPresenter != null)
+           {
+               this.rootContentPresenter.Margin = new Thickness(0);
+           }
+           else
+           {
+               this.FixRootContentPresenterMargins();
+           }
         }
 
         private void RibbonBar_Unloaded(object sender, RoutedEventArgs e)
