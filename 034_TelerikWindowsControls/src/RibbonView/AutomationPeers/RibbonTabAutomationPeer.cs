@@ -44,7 +44,7 @@ namespace Telerik.Windows.Controls.RibbonView.AutomationPeers
         }
 
         /// <summary>
-        /// Can be null when the tab has no generated container, and GetChildrenCore then throws.
+        /// Can be null when the tab has no generated container, and GetChildrenCore then returns null.
         /// EnsureTabControl throws when the peer has no ribbon owner.
         /// </summary>
         private RadRibbonTab TabOwner
@@ -120,7 +120,7 @@ namespace Telerik.Windows.Controls.RibbonView.AutomationPeers
 
         protected override List<AutomationPeer> GetChildrenCore()
         {
-            if (this.TabOwner.Items.Count <= 0)
+            if (this.TabOwner == null || this.TabOwner.Items.Count <= 0)
             {
                 return null;
             }
