@@ -43,8 +43,8 @@ namespace Telerik.Windows.Diagrams.Core
                 }
             }
 
-            // State is not passed to the base action.
-            base.Execute();
+            // State is passed to the base action.
+            base.Execute(state);
         }
 
         public override void Undo(object state = null)
