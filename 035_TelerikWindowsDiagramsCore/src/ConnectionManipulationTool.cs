@@ -552,7 +552,7 @@ namespace Telerik.Windows.Diagrams.Core
                 IShape target = ActiveManipulationPoint.Type == ManipulationPointType.First ? ActiveManipulationPoint.Connection.Source : ActiveManipulationPoint.Connection.Target;
                 // Detaching from an attached shape is executed at drag start; for an already free
                 // end the command is only recorded, not run.
-                ManipulationEventArgs args = new ManipulationEventArgs(ActiveManipulationPoint, this.Graph.ActiveConnector, currentPoint, (target != null) ? ManipulationStatus.Change : ManipulationStatus.Detach);
+                ManipulationEventArgs args = new ManipulationEventArgs(ActiveManipulationPoint, this.Graph.ActiveConnector, currentPoint, (target != null) ? ManipulationStatus.Detach : ManipulationStatus.Change);
                 ICommand startManipCommand = ConnectionTool.GetManipulationCommand(args);
                 if (startManipCommand != null)
                 {
