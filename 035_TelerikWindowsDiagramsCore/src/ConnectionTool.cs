@@ -349,9 +349,9 @@ namespace Telerik.Windows.Diagrams.Core
                     break;
                 case ManipulationPointType.Intermediate:
                     var intermediaeOldPoints = connection.ConnectionPoints.ToList();
-                    // The query is deferred, so it reads the intermediate positions each time the
-                    // do action runs, not when the command is built.
-                    IEnumerable<Point> points = connection.ManipulationPoints.Where(x => x.Type == ManipulationPointType.Intermediate).Select(x => x.Position);
+                    // The intermediate positions are copied when the command is built, so later
+                    // edits cannot alter what the do action applies.
+                    IEnumerable<Point> points = connection.ManipulationPoints.Where(x => x.Type == ManipulationPointType.Intermediate).Select(x => x.Position).ToList();
 
                     Action<object> intermediateDo =
                         (x) =>
@@ -392,6 +392,7 @@ namespace Telerik.Windows.Diagrams.Core
             this.activeConnection = null;
             // Clearing every piece of drawing state makes the next MouseDown start from nothing.
             this.HitItem = null;
+            this.Graph.IsMouseCaptured = false;
 
             this.Graph.UpdateAdorners();
             // Also clears connector highlights left by ActivateNearestConnector during the drag.
