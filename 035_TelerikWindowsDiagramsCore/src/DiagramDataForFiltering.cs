@@ -308,8 +308,7 @@ namespace Telerik.Windows.Diagrams.Core {
         /// <summary>
         /// Walks up from item1's parent group and returns the first group whose recursive contents
         /// hold item2. Returns null when either item has no parent group or the top is reached
-        /// first. The loop starts one level above item1's parent, so that parent itself is only
-        /// matched when both items share it.
+        /// first. Item1's parent is checked first, and then each group above it in turn.
         /// </summary>
         public static IGroup GetSupremumGroup(this IGroupable item1, IDiagramItem item2) {
             if (item1.ParentGroup == null || item2.ParentGroup == null) {
@@ -319,6 +318,9 @@ namespace Telerik.Windows.Diagrams.Core {
                 return item1.ParentGroup;
             }
             IGroup current = item1.ParentGroup;
+            if (Contains(current, item2)) {
+                return current;
+            }
             while (true) {
                 IGroup parent = current.ParentGroup;
                 if (parent == null) {
