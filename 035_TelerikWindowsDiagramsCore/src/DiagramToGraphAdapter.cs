@@ -171,10 +171,10 @@ namespace Telerik.Windows.Diagrams.Core
             {
                 foreach (IShape shape in this.DiagramControl.Shapes)
                 {
-                    // With ignoreInvisible set, only collapsed items are kept: a hidden one inside
-                    // a container, or a visible one at the top level. Expanded shapes, visible or
-                    // not, are put on the ignored list.
-                    if (ignoreInvisible && !(this.IsCollapsed(shape) && !this.IsVisible(shape) && shape.ParentContainer != null) && !(this.IsCollapsed(shape) && this.IsVisible(shape) && shape.ParentContainer == null))
+                    // With ignoreInvisible set, shapes that are not visible are put on the ignored
+                    // list, except hidden ones inside a collapsed container, and collapsed visible
+                    // ones at the top level.
+                    if (ignoreInvisible && !this.IsVisible(shape) && !(this.IsCollapsed(shape) && !this.IsVisible(shape) && shape.ParentContainer != null) && !(this.IsCollapsed(shape) && this.IsVisible(shape) && shape.ParentContainer == null))
                     {
                         this.IgnoredShapes.Add(shape);
                         continue;
