@@ -99,8 +99,9 @@ namespace Telerik.Windows.Diagrams.Core
 				// If nothing actually moved, the drag point is kept so the same offset is applied
 				// again next time.
 				Point point = flag ? new Point(this.currentDragPoint.X + vector.X, this.currentDragPoint.Y + vector.Y) : this.currentDragPoint;
-				this.OnDragging(this.currentDragPoint, point, this.draggingModels, this.GetTopShapeUnderCurrentPoint());
+				Point oldPoint = this.currentDragPoint;
 				this.currentDragPoint = point;
+				this.OnDragging(oldPoint, point, this.draggingModels, this.GetTopShapeUnderCurrentPoint());
 			}
 		}
 		public virtual void CompleteDrag()
