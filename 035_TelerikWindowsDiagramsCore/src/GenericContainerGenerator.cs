@@ -138,11 +138,14 @@ namespace Telerik.Windows.Diagrams.Core
             catch (Exception)
             {
                 this.Status = GeneratorStatus.Error;
-                return null;
+                return new T[0];
             }
             finally
             {
-                this.Status = GeneratorStatus.ContainersGenerated;
+                if (this.Status != GeneratorStatus.Error)
+                {
+                    this.Status = GeneratorStatus.ContainersGenerated;
+                }
 
             }
         }
