@@ -2019,7 +2019,7 @@ namespace Telerik.Windows.Diagrams.Core {
             // from another diagram.
             bool sameGraph = this.graph.Metadata.Id == originId;
 
-            Rect itemsBounds = sameGraph ? CommonExtensions.GetEnclosingBounds(items, false, true) : Rect.Empty;
+            Rect itemsBounds = CommonExtensions.GetEnclosingBounds(items, false, true);
 
             if (!usePosition)
             {
@@ -2034,9 +2034,9 @@ namespace Telerik.Windows.Diagrams.Core {
             else
             {
                 // When the items' bounds sit at 0 within a tolerance of 1e-6, the position itself
-                // is used as the offset. Otherwise the offset is the bounds minus the position.
-                left = Math.Abs(itemsBounds.X) > 0.000001 ? itemsBounds.X - position.X : position.X;
-                top = Math.Abs(itemsBounds.Y) > 0.000001 ? itemsBounds.Y - position.Y : position.Y;
+                // is used as the offset. Otherwise the offset is the position minus the bounds.
+                left = Math.Abs(itemsBounds.X) > 0.000001 ? position.X - itemsBounds.X : position.X;
+                top = Math.Abs(itemsBounds.Y) > 0.000001 ? position.Y - itemsBounds.Y : position.Y;
                 
                 // A non-empty size overrides the offset above so the items end up centred on the
                 // position. For example, position (100,100) with size 40x20 gives an offset of
