@@ -182,6 +182,7 @@ namespace Telerik.Windows.Diagrams.Core
             if (this.IsActive)
             {
                 this.isInitialized = false;
+                this.Graph.IsMouseCaptured = false;
 
                 // Container changes from the manipulation join the composite command before it is
                 // completed, so they are undone together with it.
