@@ -56,9 +56,9 @@ namespace Telerik.Windows.Diagrams.Core
         {
             this.selectedItems = newSelectedItems;
             this.adornerBounds = bounds;
-            // The centre is computed using the previous currentAngle, before the new adorner angle
-            // is assigned on the next line.
-            this.centerPointAtStart = this.adornerBounds.Center(this.currentAngle);
+            // The centre is computed using the new adorner angle, which is also assigned on the
+            // next line.
+            this.centerPointAtStart = this.adornerBounds.Center(adornerAngle);
             this.startAngle = this.currentAngle = adornerAngle;
         }
 
