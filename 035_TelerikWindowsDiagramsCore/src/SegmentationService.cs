@@ -153,8 +153,7 @@ namespace Telerik.Windows.Diagrams.Core
         /// <returns>Enumeration of Shapes.</returns>
         public virtual IEnumerable<IShape> GetShapes(Rect rect)
         {
-            // A shape that spans several found cells is returned once per cell, so callers can see
-            // duplicates.
+            // A shape that spans several found cells is returned only once.
             List<IShape> shapes = new List<IShape>();
             IEnumerable<DiagramShapeSegment> foundSegments = this.GetShapeSegments(rect);
 
@@ -163,7 +162,7 @@ namespace Telerik.Windows.Diagrams.Core
                 shapes.AddRange(segment.Items);
             }
 
-            return shapes;
+            return shapes.Distinct().ToList();
         }
 
         /// <summary>
