@@ -227,9 +227,8 @@ namespace Telerik.Windows.Diagrams.Core
             }
 
             if (info["RotationAngle"] != null) {
-                // Parsed with the current culture, while the writer uses invariant text elsewhere;
-                // a comma-decimal culture may read this value differently.
-                shape.RotationAngle = Convert.ToDouble(info["RotationAngle"].ToString());
+                // Parsed with the invariant culture, matching the invariant text the writer uses.
+                shape.RotationAngle = Convert.ToDouble(info["RotationAngle"].ToString(), CultureInfo.InvariantCulture);
             }
 
             double val;
