@@ -573,15 +573,16 @@ namespace Telerik.Windows.Diagrams.Core
                     string realId = idMap.ContainsKey(originalItemId) ? idMap[originalItemId] : originalItemId;
                     var itemShape = allShapes.FirstOrDefault(s => s.Id == realId);
                     // Each id is tried as a shape and as a connection; the graph decides which
-                    // lookup yields an item.
-                    var item = this.Graph.GetItemFromContainer(itemShape);
+                    // lookup yields an item. Without a graph the shape or connection itself is
+                    // added, as the graph does for an unmapped one.
+                    var item = this.Graph != null ? this.Graph.GetItemFromContainer(itemShape) : itemShape;
                     if (item != null)
                     {
                         containerInfo.Key.AddItem(item);
                     }
 
                     var itemConnection = allConnections.FirstOrDefault(c => c.Id == realId);
-                    item = this.Graph.GetItemFromContainer(itemConnection);
+                    item = this.Graph != null ? this.Graph.GetItemFromContainer(itemConnection) : itemConnection;
                     if (item != null)
                     {
                         containerInfo.Key.AddItem(item);
