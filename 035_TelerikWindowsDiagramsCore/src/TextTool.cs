@@ -213,6 +213,11 @@ namespace Telerik.Windows.Diagrams.Core
             // once, and never after it has completed.
             if (this.addCommand != null)
             {
+                if (this.lastItem != null)
+                {
+                    this.lastItem.PropertyChanged -= this.OnDiagramItemPropertyChanged;
+                    this.lastItem = null;
+                }
                 this.addCommand.Undo(null);
             }
             this.startPoint = null;
