@@ -110,7 +110,7 @@ namespace Telerik.Windows.Diagrams.Core
                 return;
             }
 
-            this.Settings = layoutSettings ?? new TreeLayoutSettings();
+            this.Settings = layoutSettings ?? this.Settings ?? new TreeLayoutSettings();
 
             if (!this.graph.Nodes.Contains(root))
             {
