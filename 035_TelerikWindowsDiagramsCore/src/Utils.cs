@@ -103,11 +103,11 @@ namespace Telerik.Windows.Diagrams.Core
             // Add top-right corner.
             if (radius > 0)
             {
-                // These two points are the opposite corners of the radius-sized box around the
+                // These two points are the opposite corners of the diameter-sized box around the
                 // top-right corner, so passing them as topLeft and bottomRight gives a quarter
                 // ellipse centred at (x + width - radius, y + radius). The 270 to 360 degree sweep
                 // runs from the top edge to the right edge.
-                IEnumerable<WindowsPoint> corner = ApproximateArc(topRightStart, rightTopStart, 270.0, 90.0);
+                IEnumerable<WindowsPoint> corner = ApproximateArc(new WindowsPoint(x + width - doubleRadius, y), new WindowsPoint(x + width, y + doubleRadius), 270.0, 90.0);
                 points.AddRange(corner);
             }
 
@@ -120,10 +120,10 @@ namespace Telerik.Windows.Diagrams.Core
             // Add bottom-right corner.
             if (radius > 0)
             {
-                // rightBottomStart and bottomRightStart are the top-left and bottom-right of the
-                // bottom-right corner box, so the centre comes out right. The explicit end point
+                // The box spans a full diameter up and left of the bottom-right corner, so the
+                // centre and radius come out right. The explicit end point
                 // afterwards closes the gap that the stepping loop can leave.
-                IEnumerable<WindowsPoint> corner = ApproximateArc(rightBottomStart, bottomRightStart, 0.0, 90.0);
+                IEnumerable<WindowsPoint> corner = ApproximateArc(new WindowsPoint(x + width - doubleRadius, y + height - doubleRadius), new WindowsPoint(x + width, y + height), 0.0, 90.0);
                 points.AddRange(corner);
                 points.Add(bottomRightStart);
             }
@@ -137,11 +137,10 @@ namespace Telerik.Windows.Diagrams.Core
             // Add bottom-left corner.
             if (radius > 0)
             {
-                // Here the first point is the box's top-right and the second its bottom-left. The
-                // computed centre is still the corner centre, but hRadius comes out negative. That
-                // mirrors the X offsets, so the 90 to 180 degree sweep traces the corner from the
+                // The box spans a full diameter up and right of the bottom-left corner, so both
+                // radii are positive and the 90 to 180 degree sweep traces the corner from the
                 // bottom edge to the left edge as intended.
-                IEnumerable<WindowsPoint> corner = ApproximateArc(bottomLeftStart, leftBottomStart, 90.0, 90.0);
+                IEnumerable<WindowsPoint> corner = ApproximateArc(new WindowsPoint(x, y + height - doubleRadius), new WindowsPoint(x + doubleRadius, y + height), 90.0, 90.0);
                 points.AddRange(corner);
                 points.Add(leftBottomStart);
             }
@@ -155,10 +154,10 @@ namespace Telerik.Windows.Diagrams.Core
             // Add top-left corner.
             if (radius > 0)
             {
-                // With both radii negative, the 180 to 270 degree sweep comes out point-mirrored
-                // and runs from the left edge to the top edge. The path then closes on
+                // The box spans a full diameter from the top-left corner, so the 180 to 270 degree
+                // sweep runs from the left edge to the top edge. The path then closes on
                 // topLeftStart, which was also its first point.
-                IEnumerable<WindowsPoint> corner = ApproximateArc(leftTopStart, topLeftStart, 180.0, 90.0);
+                IEnumerable<WindowsPoint> corner = ApproximateArc(new WindowsPoint(x, y), new WindowsPoint(x + doubleRadius, y + doubleRadius), 180.0, 90.0);
                 points.AddRange(corner);
                 points.Add(topLeftStart);
             }
@@ -592,10 +591,9 @@ namespace Telerik.Windows.Diagrams.Core
                 return lineEnd;
             }
 
-            // Negating only X does not give a perpendicular vector in general, so the line from
-            // point along this vector meets the segment's line at a point set by that reflected
-            // direction, not by a right angle.
-            WindowsVector startConnected = MirrorHorizontally(new WindowsVector(lineStart.X - lineEnd.X, lineStart.Y - lineEnd.Y));
+            // This vector is perpendicular to the segment, so the line from point along it
+            // meets the segment's line at a right angle.
+            WindowsVector startConnected = Perpendicular(new WindowsVector(lineStart.X - lineEnd.X, lineStart.Y - lineEnd.Y));
 
             WindowsPoint normalVectorEnd = new WindowsPoint(point.X + startConnected.X, point.Y + startConnected.Y);
 
