@@ -144,7 +144,7 @@ namespace Telerik.Windows.Controls
 
         internal void OnDragOver(object sender, DragEventArgs args)
         {
-            if (this.IsReorderDisabled())
+            if (this.IsReorderDisabled() || this.DraggedTile == null)
             {
                 return;
             }
@@ -154,9 +154,9 @@ namespace Telerik.Windows.Controls
 
             if (this.realizedGroups.Count > 0)
             {
-                // The group index from the arrangement is used as a position in realizedGroups.
-                // The index must be within the count of that set.
-                this.dropTargetGroup = this.realizedGroups.ToList()[targetGroupIndex];
+                // The group index from the arrangement is used as a position in the realized groups
+                // sorted by key, the on-screen order. The index must be within their count.
+                this.dropTargetGroup = this.realizedGroups.OrderBy(g => g).ToList()[targetGroupIndex];
             }
 
             // Column under the pointer: remove the spacing of the groups to its left, add the
@@ -194,7 +194,7 @@ namespace Telerik.Windows.Controls
             // move back one index. This closes the gap it leaves.
             foreach (IGrouping<object, Tile> group in this.groups)
             {
-                if (group.Key == this.DraggedTile.Group)
+                if (object.Equals(group.Key, this.DraggedTile.Group))
                 {
                     foreach (Tile tile in group.Where(t => t.DisplayIndex >= this.DraggedTile.DisplayIndex))
                     {
@@ -218,7 +218,8 @@ namespace Telerik.Windows.Controls
                 }
             }
 
-            this.DraggedTile.DisplayIndex = targetDisplayIndex;
+            // An empty target cell maps to no index, so the tile goes after the last one.
+            this.DraggedTile.DisplayIndex = targetDisplayIndex ?? this.ChildrenOfType<Tile>().Max(t => t.DisplayIndex) + 1;
             this.DraggedTile.Group = this.dropTargetGroup;
 
             // The arrangement is computed again with animation on, so NewRow and NewColumn are set
@@ -239,7 +240,7 @@ namespace Telerik.Windows.Controls
 
         internal void RestoreDraggedTile()
         {
-            if (this.IsReorderDisabled())
+            if (this.IsReorderDisabled() || this.DraggedTile == null)
             {
                 return;
             }
@@ -268,7 +269,7 @@ namespace Telerik.Windows.Controls
         {
             // Only the first group left with no tiles is removed, so each drop removes at most one
             // group header.
-            var orphanedGroup = this.realizedGroups.Where(g => !this.ChildrenOfType<Tile>().Any(t => t.Group == g)).FirstOrDefault();
+            var orphanedGroup = this.realizedGroups.Where(g => !this.ChildrenOfType<Tile>().Any(t => object.Equals(t.Group, g))).FirstOrDefault();
 
             if (orphanedGroup != null)
             {
@@ -823,7 +824,7 @@ namespace Telerik.Windows.Controls
         {
             double widthOffset = 0;
 
-            foreach (object group in this.realizedGroups)
+            foreach (object group in this.realizedGroups.OrderBy(g => g))
             {
                 Rect placementRectangle = this.tileArrangement.GetPlacementRectangle(group);
 
