@@ -322,7 +322,7 @@ namespace Telerik.Windows.Controls
         }
 
         /// <summary>
-        /// Returns 0 for a slot neither taken nor skipped, the same as a tile whose index is 0.
+        /// Returns null for a slot neither taken nor skipped.
         /// </summary>
         internal int? DisplayIndexFromPosition(int row, int column)
         {
@@ -338,7 +338,7 @@ namespace Telerik.Windows.Controls
                 return this.emptyPlaceholders[point];
             }
 
-            return 0;
+            return null;
         }
 
         /// <summary>
