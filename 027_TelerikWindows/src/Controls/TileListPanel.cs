@@ -223,7 +223,7 @@ namespace Telerik.Windows.Controls
         {
             // Only the first group left with no tiles is removed, so each drop removes at most one
             // group header.
-            var orphanedGroup = this.realizedGroups.Where(g => !this.ChildrenOfType<Tile>().Any(t => t.Group == g)).FirstOrDefault();
+            var orphanedGroup = this.realizedGroups.Where(g => !this.ChildrenOfType<Tile>().Any(t => object.Equals(t.Group, g))).FirstOrDefault();
 
             if (orphanedGroup != null)
             {
