@@ -148,7 +148,9 @@ namespace Telerik.Windows.Controls.Internal
 
         public bool IsInTheViewport(int index)
         {
-            return index >= this.scrollingInfo.VerticalOffset && index <= this.scrollingInfo.VerticalOffset + this.GetVisibleItemsCount() - 1;
+            // The offset along the stacking orientation is compared, using the item-based offsets.
+            double offset = this.orientation == Orientation.Vertical ? this.scrollingInfo.VerticalOffset : this.scrollingInfo.HorizontalOffset;
+            return index >= offset && index <= offset + this.GetVisibleItemsCount() - 1;
         }
 
         /// <summary>
