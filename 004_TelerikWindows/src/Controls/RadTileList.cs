@@ -525,11 +525,16 @@ namespace Telerik.Windows.Controls
         }
 
         /// <summary>
-        /// Requires the template to have supplied PART_PanoramaBackground. A TranslateTransform is
+        /// Does nothing while PART_PanoramaBackground is missing. A TranslateTransform is
         /// created on first use and reused after that, replacing any other RenderTransform.
         /// </summary>
         internal void OnHorizontalOffsetChanged(double horizontalOffset)
         {
+            if (this.panoramaBackgroundContentControl == null)
+            {
+                return;
+            }
+
             TranslateTransform panoramaRenderTransform = this.panoramaBackgroundContentControl.RenderTransform as TranslateTransform;
 
             if (panoramaRenderTransform == null)
