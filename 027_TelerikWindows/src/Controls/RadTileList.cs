@@ -162,11 +162,14 @@ namespace Telerik.Windows.Controls
             }
             else
             {
-                // Without ItemsSource the items are the tiles themselves; a non-tile item would
-                // fail the cast.
-                foreach (Tile item in addedItems)
+                // Without ItemsSource only added items that are tiles are marked.
+                foreach (object item in addedItems)
                 {
-                    item.IsSelected = true;
+                    Tile container = item as Tile;
+                    if (container != null)
+                    {
+                        container.IsSelected = true;
+                    }
                 }
             }
         }
@@ -196,9 +199,13 @@ namespace Telerik.Windows.Controls
             }
             else
             {
-                foreach (Tile item in itemsToUnselect)
+                foreach (object item in itemsToUnselect)
                 {
-                    item.IsSelected = false;
+                    Tile container = item as Tile;
+                    if (container != null)
+                    {
+                        container.IsSelected = false;
+                    }
                 }
             }
         }
