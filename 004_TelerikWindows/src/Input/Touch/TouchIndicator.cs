@@ -101,6 +101,7 @@ namespace Telerik.Windows.Input.Touch
                     return;
                 }
 
+                this.playTapAndHoldAnimationTimer.Stop();
                 this.outerArcStoryboard.Begin();
             };
         }
