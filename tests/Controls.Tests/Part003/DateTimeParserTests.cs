@@ -110,6 +110,16 @@ namespace Controls.Tests.Part003
         }
 
         [Fact]
+        public void MilitaryDateTimeFallbackReadsDayNamesOfItsCulture()
+        {
+            var parser = Internals.Parser("MilitaryDateTimeParser", new CultureInfo("de-DE").DateTimeFormat);
+            DateTime result;
+
+            Assert.True(Internals.TryParse(parser, "Freitag", Current, out result));
+            Assert.Equal(new DateTime(2020, 1, 3), result.Date);
+        }
+
+        [Fact]
         public void DateParserReadsTimeOnlyDayOnlyAndRefusesNonsense()
         {
             var parser = Internals.Parser("DateParser", Format("yyyy-MM-dd", "HH:mm"));
