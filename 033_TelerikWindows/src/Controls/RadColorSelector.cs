@@ -1027,7 +1027,7 @@ namespace Telerik.Windows.Controls
                 {
                     // The caller's source is only applied once the template exists. Before that,
                     // BindRecentColorsPalette picks it up.
-                    colorSelector.RecentColorsPalettesView.ItemsSource = (IEnumerable)e.NewValue;
+                    colorSelector.RecentColorsPalettesView.ItemsSource = e.NewValue == null ? new ObservableCollection<Color>() : (IEnumerable)e.NewValue;
                     colorSelector.SyncSelectedItemOnSourceCollectionChanged();
                 }
             }
