@@ -114,7 +114,8 @@ namespace Telerik.Windows.Automation.Peers {
         /// </summary>
         public void SetValue(string value) {
             foreach (var item in this.AutoCompleteOwner.ItemsSource) {
-                var itemValue = this.textRetriever.GetValue(item).ToString();
+                var itemText = this.textRetriever.GetValue(item);
+                var itemValue = itemText != null ? itemText.ToString() : null;
                 if (itemValue == value) {
                     this.AddToSelection(item);
                     break;
