@@ -306,7 +306,7 @@ namespace Telerik.Windows.Controls
             {
                 // This writes back the value that was just set. The useful step is the panel
                 // refresh that follows.
-                colorPaletteView.PaletteColumnsCount = (int)e.NewValue;
+                colorPaletteView.SetCurrentValue(PaletteColumnsCountProperty, (int)e.NewValue);
                 colorPaletteView.SetItemsPanel();
             }
         }
@@ -322,7 +322,7 @@ namespace Telerik.Windows.Controls
             if (colorPaletteView != null)
             {
                 // This writes back the value that was just set, then refreshes the panel.
-                colorPaletteView.PaletteOrientation = (Orientation)e.NewValue;
+                colorPaletteView.SetCurrentValue(PaletteOrientationProperty, (Orientation)e.NewValue);
                 colorPaletteView.SetItemsPanel();
             }
         }
