@@ -770,7 +770,10 @@ namespace Telerik.Windows.Controls
                     this.SelectedItem = null;
                     // Passing the recent palette leaves its selection in place here; the next
                     // block clears it only when its color differs too.
-                    this.ClearSelectionFromOtherPallettes(this.RecentColorsPalettesView);
+                    if (this.MainPalettesView != null)
+                    {
+                        this.ClearSelectionFromOtherPallettes(this.RecentColorsPalettesView);
+                    }
                 }
             }
 
