@@ -32,11 +32,11 @@ namespace Telerik.JustTrace.Api.Interop.CLR
         out System.IntPtr ppProc);
         void GetInterface([In] ref System.Guid rclsid,
         [In] ref System.Guid riid, [MarshalAs(UnmanagedType.Interface)] out ICLRProfiling ppUnk);
-        void IsLoadable([Out] [MarshalAs(UnmanagedType.Bool)] bool pbLoadable);
+        void IsLoadable([Out] [MarshalAs(UnmanagedType.Bool)] out bool pbLoadable);
         void SetDefaultStartupFlags([In] ulong dwStartupFlags, [In] [MarshalAs(UnmanagedType.LPWStr)] string pwzHostConfigFile);
         void GetDefaultStartupFlags([Out] ulong pdwStartupFlags, [Out] [MarshalAs(UnmanagedType.LPWStr)] string pwzHostConfigFile, [In] [Out] long pcchHostConfigFile);
         void BindAsLegacyV2Runtime();
-        void IsStarted([Out] [MarshalAs(UnmanagedType.Bool)] bool pbStarted, [Out] long pdwStartupFlags);
+        void IsStarted([Out] [MarshalAs(UnmanagedType.Bool)] out bool pbStarted, [Out] long pdwStartupFlags);
     }
 
     [ComImport()]
