@@ -472,7 +472,8 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
 
                 {
                     var countWriter = MakePrimitiveWriteExpression(typeof(Int32), writer, count);
-                    writes.Add(countWriter);
+                    if (FixedCount == null)
+                        writes.Add(countWriter);
 
                     var iterator = LoopExpression.CreateForEachIterationState(member, false);
                     var container = new List<Expression>();
