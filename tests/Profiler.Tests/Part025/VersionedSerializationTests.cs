@@ -44,6 +44,19 @@ namespace Profiler.Tests.Part025
         public List<ushort> Items;
     }
 
+    [CompatibleType]
+    public class SampleLists
+    {
+        [DurableCollectionMember(0, NullIfEmpty = true)]
+        public List<ushort> Maybe;
+        [DurableMember(1)]
+        public SampleChild[] Children;
+        [DurableCollectionMember(2, Count = 2)]
+        public List<ushort> Pair;
+        [DurableMember(3)]
+        public int After;
+    }
+
     public class VersionedSerializationTests
     {
         private static T RoundTrip<T>(T value, int version = CompatibilitySchema.CurrentSchemaVersion)
@@ -76,6 +89,17 @@ namespace Profiler.Tests.Part025
 
             sample.Child = null;
             Assert.Null(RoundTrip(sample).Child);
+        }
+
+        [Fact]
+        public void NullableFixedAndArrayCollectionsReadBack()
+        {
+            var read = RoundTrip(new SampleLists { Children = new[] { new SampleChild { Value = 5 } }, Pair = new List<ushort> { 1, 2 }, After = 42 });
+            Assert.Null(read.Maybe);
+            Assert.Equal(5, read.Children[0].Value);
+            Assert.Equal(new ushort[] { 1, 2 }, read.Pair);
+            Assert.Equal(42, read.After);
+            Assert.Equal(new ushort[] { 3 }, RoundTrip(new SampleLists { Maybe = new List<ushort> { 3 }, Children = new SampleChild[0], Pair = new List<ushort> { 1, 2 } }).Maybe);
         }
 
         [Fact]
