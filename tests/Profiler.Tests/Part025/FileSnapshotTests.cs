@@ -70,6 +70,7 @@ namespace Profiler.Tests.Part025
             Assert.Equal("Demo.D", state.ClassMap.GetClassName(state.ObjectGraph.GetVertexType(3)));
             Assert.Equal(0u, state.ObjectGraph.GetVertexDominator(2));
             Assert.Equal(1, state.GcStats[2].GenObjectCounts);
+            Assert.Equal("Demo", process.DataLoader.AssemblyMap.Assemblies.Single().Name);
         }
 
         [Fact]

@@ -86,6 +86,7 @@ namespace Profiler.Tests.Part025
             var processor = new FileProcessor();
             processor.ProcessDataFiles(target);
             Assert.False(processor.FileReadComplete);
+            Assert.True(processor.HasPendingSnapshots(target)); // the cut snapshot is read again
         }
 
         [Fact]

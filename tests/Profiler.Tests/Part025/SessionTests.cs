@@ -89,6 +89,7 @@ namespace Profiler.Tests.Part025
             var session = OfflineSession();
             session.ApplyStartEndTime(new DateTime(2021, 1, 1, 10, 0, 0), new DateTime(2021, 1, 1, 10, 30, 0));
             session.ApplyStartEndTime(new DateTime(2021, 1, 1, 9, 50, 0), new DateTime(2021, 1, 1, 10, 20, 0));
+            session.ApplyStartEndTime(new DateTime(2021, 1, 1, 9, 55, 0), null);
             Assert.Equal(new DateTime(2021, 1, 1, 9, 50, 0), session.StartTime);
             Assert.Equal(new DateTime(2021, 1, 1, 10, 30, 0), session.EndTime);
         }
