@@ -85,6 +85,16 @@ namespace Profiler.Tests.Part025
         }
 
         [Fact]
+        public void AHeaderStillBeingWrittenIsLeftOut()
+        {
+            WriteCheckpoints(dir, 2);
+            using (var headers = new FileStream(Path.Combine(dir, "headers.dat"), FileMode.Append))
+                headers.Write(new byte[3], 0, 3);
+            using (var loader = CallTreeFileLoader.Create(ProfilerTypes.Tracing, null, null, dir, null, CompatibilitySchema.CurrentSchemaVersion))
+                Assert.Equal(3u, ((CallTreeNode.PerformanceCallTreeNode)loader.GetRoot().Children.Single().Node).HitCount);
+        }
+
+        [Fact]
         public void ATimeRangeKeepsOnlyItsCheckpoints()
         {
             WriteCheckpoints(dir, 3);
