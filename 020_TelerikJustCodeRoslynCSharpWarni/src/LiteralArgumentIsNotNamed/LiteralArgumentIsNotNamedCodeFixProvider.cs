@@ -50,9 +50,7 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.LiteralArgumentIsNotNamed
 
             var codeAction = CodeAction.Create(Description, async token =>
             {
-                // The outer token is used here rather than the action's own token, so cancelling
-                // the action alone does not stop this await.
-                var root = await document.GetSyntaxRootAsync(cancellationToken).ConfigureAwait(false);
+                var root = await document.GetSyntaxRootAsync(token).ConfigureAwait(false);
 
                 var arg = root.FindNode(span) as ArgumentSyntax;
                 if (arg != null)
@@ -68,7 +66,7 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.LiteralArgumentIsNotNamed
                         case SyntaxKind.ObjectCreationExpression:
                         case SyntaxKind.ThisConstructorInitializer:
                         case SyntaxKind.BaseConstructorInitializer:
-                            newArguments = await GetArgumentList(document, invocation, arg, cancellationToken).ConfigureAwait(false);
+                            newArguments = await GetArgumentList(document, invocation, arg, token).ConfigureAwait(false);
                             break;
                     }
 
