@@ -408,7 +408,7 @@ namespace Telerik.Windows.Diagrams.Core
                         }
                         finally
                         {
-                            if (changeStatus)
+                            if (changeStatus && this.Status != GeneratorStatus.Error)
                             {
                                 this.Status = GeneratorStatus.ContainersGenerated;
                             }
