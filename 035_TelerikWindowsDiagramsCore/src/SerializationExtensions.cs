@@ -234,21 +234,21 @@ namespace Telerik.Windows.Diagrams.Core
             double val;
             // TryParse skips a malformed value silently instead of throwing, leaving the shape's
             // current limit.
-            if (info["MinWidth"] != null && double.TryParse(info["MinWidth"].ToString(), out val)) {
+            if (info["MinWidth"] != null && double.TryParse(info["MinWidth"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out val)) {
                 shape.MinWidth = val;
             }
 
-            if (info["MinHeight"] != null && double.TryParse(info["MinHeight"].ToString(), out val))
+            if (info["MinHeight"] != null && double.TryParse(info["MinHeight"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out val))
             {
                 shape.MinHeight = val;
             }
 
-            if (info["MaxWidth"] != null && double.TryParse(info["MaxWidth"].ToString(), out val))
+            if (info["MaxWidth"] != null && double.TryParse(info["MaxWidth"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out val))
             {
                 shape.MaxWidth = val;
             }
 
-            if (info["MaxHeight"] != null && double.TryParse(info["MaxHeight"].ToString(), out val))
+            if (info["MaxHeight"] != null && double.TryParse(info["MaxHeight"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out val))
             {
                 shape.MaxHeight = val;
             }
