@@ -56,6 +56,17 @@ namespace Controls.Tests.Part035
             Assert.Throws<ArgumentNullException>(() => generator.GenerateContainers(null));
         }
 
+        [Fact]
+        public void FailedBatchGivesNoContainersAndKeepsTheErrorStatus()
+        {
+            var generator = new GenericContainerGenerator<Container>(new Host { Fail = true });
+
+            var containers = generator.GenerateContainers(new object[] { new Container() });
+
+            Assert.Empty(containers);
+            Assert.Equal(GeneratorStatus.Error, generator.Status);
+        }
+
         public class Container
         {
         }
@@ -75,6 +86,8 @@ namespace Controls.Tests.Part035
         private class Host : ISupportContainerGenerator<Container>
         {
             public List<string> Calls { get; } = new List<string>();
+
+            public bool Fail { get; set; }
 
             public IShape GetShapeContainerForItemOverride(object item)
             {
@@ -108,6 +121,11 @@ namespace Controls.Tests.Part035
 
             public void PrepareShapeContainerForItemOverride(Container container, object item)
             {
+                if (this.Fail)
+                {
+                    throw new InvalidOperationException("prepare");
+                }
+
                 this.Calls.Add("shape " + item);
             }
 

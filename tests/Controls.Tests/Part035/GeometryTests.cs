@@ -103,6 +103,23 @@ namespace Controls.Tests.Part035
             Assert.False(new Rect(0, 0, 10, 10).IntersectsWith(new Rect(11, 4, 2, 2), 0));
         }
 
+        [Fact]
+        public void NearestPointOnASlantedSegmentIsTheFootOfThePerpendicular()
+        {
+            AssertClose(new Point(2, 1), Utils.DistancePoint(new Point(1, 3), new Point(0, 0), new Point(4, 2)));
+        }
+
+        [Fact]
+        public void RoundedRectangleCornersLieOnTheirRadius()
+        {
+            // Each outline point is one radius away from the inner rectangle its corner centres span.
+            foreach (Point p in Utils.ApproximateRoundedRectangle(0, 0, 40, 40, 10))
+            {
+                var inner = new Point(System.Math.Min(30, System.Math.Max(10, p.X)), System.Math.Min(30, System.Math.Max(10, p.Y)));
+                Assert.Equal(10, (p - inner).Length, 6);
+            }
+        }
+
         private static void AssertClose(Point expected, Point actual)
         {
             Assert.Equal(expected.X, actual.X, 6);

@@ -54,6 +54,17 @@ namespace Controls.Tests.Part035
         }
 
         [Fact]
+        public void CompositeGivesItsOwnActionTheState()
+        {
+            var states = new List<object>();
+            var composite = new CompositeCommand("own", s => states.Add(s)).AddCommand(new UndoableDelegateCommand("child", s => states.Add(s)));
+
+            composite.Execute("state");
+
+            Assert.Equal(new object[] { "state", "state" }, states);
+        }
+
+        [Fact]
         public void AsyncCompositeEntersHistoryOnlyWhenCommitted()
         {
             var service = new UndoRedoService();
