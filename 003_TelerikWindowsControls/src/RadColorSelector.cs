@@ -770,7 +770,10 @@ namespace Telerik.Windows.Controls
                     this.SelectedItem = null;
                     // Passing the recent palette leaves its selection in place here; the next
                     // block clears it only when its color differs too.
-                    this.ClearSelectionFromOtherPallettes(this.RecentColorsPalettesView);
+                    if (this.MainPalettesView != null)
+                    {
+                        this.ClearSelectionFromOtherPallettes(this.RecentColorsPalettesView);
+                    }
                 }
             }
 
@@ -863,7 +866,7 @@ namespace Telerik.Windows.Controls
             RadColorSelector radColorSelector = d as RadColorSelector;
             if (radColorSelector != null && radColorSelector.RecentColorsPalettesView != null)
             {
-                radColorSelector.RecentColorsPalettesView.ItemsSource = (IEnumerable)e.NewValue;
+                radColorSelector.RecentColorsPalettesView.ItemsSource = e.NewValue == null ? new ObservableCollection<Color>() : (IEnumerable)e.NewValue;
                 radColorSelector.SyncSelectedItemOnSourceCollectionChanged();
             }
         }

@@ -227,29 +227,28 @@ namespace Telerik.Windows.Diagrams.Core
             }
 
             if (info["RotationAngle"] != null) {
-                // Parsed with the current culture, while the writer uses invariant text elsewhere;
-                // a comma-decimal culture may read this value differently.
-                shape.RotationAngle = Convert.ToDouble(info["RotationAngle"].ToString());
+                // Parsed with the invariant culture, matching the invariant text the writer uses.
+                shape.RotationAngle = Convert.ToDouble(info["RotationAngle"].ToString(), CultureInfo.InvariantCulture);
             }
 
             double val;
             // TryParse skips a malformed value silently instead of throwing, leaving the shape's
             // current limit.
-            if (info["MinWidth"] != null && double.TryParse(info["MinWidth"].ToString(), out val)) {
+            if (info["MinWidth"] != null && double.TryParse(info["MinWidth"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out val)) {
                 shape.MinWidth = val;
             }
 
-            if (info["MinHeight"] != null && double.TryParse(info["MinHeight"].ToString(), out val))
+            if (info["MinHeight"] != null && double.TryParse(info["MinHeight"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out val))
             {
                 shape.MinHeight = val;
             }
 
-            if (info["MaxWidth"] != null && double.TryParse(info["MaxWidth"].ToString(), out val))
+            if (info["MaxWidth"] != null && double.TryParse(info["MaxWidth"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out val))
             {
                 shape.MaxWidth = val;
             }
 
-            if (info["MaxHeight"] != null && double.TryParse(info["MaxHeight"].ToString(), out val))
+            if (info["MaxHeight"] != null && double.TryParse(info["MaxHeight"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out val))
             {
                 shape.MaxHeight = val;
             }

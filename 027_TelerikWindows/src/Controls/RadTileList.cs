@@ -162,11 +162,14 @@ namespace Telerik.Windows.Controls
             }
             else
             {
-                // Without ItemsSource the items are the tiles themselves; a non-tile item would
-                // fail the cast.
-                foreach (Tile item in addedItems)
+                // Without ItemsSource only added items that are tiles are marked.
+                foreach (object item in addedItems)
                 {
-                    item.IsSelected = true;
+                    Tile container = item as Tile;
+                    if (container != null)
+                    {
+                        container.IsSelected = true;
+                    }
                 }
             }
         }
@@ -196,9 +199,13 @@ namespace Telerik.Windows.Controls
             }
             else
             {
-                foreach (Tile item in itemsToUnselect)
+                foreach (object item in itemsToUnselect)
                 {
-                    item.IsSelected = false;
+                    Tile container = item as Tile;
+                    if (container != null)
+                    {
+                        container.IsSelected = false;
+                    }
                 }
             }
         }
@@ -292,8 +299,8 @@ namespace Telerik.Windows.Controls
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            // The background part must be resolved before offset changes arrive, since
-            // OnHorizontalOffsetChanged reads it without a null check.
+            // The background part is resolved here so that offset changes can shift it;
+            // OnHorizontalOffsetChanged ignores offsets while it is missing.
             this.InitializePanoramaBackground();
 
             this.RegisterTouch();
@@ -380,6 +387,11 @@ namespace Telerik.Windows.Controls
         {
             // Reuses an existing translate transform, or installs one, so the background can be
             // shifted.
+            if (this.panoramaBackgroundContentControl == null)
+            {
+                return;
+            }
+
             TranslateTransform transform = this.panoramaBackgroundContentControl.RenderTransform as TranslateTransform;
             if (transform == null)
             {

@@ -148,7 +148,9 @@ namespace Telerik.Windows.Controls.Internal
 
         public bool IsInTheViewport(int index)
         {
-            return index >= this.scrollingInfo.VerticalOffset && index <= this.scrollingInfo.VerticalOffset + this.GetVisibleItemsCount() - 1;
+            // The offset along the stacking orientation is compared, using the item-based offsets.
+            double offset = this.orientation == Orientation.Vertical ? this.scrollingInfo.VerticalOffset : this.scrollingInfo.HorizontalOffset;
+            return index >= offset && index <= offset + this.GetVisibleItemsCount() - 1;
         }
 
         /// <summary>
@@ -171,9 +173,14 @@ namespace Telerik.Windows.Controls.Internal
                 }
 
                 // Reached only when every child fits; it then divides the panel length by the
-                // children's total size, so a panel that is larger than its content usually gives
-                // 1 or more.
-                return (int)(this.PanelHelper.Height / this.PanelHelper.Children.OfType<UIElement>().Sum(element => this.PanelHelper.DesiredSizeAt(this.PanelHelper.Children.IndexOf(element)).Height));
+                // children's average size, so a panel that is larger than its content usually gives
+                // more than the number of children.
+                if (height <= 0)
+                {
+                    return this.PanelHelper.Children.Count;
+                }
+
+                return (int)(this.PanelHelper.Height / (height / this.PanelHelper.Children.Count));
             }
             else
             {
@@ -189,7 +196,12 @@ namespace Telerik.Windows.Controls.Internal
                     width += this.PanelHelper.DesiredSizeAt(i).Width;
                 }
 
-                return (int)(this.PanelHelper.Width / this.PanelHelper.Children.OfType<UIElement>().Sum(element => this.PanelHelper.DesiredSizeAt(this.PanelHelper.Children.IndexOf(element)).Width));
+                if (width <= 0)
+                {
+                    return this.PanelHelper.Children.Count;
+                }
+
+                return (int)(this.PanelHelper.Width / (width / this.PanelHelper.Children.Count));
             }
         }
 

@@ -68,7 +68,7 @@ namespace Telerik.Windows.Automation.Peers {
 
         /// <summary>
         /// One provider per selected item, built from its box container; an item with no realized
-        /// box yields a null container.
+        /// box is skipped.
         /// </summary>
         public IRawElementProviderSimple[] GetSelection() {
             IEnumerable selectedItems = this.AutoCompleteOwner.SelectedItems;
@@ -76,6 +76,9 @@ namespace Telerik.Windows.Automation.Peers {
 
             foreach (object item in selectedItems) {
                 RadAutoCompleteBoxItem boxContainer = this.GetContainerFromItem(item);
+                if (boxContainer == null) {
+                    continue;
+                }
                 AutomationPeer peer = UIElementAutomationPeer.CreatePeerForElement(boxContainer);
                 IRawElementProviderSimple provider = this.ProviderFromPeer(peer);
                 providers.Add(provider);
@@ -111,7 +114,8 @@ namespace Telerik.Windows.Automation.Peers {
         /// </summary>
         public void SetValue(string value) {
             foreach (var item in this.AutoCompleteOwner.ItemsSource) {
-                var itemValue = this.textRetriever.GetValue(item).ToString();
+                var itemText = this.textRetriever.GetValue(item);
+                var itemValue = itemText != null ? itemText.ToString() : null;
                 if (itemValue == value) {
                     this.AddToSelection(item);
                     break;
