@@ -38,9 +38,9 @@ namespace Telerik.Windows.Controls
                 var groupIndex = FindMatchingGroupIndex(m.Groups.Cast<Group>().Skip(1).ToList()) / 2;
                 // The offset is taken from the current weekday: on a Wednesday (3), Monday gives
                 // -2 and Friday +2.
-                var currenDayOffset = groupIndex - (int)result.DayOfWeek;
+                var currentDayOffset = groupIndex - (int)result.DayOfWeek;
 
-                result = result.AddDays(currenDayOffset);
+                result = result.AddDays(currentDayOffset);
                 return true;
             }
             

@@ -964,11 +964,11 @@ namespace Telerik.Windows.Controls
         private static void OnIsRecentColorsActivePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             RadColorSelector radColorSelector = d as RadColorSelector;
-            bool IsRecentColorsActive = (bool)e.NewValue;
-            radColorSelector.pendingRecentColors = IsRecentColorsActive ? new ObservableCollection<Color>() : null;
+            bool isRecentColorsActive = (bool)e.NewValue;
+            radColorSelector.pendingRecentColors = isRecentColorsActive ? new ObservableCollection<Color>() : null;
             if (radColorSelector != null && radColorSelector.RecentColorsPalettesView != null)
             {
-                var visibility = IsRecentColorsActive ? Visibility.Visible : Visibility.Collapsed;
+                var visibility = isRecentColorsActive ? Visibility.Visible : Visibility.Collapsed;
                 radColorSelector.recentColorsBorder.Visibility = visibility;
                 radColorSelector.RecentColorsPalettesView.Visibility = visibility;
             }
