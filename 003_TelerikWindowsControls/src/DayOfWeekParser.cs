@@ -49,9 +49,7 @@ namespace Telerik.Windows.Controls
 
         private static int FindMatchingGroupIndex(List<Group> groups)
         {
-            var result = groups.IndexOf(groups.First(g => g.Success));
-
-            return result;
+            return groups.IndexOf(groups.First(g => g.Success));
         }
     }
 }

@@ -106,18 +106,14 @@ namespace Telerik.Windows.Controls
         {
             // Any separator or other letter in the pattern, as in "dd/MM/yyyy", disqualifies it.
             string dateTimeFormatChars = "yYmMdDsShH";
-            bool result = this.DateTimeFormat.ShortDatePattern.All(c => dateTimeFormatChars.Contains(c));
-
-            return result;
+            return this.DateTimeFormat.ShortDatePattern.All(c => dateTimeFormatChars.Contains(c));
         }
 
         #endregion Overrides
 
         private static bool CheckContainsLetter(string[] dateParts)
         {
-            bool result = dateParts.Any(x => x.ToString().Any(y => Char.IsLetter(y)));
-            
-            return result;
+            return dateParts.Any(x => x.ToString().Any(y => Char.IsLetter(y)));
         }
 
         /// <summary>

@@ -1482,9 +1482,7 @@ namespace Telerik.Windows.Controls
 
         private bool HandleKeyDown(Key systemKey)
         {
-            bool key = this.autoCompleteHelper.HandleKeyDown(systemKey);
-            
-            return key;
+            return this.autoCompleteHelper.HandleKeyDown(systemKey);
         }
 
         private void UpdateAddItemAdapter()
