@@ -364,7 +364,7 @@ namespace Telerik.Windows.Controls
         {
             get
             {
-                return (object)this.GetValue(CommandParameterProperty);
+                return this.GetValue(CommandParameterProperty);
             }
             set
             {
@@ -394,7 +394,7 @@ namespace Telerik.Windows.Controls
         {
             get
             {
-                return (object)this.GetValue(RadColorSelector.AdditionalContentProperty);
+                return this.GetValue(RadColorSelector.AdditionalContentProperty);
             }
             set
             {
@@ -757,7 +757,7 @@ namespace Telerik.Windows.Controls
         {
             get
             {
-                return (object)this.GetValue(RadColorSelector.SelectedItemProperty);
+                return this.GetValue(RadColorSelector.SelectedItemProperty);
             }
             set
             {
