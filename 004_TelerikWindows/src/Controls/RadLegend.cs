@@ -192,8 +192,7 @@ namespace Telerik.Windows.Controls
 
             // The result of the Size.Empty pass is discarded; the returned size always comes from
             // the pass with the real available size.
-            Size returnedSize = base.MeasureOverride(availableSize);
-            return returnedSize;
+            return base.MeasureOverride(availableSize);
         }
 
         /// <summary>

@@ -414,8 +414,7 @@ namespace Telerik.Windows.Controls
 
             public static DragValidator Attach(ResizeControl resizer)
             {
-                DragValidator result = new DragValidator(resizer);
-                return result;
+                return new DragValidator(resizer);
             }
 
             private void OnTargetMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -472,8 +471,7 @@ namespace Telerik.Windows.Controls
                 bool shouldReverse = this.target.ShouldReverseResizerDirection();
                 // Only the horizontal component is mirrored.
                 x = shouldReverse ? -x : x;
-                Point value = new Point(x, y);
-                return value;
+                return new Point(x, y);
             }
 
             /// <summary>

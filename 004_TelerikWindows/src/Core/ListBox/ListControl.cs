@@ -165,8 +165,7 @@ namespace Telerik.Windows.Controls
                 return DependencyProperty.UnsetValue;
             }
 
-            object item = this.owner.ItemContainerGenerator.ItemFromContainer(container);
-            return item;
+            return this.owner.ItemContainerGenerator.ItemFromContainer(container);
         }
     }
 }
