@@ -275,13 +275,13 @@ namespace Telerik.Windows.Controls
 
         private void ApplyText()
         {
-            string text1 = string.Empty;
-            string text2 = string.Empty;
+            string row1 = string.Empty;
+            string row2 = string.Empty;
             // SplitText uses CurrentSize and the SplitText flag to choose between one row and two
             // rows, splitting after a space.
-            RibbonButtonUtils.SplitText(this.Text, this.CurrentSize, this.SplitText, out text1, out text2);
-            this.TextRow1 = text1;
-            this.TextRow2 = text2;
+            RibbonButtonUtils.SplitText(this.Text, this.CurrentSize, this.SplitText, out row1, out row2);
+            this.TextRow1 = row1;
+            this.TextRow2 = row2;
         }
 
         #endregion

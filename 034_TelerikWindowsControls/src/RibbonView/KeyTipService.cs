@@ -142,8 +142,8 @@ DependencyProperty.RegisterAttached("AccessKey", typeof(KeyGesture), typeof(KeyT
             int intKey = (int)key;
             if (intKey >= (int)Key.NumPad0 && intKey <= (int)Key.NumPad9)
             {
-                var num = intKey - (int)Key.NumPad0;
-                keyString = num.ToString();
+                var digit = intKey - (int)Key.NumPad0;
+                keyString = digit.ToString();
             }
 
             if (intKey >= (int)Key.D0 && intKey <= (int)Key.D9)
