@@ -148,7 +148,7 @@ DependencyProperty.RegisterAttached("AccessKey", typeof(KeyGesture), typeof(KeyT
 
             if (intKey >= (int)Key.D0 && intKey <= (int)Key.D9)
             {
-                keyString = ((int)intKey - (int)Key.D0).ToString();
+                keyString = (intKey - (int)Key.D0).ToString();
             }
 
             return keyString;
