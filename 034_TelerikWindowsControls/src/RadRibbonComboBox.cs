@@ -47,8 +47,7 @@ namespace Telerik.Windows.Controls
         {
             // Generated items are wrapped in RadRibbonComboBoxItem so they pick up the ribbon item
             // style.
-            RadRibbonComboBoxItem ribbonComboBoxItem = new RadRibbonComboBoxItem();
-            return ribbonComboBoxItem;
+            return new RadRibbonComboBoxItem();
         }
 
         /// <summary>

@@ -68,8 +68,7 @@ namespace Telerik.Windows.Controls.RibbonView.AutomationPeers
 
         public object GetItem()
         {
-            object item = this.Item;
-            return item;
+            return this.Item;
         }
 
         /// <summary>
