@@ -712,8 +712,7 @@ namespace Telerik.Windows.Controls
         {
             // This maps a pixel x offset to a time using the current scale. x = 0 maps to
             // VisiblePeriodStart.
-            DateTime result = new DateTime(this.VisiblePeriodStart.Ticks + (long)(coordinates.X / this.viewManager.PixelsPerTick));
-            return result;
+            return new DateTime(this.VisiblePeriodStart.Ticks + (long)(coordinates.X / this.viewManager.PixelsPerTick));
         }
 
         /// <summary>

@@ -542,8 +542,7 @@ namespace Telerik.Windows.Controls.Map
         {
             get
             {
-                bool continueThread = this.renderWhileMotion || this.GetParametersState();
-                return continueThread;
+                return this.renderWhileMotion || this.GetParametersState();
             }
         }
 
