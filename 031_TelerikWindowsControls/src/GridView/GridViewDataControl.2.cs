@@ -710,8 +710,7 @@ namespace Telerik.Windows.Controls.GridView
 
         internal HashSet<GridViewRowItem> GetRowTrackingRoot()
         {
-            HashSet<GridViewRowItem> roots = this.rowTrackingRoot;
-            return roots;
+            return this.rowTrackingRoot;
         }
 
         internal int GetNumberOfTrackedRows()
