@@ -962,8 +962,8 @@ namespace Telerik.Windows.Controls.GridView
 
         private static void OnGridLinesVisibilityPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            GridViewDataControl obj = (GridViewDataControl)d;
-            obj.NotifyPropertyChanged(obj, GridViewDataControl.GridLinesVisibilityPropertyName, e, UpdateTarget.Cells | UpdateTarget.Rows);
+            GridViewDataControl grid = (GridViewDataControl)d;
+            grid.NotifyPropertyChanged(grid, GridViewDataControl.GridLinesVisibilityPropertyName, e, UpdateTarget.Cells | UpdateTarget.Rows);
         }
 
         #endregion
@@ -987,8 +987,8 @@ namespace Telerik.Windows.Controls.GridView
 
         private static void OnVerticalGridLinesBrushPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            GridViewDataControl obj = (GridViewDataControl)d;
-            obj.NotifyPropertyChanged(obj, GridViewDataControl.VerticalGridLinesBrushPropertyName, e, UpdateTarget.Cells);
+            GridViewDataControl grid = (GridViewDataControl)d;
+            grid.NotifyPropertyChanged(grid, GridViewDataControl.VerticalGridLinesBrushPropertyName, e, UpdateTarget.Cells);
         }
 
         #endregion
@@ -1012,8 +1012,8 @@ namespace Telerik.Windows.Controls.GridView
 
         private static void OnHorizontalGridLinesBrushPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            GridViewDataControl obj = (GridViewDataControl)d;
-            obj.NotifyPropertyChanged(obj, GridViewDataControl.HorizontalGridLinesBrushPropertyName, e, UpdateTarget.Rows);
+            GridViewDataControl grid = (GridViewDataControl)d;
+            grid.NotifyPropertyChanged(grid, GridViewDataControl.HorizontalGridLinesBrushPropertyName, e, UpdateTarget.Rows);
         }
 
         #endregion
