@@ -382,7 +382,7 @@ namespace Telerik.Windows.Controls.Map
                     oldMap = this.mapControl.Target as RadMap;
                 }
 
-                this.mapControl = (object)value != null ? new WeakReference(value) : null;
+                this.mapControl = value != null ? new WeakReference(value) : null;
                 this.OnMapChanged(oldMap, value);
             }
         }
@@ -624,7 +624,7 @@ namespace Telerik.Windows.Controls.Map
         public void ArrangeItem(object item)
         {
             FrameworkElement element = item as FrameworkElement;
-            if ((object)element != null && element.DataContext != null)
+            if (element != null && element.DataContext != null)
             {
                 item = element.DataContext;
             }
@@ -636,7 +636,7 @@ namespace Telerik.Windows.Controls.Map
                 if (this.clusters.TryGetValue(cd, out cluster))
                 {
                     cluster.SetLocation(Location.Empty, this, false);
-                    if ((object)cluster.ParentCell == null || !cluster.ParentCell.RunningMeasureOverride)
+                    if (cluster.ParentCell == null || !cluster.ParentCell.RunningMeasureOverride)
                     {
                         this.AddItemToLayerCell(cluster);
                     }
@@ -655,7 +655,7 @@ namespace Telerik.Windows.Controls.Map
                     if (this.handledObjects.TryGetValue(item, out info) && info.UpdatePositionRequired)
                     {
                         info.SetLocation(Location.Empty, this, false);
-                        if ((object)info.ParentCell == null || !info.ParentCell.RunningMeasureOverride)
+                        if (info.ParentCell == null || !info.ParentCell.RunningMeasureOverride)
                         {
                             this.AddItemToClusterOrCell(info);
                         }
@@ -795,13 +795,13 @@ namespace Telerik.Windows.Controls.Map
 
             foreach (UIElement element in elements)
             {
-                if ((object)element is VisualizationLayer)
+                if (element is VisualizationLayer)
                 {
                     break;
                 }
 
                 ContentPresenter presenter = element as ContentPresenter;
-                if ((object)presenter != null)
+                if (presenter != null)
                 {
                     object item = presenter.GetValue(VisualizationLayer.ItemForItemContainerProperty);
                     if (item != null)
@@ -812,7 +812,7 @@ namespace Telerik.Windows.Controls.Map
                 else
                 {
                     FrameworkElement frmElement = element as FrameworkElement;
-                    if ((object)frmElement != null)
+                    if (frmElement != null)
                     {
                         Location elementLocation = MapLayer.GetLocation(frmElement);
                         if (!elementLocation.IsEmpty)
@@ -887,7 +887,7 @@ namespace Telerik.Windows.Controls.Map
             double doubleValue = double.NaN;
 
             DependencyObject dependencyObject = item as DependencyObject;
-            if ((object)dependencyObject != null)
+            if (dependencyObject != null)
             {
                 doubleValue = MapMathHelper.GetDoubleFromDependencyObject(dependencyObject, dataMember);
             }
@@ -920,7 +920,7 @@ namespace Telerik.Windows.Controls.Map
                         {
                             container = mapObjectInfo.Container as ContentPresenter;
 
-                            if ((object)container != null)
+                            if (container != null)
                             {
                                 doubleValue = MapMathHelper.GetDoubleFromContentPresenter(container, dataMember);
                             }
@@ -944,7 +944,7 @@ namespace Telerik.Windows.Controls.Map
             HotSpot hotSpot = null;
             DependencyObject dependencyObject = item as DependencyObject;
 
-            if ((object)dependencyObject != null)
+            if (dependencyObject != null)
             {
                 hotSpot = MapLayer.GetHotSpot(dependencyObject);
             }
@@ -975,7 +975,7 @@ namespace Telerik.Windows.Controls.Map
                         {
                             container = mapObjectInfo.Container as ContentPresenter;
 
-                            if ((object)container != null)
+                            if (container != null)
                             {
                                 hotSpot = MapMathHelper.GetHotspotFromContentPresenter(container);
                             }
@@ -1017,7 +1017,7 @@ namespace Telerik.Windows.Controls.Map
                     if (location.IsEmpty)
                     {
                         ContentPresenter container = info.Container as ContentPresenter;
-                        if ((object)container != null)
+                        if (container != null)
                         {
                             location = MapMathHelper.GetLocationFromContentPresenter(container);
                         }
@@ -1067,7 +1067,7 @@ namespace Telerik.Windows.Controls.Map
             ZoomRange zoomRange = ZoomRange.Empty;
             DependencyObject dependencyObject = item as DependencyObject;
 
-            if ((object)dependencyObject != null)
+            if (dependencyObject != null)
             {
                 zoomRange = MapLayer.GetZoomRange(dependencyObject);
             }
@@ -1098,7 +1098,7 @@ namespace Telerik.Windows.Controls.Map
                         {
                             container = mapObjectInfo.Container as ContentPresenter;
 
-                            if ((object)container != null)
+                            if (container != null)
                             {
                                 zoomRange = MapMathHelper.GetZoomRangeFromContentPresenter(container);
                             }
@@ -1226,7 +1226,7 @@ namespace Telerik.Windows.Controls.Map
         {
             UIElement element = info.Container as UIElement;
 
-            if ((object)element != null)
+            if (element != null)
             {
                 element.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
             }
@@ -1245,7 +1245,7 @@ namespace Telerik.Windows.Controls.Map
                 
                 // The cluster marker is shown again only if expanding hid it and it is not already
                 // in a cell.
-                if (clusterData.HideExpanded && (object)cluster.ParentCell == null)
+                if (clusterData.HideExpanded && cluster.ParentCell == null)
                 {
                     this.AddItemToLayerCell(cluster);
                 }
@@ -1363,7 +1363,7 @@ namespace Telerik.Windows.Controls.Map
                     this.RemoveCluster(cl);
                 }
 
-                if ((object)this.CellCanvas != null)
+                if (this.CellCanvas != null)
                 {
                     this.CellCanvas.Children.Clear();
                 }
@@ -1412,9 +1412,9 @@ namespace Telerik.Windows.Controls.Map
         {
             MapShapeData shapeData = item as MapShapeData;
 
-            if ((object)shapeData != null)
+            if (shapeData != null)
             {
-                if ((object)this.ShapeTemplate != null)
+                if (this.ShapeTemplate != null)
                 {
                     presenter.ContentTemplate = this.ShapeTemplate;
                     return;
@@ -1427,11 +1427,11 @@ namespace Telerik.Windows.Controls.Map
                 
                 if (cluster != null)
                 {
-                    if ((object)this.ClusterTemplateSelector != null)
+                    if (this.ClusterTemplateSelector != null)
                     {
                         template = this.ClusterTemplateSelector.SelectTemplate(item, presenter);
                     }
-                    else if ((object)this.ClusterItemTemplate != null)
+                    else if (this.ClusterItemTemplate != null)
                     {
                         template = this.ClusterItemTemplate;
                     }
@@ -1442,11 +1442,11 @@ namespace Telerik.Windows.Controls.Map
                 }
                 else
                 {
-                    if ((object)this.ItemTemplateSelector != null)
+                    if (this.ItemTemplateSelector != null)
                     {
                         template = this.ItemTemplateSelector.SelectTemplate(item, presenter);
                     }
-                    else if ((object)this.ItemTemplate != null)
+                    else if (this.ItemTemplate != null)
                     {
                         template = this.ItemTemplate;
                     }
@@ -1460,7 +1460,7 @@ namespace Telerik.Windows.Controls.Map
                     }
                 }
 
-                if ((object)template != null)
+                if (template != null)
                 {
                     // A template whose root is a MapShapeBindableWrapper is handled by
                     // PreprocessMapShapeTemplate, which sets the content itself.
@@ -1490,7 +1490,7 @@ namespace Telerik.Windows.Controls.Map
 
         protected void OnMapChanged(RadMap oldMap, RadMap newMap)
         {
-            if ((object)oldMap != null)
+            if (oldMap != null)
             {
                 oldMap.ZoomChanging -= this.MapZoomChanging;
                 oldMap.ZoomChanged -= this.MapZoomChanged;
@@ -1498,7 +1498,7 @@ namespace Telerik.Windows.Controls.Map
                 oldMap.SizeChanged -= this.MapSizeChanged;
             }
 
-            if ((object)newMap != null)
+            if (newMap != null)
             {
                 newMap.ZoomChanging += this.MapZoomChanging;
                 newMap.ZoomChanged += this.MapZoomChanged;
@@ -1509,7 +1509,7 @@ namespace Telerik.Windows.Controls.Map
                 this.PreviousZoomLevel = this.MapControl.ZoomLevel;
 
                 // Coordinates and the threshold are reset only when the map actually changes.
-                if ((object)oldMap != (object)newMap)
+                if (oldMap != newMap)
                 {
                     this.ResetClusteringThreshold();
                     this.UpdateLogicalCoordinates();
@@ -1519,7 +1519,7 @@ namespace Telerik.Windows.Controls.Map
 
         protected void SetClip(Size size)
         {
-            if ((object)this.MapControl != null)
+            if (this.MapControl != null)
             {
                 RectangleGeometry clipGeometry = new RectangleGeometry()
                 {
@@ -1629,7 +1629,7 @@ namespace Telerik.Windows.Controls.Map
         {
             VisualizationLayer target = source as VisualizationLayer;
 
-            if ((object)target != null && (bool)eventArgs.NewValue)
+            if (target != null && (bool)eventArgs.NewValue)
             {
                 target.ResetItemTemplate();
 
@@ -1646,7 +1646,7 @@ namespace Telerik.Windows.Controls.Map
 
             // The generator is swapped only while clustering is on. When clustering is turned on
             // later, ClusteringEnabledChangedHandler attaches it.
-            if ((object)target != null && target.ClusteringEnabled)
+            if (target != null && target.ClusteringEnabled)
             {
                 IClusterGenerator oldValue = eventArgs.OldValue as IClusterGenerator;
                 if (oldValue != null)
@@ -1668,7 +1668,7 @@ namespace Telerik.Windows.Controls.Map
         {
             VisualizationLayer target = source as VisualizationLayer;
 
-            if ((object)target != null)
+            if (target != null)
             {
                 // The generator is attached only if it is not already attached to another layer.
                 if (target.ClusterGenerator != null && target.ClusterGenerator.Layer == null)
@@ -1703,7 +1703,7 @@ namespace Telerik.Windows.Controls.Map
         private static void ColorizerChanged(DependencyObject source, DependencyPropertyChangedEventArgs eventArgs)
         {
             VisualizationLayer target = source as VisualizationLayer;
-            if ((object)target != null)
+            if (target != null)
             {
                 IMapShapeColorizer colorizer = eventArgs.OldValue as IMapShapeColorizer;
                 if (colorizer != null)
@@ -1776,7 +1776,7 @@ namespace Telerik.Windows.Controls.Map
             container.ClearValue(VisualizationLayer.ItemForItemContainerProperty);
             container.SetValue(VisualizationLayer.ItemForItemContainerProperty, item);
 
-            if ((object)container != item)
+            if (container != item)
             {
                 container.SetValue(FrameworkElement.DataContextProperty, item);
             }
@@ -1808,7 +1808,7 @@ namespace Telerik.Windows.Controls.Map
         {
             VisualizationLayer target = source as VisualizationLayer;
 
-            if ((object)target != null)
+            if (target != null)
             {
                 target.ResetItemTemplate();
             }
@@ -1818,7 +1818,7 @@ namespace Telerik.Windows.Controls.Map
         {
             VisualizationLayer target = source as VisualizationLayer;
 
-            if ((object)target != null)
+            if (target != null)
             {
                 target.ResetItemTemplate();
             }
@@ -1827,7 +1827,7 @@ namespace Telerik.Windows.Controls.Map
         private static void ReaderChanged(DependencyObject source, DependencyPropertyChangedEventArgs eventArgs)
         {
             VisualizationLayer target = source as VisualizationLayer;
-            if ((object)target != null)
+            if (target != null)
             {
                 AsyncReaderBase reader;
 
@@ -1840,7 +1840,7 @@ namespace Telerik.Windows.Controls.Map
                 }
 
                 reader = (AsyncReaderBase)eventArgs.NewValue;
-                if ((object)reader != null)
+                if (reader != null)
                 {
                     reader.Layer = target;
                     reader.PreviewReadShapeDataCompleted += target.Reader_PreviewReadShapeDataCompleted;
@@ -1855,12 +1855,12 @@ namespace Telerik.Windows.Controls.Map
         /// </summary>
         private static void SetToolTip(ExtendedDataProvider data, FrameworkElement container)
         {
-            bool hasToolTipValues = (object)data.ToolTipTemplate != null || data.ToolTipFormat != null || (object)data.ToolTipStyle != null;
+            bool hasToolTipValues = data.ToolTipTemplate != null || data.ToolTipFormat != null || data.ToolTipStyle != null;
             if (hasToolTipValues)
             {
                 ToolTip toolTip = new ToolTip();
 
-                if ((object)data.ToolTipTemplate != null)
+                if (data.ToolTipTemplate != null)
                 {
                     toolTip.Content = data.ExtendedData;
                     toolTip.ContentTemplate = data.ToolTipTemplate;
@@ -1878,7 +1878,7 @@ namespace Telerik.Windows.Controls.Map
                     };
                     toolTip.SetBinding(ContentControl.ContentProperty, dataBinding);
                 }
-                else if ((object)data.ToolTipStyle != null)
+                else if (data.ToolTipStyle != null)
                 {
                     toolTip.Content = data.ExtendedData;
                 }
@@ -1895,7 +1895,7 @@ namespace Telerik.Windows.Controls.Map
         private static void ShapeFillChangedHandler(DependencyObject source, DependencyPropertyChangedEventArgs eventArgs)
         {
             VisualizationLayer target = source as VisualizationLayer;
-            if ((object)target != null)
+            if (target != null)
             {
                 MapShapeData shapeData;
                 foreach (object item in target.Items)
@@ -1903,12 +1903,12 @@ namespace Telerik.Windows.Controls.Map
                     shapeData = item as MapShapeData;
                     if (shapeData != null)
                     {
-                        if ((object)shapeData.ShapeFill == null)
+                        if (shapeData.ShapeFill == null)
                         {
                             shapeData.ShapeFill = target.ShapeFill;
                         }
 
-                        if ((object)shapeData.HighlightFill == null)
+                        if (shapeData.HighlightFill == null)
                         {
                             shapeData.HighlightFill = target.HighlightFill;
                         }
@@ -1924,7 +1924,7 @@ namespace Telerik.Windows.Controls.Map
         private static void UnlinkContainerFromItem(MapObjectInfo mapObjectInfo)
         {
             mapObjectInfo.Container.ClearValue(VisualizationLayer.ItemForItemContainerProperty);
-            if ((object)mapObjectInfo.Container != mapObjectInfo.Item)
+            if (mapObjectInfo.Container != mapObjectInfo.Item)
             {
                 mapObjectInfo.Container.ClearValue(FrameworkElement.DataContextProperty);
             }
@@ -1934,7 +1934,7 @@ namespace Telerik.Windows.Controls.Map
         {
             VisualizationLayer target = source as VisualizationLayer;
 
-            if ((object)target != null)
+            if (target != null)
             {
                 target.SetVirtualizationSourceEvents(eventArgs.OldValue, eventArgs.NewValue);
                 target.RefreshVirtualSource();
@@ -2075,7 +2075,7 @@ namespace Telerik.Windows.Controls.Map
             bool result = false;
 
             IClusterGenerator clusterGenerator = this.ClusterGenerator;
-            if (this.ClusteringEnabled && clusterGenerator != null && (object)this.CellCanvas != null && (object)this.MapControl != null && newInfo.Item != null)
+            if (this.ClusteringEnabled && clusterGenerator != null && this.CellCanvas != null && this.MapControl != null && newInfo.Item != null)
             {
                 int zoomLevel = this.MapControl.ZoomLevel;
 
@@ -2144,7 +2144,7 @@ namespace Telerik.Windows.Controls.Map
 
                     // A clustered item must not also appear in a cell, so it is taken out of its
                     // old cell.
-                    if (result && (object)newInfo.ParentCell != null)
+                    if (result && newInfo.ParentCell != null)
                     {
                         newInfo.ParentCell.RemoveItem(newInfo);
                     }
@@ -2168,7 +2168,7 @@ namespace Telerik.Windows.Controls.Map
 
         private void AddItemToLayerCell(MapObjectInfo info)
         {
-            if ((object)this.CellCanvas != null && (object)this.MapControl != null)
+            if (this.CellCanvas != null && this.MapControl != null)
             {
                 Location location = this.GetLocationFromInfo(info);
 
@@ -2178,9 +2178,9 @@ namespace Telerik.Windows.Controls.Map
                 if (location.IsEmpty && !(info.Item is ExtendedDataProvider))
                 {
                     ContentPresenter presenter = info.Container as ContentPresenter;
-                    if ((object)presenter != null)
+                    if (presenter != null)
                     {
-                        if ((object)info.ParentCell == null)
+                        if (info.ParentCell == null)
                         {
                             this.CellCanvas.Children.Add(presenter);
                         }
@@ -2193,7 +2193,7 @@ namespace Telerik.Windows.Controls.Map
                         presenter.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                         location = MapMathHelper.GetLocationFromContentPresenter(presenter);
 
-                        if ((object)info.ParentCell == null)
+                        if (info.ParentCell == null)
                         {
                             this.CellCanvas.Children.Remove(presenter);
                         }
@@ -2222,18 +2222,18 @@ namespace Telerik.Windows.Controls.Map
 
                     // When the cell is unchanged, only its arrange is invalidated to pick up the
                     // new position.
-                    if ((object)oldCell == (object)actualCell)
+                    if (oldCell == actualCell)
                     {
                         actualCell?.InvalidateArrange();
                     }
                     else
                     {
-                        if ((object)oldCell != null)
+                        if (oldCell != null)
                         {
                             this.RemoveItemFromLayerCell(info);
                         }
 
-                        if ((object)actualCell != null)
+                        if (actualCell != null)
                         {
                             actualCell.UpdateExtendedRegion(info);
                             // A cell that is not yet on the canvas is arranged first, which adds
@@ -2361,7 +2361,7 @@ namespace Telerik.Windows.Controls.Map
         private void ClearItemContainer(MapObjectInfo info)
         {
             ContentPresenter container = info.Container as ContentPresenter;
-            if ((object)container != null)
+            if (container != null)
             {
                 container.Content = null;
 
@@ -2371,7 +2371,7 @@ namespace Telerik.Windows.Controls.Map
                     // The geometry is cleared from the rendered Path so that the container stops
                     // rendering it.
                     Path path = container.FindChildByType<Path>();
-                    if ((object)path != null)
+                    if (path != null)
                     {
                         path.ClearValue(Path.DataProperty);
                     }
@@ -2585,7 +2585,7 @@ namespace Telerik.Windows.Controls.Map
 
         private void DataRequest(double minZoom, double maxZoom, Point upperLeft, Point lowerRight)
         {
-            if ((object)this.MapControl != null)
+            if (this.MapControl != null)
             {
                 Location location1 = this.MapControl.SpatialReference.LogicalToGeographic(upperLeft);
                 Location location2 = this.MapControl.SpatialReference.LogicalToGeographic(lowerRight);
@@ -2716,7 +2716,7 @@ namespace Telerik.Windows.Controls.Map
         private void GenerateZoomLevelRegions(int zoomLevel)
         {
             double zoomLevelRegion;
-            if ((object)this.MapControl != null && (object)this.MapControl.Provider != null && !this.zoomLevelRegions.TryGetValue(zoomLevel, out zoomLevelRegion))
+            if (this.MapControl != null && this.MapControl.Provider != null && !this.zoomLevelRegions.TryGetValue(zoomLevel, out zoomLevelRegion))
             {
                 // A band is 256 pixels expressed in logical units at that zoom. Each zoom is
                 // computed once and cached until ResetLayerRegions.
@@ -2729,7 +2729,7 @@ namespace Telerik.Windows.Controls.Map
         {
             MapLayerCell cell = null;
 
-            if ((object)this.MapControl != null && (object)this.MapControl.Provider != null)
+            if (this.MapControl != null && this.MapControl.Provider != null)
             {
                 Dictionary<int, MapLayerCell> currentCellList = this.GetLayerCellsAtCurrentZoom();
                 cell = currentCellList.Values.Where(c => c.Contains(info)).FirstOrDefault();
@@ -2747,7 +2747,7 @@ namespace Telerik.Windows.Controls.Map
         {
             MapLayerCell result = null;
 
-            if ((object)this.MapControl != null && (object)this.MapControl.Provider != null)
+            if (this.MapControl != null && this.MapControl.Provider != null)
             {
                 double zoomLevelRegion;
                 if (!this.zoomLevelRegions.TryGetValue(this.currentZoomLevel, out zoomLevelRegion))
@@ -3224,7 +3224,7 @@ namespace Telerik.Windows.Controls.Map
         {
             MapShapeBindableWrapper wrapper = template.LoadContent() as MapShapeBindableWrapper;
 
-            if ((object)wrapper != null)
+            if (wrapper != null)
             {
                 wrapper.DataContext = item;
                 wrapper.ShapeData.Layer = this;
@@ -3235,7 +3235,7 @@ namespace Telerik.Windows.Controls.Map
                 presenter.ContentTemplate = this.ShapeTemplate;
             }
 
-            return (object)wrapper != null;
+            return wrapper != null;
         }
 
         private void ProcessCollectionChangedAction(object sender, NotifyCollectionChangedEventArgs args)
@@ -3329,7 +3329,7 @@ namespace Telerik.Windows.Controls.Map
 
         private void RefreshCells(bool forceRefresh = false)
         {
-            if ((object)this.MapControl != null && (object)this.CellCanvas != null)
+            if (this.MapControl != null && this.CellCanvas != null)
             {
                 Dictionary<int, MapLayerCell> currentCellList = this.GetLayerCellsAtCurrentZoom();
                 List<MapLayerCell> toRemove = new List<MapLayerCell>();
@@ -3478,7 +3478,7 @@ namespace Telerik.Windows.Controls.Map
 
         private void RemoveItemFromLayerCell(MapObjectInfo info)
         {
-            if ((object)info.ParentCell != null)
+            if (info.ParentCell != null)
             {
                 if (info.ParentCell.Children.Count == 0)
                 {
@@ -3499,7 +3499,7 @@ namespace Telerik.Windows.Controls.Map
             Dictionary<int, MapLayerCell> currentCellList = this.GetLayerCellsAtCurrentZoom();
             currentCellList.Remove(cell.Region.UniqueId);
             
-            if ((object)this.CellCanvas != null)
+            if (this.CellCanvas != null)
             {
                 cell.ClearScaleTransformOnShapes();
                 this.CellCanvas.Children.Remove(cell);
@@ -3668,7 +3668,7 @@ namespace Telerik.Windows.Controls.Map
                     referencePoint.Y += latitudeMultiplier;
                 }
 
-                if ((object)this.MapControl != null)
+                if (this.MapControl != null)
                 {
                     Location wholeUpperLeftLocation = this.MapControl.SpatialReference.LogicalToGeographic(wholeUpperLeft);
                     Location wholeBottomRightLocation = this.MapControl.SpatialReference.LogicalToGeographic(wholeBottomRight);
@@ -3758,14 +3758,14 @@ namespace Telerik.Windows.Controls.Map
         /// </summary>
         private void SetShapeFill(MapShapeData data)
         {
-            if ((object)data.HighlightFill == null && (object)this.HighlightFill != null)
+            if (data.HighlightFill == null && this.HighlightFill != null)
             {
                 data.HighlightFill = this.HighlightFill.Clone();
             }
 
-            if ((object)data.ShapeFill == null)
+            if (data.ShapeFill == null)
             {
-                if ((object)this.ShapeFill != null)
+                if (this.ShapeFill != null)
                 {
                     data.ShapeFill = this.ShapeFill.Clone();
                 }
@@ -3846,7 +3846,7 @@ namespace Telerik.Windows.Controls.Map
         {
             ZoomLevelGridCollection gridList = this.ZoomLevelGridList;
 
-            if ((object)this.MapControl != null && this.MapControl.ActualWidth > 0 && this.MapControl.ActualHeight > 0 && this.Visibility == Visibility.Visible &&
+            if (this.MapControl != null && this.MapControl.ActualWidth > 0 && this.MapControl.ActualHeight > 0 && this.Visibility == Visibility.Visible &&
                 this.VirtualizationSource != null && gridList != null && gridList.Count > 0)
             {
                 // State true means the thread may proceed. Any later viewport change resets it to
@@ -3903,7 +3903,7 @@ namespace Telerik.Windows.Controls.Map
         {
             ZoomLevelGridCollection gridList = this.ZoomLevelGridList;
 
-            if (this.thread != null && (object)this.MapControl != null && this.MapControl.ActualWidth > 0 && this.MapControl.ActualHeight > 0 && 
+            if (this.thread != null && this.MapControl != null && this.MapControl.ActualWidth > 0 && this.MapControl.ActualHeight > 0 && 
                 this.Visibility == Visibility.Visible && 
                 this.VirtualizationSource != null && gridList != null && gridList.Count > 0)
             {
