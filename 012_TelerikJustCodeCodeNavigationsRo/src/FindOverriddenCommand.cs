@@ -94,10 +94,10 @@ namespace Telerik.JustCode.CodeNavigations.Roslyn
             FileModel file;
             CodeSpan selection;
             int caretLocation;
-            int caretPosition;
+            int selectionLength;
             // Applies only to an editor selection; the out values give the file, the selected span
             // and the caret offset used below.
-            if (!solutionModel.IsEditorSelection(context, out file, out selection, out caretLocation, out caretPosition))
+            if (!solutionModel.IsEditorSelection(context, out file, out selection, out caretLocation, out selectionLength))
                 return false;
 
             var tree = this.Model.RoslynService.GetSyntaxTree<SyntaxTree>(file.File());
@@ -139,8 +139,8 @@ namespace Telerik.JustCode.CodeNavigations.Roslyn
             FileModel file;
             CodeSpan selection;
             int caretLocation;
-            int caretPosition;
-            if (!solutionModel.IsEditorSelection(context, out file, out selection, out caretLocation, out caretPosition))
+            int selectionLength;
+            if (!solutionModel.IsEditorSelection(context, out file, out selection, out caretLocation, out selectionLength))
                 return;
 
             var tree = this.Model.RoslynService.GetSyntaxTree<SyntaxTree>(file.File());

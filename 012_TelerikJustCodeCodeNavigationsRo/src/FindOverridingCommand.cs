@@ -159,9 +159,9 @@ namespace Telerik.JustCode.CodeNavigations.Roslyn
             var items = new List<SourceEntity>();
             // Only the direct overriders or implementers become top-level items; GetOverridingTree
             // adds deeper levels under each one.
-            foreach (var overriddenMember in HierarchyNavigationHelper.FindOverridingMembers(this.Model, member))
+            foreach (var overridingMember in HierarchyNavigationHelper.FindOverridingMembers(this.Model, member))
             {
-                items.Add(this.GetOverridingTree(overriddenMember));
+                items.Add(this.GetOverridingTree(overridingMember));
             }
 
             // The popup title is chosen only from the member kind: properties get the properties

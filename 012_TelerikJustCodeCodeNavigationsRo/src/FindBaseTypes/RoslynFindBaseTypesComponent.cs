@@ -67,12 +67,12 @@ namespace Telerik.JustCode.CodeNavigations.Roslyn.FindBaseTypes
 
             // Only identifier tokens count. The final true argument is passed to GetTouchingToken
             // as its last option.
-            SyntaxToken touchingNode = syntaxTree.GetTouchingToken(position, syntaxService.IsIdentifier, CancellationToken.None, true);
+            SyntaxToken touchingToken = syntaxTree.GetTouchingToken(position, syntaxService.IsIdentifier, CancellationToken.None, true);
             // Comparing with default(SyntaxToken) detects that no identifier touches the position.
-            if (touchingNode == default(SyntaxToken))
+            if (touchingToken == default(SyntaxToken))
                 return false;
             // Checks the declaration that owns the identifier, not the token itself.
-            return syntaxService.IsInheritor(touchingNode.Parent);
+            return syntaxService.IsInheritor(touchingToken.Parent);
         }
 
         /// <summary>
@@ -108,11 +108,11 @@ namespace Telerik.JustCode.CodeNavigations.Roslyn.FindBaseTypes
 
             // Super types that are not Roslyn class types are dropped from the list without any
             // notice.
-            var inheritorsSources = rootType.GetSuperTypes().OfType<LanguageFrontendRoslyn.RoslynClassType>().Select(c => SourceEntityFactory.CreateSourceEntity(c.Symbol, c.GetFile().GetFilePath())).ToList();
+            var baseTypeSources = rootType.GetSuperTypes().OfType<LanguageFrontendRoslyn.RoslynClassType>().Select(c => SourceEntityFactory.CreateSourceEntity(c.Symbol, c.GetFile().GetFilePath())).ToList();
             var rootTypeSource = SourceEntityFactory.CreateSourceEntity(rootType.Symbol, rootType.GetFile().GetFilePath());
             // "{0}" is left for the popup to fill in. The popup is anchored at the start of the
             // selection.
-            fileModel.SolutionModel.UIProcess.Get<SearchApiPopup>().Show("Base Types of '{0}'", fileModel, selection.StartLocation, rootTypeSource, inheritorsSources);
+            fileModel.SolutionModel.UIProcess.Get<SearchApiPopup>().Show("Base Types of '{0}'", fileModel, selection.StartLocation, rootTypeSource, baseTypeSources);
         }
     }
 }

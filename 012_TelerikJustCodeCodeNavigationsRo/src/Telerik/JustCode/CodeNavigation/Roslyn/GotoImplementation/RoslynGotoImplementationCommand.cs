@@ -117,9 +117,9 @@ namespace Telerik.JustCode.CodeNavigation.Roslyn.GotoImplementation
         {
             implementations.Add(SourceEntityFactory.CreateSourceEntity(member.Symbol, member.File.GetFilePath()));
 
-            foreach (var overriddenMember in HierarchyNavigationHelper.FindOverridingMembers(this.Model, member))
+            foreach (var overridingMember in HierarchyNavigationHelper.FindOverridingMembers(this.Model, member))
             {
-                this.FillImplementations(implementations, overriddenMember);
+                this.FillImplementations(implementations, overridingMember);
             }
         }
     }
