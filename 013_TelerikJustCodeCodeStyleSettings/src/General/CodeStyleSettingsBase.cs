@@ -39,20 +39,20 @@ namespace Telerik.JustCode.CodeStyleSettings.General
         /// </summary>
         public void SetFormatterOption(CodeStyleOptionKey key, object value)
         {
-            object o;
+            object owner;
             FieldInfo field;
             PropertyInfo property;
 
-            this.GetObjectAndFieldOrProperty(key, out o, out field, out property);
+            this.GetObjectAndFieldOrProperty(key, out owner, out field, out property);
 
             if (field != null)
             {
-                field.SetValue(o, value);
+                field.SetValue(owner, value);
             }
 
             if (property != null)
             {
-                property.SetValue(o, value, null);
+                property.SetValue(owner, value, null);
             }
         }
 
@@ -62,20 +62,20 @@ namespace Telerik.JustCode.CodeStyleSettings.General
         /// </summary>
         public object GetCodeStyleOption(CodeStyleOptionKey key)
         {
-            object o;
+            object owner;
             FieldInfo field;
             PropertyInfo property;
 
-            this.GetObjectAndFieldOrProperty(key, out o, out field, out property);
+            this.GetObjectAndFieldOrProperty(key, out owner, out field, out property);
 
             if (field != null)
             {
-                return field.GetValue(o);
+                return field.GetValue(owner);
             }
 
             if (property != null)
             {
-                return property.GetValue(o, null);
+                return property.GetValue(owner, null);
             }
 
             return null;
@@ -94,22 +94,22 @@ namespace Telerik.JustCode.CodeStyleSettings.General
                 // skipped.
                 if (IsLearnableCodeStyleOption(option.Type))
                 {
-                    object o;
+                    object owner;
                     FieldInfo field = null;
                     PropertyInfo property = null;
 
-                    this.GetObjectAndFieldOrProperty(option.Key, out o, out field, out property);
+                    this.GetObjectAndFieldOrProperty(option.Key, out owner, out field, out property);
 
                     if (field != null)
                     {
                         // SetToLearnedValue is looked up by name and called with no arguments. A
                         // learnable type without a public method of that name makes GetMethod
                         // return null, and the call then throws.
-                        option.Type.GetMethod("SetToLearnedValue").Invoke(field.GetValue(o), new object[] { });
+                        option.Type.GetMethod("SetToLearnedValue").Invoke(field.GetValue(owner), new object[] { });
                     }
                     else if (property != null)
                     {
-                        option.Type.GetMethod("SetToLearnedValue").Invoke(property.GetValue(o, null), new object[] { });
+                        option.Type.GetMethod("SetToLearnedValue").Invoke(property.GetValue(owner, null), new object[] { });
                     }
                 }
             }
@@ -136,26 +136,26 @@ namespace Telerik.JustCode.CodeStyleSettings.General
         }
 
         /// <summary>
-        /// Each segment is looked up on the object reached by the previous one. On return, o is the
-        /// owner of the last segment and field or property describes that member. For
-        /// "Spaces.AfterComma", o is the object held in Spaces and field is AfterComma. Fields are
-        /// tried before properties.
+        /// Each segment is looked up on the object reached by the previous one. On return, owner
+        /// holds the last segment and field or property describes that member. For
+        /// "Spaces.AfterComma", owner is the object held in Spaces and field is AfterComma. Fields
+        /// are tried before properties.
         /// </summary>
-        private void GetObjectAndFieldOrProperty(CodeStyleOptionKey key, out object o, out FieldInfo field, out PropertyInfo property)
+        private void GetObjectAndFieldOrProperty(CodeStyleOptionKey key, out object owner, out FieldInfo field, out PropertyInfo property)
         {
             string[] parts = key.Key.Split('.');
-            o = null;
+            owner = null;
             object current = this;
             field = null;
             property = null;
 
             foreach (string part in parts)
             {
-                // Read before stepping further, so that o ends up as the parent of the final
+                // Read before stepping further, so that owner ends up as the parent of the final
                 // member and not the member's value.
-                o = current;
+                owner = current;
                 property = null;
-                field = o.GetType().GetField(part);
+                field = owner.GetType().GetField(part);
 
                 if (field != null)
                 {
@@ -163,7 +163,7 @@ namespace Telerik.JustCode.CodeStyleSettings.General
                     continue;
                 }
 
-                property = o.GetType().GetProperty(part);
+                property = owner.GetType().GetProperty(part);
 
                 if (property != null)
                 {

@@ -88,7 +88,7 @@ namespace Telerik.JustCode.CodeStyleSettings.General
 		/// </summary>
 		static ItemGroup CreateDefaultMethodsGroup()
 		{
-			ItemGroup fields = new ItemGroup()
+			ItemGroup methods = new ItemGroup()
 			{
 				Name = MethodsGroupName,
 				CanSplitByAccess = true,
@@ -96,7 +96,7 @@ namespace Telerik.JustCode.CodeStyleSettings.General
 				CanSplitByStatic = true,
 			};
 
-			return fields;
+			return methods;
 		}
 
 		static ItemGroup CreateDefaultIndexersGroup()

@@ -48,7 +48,7 @@ namespace Telerik.JustCode.CodeStyleSettings.General
 			if (this.optionToCount.Count > 0)
 			{
 				int maxCount = this.optionToCount.Max(kvPair => kvPair.Value);
-				IEnumerable<T> maxedOptions = this.optionToCount.Where(kvPair2 => kvPair2.Value == maxCount).Select(kvPair2 => kvPair2.Key);
+				IEnumerable<T> maxedOptions = this.optionToCount.Where(kvPair => kvPair.Value == maxCount).Select(kvPair => kvPair.Key);
 				if (maxedOptions.Count() == 1)
 				{
 					this.Value = maxedOptions.First();
