@@ -90,12 +90,7 @@ namespace Telerik.JustCode.CodeStyleSettings.Roslyn
             /// </summary>
             private string GetKey(string featureName, string name)
             {
-                string[] strArray = new string[]
-                {
-                    featureName,
-                    name
-                };
-                return string.Join("/", strArray);
+                return string.Join("/", featureName, name);
             }
         }
         #endregion
