@@ -92,14 +92,14 @@ namespace Telerik.JustCode.CodeStyleSettings.CSharp
         {
             const StringComparison StringComparison = StringComparison.Ordinal;
             // The match is case-sensitive and must equal the group name exactly.
-            return this.TypeElementOrder.Exists(x => string.Equals(x.Name, "Overloaded-Operators", StringComparison));
+            return this.TypeElementOrder.Exists(x => string.Equals(x.Name, ItemGroupFactory.OverloadedOperatorsGroupName, StringComparison));
         }
 
         private void AddOverloadedOperatorsGroupAfterLastMethodGroup()
         {
             const StringComparison StringComparison = StringComparison.Ordinal;
             // Returns -1 when there is no "Methods" group.
-            int lastMethodGroupIndex = this.TypeElementOrder.FindLastIndex(x => string.Equals(x.Name, "Methods", StringComparison));
+            int lastMethodGroupIndex = this.TypeElementOrder.FindLastIndex(x => string.Equals(x.Name, ItemGroupFactory.MethodsGroupName, StringComparison));
             // Example: "Methods" at index 3 puts the new group at index 4. Without a "Methods"
             // group (-1) the new group is appended at the end.
             if (lastMethodGroupIndex >= 0)
