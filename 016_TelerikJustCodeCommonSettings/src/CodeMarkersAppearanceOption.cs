@@ -136,12 +136,12 @@ namespace Telerik.JustCode.CommonSettings
 
         public override bool Equals(object obj)
         {
-            var objType = obj as CodeMarkersAppearanceOption;
-            if (objType == null)
+            var other = obj as CodeMarkersAppearanceOption;
+            if (other == null)
             {
                 return false;
             }
-            return this.Equals(objType);
+            return this.Equals(other);
         }
 
         #endregion

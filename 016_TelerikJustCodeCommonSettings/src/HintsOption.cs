@@ -145,12 +145,12 @@ namespace Telerik.JustCode.CommonSettings
 
         public override bool Equals(object obj)
         {
-            var objType = obj as HintsOption;
-            if (objType == null)
+            var other = obj as HintsOption;
+            if (other == null)
             {
                 return false;
             }
-            return this.Equals(objType);
+            return this.Equals(other);
         }
 
         #endregion

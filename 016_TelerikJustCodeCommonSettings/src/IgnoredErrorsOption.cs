@@ -164,12 +164,12 @@ namespace Telerik.JustCode.CommonSettings
 
         public override bool Equals(object obj)
         {
-            var objType = obj as IgnoredErrorsOption;
-            if (objType == null)
+            var other = obj as IgnoredErrorsOption;
+            if (other == null)
             {
                 return false;
             }
-            return this.Equals(objType);
+            return this.Equals(other);
         }
         #endregion
 
