@@ -114,7 +114,7 @@ namespace Telerik.JustCode.CommonSettings
                 return false;
             }
 
-            return this.Equals(other as ISettingsOption<WarningDisplayOption>);
+            return this.Equals(other);
         }
         #endregion
     }
