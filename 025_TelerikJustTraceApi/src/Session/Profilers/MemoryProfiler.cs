@@ -124,10 +124,10 @@ namespace Telerik.JustTrace.Api.Session.Profilers
             var root = new System.IO.DirectoryInfo(path);
             root.GetDirectories().ToList().ForEach(d =>
             {
-                int num;
-                if (int.TryParse(d.Name, out num))
+                int threadId;
+                if (int.TryParse(d.Name, out threadId))
                 {
-                    threadIDs.Add(num);
+                    threadIDs.Add(threadId);
                 }
             });
             

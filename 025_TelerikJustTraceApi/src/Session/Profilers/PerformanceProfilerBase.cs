@@ -73,10 +73,10 @@ namespace Telerik.JustTrace.Api.Session.Profilers
             // Folders whose names are not integers are skipped.
             root.GetDirectories().ToList().ForEach(d =>
                                                    {
-                                                       int num;
-                                                       if (int.TryParse(d.Name, out num))
+                                                       int threadId;
+                                                       if (int.TryParse(d.Name, out threadId))
                                                        {
-                                                           threadIDs.Add(num);
+                                                           threadIDs.Add(threadId);
                                                        }
                                                    });
 
