@@ -36,14 +36,14 @@ namespace Telerik.JustTrace.Api.Data.Memory
 				}
 				// Generation bounds and GC finished are then run once at the end. Their results
 				// are only reached if reading succeeded.
-				bool flag = this.ReadTypeStats(reader);
-				if (flag)
+				bool succeeded = this.ReadTypeStats(reader);
+				if (succeeded)
 				{
-					flag = this.dataLoader.ProcessGenerationBounds(0L);
+					succeeded = this.dataLoader.ProcessGenerationBounds(0L);
 				}
-				if (flag)
+				if (succeeded)
 				{
-					flag = this.dataLoader.ProcessGCFinishedMessage(0L);
+					succeeded = this.dataLoader.ProcessGCFinishedMessage(0L);
 				}
 			}
 			return this.dataLoader;
@@ -90,7 +90,7 @@ namespace Telerik.JustTrace.Api.Data.Memory
 		}
 		private bool ReadTypeStats(StreamReader reader)
 		{
-			bool flag = false;
+			bool succeeded = false;
 
 			// CurrentLine holds the line being dispatched; the loader reads it instead of taking a
 			// parameter.
@@ -103,39 +103,39 @@ namespace Telerik.JustTrace.Api.Data.Memory
 					{
 						case MemoryProfilerMessageType.MT_ObjectRefs:
 							{
-								flag = this.dataLoader.ProcessObjectRefsMessage(0L);
+								succeeded = this.dataLoader.ProcessObjectRefsMessage(0L);
 								continue;
 							}
 						case MemoryProfilerMessageType.MT_ClassInfo:
 							{
-								flag = this.dataLoader.ProcessClassMessage(0L);
+								succeeded = this.dataLoader.ProcessClassMessage(0L);
 								continue;
 							}
 						case MemoryProfilerMessageType.MT_RootRefs:
 							{
-								flag = this.dataLoader.ProcessRootRefsMessage(0L);
+								succeeded = this.dataLoader.ProcessRootRefsMessage(0L);
 								continue;
 							}
 						case MemoryProfilerMessageType.MT_GenerationBounds:
 							{
-								flag = this.dataLoader.ProcessGenerationBounds(0L);
+								succeeded = this.dataLoader.ProcessGenerationBounds(0L);
 								continue;
 							}
 						case MemoryProfilerMessageType.MT_GCFinished:
 							{
-								flag = this.dataLoader.ProcessGCFinishedMessage(0L);
+								succeeded = this.dataLoader.ProcessGCFinishedMessage(0L);
 								continue;
 							}
 						case MemoryProfilerMessageType.MT_AssemblyInfo:
 							break;
 					}
-					// For unhandled kinds flag is reset to true, so the result after the loop
+					// For unhandled kinds succeeded is reset to true, so the result after the loop
 					// depends only on InitializeObjectGraph.
-					flag = true;
+					succeeded = true;
 				}
 			}
-			flag = ((this.is64bit) ? (this.dataLoader as ClrProfilerLogDataLoader<ulong>).InitializeObjectGraph() : (this.dataLoader as ClrProfilerLogDataLoader<uint>).InitializeObjectGraph());
-			return flag;
+			succeeded = ((this.is64bit) ? (this.dataLoader as ClrProfilerLogDataLoader<ulong>).InitializeObjectGraph() : (this.dataLoader as ClrProfilerLogDataLoader<uint>).InitializeObjectGraph());
+			return succeeded;
 		}
 	}
 }
