@@ -87,29 +87,29 @@ namespace Telerik.JustTrace.Api.Data.Memory
 			});
 			// Each object is checked against every range of every generation. One that lies in
 			// several ranges is counted once per range, and one in no range is not counted at all.
-			foreach (KeyValuePair<T, uint> current in this.objectGraph.ObjectIdsMap)
+			foreach (KeyValuePair<T, uint> objectEntry in this.objectGraph.ObjectIdsMap)
 			{
-				T key = current.Key;
-				uint value = current.Value;
+				T key = objectEntry.Key;
+				uint value = objectEntry.Value;
 				byte b = 0;
 				for (int i = 0; i < 4; i++)
 				{
-					foreach (GenerationRange<T> current2 in this.gcGenerationRanges[i])
+					foreach (GenerationRange<T> range in this.gcGenerationRanges[i])
 					{
 						// The range is half-open: an object at Start + Length belongs to the next
 						// range. Comparing as ulong makes the same test work for 32-bit and 64-bit
 						// T.
-						if (this.objectGraph.ConvertToULong(current2.Start) <= this.objectGraph.ConvertToULong(key) && this.objectGraph.ConvertToULong(key) < this.objectGraph.ConvertToULong(current2.Start) + this.objectGraph.ConvertToULong(current2.Length))
+						if (this.objectGraph.ConvertToULong(range.Start) <= this.objectGraph.ConvertToULong(key) && this.objectGraph.ConvertToULong(key) < this.objectGraph.ConvertToULong(range.Start) + this.objectGraph.ConvertToULong(range.Length))
 						{
 							ulong vertexSize = this.objectGraph.GetVertexSize(value);
 							uint vertexType = this.objectGraph.GetVertexType(value);
 							ulong vertexRetainedSizeForTypeStats = this.objectGraph.GetVertexRetainedSizeForTypeStats(value);
-							this.ClassMap.AddClassInstance(vertexType, vertexSize, vertexRetainedSizeForTypeStats, current2.Generation);
+							this.ClassMap.AddClassInstance(vertexType, vertexSize, vertexRetainedSizeForTypeStats, range.Generation);
 							GcStats[] array = this.gcGenObjectStats;
-							byte generation = current2.Generation;
+							byte generation = range.Generation;
 							array[(int)generation].GenObjectCounts = array[(int)generation].GenObjectCounts + 1;
 							GcStats[] array2 = this.gcGenObjectStats;
-							byte generation2 = current2.Generation;
+							byte generation2 = range.Generation;
 							array2[(int)generation2].GenObjectsSizes = array2[(int)generation2].GenObjectsSizes + vertexSize;
 							b += 1;
 						}
@@ -127,32 +127,32 @@ namespace Telerik.JustTrace.Api.Data.Memory
 		{
 			bool result = false;
 			string currentLine = this.fileProcessor.CurrentLine;
-			string[] array = currentLine.Split(new char[]
+			string[] fields = currentLine.Split(new char[]
 			{
 				' '
 			});
 			// A class line needs at least four space-separated fields: field 1 is the raw class id
 			// and fields 3 onward are the type name, which may contain spaces.
-			if (array.Length > 3)
+			if (fields.Length > 3)
 			{
-				uint num = uint.Parse(array[1]);
-				string source = string.Join(" ", array, 3, array.Length - 3);
-				string s;
+				uint rawClassId = uint.Parse(fields[1]);
+				string source = string.Join(" ", fields, 3, fields.Length - 3);
+				string typeName;
 				try
 				{
-					s = TypeNameParser.ConvertSosTypeToNative(source);
+					typeName = TypeNameParser.ConvertSosTypeToNative(source);
 				}
 				catch
 				{
 					// Names that cannot be converted are kept as they are, between '|' marks.
-					s = '|' + source + '|';
+					typeName = '|' + source + '|';
 				}
-				T key = this.ConvertToT(num);
+				T key = this.ConvertToT(rawClassId);
 				
 				// Raw class ids from the log are mapped to new ids, and the class map is keyed by
 				// the new one.
 				uint newClassId = this.mapRawClassToNewClassId.GetNewClassId(key);
-				this.classMap.AddClass(newClassId, 0, s, ClassInfo.Flags.None, default(uint), false);
+				this.classMap.AddClass(newClassId, 0, typeName, ClassInfo.Flags.None, default(uint), false);
 				result = true;
 			}
 			return result;
@@ -210,14 +210,14 @@ namespace Telerik.JustTrace.Api.Data.Memory
 			TypeStats<T> typeStats = new TypeStats<T>(this.objRefObjectCount, this.objRefEdgeCount, this.mapRawClassToNewClassId.Raw2NewClassId);
 			fixed (ClassDescriptor* ptr = typeStats.ClassDescriptors)
 			{
-				foreach (ClrProfilerLogDataLoader<T>.ObjectDescription current in this.objectDescriptions)
+				foreach (ClrProfilerLogDataLoader<T>.ObjectDescription objectDescription in this.objectDescriptions)
 				{
 					// ClassId is used as a direct index into ClassDescriptors with no bounds
 					// check, so it must be below the descriptor count.
-					ClassDescriptor* ptr2 = ptr + current.ClassId;
-					ptr2->ObjectsCount += 1u;
-					ptr2->Size += current.Size;
-					ptr2->ChildrenCount += (uint)current.Children.Count<T>();
+					ClassDescriptor* classDescriptor = ptr + objectDescription.ClassId;
+					classDescriptor->ObjectsCount += 1u;
+					classDescriptor->Size += objectDescription.Size;
+					classDescriptor->ChildrenCount += (uint)objectDescription.Children.Count<T>();
 				}
 			}
 			typeStats.OnAllClassDescriptorsLoaded();
