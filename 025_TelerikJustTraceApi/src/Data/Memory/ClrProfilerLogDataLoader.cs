@@ -91,7 +91,6 @@ namespace Telerik.JustTrace.Api.Data.Memory
 			{
 				T key = objectEntry.Key;
 				uint value = objectEntry.Value;
-				byte b = 0;
 				for (int i = 0; i < 4; i++)
 				{
 					foreach (GenerationRange<T> range in this.gcGenerationRanges[i])
@@ -105,13 +104,8 @@ namespace Telerik.JustTrace.Api.Data.Memory
 							uint vertexType = this.objectGraph.GetVertexType(value);
 							ulong vertexRetainedSizeForTypeStats = this.objectGraph.GetVertexRetainedSizeForTypeStats(value);
 							this.ClassMap.AddClassInstance(vertexType, vertexSize, vertexRetainedSizeForTypeStats, range.Generation);
-							GcStats[] array = this.gcGenObjectStats;
-							byte generation = range.Generation;
-							array[(int)generation].GenObjectCounts = array[(int)generation].GenObjectCounts + 1;
-							GcStats[] array2 = this.gcGenObjectStats;
-							byte generation2 = range.Generation;
-							array2[(int)generation2].GenObjectsSizes = array2[(int)generation2].GenObjectsSizes + vertexSize;
-							b += 1;
+							this.gcGenObjectStats[range.Generation].GenObjectCounts++;
+							this.gcGenObjectStats[range.Generation].GenObjectsSizes += vertexSize;
 						}
 					}
 				}
