@@ -449,13 +449,13 @@ namespace Telerik.JustTrace.CommandServer
                 DebugConsole.OutputDebugString("JTCS: " + ex.ToString());
             }
 
-            var are = AppDomain.CurrentDomain.GetData("Telerik.JustTrace.CommandServer.AutoResetEventKey") as AutoResetEvent;
-            var b = are != null;
-            if (b)
+            var closed = AppDomain.CurrentDomain.GetData("Telerik.JustTrace.CommandServer.AutoResetEventKey") as AutoResetEvent;
+            var eventFound = closed != null;
+            if (eventFound)
             {
-                are.Set();
+                closed.Set();
             }
-            return b ? 0 : 1;
+            return eventFound ? 0 : 1;
         }
 
         /// <summary>
@@ -988,9 +988,9 @@ namespace Telerik.JustTrace.CommandServer
                         {
                             // Builds the string from the length the API reports, then strips
                             // embedded NUL characters before comparing it with the expected ID.
-                            var s = new string(localBuf, 0, localBufferLength);
-                            var cs = TrimString(s);
-                            if (cs == appMan.AppUserModelId)
+                            var reportedId = new string(localBuf, 0, localBufferLength);
+                            var trimmedId = TrimString(reportedId);
+                            if (trimmedId == appMan.AppUserModelId)
                             {
                                 appPkg = reported[i];
                                 break;
