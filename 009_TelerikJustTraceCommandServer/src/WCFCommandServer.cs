@@ -449,7 +449,7 @@ namespace Telerik.JustTrace.CommandServer
                 DebugConsole.OutputDebugString("JTCS: " + ex.ToString());
             }
 
-            var closed = AppDomain.CurrentDomain.GetData("Telerik.JustTrace.CommandServer.AutoResetEventKey") as AutoResetEvent;
+            var closed = AppDomain.CurrentDomain.GetData(Program.AutoResetEventKey) as AutoResetEvent;
             var eventFound = closed != null;
             if (eventFound)
             {
