@@ -265,8 +265,8 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
                     {
                         var buffer = new byte[stream.Length];
                         stream.Read(buffer, 0, buffer.Length);
-                        string str = Encoding.Unicode.GetString(buffer);
-                        var element = XElement.Parse(str);
+                        string xml = Encoding.Unicode.GetString(buffer);
+                        var element = XElement.Parse(xml);
                         info = SessionInfo.ReadFromXml(element);
                     }
                 }
@@ -375,8 +375,8 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
             {
                 var buffer = new byte[reader.Length];
                 reader.Read(buffer, 0, buffer.Length);
-                string str = Encoding.Unicode.GetString(buffer);
-                var element = XElement.Parse(str);
+                string xml = Encoding.Unicode.GetString(buffer);
+                var element = XElement.Parse(xml);
               
                 loadTime = DateTime.FromFileTimeUtc(long.Parse(element.Element("Timestamp").Value));
             }
