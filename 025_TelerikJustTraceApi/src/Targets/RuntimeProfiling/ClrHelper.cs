@@ -283,10 +283,10 @@ namespace Telerik.JustTrace.Api.Targets.RuntimeProfiling
                         NativeMethods.OBJECT_DIRECTORY_INFORMATION answer = (NativeMethods.OBJECT_DIRECTORY_INFORMATION)Marshal.PtrToStructure(buffer, typeof(NativeMethods.OBJECT_DIRECTORY_INFORMATION));
                         if (Convert.ToString(answer.TypeName) == "Section")
                         {
-                            string s = answer.Name.ToString();
-                            if (s.StartsWith("Cor_Private_IPCBlock_v4_"))
+                            string sectionName = answer.Name.ToString();
+                            if (sectionName.StartsWith("Cor_Private_IPCBlock_v4_"))
                             {
-                                memoryObjects.Add(s);
+                                memoryObjects.Add(sectionName);
                             }
 
                             if (includeNet2)
@@ -294,9 +294,9 @@ namespace Telerik.JustTrace.Api.Targets.RuntimeProfiling
                                 // v4 names also start with this prefix, so with includeNet2 a v4
                                 // section is added twice. That has no effect, because the list is
                                 // only used with Contains.
-                                if (s.StartsWith("Cor_Private_IPCBlock_"))
+                                if (sectionName.StartsWith("Cor_Private_IPCBlock_"))
                                 {
-                                    memoryObjects.Add(s);
+                                    memoryObjects.Add(sectionName);
                                 }
                             }
                         }
