@@ -100,16 +100,16 @@ namespace Telerik.JustTrace.Api.Data.Memory
 
 		public List<uint> GetDominees(uint objectId)
 		{
-			List<uint> list = new List<uint>();
+			List<uint> dominees = new List<uint>();
 			uint firstChild = this.dominatorInfos[objectId].FirstChildIdx;
 			// A slice ends where the next object's slice starts; the last slice ends at the end of
 			// the array.
 			uint endChild = objectId + 1u < this.dominatorInfos.Length ? this.dominatorInfos[objectId + 1u].FirstChildIdx : (uint)this.dominatorChildren.Length;
 			for (uint i = firstChild; i < endChild; i++)
 			{
-				list.Add(this.dominatorChildren[i]);
+				dominees.Add(this.dominatorChildren[i]);
 			}
-			return list;
+			return dominees;
 		}
 	}
 }
