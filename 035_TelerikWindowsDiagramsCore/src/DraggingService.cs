@@ -49,15 +49,15 @@ namespace Telerik.Windows.Diagrams.Core
 		}
 		public virtual bool StartDrag(IEnumerable<IDiagramItem> models, Point currentPoint)
 		{
-			bool flag = this.OnStartDragging(currentPoint);
-			if (flag)
+			bool isStarted = this.OnStartDragging(currentPoint);
+			if (isStarted)
 			{
 				// Snapshots the models so changes to the caller's sequence during the drag have no
 				// effect.
 				this.draggingModels = models.ToList<IDiagramItem>();
 				this.Graph.IsMouseCaptured = true;
 			}
-			return flag;
+			return isStarted;
 		}
 		/// <summary>
 		/// Once dragging has started, any movement counts; before that the pointer must move more
@@ -69,36 +69,36 @@ namespace Telerik.Windows.Diagrams.Core
 			{
 				return true;
 			}
-			double num = System.Math.Abs(this.startDragPoint.X - newPoint.X);
-			double num2 = System.Math.Abs(this.startDragPoint.Y - newPoint.Y);
-			return num > DiagramConstants.StartDragDelta || num2 > DiagramConstants.StartDragDelta;
+			double deltaX = System.Math.Abs(this.startDragPoint.X - newPoint.X);
+			double deltaY = System.Math.Abs(this.startDragPoint.Y - newPoint.Y);
+			return deltaX > DiagramConstants.StartDragDelta || deltaY > DiagramConstants.StartDragDelta;
 		}
 		public virtual void Drag(Point newPoint)
 		{
-			bool flag = false;
+			bool anyItemMoved = false;
 			if (!(newPoint == this.currentDragPoint) && this.draggingModels != null)
 			{
 				Vector vector = new Vector(newPoint.X - this.currentDragPoint.X, newPoint.Y - this.currentDragPoint.Y);
 				// Shapes are moved before connections, so attached connection ends follow shapes
 				// already at their new place.
-				foreach (IDiagramItem current in from m in this.draggingModels
+				foreach (IDiagramItem item in from m in this.draggingModels
 				orderby (m is IShape) ? 0 : 1
 				select m)
 				{
-					IConnection connection = current as IConnection;
+					IConnection connection = item as IConnection;
 					if (connection != null)
 					{
-						flag |= this.DragConnection(connection, vector);
+						anyItemMoved |= this.DragConnection(connection, vector);
 					}
 					else
 					{
-						current.Position = new Point(current.Position.X + vector.X, current.Position.Y + vector.Y);
-						flag = true;
+						item.Position = new Point(item.Position.X + vector.X, item.Position.Y + vector.Y);
+						anyItemMoved = true;
 					}
 				}
 				// If nothing actually moved, the drag point is kept so the same offset is applied
 				// again next time.
-				Point point = flag ? new Point(this.currentDragPoint.X + vector.X, this.currentDragPoint.Y + vector.Y) : this.currentDragPoint;
+				Point point = anyItemMoved ? new Point(this.currentDragPoint.X + vector.X, this.currentDragPoint.Y + vector.Y) : this.currentDragPoint;
 				Point oldPoint = this.currentDragPoint;
 				this.currentDragPoint = point;
 				this.OnDragging(oldPoint, point, this.draggingModels, this.GetTopShapeUnderCurrentPoint());
@@ -123,11 +123,11 @@ namespace Telerik.Windows.Diagrams.Core
 			// Undo and redo both just apply a captured state: ShapeInfo for shapes, the full point
 			// list for connections.
 			CompositeAsyncStateCommand compositeCommand = new CompositeAsyncStateCommand("Move Items", null, null, null);
-			IDiagramItem[] array = items as IDiagramItem[] ?? items.ToArray<IDiagramItem>();
-			IEnumerable<IShape> enumerable = from o in array
+			IDiagramItem[] itemArray = items as IDiagramItem[] ?? items.ToArray<IDiagramItem>();
+			IEnumerable<IShape> shapes = from o in itemArray
 			where o is IShape
 			select o as IShape;
-			IEnumerable<AsyncStateCommand> shapeCommands = from shape in enumerable
+			IEnumerable<AsyncStateCommand> shapeCommands = from shape in shapes
 			select new AsyncStateCommand("Move Item", delegate(object state)
 			{
 				ShapeInfo shapeInfo = state as ShapeInfo;
@@ -149,10 +149,10 @@ namespace Telerik.Windows.Diagrams.Core
 			{
 				compositeCommand.AddCommand(a);
 			});
-			IEnumerable<IConnection> enumerable2 = from o in array
+			IEnumerable<IConnection> connections = from o in itemArray
 			where o is IConnection
 			select o as IConnection;
-			IEnumerable<AsyncStateCommand> connectionCommands = from connection in enumerable2
+			IEnumerable<AsyncStateCommand> connectionCommands = from connection in connections
 			select new AsyncStateCommand("Move Item", delegate(object state)
 			{
 				DraggingService.UpdateConnection(connection, state);
@@ -164,9 +164,9 @@ namespace Telerik.Windows.Diagrams.Core
 			{
 				compositeCommand.AddCommand(a);
 			});
-			IEnumerable<object> shapeStates = from s in enumerable
+			IEnumerable<object> shapeStates = from s in shapes
 			select new ShapeInfo(s.Position, s.Bounds.ToSize(), s.RotationAngle);
-			IEnumerable<IList<Point>> connectionStates = from c in enumerable2
+			IEnumerable<IList<Point>> connectionStates = from c in connections
 			select c.AllPoints();
 			// Shape and connection states are passed as one sequence, shapes first, matching the
 			// order commands were added.
@@ -181,17 +181,17 @@ namespace Telerik.Windows.Diagrams.Core
 			}
 			// The list holds start point, any intermediate points and end point; with only two
 			// entries the intermediate points are left unchanged.
-			List<Point> list = state as List<Point>;
-			if (list != null)
+			List<Point> allPoints = state as List<Point>;
+			if (allPoints != null)
 			{
-				Tuple<Point, Point> points = new Tuple<Point, Point>(list.First<Point>(), list.Last<Point>());
+				Tuple<Point, Point> points = new Tuple<Point, Point>(allPoints.First<Point>(), allPoints.Last<Point>());
 				connection.SetConnectionEndPoints(points);
-				if (list.Count > 2)
+				if (allPoints.Count > 2)
 				{
-					IList<Point> list2 = list.Clone<Point>();
-					list2.RemoveAt(0);
-					list2.RemoveLast<Point>();
-					connection.SetConnectionPoints(list2);
+					IList<Point> intermediatePoints = allPoints.Clone<Point>();
+					intermediatePoints.RemoveAt(0);
+					intermediatePoints.RemoveLast<Point>();
+					connection.SetConnectionPoints(intermediatePoints);
 				}
 				connection.Update(false);
 			}
@@ -294,21 +294,21 @@ namespace Telerik.Windows.Diagrams.Core
 			Point endPoint = connection.EndPoint;
 			// A connection dragged alone keeps ends that are attached; within a group, free ends
 			// move even if the other end is attached.
-			bool flag = this.draggingModels.Count<IDiagramItem>() == 1;
-			bool flag2 = false;
-			if (connection.Source == null && (connection.Target == null || !flag))
+			bool isDraggedAlone = this.draggingModels.Count<IDiagramItem>() == 1;
+			bool endMoved = false;
+			if (connection.Source == null && (connection.Target == null || !isDraggedAlone))
 			{
 				connection.StartPoint = new Point(startPoint.X + offset.X, startPoint.Y + offset.Y);
-				flag2 = true;
+				endMoved = true;
 			}
-			if (connection.Target == null && (connection.Source == null || !flag))
+			if (connection.Target == null && (connection.Source == null || !isDraggedAlone))
 			{
 				connection.EndPoint = new Point(endPoint.X + offset.X, endPoint.Y + offset.Y);
-				flag2 = true;
+				endMoved = true;
 			}
 			// Intermediate points move with a group, or when an end moved; Bezier control points
 			// are left as they are.
-			if (!flag || flag2)
+			if (!isDraggedAlone || endMoved)
 			{
 				IList<Point> connectionPoints = connection.ConnectionPoints;
 				if (connectionPoints.Any<Point>() && connection.ConnectionType != ConnectionType.Bezier)
@@ -320,7 +320,7 @@ namespace Telerik.Windows.Diagrams.Core
 				}
 			}
 			connection.Update(false);
-			return flag2;
+			return endMoved;
 		}
 	}
 }

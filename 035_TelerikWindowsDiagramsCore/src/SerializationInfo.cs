@@ -152,24 +152,24 @@ namespace Telerik.Windows.Diagrams.Core
 			{
 				xElement.SetAttributeValue("Type", this.FullName);
 			}
-			foreach (string current in this.propertyStore.Keys)
+			foreach (string key in this.propertyStore.Keys)
 			{
-				object obj = this.propertyStore[current];
-				SerializationInfo serializationInfo = obj as SerializationInfo;
+				object value = this.propertyStore[key];
+				SerializationInfo serializationInfo = value as SerializationInfo;
 				if (serializationInfo != null)
 				{
 					xElement.Add(serializationInfo.GetXml());
 				}
 				else
 				{
-					XElement xElement2 = obj as XElement;
-					if (xElement2 != null)
+					XElement childElement = value as XElement;
+					if (childElement != null)
 					{
-						xElement.Add(xElement2);
+						xElement.Add(childElement);
 					}
 					else
 					{
-						xElement.SetAttributeValue(current, this.propertyStore[current]);
+						xElement.SetAttributeValue(key, this.propertyStore[key]);
 					}
 				}
 			}
@@ -184,9 +184,9 @@ namespace Telerik.Windows.Diagrams.Core
 		public void Merge(SerializationInfo serializationInfo)
 		{
 			// Keys from the other info overwrite existing ones; keys present only here are kept.
-			foreach (string current in serializationInfo.propertyStore.Keys)
+			foreach (string key in serializationInfo.propertyStore.Keys)
 			{
-				this[current] = serializationInfo[current];
+				this[key] = serializationInfo[key];
 			}
 		}
 		public Stream GetXmlStream()
@@ -208,9 +208,9 @@ namespace Telerik.Windows.Diagrams.Core
 		}
 		private static void ExtractAttributes(SerializationInfo serializationInfo, XElement element)
 		{
-			foreach (XAttribute current in element.Attributes())
+			foreach (XAttribute attribute in element.Attributes())
 			{
-				serializationInfo[current.Name.LocalName] = current.Value;
+				serializationInfo[attribute.Name.LocalName] = attribute.Value;
 			}
 		}
 		/// <summary>
@@ -224,7 +224,7 @@ namespace Telerik.Windows.Diagrams.Core
 				xml = new XDocument();
 				return false;
 			}
-			bool flag = false;
+			bool parseFailed = false;
 			try
 			{
 				xml = XDocument.Parse(serializationString);
@@ -232,9 +232,9 @@ namespace Telerik.Windows.Diagrams.Core
 			catch
 			{
 				xml = new XDocument();
-				flag = true;
+				parseFailed = true;
 			}
-			return !flag;
+			return !parseFailed;
 		}
 	}
 }
