@@ -29,11 +29,11 @@ namespace Telerik.Windows.Controls
             var diagram = sender as RadDiagram;
             if (diagram != null)
             {
-                // "c" is true when no selected item forbids cutting. For an empty selection it is
+                // "allowCut" is true when no selected item forbids cutting. For an empty selection it is
                 // also true, so the count check on the next line is what disables the command in
                 // that case.
-                var c = diagram.SelectionService.SelectedItems.Any(d => !d.AllowCut) == false;
-                e.CanExecute = diagram.SelectionService.SelectedItemsCount > 0 && c;
+                var allowCut = diagram.SelectionService.SelectedItems.Any(d => !d.AllowCut) == false;
+                e.CanExecute = diagram.SelectionService.SelectedItemsCount > 0 && allowCut;
             }
         }
 
@@ -168,10 +168,10 @@ namespace Telerik.Windows.Controls
             var diagram = sender as RadDiagram;
             // The offset is computed before the diagram null check. An invalid parameter therefore
             // throws here, whatever the sender is.
-            var v = GetNudgeValue(e.Parameter == null ? null : e.Parameter.ToString(), diagram);
+            var offset = GetNudgeValue(e.Parameter == null ? null : e.Parameter.ToString(), diagram);
             if (diagram != null)
             {
-                diagram.controller.Nudge(v);
+                diagram.controller.Nudge(offset);
             }
         }
 
@@ -192,67 +192,67 @@ namespace Telerik.Windows.Controls
             // The text is trimmed and lower-cased with the invariant culture, so "TOP;Large" and "
             // top;large " give the same result. The amount keywords below are matched against
             // lower-case text only.
-            var str = parameter.Trim().ToLower(CultureInfo.InvariantCulture);
+            var nudgeText = parameter.Trim().ToLower(CultureInfo.InvariantCulture);
             // Text without a separator is a direction alone. It falls through to the recursive
             // call at the end with ";small" appended.
-            if (str.Contains(";"))
+            if (nudgeText.Contains(";"))
             {
-                var strArrays = str.Split(new[] { ';' });
+                var parts = nudgeText.Split(new[] { ';' });
                 // Any count of segments other than two, such as "left;5;5" or "left;", leaves this
                 // branch and throws.
-                if (strArrays.Length == 2)
+                if (parts.Length == 2)
                 {
-                    Direction _direction;
+                    Direction direction;
 
                     // The direction was lower-cased above. Its first letter is raised again so the
                     // text can match the Direction member names.
-                    var str1 = Utils.UppercaseFirstLetter(strArrays[0]);
-                    var str2 = strArrays[1];
+                    var directionText = Utils.UppercaseFirstLetter(parts[0]);
+                    var amountText = parts[1];
                     // Enum.TryParse also accepts numeric text. A number that parses but is not one
                     // of the four directions reaches the default case of the switch and throws
                     // there.
-                    if (!Enum.TryParse(str1, out _direction))
+                    if (!Enum.TryParse(directionText, out direction))
                     {
                         throw new InvalidOperationException("The specified nudge parameter is not valid. Use e.g. 'Right' 'Left;15' or 'Top;Small'.");
                     }
 
-                    double item;
-                    double width;
+                    double xSign;
+                    double ySign;
 
-                    // The two values set here are unit multipliers, not distances. "item" is the X
-                    // sign and "width" is the Y sign. Exactly one of them is non-zero for each
+                    // The two values set here are unit multipliers, not distances. "xSign" is the X
+                    // sign and "ySign" is the Y sign. Exactly one of them is non-zero for each
                     // direction.
-                    switch (_direction)
+                    switch (direction)
                     {
                         case Direction.Top:
                             {
-                                item = 0;
-                                width = -1;
+                                xSign = 0;
+                                ySign = -1;
                                 break;
                             }
                         case Direction.Bottom:
                             {
-                                item = 0;
-                                width = 1;
+                                xSign = 0;
+                                ySign = 1;
                                 break;
                             }
                         case Direction.Right:
                             {
-                                item = 1;
-                                width = 0;
+                                xSign = 1;
+                                ySign = 0;
                                 break;
                             }
                         case Direction.Left:
                             {
-                                item = -1;
-                                width = 0;
+                                xSign = -1;
+                                ySign = 0;
                                 break;
                             }
                         default:
                             throw new ArgumentOutOfRangeException("parameter", "The specified nudge parameter is not valid. Use e.g. 'Right' 'Left;15' or 'Top;Small'.");
                     }
 
-                    switch (str2)
+                    switch (amountText)
                     {
                         // A small step is one grid cell when snapping is on, and otherwise 5
                         // units. For example, "top;small" without snapping gives (0, -5).
@@ -260,11 +260,11 @@ namespace Telerik.Windows.Controls
                             {
                                 if (diagram.IsSnapToGridEnabled)
                                 {
-                                    return new Point(item * diagram.SnapX, width * diagram.SnapY);
+                                    return new Point(xSign * diagram.SnapX, ySign * diagram.SnapY);
                                 }
                                 else
                                 {
-                                    return new Point(item * 5, width * 5);
+                                    return new Point(xSign * 5, ySign * 5);
                                 }
                             }
                         // A large step is ten small steps. For example, "right;large" gives (50,
@@ -273,21 +273,21 @@ namespace Telerik.Windows.Controls
                             {
                                 if (diagram.IsSnapToGridEnabled)
                                 {
-                                    return new Point(item * 10 * diagram.SnapX, width * 10 * diagram.SnapY);
+                                    return new Point(xSign * 10 * diagram.SnapX, ySign * 10 * diagram.SnapY);
                                 }
                                 else
                                 {
-                                    return new Point(item * 10 * 5, width * 10 * 5);
+                                    return new Point(xSign * 10 * 5, ySign * 10 * 5);
                                 }
                             }
                     }
 
-                    double width1;
+                    double amount;
 
                     // Any amount that is neither keyword must parse as a number, or the parameter
                     // is rejected. The parse uses the current culture, so the decimal separator
                     // depends on the thread's culture.
-                    if (!double.TryParse(str2, out width1))
+                    if (!double.TryParse(amountText, out amount))
                     {
                         throw new InvalidOperationException("The specified nudge parameter is not valid. Use e.g. 'Right' 'Left;15' or 'Top;Small'.");
                     }
@@ -300,11 +300,11 @@ namespace Telerik.Windows.Controls
                     // the opposite way.
                     if (diagram.IsSnapToGridEnabled)
                     {
-                        return new Point(item * Math.Floor(width1 / diagram.SnapX) * diagram.SnapX, width * Math.Floor(width1 / diagram.SnapY) * diagram.SnapY);
+                        return new Point(xSign * Math.Floor(amount / diagram.SnapX) * diagram.SnapX, ySign * Math.Floor(amount / diagram.SnapY) * diagram.SnapY);
                     }
 
                     // Without snapping, the number is used as it is. "left;15" gives (-15, 0).
-                    return new Point(item * width1, width * width1);
+                    return new Point(xSign * amount, ySign * amount);
                 }
 
                 throw new InvalidOperationException("The specified nudge parameter is not valid. Use e.g. 'Right' 'Left;15' or 'Top;Small'.");
@@ -312,7 +312,7 @@ namespace Telerik.Windows.Controls
 
             // This recursion runs at most once. The appended text always contains ';', so the
             // second call takes the branch above.
-            return GetNudgeValue(str + ";small", diagram);
+            return GetNudgeValue(nudgeText + ";small", diagram);
         }
 
 

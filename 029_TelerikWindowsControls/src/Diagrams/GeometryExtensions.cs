@@ -412,12 +412,12 @@ namespace Telerik.Windows.Controls.Diagrams
                     // and no segment is added for them.
                     if (Math.Abs(diff - 0.0) >= 0.000001 && Math.Abs(diff - 180.0) >= 0.000001)
                     {
-                        bool flag = false;
-                        // Angles are kept so the inner angle is at most 180°. flag records that
+                        bool legsSwapped = false;
+                        // Angles are kept so the inner angle is at most 180°. legsSwapped records that
                         // the two legs were swapped, so the drawing order is restored later.
                         if (diff > 180.0)
                         {
-                            flag = true;
+                            legsSwapped = true;
                             Utils.Swap(ref ang1, ref ang2);
                             Utils.Swap(ref rad1, ref rad2);
                             diff = 360.0 - diff;
@@ -471,7 +471,7 @@ namespace Telerik.Windows.Controls.Diagrams
 
                         // After a swap the touch points are swapped back so the path still runs
                         // from pt1's side to pt3's side.
-                        if (flag)
+                        if (legsSwapped)
                         {
                             Utils.Swap(ref pt01, ref pt02);
                         }
@@ -487,7 +487,7 @@ namespace Telerik.Windows.Controls.Diagrams
                         // turns.
                         double sweep = 360 - ang3;
                         double ang = -(ang4 - ang3);
-                        if (!flag)
+                        if (!legsSwapped)
                         {
                             sweep += ang;
                             ang = -ang;
