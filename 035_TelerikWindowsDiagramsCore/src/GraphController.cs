@@ -2035,8 +2035,8 @@ namespace Telerik.Windows.Diagrams.Core {
             {
                 // When the items' bounds sit at 0 within a tolerance of 1e-6, the position itself
                 // is used as the offset. Otherwise the offset is the position minus the bounds.
-                left = Math.Abs(itemsBounds.X) > 0.000001 ? position.X - itemsBounds.X : position.X;
-                top = Math.Abs(itemsBounds.Y) > 0.000001 ? position.Y - itemsBounds.Y : position.Y;
+                left = Math.Abs(itemsBounds.X) > Utils.Epsilon ? position.X - itemsBounds.X : position.X;
+                top = Math.Abs(itemsBounds.Y) > Utils.Epsilon ? position.Y - itemsBounds.Y : position.Y;
                 
                 // A non-empty size overrides the offset above so the items end up centred on the
                 // position. For example, position (100,100) with size 40x20 gives an offset of

@@ -101,7 +101,7 @@ namespace Telerik.Windows.Diagrams.Core
 
             // Changes smaller than one degree are ignored, so nothing is rotated and no event is
             // raised.
-            if (Math.Abs(this.currentAngle - newAngle) < 0.000001 ||
+            if (Math.Abs(this.currentAngle - newAngle) < Utils.Epsilon ||
                 Math.Abs(newAngle - this.currentAngle) < 1)
             {
                 return;
@@ -144,8 +144,8 @@ namespace Telerik.Windows.Diagrams.Core
 
             var correctPoint = this.adornerBounds.Center(this.startAngle);
 
-            if (Math.Abs(Math.Round(this.centerPointAtStart.X, 2) - Math.Round(correctPoint.X, 2)) > 0.000001 ||
-                Math.Abs(Math.Round(this.centerPointAtStart.Y, 2) - Math.Round(correctPoint.Y, 2)) > 0.000001)
+            if (Math.Abs(Math.Round(this.centerPointAtStart.X, 2) - Math.Round(correctPoint.X, 2)) > Utils.Epsilon ||
+                Math.Abs(Math.Round(this.centerPointAtStart.Y, 2) - Math.Round(correctPoint.Y, 2)) > Utils.Epsilon)
             {
                 // A one-degree correction is applied when the recorded centre differs from the
                 // centre recomputed at the start angle, comparing the coordinates rounded to two
