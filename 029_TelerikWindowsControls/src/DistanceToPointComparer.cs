@@ -58,7 +58,7 @@ namespace Telerik.Windows.Controls
 
 		    // The tolerance applies to squared distances, so nearly equidistant points compare as
 		    // equal.
-		    if (Math.Abs(xDist - yDist) < 1e-6)
+		    if (Math.Abs(xDist - yDist) < Utils.Epsilon)
 			{
 				return 0;
 			}

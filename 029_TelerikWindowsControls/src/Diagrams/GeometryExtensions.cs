@@ -296,7 +296,7 @@ namespace Telerik.Windows.Controls.Diagrams
             {
                 // A vertical line would make the slope below infinite, so it is handled first: the
                 // point sits half the height above or below the centre.
-                if (Math.Abs(targetPoint.X - sourcePoint.X) < 0.000001)
+                if (Math.Abs(targetPoint.X - sourcePoint.X) < Utils.Epsilon)
                 {
                     return targetPoint.Y > sourcePoint.Y
                                ? new Point(targetPoint.X, targetPoint.Y - (coef + rectGeometry.Rect.Height / 2))
@@ -362,7 +362,7 @@ namespace Telerik.Windows.Controls.Diagrams
         {
             // A zero corner radius returns at once without adding any segment, not even the final
             // line.
-            if (Math.Abs(DiagramConstants.ConnectionCornerRadius) < 0.000001)
+            if (Math.Abs(DiagramConstants.ConnectionCornerRadius) < Utils.Epsilon)
             {
                 return;
             }
@@ -399,7 +399,7 @@ namespace Telerik.Windows.Controls.Diagrams
                 Utils.NormalizeAngle(ang2);
 
                 // A zero-length outgoing leg gives no direction, so that corner is skipped.
-                if (rad2 >= 0.000001)
+                if (rad2 >= Utils.Epsilon)
                 {
                     if (ang2 < ang1)
                     {
@@ -410,7 +410,7 @@ namespace Telerik.Windows.Controls.Diagrams
 
                     // Straight continuations (0°) and reversals (180°) have no corner to round,
                     // and no segment is added for them.
-                    if (Math.Abs(diff - 0.0) >= 0.000001 && Math.Abs(diff - 180.0) >= 0.000001)
+                    if (Math.Abs(diff - 0.0) >= Utils.Epsilon && Math.Abs(diff - 180.0) >= Utils.Epsilon)
                     {
                         bool legsSwapped = false;
                         // Angles are kept so the inner angle is at most 180°. legsSwapped records that
@@ -829,7 +829,7 @@ namespace Telerik.Windows.Controls.Diagrams
             bool isLargeArc = false;
             SweepDirection sweepDirection = default(SweepDirection);
             var radiusForSize = new Size(rectangle.Width / 2, rectangle.Height / 2);
-            if (Math.Abs(sweep - 360) < 0.000001)
+            if (Math.Abs(sweep - 360) < Utils.Epsilon)
             {
                 sweep = 180;
                 Utils.ArcConvert(rectangle, startAngle, sweep, out pt1, out pt2, out isLargeArc, out sweepDirection);
@@ -1677,7 +1677,7 @@ namespace Telerik.Windows.Controls.Diagrams
                                     // skipped until a distinct one is found.
                                     int nextIndex = i + 2;
                                     Point nextPoint = allPoints[nextIndex];
-                                    while (Math.Abs(nextPoint.X - pt2.X) + Math.Abs(nextPoint.Y - pt2.Y) < 0.000001)
+                                    while (Math.Abs(nextPoint.X - pt2.X) + Math.Abs(nextPoint.Y - pt2.Y) < Utils.Epsilon)
                                     {
                                         nextIndex++;
                                         if (nextIndex == allPoints.Count)

@@ -153,7 +153,7 @@ namespace Telerik.Windows.Controls.Diagrams
             {
                 // Changes smaller than 0.000001 degrees are ignored, so tiny rounding noise does
                 // not raise change callbacks or move connections.
-                if (Math.Abs(this.rotationAngleCache - value) > 0.000001)
+                if (Math.Abs(this.rotationAngleCache - value) > Utils.Epsilon)
                 {
                     this.SetValue(RotationAngleProperty, value);
                 }
