@@ -178,8 +178,7 @@ namespace Telerik.Windows.Diagrams.Core
 		public string GetString()
 		{
 			StreamReader streamReader = new StreamReader(this.GetXmlStream());
-			string result = streamReader.ReadToEnd();
-			return result;
+			return streamReader.ReadToEnd();
 		}
 		public void Merge(SerializationInfo serializationInfo)
 		{
