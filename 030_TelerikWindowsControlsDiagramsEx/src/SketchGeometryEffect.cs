@@ -105,13 +105,19 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions
 
                 // Freezing makes the sketched geometry read-only before it is assigned.
                 sketchGeometry.Freeze();
-                if (shape != null) shape.GeometryChanged -= ShapeGeometryChanged;
+                if (shape != null)
+                {
+                    shape.GeometryChanged -= ShapeGeometryChanged;
+                }
                 setGeometry(sketchGeometry);
 
                 // An element sketched twice overwrites its entry, so the stored original becomes
                 // the already sketched geometry.
                 originalGeometries[source] = originalGeometry;
-                if (shape != null) shape.GeometryChanged += ShapeGeometryChanged;
+                if (shape != null)
+                {
+                    shape.GeometryChanged += ShapeGeometryChanged;
+                }
             }
         }
 
