@@ -69,36 +69,36 @@ namespace Telerik.JustCode.ModuleFactory
         /// </summary>
         public List<IEngineModule> CreateModules(Model model, CLMEngine engine)
         {
-            List<IEngineModule> list = new List<IEngineModule>();
+            List<IEngineModule> modules = new List<IEngineModule>();
             // The modules are read out before the container is disposed at the end of this block.
             using (CompositionContainer container = this.Compose(model, engine))
             {
                 try
                 {
-                    list.AddRange(container.GetExportedValues<IEngineModule>());
+                    modules.AddRange(container.GetExportedValues<IEngineModule>());
                     foreach (IEngineModuleCollection moduleCollection in container.GetExportedValues<IEngineModuleCollection>())
                     {
-                        list.AddRange(moduleCollection.Modules);
+                        modules.AddRange(moduleCollection.Modules);
                     }
                 }
                 catch (ReflectionTypeLoadException exception)
                 {
                     // The loader exceptions hold the per-type load failures, so each one is logged
                     // before the exception propagates.
-                    foreach (Exception exception2 in exception.LoaderExceptions)
+                    foreach (Exception loaderException in exception.LoaderExceptions)
                     {
-                        Logger.LogMessage(exception2.GetType().ToString() + " : " + exception2.Message);
+                        Logger.LogMessage(loaderException.GetType().ToString() + " : " + loaderException.Message);
                     }
                     throw exception;
                 }
 
-                foreach (IEngineModule module in list)
+                foreach (IEngineModule module in modules)
                 {
                     Logger.LogVerbose("JustCodeEngineModuleFactory", "CreateModules", "Registered module: " + module.GetType().FullName);
                 }
             }
 
-            return list;
+            return modules;
         }
 
         public IEnumerable<IProjectContextFactory> CreateProjectContextFactories(Model model)
