@@ -429,7 +429,7 @@ namespace Telerik.JustCode.ModuleFactory
                     // The metadata must be a boxed int. Any other type throws
                     // InvalidCastException.
                     int creationTimeFlags = (int)flagMetadata;
-                    return HasFlag(creationTimeFlags, 2);
+                    return HasFlag(creationTimeFlags, JustCodeCreationTimeMetadata.Late);
                 }
             }
 
@@ -448,7 +448,7 @@ namespace Telerik.JustCode.ModuleFactory
                 if (flagMetadata != null)
                 {
                     int creationTimeFlags = (int)flagMetadata;
-                    return !(HasFlag(creationTimeFlags, 2));
+                    return !(HasFlag(creationTimeFlags, JustCodeCreationTimeMetadata.Late));
                 }
             }
 
