@@ -13,7 +13,7 @@ namespace Telerik.JustCode.QuickFixes.Roslyn
     /// one currently active.
     /// </summary>
     [Export(typeof(IActiveTextViewCaretPositionChangedProvider))]
-    [PartMetadata("JustCodeCreationTimeMetadata", 2)]
+    [PartMetadata(JustCodeCreationTimeMetadata.JustCodeCreationMetadataName, JustCodeCreationTimeMetadata.Late)]
     internal class ActiveTextViewCaretPositionChangedProvider : IActiveTextViewCaretPositionChangedProvider
     {
         private readonly IEditorService editorService;

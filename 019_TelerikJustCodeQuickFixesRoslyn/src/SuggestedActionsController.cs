@@ -19,7 +19,7 @@ namespace Telerik.JustCode.QuickFixes.Roslyn
     /// Exported as the suggested actions service; created without a foreground assertion, so
     /// construction may happen off the UI thread.
     /// </summary>
-    [PartMetadata("JustCodeCreationTimeMetadata", 2)]
+    [PartMetadata(JustCodeCreationTimeMetadata.JustCodeCreationMetadataName, JustCodeCreationTimeMetadata.Late)]
     [Export(typeof(ISuggestedActionsService))]
     internal class SuggestedActionsController : ForegroundThreadAffinitizedObject, ISuggestedActionsService
     {

@@ -22,7 +22,7 @@ namespace Telerik.JustCode.QuickFixes.Roslyn.Renamer
         /// Command id within the VSStd2KCmdID group; together they identify the rename command
         /// passed to the command service.
         /// </summary>
-        private const int RenameCommandId = 1550;
+        private const int RenameCommandId = (int)VSConstants.VSStd2KCmdID.RENAME;
         private static readonly Guid vsStd2KCmdIdGuid = typeof(VSConstants.VSStd2KCmdID).GUID;
 
         [Import]
