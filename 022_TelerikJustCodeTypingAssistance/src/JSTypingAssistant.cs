@@ -9,7 +9,7 @@ using Telerik.JustCode.TypingAssistance.TokenManagers;
 namespace Telerik.JustCode.TypingAssistance
 {
     [Export(typeof(ITypingAssistant))]
-    [PartMetadata("JustCodeCreationTimeMetadata", 2)]
+    [PartMetadata(JustCodeCreationTimeMetadata.JustCodeCreationMetadataName, JustCodeCreationTimeMetadata.Late)]
     public class JSTypingAssistant : TypingAssistantBase
     {
         private enum JSConstructType

@@ -8,7 +8,7 @@ using Telerik.JustCode.TypingAssistance.TokenManagers;
 
 namespace Telerik.JustCode.TypingAssistance
 {
-    [PartMetadata("JustCodeCreationTimeMetadata", 2)]
+    [PartMetadata(JustCodeCreationTimeMetadata.JustCodeCreationMetadataName, JustCodeCreationTimeMetadata.Late)]
     [Export(typeof(ITypingAssistant))]
     public class VBTypingAssistant : TypingAssistantBase
     {
