@@ -107,10 +107,10 @@ namespace Telerik.JustCode.QuickFixes.Roslyn
 
             // All nested sets are flattened into one list; cancellation is checked before each
             // command is added.
-            foreach (var v in actions.SelectMany(@set => @set.Actions))
+            foreach (var nestedAction in actions.SelectMany(@set => @set.Actions))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                newCommands.Add(new SuggestedActionHolderCommand(v));
+                newCommands.Add(new SuggestedActionHolderCommand(nestedAction));
             }
 
             // Stores the result only if the holder is still live and no concurrent call stored one
