@@ -110,10 +110,10 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.ImplicitExplicitVariableDeclarat
                 return false;
             }
 
-            VariableDeclarationSyntax propertyDeclaration = (VariableDeclarationSyntax)node.Parent;
+            VariableDeclarationSyntax variableDeclaration = (VariableDeclarationSyntax)node.Parent;
             // Only the first declarator is checked, so in "int a = 1, b;" the initializer of a
             // alone decides.
-            var initializer = propertyDeclaration.Variables[0].Initializer;
+            var initializer = variableDeclaration.Variables[0].Initializer;
             return !(initializer == null || initializer.IsMissing || initializer.Value == null
                 || initializer.Value.IsMissing);
         }

@@ -115,13 +115,13 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.NamingConventionsInconsitency
                 case SyntaxKind.EnumMemberDeclaration:
                     return settings.EnumMembersNamingOption;
                 case SyntaxKind.Parameter:
-                    var list = node.Parent is ParameterListSyntax ? node.Parent.Parent : node.Parent;
-                    if (list is AnonymousFunctionExpressionSyntax)
+                    var owner = node.Parent is ParameterListSyntax ? node.Parent.Parent : node.Parent;
+                    if (owner is AnonymousFunctionExpressionSyntax)
                     {
                         return settings.AnonymousMethodParametersNamingOption;
                     }
 
-                    var method = list == null ? null : model.GetDeclaredSymbol(list) as IMethodSymbol;
+                    var method = owner == null ? null : model.GetDeclaredSymbol(owner) as IMethodSymbol;
                     return method != null && method.IsOverride ? null : (List<NamingPolicy>)settings.MethodParametersNamingOption;
                 case SyntaxKind.VariableDeclarator:
                     return SelectVariableOption(settings, (VariableDeclaratorSyntax)node, model);
