@@ -37,8 +37,8 @@ namespace Telerik.JustCode.VS12SpecificIntegration
         {
             // The application object has to be the shell's OLE service provider; the cast throws
             // otherwise.
-            var sp = (Microsoft.VisualStudio.OLE.Interop.IServiceProvider)((IApplicationObjectProvider)applicationService).ApplicationObject;
-            serviceProvider = new Microsoft.VisualStudio.Shell.ServiceProvider(sp);
+            var oleServiceProvider = (Microsoft.VisualStudio.OLE.Interop.IServiceProvider)((IApplicationObjectProvider)applicationService).ApplicationObject;
+            serviceProvider = new Microsoft.VisualStudio.Shell.ServiceProvider(oleServiceProvider);
             this.previewFileHelper = previewFileHelper;
         }
 

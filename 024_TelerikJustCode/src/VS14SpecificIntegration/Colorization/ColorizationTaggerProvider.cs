@@ -38,7 +38,7 @@ namespace Telerik.JustCode.VS14SpecificIntegration.Colorization
             {
                 // The tagger is stored in the view's property bag, keyed by buffer, so each view
                 // of a buffer has its own tagger.
-                var singletonProperty = textView.Properties
+                var tagger = textView.Properties
                     .GetOrCreateSingletonProperty(
                     Tuple.Create(typeof(ColorizationTagger), buffer),
                     () => new ColorizationTagger(
@@ -49,7 +49,7 @@ namespace Telerik.JustCode.VS14SpecificIntegration.Colorization
                         this.AggregatorFactory));
 
                 // This is null when T is not a tag type the tagger can serve.
-                return singletonProperty as ITagger<T>;
+                return tagger as ITagger<T>;
             }
             catch (Exception ex)
             {
