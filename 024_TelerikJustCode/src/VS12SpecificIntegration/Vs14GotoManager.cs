@@ -37,7 +37,7 @@ namespace Telerik.JustCode.VS12SpecificIntegration
         {
             // The application object has to be the shell's OLE service provider; the cast throws
             // otherwise.
-            var oleServiceProvider = (Microsoft.VisualStudio.OLE.Interop.IServiceProvider)((IApplicationObjectProvider)applicationService).ApplicationObject;
+            var oleServiceProvider = (Microsoft.VisualStudio.OLE.Interop.IServiceProvider)applicationService.ApplicationObject;
             serviceProvider = new Microsoft.VisualStudio.Shell.ServiceProvider(oleServiceProvider);
             this.previewFileHelper = previewFileHelper;
         }
