@@ -21,7 +21,7 @@ namespace Telerik.JustCode.VS14SpecificIntegration
         /// Document flag bit tested as a mask; a document counts as pending only when this bit is
         /// set.
         /// </summary>
-        private const uint PendingInitializationFlag = 0x40000;
+        private const uint PendingInitializationFlag = (uint)_VSRDTFLAGS4.RDT_PendingInitialization;
 
         private readonly IVsRunningDocumentTable4 docTable;
 
