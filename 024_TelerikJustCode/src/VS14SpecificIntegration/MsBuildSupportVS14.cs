@@ -342,7 +342,6 @@ namespace Telerik.JustCode.VS14SpecificIntegration
         /// </summary>
         private void AddDeletedBinDllReferences(ProjectInstance projectInstance, ProjectReferenceInfo referenceInfo)
         {
-            // +#FEEDBACK 36757
             // Compile into HashSet because lookup will be faster
             var dllRefNames = new HashSet<string>(referenceInfo.DllReferences.Select(x => x.Name));
 
