@@ -31,11 +31,9 @@ namespace Telerik.JustCode.Formatter.Configuration
             {
                 // When the value is off and a deselected preview exists, that preview is shown;
                 // otherwise the selected preview is used, including when the value is off.
-                string toFormat = !this.Value && !string.IsNullOrEmpty(this.codeStyleOption.DeselectedPreview) ?
+                return !this.Value && !string.IsNullOrEmpty(this.codeStyleOption.DeselectedPreview) ?
                     this.formatPreviewText(this.codeStyleOption.DeselectedPreview) :
                     this.formatPreviewText(this.codeStyleOption.SelectedPreview);
-
-                return toFormat;
             }
         }
 

@@ -25,8 +25,7 @@ namespace Telerik.JustCode.Formatter.Configuration {
             get {
                 // When the value is false, the deselected sample is used only if one is defined;
                 // otherwise both states show the selected sample.
-                string preview = (!this.Value && !string.IsNullOrEmpty(this.codeStyleOption.DeselectedPreview)) ? this.formatPreviewText(this.codeStyleOption.DeselectedPreview) : this.formatPreviewText(this.codeStyleOption.SelectedPreview);
-                return preview;
+                return (!this.Value && !string.IsNullOrEmpty(this.codeStyleOption.DeselectedPreview)) ? this.formatPreviewText(this.codeStyleOption.DeselectedPreview) : this.formatPreviewText(this.codeStyleOption.SelectedPreview);
             }
         }
 
