@@ -112,8 +112,7 @@ namespace Telerik.JustCode.QuickFixes.Roslyn
             var formattedRoot = Formatter.Format(syntaxRoot, formattedSpan, currentDocument.Project.Solution.Workspace, formattingOptions);
             var newDocument = currentDocument.WithSyntaxRoot(formattedRoot);
 
-            var textChanges = (await newDocument.GetTextChangesAsync(currentDocument).ConfigureAwait(false));
-            return textChanges;
+            return await newDocument.GetTextChangesAsync(currentDocument).ConfigureAwait(false);
         }
 
         private TextSpan GetFormattingSpan(SyntaxNode root, int position, int length)
