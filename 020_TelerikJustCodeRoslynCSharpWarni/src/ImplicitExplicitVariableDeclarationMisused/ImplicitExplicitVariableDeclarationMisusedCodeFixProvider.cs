@@ -82,9 +82,7 @@ namespace Telerik.JustCode.RoslynCSharpWarnings.ImplicitExplicitVariableDeclarat
                     async token =>
                     {
                         var semanticModel = await document.GetSemanticModelAsync(token).ConfigureAwait(false);
-                        Document result = this.GetNewDocument(document, semanticModel, diagnostic, root, kind, token);
-
-                        return result;
+                        return this.GetNewDocument(document, semanticModel, diagnostic, root, kind, token);
                     });
             }
             else
