@@ -54,7 +54,6 @@ namespace Telerik.JustCode.VS14SpecificIntegration.Colorization
 
         public IEnumerable<ITagSpan<ClassificationTag>> GetTags(NormalizedSnapshotSpanCollection spans)
         {
-            var workingSpans = spans;
             TagSpanCollection<JcClassificationTag> tagSpans;
 
             // Only the reference is taken under the lock. Each collection is fully built before it
@@ -64,12 +63,12 @@ namespace Telerik.JustCode.VS14SpecificIntegration.Colorization
                 tagSpans = this.tagSpans;
             }
 
-            if (workingSpans.Count == 0 || tagSpans == null || tagSpans.Count == 0)
+            if (spans.Count == 0 || tagSpans == null || tagSpans.Count == 0)
             {
                 yield break;
             }
 
-            foreach (var item in tagSpans.IntersectWith(workingSpans))
+            foreach (var item in tagSpans.IntersectWith(spans))
             {
                 yield return item;
             }
