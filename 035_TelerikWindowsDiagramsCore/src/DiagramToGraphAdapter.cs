@@ -172,9 +172,8 @@ namespace Telerik.Windows.Diagrams.Core
                 foreach (IShape shape in this.DiagramControl.Shapes)
                 {
                     // With ignoreInvisible set, shapes that are not visible are put on the ignored
-                    // list, except hidden ones inside a collapsed container, and collapsed visible
-                    // ones at the top level.
-                    if (ignoreInvisible && !this.IsVisible(shape) && !(this.IsCollapsed(shape) && !this.IsVisible(shape) && shape.ParentContainer != null) && !(this.IsCollapsed(shape) && this.IsVisible(shape) && shape.ParentContainer == null))
+                    // list, except hidden ones inside a collapsed container.
+                    if (ignoreInvisible && !this.IsVisible(shape) && !(this.IsCollapsed(shape) && shape.ParentContainer != null))
                     {
                         this.IgnoredShapes.Add(shape);
                         continue;
