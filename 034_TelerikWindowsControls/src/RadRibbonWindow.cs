@@ -566,11 +566,7 @@ namespace Telerik.Windows.Controls
                 else if (this.previousWindowState == WindowState.Maximized && state != WindowState.Maximized)
                 {
                     this.maximizedWindowBorder.Margin = new Thickness(0);
-                    double offset = MaximizedWindowHeightAddition;
-                    if (this.ReleaseMaximizedFrameOffset())
-                    {
-                        SystemParameters2.Current.WindowNonClientFrameThickness = new Thickness(windowNonClientFrameThickness.Left, windowNonClientFrameThickness.Top - offset, windowNonClientFrameThickness.Right, windowNonClientFrameThickness.Bottom);
-                    }
+                    this.ReleaseMaximizedFrameOffset();
                 }
             }
 
@@ -579,25 +575,29 @@ namespace Telerik.Windows.Controls
             this.previousWindowState = state;
         }
 
-        private bool ReleaseMaximizedFrameOffset()
+        /// <summary>
+        /// Takes this window's share of the maximized frame offset back; the last maximized window
+        /// removes the 4 units from the shared frame thickness.
+        /// </summary>
+        private void ReleaseMaximizedFrameOffset()
         {
             if (!this.hasMaximizedFrameOffset)
             {
-                return false;
+                return;
             }
 
             this.hasMaximizedFrameOffset = false;
             maximizedWindowCount--;
-            return maximizedWindowCount == 0;
-        }
-
-        private void RadRibbonWindow_Closed(object sender, EventArgs e)
-        {
-            if (this.ReleaseMaximizedFrameOffset())
+            if (maximizedWindowCount == 0)
             {
                 Thickness windowNonClientFrameThickness = SystemParameters2.Current.WindowNonClientFrameThickness;
                 SystemParameters2.Current.WindowNonClientFrameThickness = new Thickness(windowNonClientFrameThickness.Left, windowNonClientFrameThickness.Top - MaximizedWindowHeightAddition, windowNonClientFrameThickness.Right, windowNonClientFrameThickness.Bottom);
             }
+        }
+
+        private void RadRibbonWindow_Closed(object sender, EventArgs e)
+        {
+            this.ReleaseMaximizedFrameOffset();
         }
 
         private void IconMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
