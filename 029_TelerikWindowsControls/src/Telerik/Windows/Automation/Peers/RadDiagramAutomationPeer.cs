@@ -6,6 +6,7 @@ using System.Windows.Automation.Provider;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation;
 using System.Windows;
+using Telerik.Windows.Diagrams.Core;
 
 namespace Telerik.Windows.Automation.Peers
 {
@@ -181,13 +182,19 @@ namespace Telerik.Windows.Automation.Peers
         }
 
         /// <summary>
-        /// Passes the values straight to the diagram's Scroll, the same method the fixed steps use.
+        /// Places the viewport's top-left at the given percent of the range the diagram's scrollbars
+        /// cover (the items' bounds joined with the viewport, less the viewport size), and scrolls by
+        /// the difference scaled by Zoom, as the scrollbars do. NoScroll leaves that axis as it is.
         /// </summary>
         void IScrollProvider.SetScrollPercent(double horizontalPercent, double verticalPercent)
         {
-            if (this.DiagramOwner != null)
+            if (this.DiagramOwner != null && !this.DiagramOwner.Viewport.IsEmpty)
             {
-                this.DiagramOwner.Scroll(horizontalPercent, verticalPercent);
+                Rect viewport = this.DiagramOwner.Viewport;
+                Rect bounds = Utils.Union(this.DiagramOwner.CalculateEnclosingBounds(true, true), viewport);
+                double x = horizontalPercent == ScrollPatternIdentifiers.NoScroll ? viewport.X : bounds.Left + ((bounds.Width - viewport.Width) * horizontalPercent / 100);
+                double y = verticalPercent == ScrollPatternIdentifiers.NoScroll ? viewport.Y : bounds.Top + ((bounds.Height - viewport.Height) * verticalPercent / 100);
+                this.DiagramOwner.Scroll((viewport.X - x) * this.DiagramOwner.Zoom, (viewport.Y - y) * this.DiagramOwner.Zoom);
             }
         }
 
