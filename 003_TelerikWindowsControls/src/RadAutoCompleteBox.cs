@@ -850,10 +850,10 @@ namespace Telerik.Windows.Controls
         /// <remarks>If AutoCompleteMode is AutoCompleteMode.Suggest, drop-down should stay open.</remarks>
         protected virtual void OnIsDropDownOpenChanged(bool isOpen)
         {
-            // SuggestAppend and Append also drive the popup from here; in every mode the
-            // template binds the popup's IsOpen to IsDropDownOpen.
+            // SuggestAppend and Suggest, the modes with a drop-down, also drive the popup from
+            // here; in every mode the template binds the popup's IsOpen to IsDropDownOpen.
             if (this.AutoCompleteMode == AutoCompleteMode.SuggestAppend || 
-                this.AutoCompleteMode == AutoCompleteMode.Append)
+                this.AutoCompleteMode == AutoCompleteMode.Suggest)
             {
                 if (isOpen)
                 {
