@@ -42,9 +42,11 @@ namespace Telerik.Windows.Controls
                     this.TextSource.PreviewTextChangedByUserInteraction += this.OnTextSourcePreviewTextChangedByUserInteraction;
                 }
 
-                // Pushes the current item's text into the new source; this has no effect when the
-                // item equals the stored selection.
-                this.AddToSelection(this.SelectedItem);
+                // Pushes the selected item's text into the new source.
+                if (value != null && this.SelectedItem != null)
+                {
+                    this.TextSource.Text = this.GetTextFromItem(this.SelectedItem);
+                }
             }
         }
 
