@@ -1001,11 +1001,11 @@ DependencyProperty.RegisterAttached("AccessKey", typeof(KeyGesture), typeof(KeyT
 
         private void AttachGestureHandlers(UIElement element)
         {
-            if (element != null)
+            if (element != null && (this.openedRootVisuals == null || !this.openedRootVisuals.Contains(element)))
             {
                 // handledEventsToo is true so keys and clicks already handled by controls still
                 // reach the service. Each element is recorded so DetachHandlers can remove both
-                // handlers.
+                // handlers, and a recorded element (a re-opened popup) is not attached twice.
                 element.AddHandler(UIElement.KeyUpEvent, new KeyEventHandler(RibbonKeyUp), true);
                 element.AddHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler(ClearSessionHandler), true);
                 if (this.openedRootVisuals != null)
