@@ -102,12 +102,11 @@ namespace Telerik.Windows.Diagrams.Core
         protected override void OnDeactivated()
         {
             base.OnDeactivated();
+            // Published before the reset, so the event carries the pan's start and end positions.
+            this.RaisePositionChangedEvent();
             this.originalGraphPosition = new Point(double.NaN, double.NaN);
             this.currentGraphPosition = new Point(double.NaN, double.NaN);
             this.updatedGraphPosition = new Point(double.NaN, double.NaN);
-
-            // Published after the reset, so the event carries NaN positions.
-            this.RaisePositionChangedEvent();
         }
 
         private void RaisePositionChangedEvent()
