@@ -248,10 +248,8 @@ namespace Telerik.Windows.Diagrams.Core
 			{
 				args.DragOverShape = this.lastDragOverShape;
 				this.DragLeave(this, args);
-				// The last shape is cleared only when a DragLeave handler exists; otherwise it is
-				// kept and still gets Drop.
-				this.lastDragOverShape = null;
 			}
+			this.lastDragOverShape = null;
 		}
 		private bool OnStartDragging(Point currentPoint)
 		{
