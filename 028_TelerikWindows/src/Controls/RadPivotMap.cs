@@ -447,6 +447,8 @@ namespace Telerik.Windows.Controls
         private static void OnValuePathChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             RadPivotMap chart = sender as RadPivotMap;
+            chart.DataItems.GroupDescriptors.Clear();
+            chart.AddGroupDescriptors();
             chart.Rebind();
         }
 
@@ -577,7 +579,7 @@ namespace Telerik.Windows.Controls
             this.SynchronizeLayoutStrategies();
             // Descriptors are cleared and added again in full, so their order always follows the
             // current definitions.
-            this.DataItems.GroupDescriptions.Clear();
+            this.DataItems.GroupDescriptors.Clear();
             this.AddGroupDescriptors();
             this.Rebind();
         }
@@ -611,10 +613,13 @@ namespace Telerik.Windows.Controls
                         item.AggregateFunctions.Add(new SumFunction());
                     }
 
-                    // The cast assumes the first aggregate is an
-                    // EnumerableSelectorAggregateFunction; any other type gives null here.
+                    // A first aggregate that is not an EnumerableSelectorAggregateFunction has no
+                    // field to point, so it is left as it is.
                     EnumerableSelectorAggregateFunction function = item.AggregateFunctions[0] as EnumerableSelectorAggregateFunction;
-                    function.SourceField = this.ValuePath;
+                    if (function != null)
+                    {
+                        function.SourceField = this.ValuePath;
+                    }
                 }
             }
             // The query is deferred, so it runs again here and sees the aggregates set just above.
