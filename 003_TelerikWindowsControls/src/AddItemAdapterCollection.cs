@@ -204,7 +204,7 @@ namespace Telerik.Windows.Controls
             }
             // Reports each old item as a separate Remove, all at one fixed index, since every
             // removal shifts the rest down.
-            add.NotifyItemsChanged(oldCollection as IEnumerable, NotifyCollectionChangedAction.Remove);
+            add.NotifyItemsChanged(e.OldValue as IEnumerable, NotifyCollectionChangedAction.Remove);
 
             INotifyCollectionChanged newCollection = e.NewValue as INotifyCollectionChanged;
             if (newCollection != null)
@@ -213,8 +213,8 @@ namespace Telerik.Windows.Controls
             }
            
             // Adds are reported one by one at increasing indexes, starting at 1 when the extra
-            // item comes first, so with First and three new items the indexes are 1, 2, 3.
-            add.NotifyItemsChanged(newCollection as IEnumerable, NotifyCollectionChangedAction.Add);
+            // item is shown first, so with First and three new items the indexes are 1, 2, 3.
+            add.NotifyItemsChanged(e.NewValue as IEnumerable, NotifyCollectionChangedAction.Add);
         }
 
         private static void OnAdditionalItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -227,7 +227,7 @@ namespace Telerik.Windows.Controls
 
             // With Last and a source of 4 items plus a new extra item, the count is 5 and the
             // index is 4.
-            int index = add.AdditionalItemPosition == AdditionalItemPosition.First ? 0 : itemsCount - 1;
+            int index = add.AdditionalItemPosition == AdditionalItemPosition.First ? 0 : itemsCount - add.GetAdditionalItemsCount();
 
             // When both old and new values are null, no notice is raised.
             if (e.NewValue == null && e.OldValue != null)
@@ -303,9 +303,8 @@ namespace Telerik.Windows.Controls
 
         private void NotifyItemsChanged(IEnumerable items, NotifyCollectionChangedAction action)
         {
-            // Uses the fixed offset 1 rather than GetAdditionalItemsCount, so the shift holds even
-            // while AdditionalItem is null.
-            int index = this.AdditionalItemPosition == AdditionalItemPosition.First ? 1 : 0;
+            // Source indexes are shifted by one only while the extra item is shown first.
+            int index = this.AdditionalItemPosition == AdditionalItemPosition.First ? this.GetAdditionalItemsCount() : 0;
 
             if (items != null)
             {

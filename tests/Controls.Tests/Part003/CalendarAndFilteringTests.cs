@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
+using System.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.MaskedInput.Tokens;
 using Telerik.Windows.Controls.MaskedInput.Tokens.Modifier;
@@ -63,6 +66,50 @@ namespace Controls.Tests.Part003
             Assert.Equal(new object[] { "bergen", "Alberta" }, filtering.FindMatchingItems("ber", items, Enumerable.Empty<object>(), null, TextSearchMode.ContainsCaseSensitive));
             Assert.Empty(filtering.FindMatchingItems(string.Empty, items, Enumerable.Empty<object>(), null, TextSearchMode.Contains));
             Assert.Empty(filtering.FindMatchingItems(null, items, Enumerable.Empty<object>(), null, TextSearchMode.StartsWith));
+        }
+
+        private static List<string> Notices(AddItemAdapterCollection adapter)
+        {
+            var notices = new List<string>();
+            adapter.CollectionChanged += (s, e) => notices.Add(e.Action + " " + (e.NewItems ?? e.OldItems)[0] + "@" + (e.NewItems != null ? e.NewStartingIndex : e.OldStartingIndex));
+            return notices;
+        }
+
+        /// <summary>
+        /// Sets the property and calls its changed callback as WPF does: Mono's property system
+        /// only stores the value (and takes no null for an object property).
+        /// </summary>
+        private static void Set(AddItemAdapterCollection adapter, DependencyProperty property, object value)
+        {
+            object old = adapter.GetValue(property);
+            if (value == null)
+            {
+                adapter.ClearValue(property);
+            }
+            else
+            {
+                adapter.SetValue(property, value);
+            }
+
+            property.GetMetadata(adapter).PropertyChangedCallback(adapter, new DependencyPropertyChangedEventArgs(property, old, value));
+        }
+
+        [Fact]
+        public void AddItemAdapterReportsSourceAndExtraItemChangesAtTheirIndexes()
+        {
+            // The auto-complete box's form: the text box last, after a plain list of boxes.
+            var last = new AddItemAdapterCollection { AdditionalItemPosition = AdditionalItemPosition.Last };
+            Set(last, AddItemAdapterCollection.AdditionalItemProperty, "box");
+            var notices = Notices(last);
+            Set(last, AddItemAdapterCollection.SourceProperty, new List<object> { "a", "b" });
+            Set(last, AddItemAdapterCollection.AdditionalItemProperty, null);
+            Assert.Equal(new[] { "Add a@0", "Add b@1", "Remove box@2" }, notices);
+
+            // The extra item first but not set: the source's items start at 0.
+            var first = new AddItemAdapterCollection();
+            notices = Notices(first);
+            Set(first, AddItemAdapterCollection.SourceProperty, new ObservableCollection<object> { "a" });
+            Assert.Equal(new[] { "Add a@0" }, notices);
         }
 
         private static ITokenValidationRule Rule(char token, TokenTypes type)
