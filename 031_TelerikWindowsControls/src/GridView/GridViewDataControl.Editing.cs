@@ -574,10 +574,6 @@ namespace Telerik.Windows.Controls.GridView
                 {
                     if (!this.Items.IsGrouped)
                     {
-                        // Without grouping, the index is shifted by one before the lookup. An
-                        // incoming -1 becomes 0 and selects the first item.
-                        itemIndex ++;
-
                         if (itemIndex >= 0 && itemIndex < this.Items.Count)
                         {
                             // A VirtualQueryableCollectionView source is read by enumeration
