@@ -41,7 +41,7 @@ namespace Telerik.JustTrace.Api.Data
 
             var tuple = context.Context as MutableTuple;
             var mdOrContext = tuple.Item;
-            var bf = new BinaryFormatter();
+            var bf = new BinaryFormatter { Binder = new SnapshotSerializationBinder() };
             if (mdOrContext is MetadataStreamingContext)
             {
                 var serializationContext = mdOrContext as MetadataStreamingContext;

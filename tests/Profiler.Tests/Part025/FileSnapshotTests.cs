@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Telerik.JustTrace.Api.Data;
 using Telerik.JustTrace.Api.Data.FileSnapshot;
@@ -71,6 +73,21 @@ namespace Profiler.Tests.Part025
             Assert.Equal(0u, state.ObjectGraph.GetVertexDominator(2));
             Assert.Equal(1, state.GcStats[2].GenObjectCounts);
             Assert.Equal("Demo", process.DataLoader.AssemblyMap.Assemblies.Single().Name);
+        }
+
+        [Theory]
+        [InlineData("process.dat")]
+        [InlineData("dataLoader.dat")]
+        public void SnapshotPartNamingAnotherTypeIsRefused(string part)
+        {
+            var file = Save(LoadMemorySnapshot(ProfilerFactory.MemoryProfilerGuid));
+            var info = FileSnapshotUtility.GetSnapshotSessionInfo(file);
+            string dir = Path.Combine(root, "open");
+            PackageUtils.UnzipPackage(file, dir);
+            using (var stream = File.Create(Path.Combine(dir, "4242", part)))
+                new BinaryFormatter().Serialize(stream, new FileInfo(file));
+            var e = Assert.Throws<SnapshotLoadingFailedException>(() => FileSnapshotUtility.OpenFileSnapshot(dir, info));
+            Assert.IsType<SerializationException>(e.GetBaseException());
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Xml;
 using Telerik.JustTrace.Api.Data.FileSnapshot;
@@ -162,6 +163,11 @@ namespace Profiler.Tests.Part025
             Assert.Throws<ArgumentException>(() => CompatibilitySchema.CreateFromType(typeof(string)));
             var truncated = new VersionedBinaryReader(new MemoryStream(new byte[] { 5, 0, 0, 0, 1 }), CompatibilitySchema.CurrentSchemaVersion);
             Assert.Throws<EndOfStreamException>(() => CompatibleReader<ClassDescriptorHolder>.Read(truncated));
+
+            var xml = new StringWriter();
+            using (var writer = XmlWriter.Create(xml))
+                new NetDataContractSerializer().WriteObject(writer, new FileInfo("schema.v2.xml"));
+            Assert.Throws<SerializationException>(() => CompatibilitySchemaSet.CreateFromXml(XmlReader.Create(new StringReader(xml.ToString()))));
         }
     }
 

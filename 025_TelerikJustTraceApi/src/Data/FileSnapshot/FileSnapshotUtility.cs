@@ -144,7 +144,7 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
                         using (var context = new MemorySnapshotStreamingContext(process7Stream, process2Stream, process3Stream, process8Stream, process9Stream, metadataContext, isSaving, version))
                         using(var tuple = new MutableTuple(context))
                         {
-                            var binFormatter = new BinaryFormatter { Context = new StreamingContext(StreamingContextStates.File, tuple) };
+                            var binFormatter = new BinaryFormatter { Context = new StreamingContext(StreamingContextStates.File, tuple), Binder = new SnapshotSerializationBinder() };
                             var process = binFormatter.Deserialize(process1Stream) as ProcessSnapshot;
                             pids.Add(pid, process);
 
@@ -202,7 +202,7 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
                             version))
                         using(var tuple = new MutableTuple(context))
                         {
-                            var binFormatter = new BinaryFormatter { Context = new StreamingContext(StreamingContextStates.File, tuple) };
+                            var binFormatter = new BinaryFormatter { Context = new StreamingContext(StreamingContextStates.File, tuple), Binder = new SnapshotSerializationBinder() };
                             var thread = binFormatter.Deserialize(thread1Stream) as ThreadSnapshot;
                             process.Add(thread);
                         }

@@ -132,9 +132,9 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
                              };
             return result;
         }
-        class VersionAgnosticBinder: System.Runtime.Serialization.SerializationBinder
+        class VersionAgnosticBinder: SnapshotSerializationBinder
         {
-            public override Type BindToType(string assemblyName, string typeName)
+            protected override Type Resolve(string assemblyName, string typeName)
             {
                 return TypeRef.ResolveTypeAnyVersion(typeName, assemblyName, processDcsShorthands: false);
             }
