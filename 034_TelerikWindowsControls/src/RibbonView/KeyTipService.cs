@@ -238,11 +238,11 @@ DependencyProperty.RegisterAttached("AccessKey", typeof(KeyGesture), typeof(KeyT
 
             this.rootElement = this.GetRootVisual();
 
-            if (this.Ribbon != null && this.rootElement != null)
+            if (this.Ribbon != null && this.rootElement != null && (this.rootElement != this.Ribbon || this.Ribbon.IsLoaded))
             {
                 // The flag is set only after the ribbon and a root were found. An attempt made
-                // before the ribbon is in a tree leaves it false so the dispatched retry can
-                // attach.
+                // before the ribbon is in a tree, where the root is the ribbon itself, leaves it
+                // false so the dispatched retry can attach.
                 this.isHandlersAttached = true;
 
                 if (parentWindow != null)
@@ -738,11 +738,10 @@ DependencyProperty.RegisterAttached("AccessKey", typeof(KeyGesture), typeof(KeyT
                 // enum name.
                 if (this.Ribbon.IsBackstageOpen)
                 {
-                    var parsedField = Enum.Parse(typeof(Key), GetAccessText(this.Ribbon.Backstage), true);
-                    var key = parsedField as System.Windows.Input.Key?;
-                    if (key.HasValue)
+                    Key key;
+                    if (Enum.TryParse(GetAccessText(this.Ribbon.Backstage), true, out key))
                     {
-                        this.CheckTips(key.Value);
+                        this.CheckTips(key);
                     }
                 }
             }
