@@ -2102,9 +2102,6 @@ namespace Telerik.Windows.Diagrams.Core
                     if (Math.Abs(angle) > Utils.Epsilon)
                     {
                         points = Utils.RotatePointsAt(points, center, angle);
-                        // Only this shape also rotates segmentStart, and it does so by the same
-                        // angle as the outline.
-                        segmentStart = Utils.RotatePointsAt(new List<WindowsPoint> { segmentStart }, center, angle).Single();
                     }
 
                     Utils.NearestIntersectionPoint(segmentStart, segmentEnd, points, ref result);
