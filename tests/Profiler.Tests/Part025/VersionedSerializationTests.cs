@@ -58,6 +58,15 @@ namespace Profiler.Tests.Part025
         public int After;
     }
 
+    [CompatibleType]
+    public class SampleStamps
+    {
+        [DurableMember(0)]
+        public DateTime[] Times;
+        [DurableMember(1)]
+        public Guid[] Ids;
+    }
+
     public class VersionedSerializationTests
     {
         private static T RoundTrip<T>(T value, int version = CompatibilitySchema.CurrentSchemaVersion)
@@ -101,6 +110,15 @@ namespace Profiler.Tests.Part025
             Assert.Equal(new ushort[] { 1, 2 }, read.Pair);
             Assert.Equal(42, read.After);
             Assert.Equal(new ushort[] { 3 }, RoundTrip(new SampleLists { Maybe = new List<ushort> { 3 }, Children = new SampleChild[0], Pair = new List<ushort> { 1, 2 } }).Maybe);
+        }
+
+        [Fact]
+        public void DateTimeAndGuidArraysReadBack()
+        {
+            var stamps = new SampleStamps { Times = new[] { new DateTime(2020, 2, 3, 4, 5, 6, DateTimeKind.Utc), DateTime.MaxValue }, Ids = new[] { Guid.NewGuid(), Guid.Empty } };
+            var read = RoundTrip(stamps);
+            Assert.Equal(stamps.Times, read.Times);
+            Assert.Equal(stamps.Ids, read.Ids);
         }
 
         [Fact]

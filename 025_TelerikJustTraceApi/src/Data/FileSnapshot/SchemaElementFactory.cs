@@ -632,7 +632,7 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
         }
 
         [DataContract]
-        private sealed class BlitArraySchemaElement<T> : CollectionSchemaElementBase where T : struct
+        private sealed unsafe class BlitArraySchemaElement<T> : CollectionSchemaElementBase where T : unmanaged
         {
             private Int32 typeSize;
 
@@ -683,7 +683,7 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
                 if (bytes.Length != byteCount)
                     throw new EndOfStreamException();
                 var collection = new T[count];
-                Buffer.BlockCopy(bytes, 0, collection, 0, byteCount);
+                fixed (byte* source = bytes) fixed (T* target = collection) Buffer.MemoryCopy(source, target, byteCount, byteCount);
 
                 ctx.Values.StoreValue(Id, collection);
             }
@@ -709,7 +709,7 @@ namespace Telerik.JustTrace.Api.Data.FileSnapshot
                 if (count == 0)
                     return;
                 var bytes = new byte[checked(count * typeSize)];
-                Buffer.BlockCopy(array, 0, bytes, 0, bytes.Length);
+                fixed (T* source = array) fixed (byte* target = bytes) Buffer.MemoryCopy(source, target, bytes.Length, bytes.Length);
                 writer.Write(bytes);
             }
 
